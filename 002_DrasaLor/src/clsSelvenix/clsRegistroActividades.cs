@@ -1,0 +1,34 @@
+using System;
+using System.Web;
+using System.Web.SessionState;
+using System.Data.OleDb;
+using System.Web.Security;
+using System.Web.UI;
+
+namespace DrasaLor.clsSelvenix
+{
+    public class clsRegistroActividades
+    {
+        private string Instruccion;
+
+        public void Agregar(string IdObjeto, string Objeto, string Actividad, string Usuario, string Referencia)
+        {
+            clsAccesoDatos Funcion = new clsAccesoDatos();
+            Instruccion = "INSERT INTO [Tabla]registroactividades (IdObjeto, Objeto, Actividad, Usuario, Referencia, Fecha) VALUES ('"
+                + IdObjeto + "', '"
+                + Objeto + "', '"
+                + Actividad + "', '"
+                + Usuario + "', '"
+                + Referencia + "', '"
+                + Funcion.FechaActual() + "')";
+            try
+            {
+                Funcion.RegistroModificado(Instruccion, "registroactividades");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(e.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using PelviVan.models;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Windows;
+using DrasaLor.clsSelvenix;
+
+namespace PelviVan.controllers
+{
+    class clsCobro
+    {
+        private CobroModel model;
+        private const string tipoDeCobro = "Cobro";
+        clsFinanzas Finanzas;
+        DocumentoVentaModel DocumentoVentaModel;
+
+        public clsCobro()
+        {
+            model = new CobroModel();
+            Finanzas = new clsFinanzas();
+            DocumentoVentaModel = new DocumentoVentaModel();
+        }
+
+        public void cobrarNotas(IList selected, string tipoCobro, string efectivoTotal, string saldo
+            , string observaciones, string horaYFecha, string folioConsecutivo)
+        {
+
+            List<string> data = new List<string>();
+            List<string> newData = new List<string>();
+            string Error = "";
+            double montoRecibido;
+            string receptorFacturacion = "";
+            string folioCobro = "";
+            double montoARestar = 0;
+            montoRecibido = System.Convert.ToDouble(efectivoTotal);
+
+            foreach (DataRowView articulo in selected)
+            {
+                receptorFacturacion = articulo.Row.Table.Columns.Contains("ReceptorFacturacion")
+                    ? articulo["ReceptorFacturacion"].ToString() : App.SessionCodigoCliente;
+                folioCobro = articulo.Row.Table.Columns.Contains("Folio") 
+                    ? articulo["Folio"].ToString() : folioConsecutivo;
+                double saldoIndividual = DocumentoVentaModel.obtenerSaldo(folioCobro);
+
+                if(montoRecibido > 0 && saldoIndividual > 0)
+                { 
+                    montoARestar = montoRecibido >= saldoIndividual ? saldoIndividual : montoRecibido;
+                    double cambio = montoRecibido >= saldoIndividual ? montoRecibido - saldoIndividual : 0;
+
+                Finanzas.RegistrarAbono(out Error, "Cobros", "", horaYFecha, horaYFecha
+            , receptorFacturacion, cambio.ToString(), montoARestar.ToString(), tipoCobro, App.SessionTipoMoneda, App.SessionTipoCambio, observaciones,
+                    "", "", App.SessionFolioCaja, "", "Abono", folioCobro, "Venta", "Activo", App.SessionValor02Dialogo,
+                    "", App.SessionValor01Dialogo, "", "", App.SessionCurrentUser, "", App.SessionCurrentUser);
+
+                        montoRecibido -= saldoIndividual;
+                }
+                
+
+                
+            }
+            if (!model.actualizarAbonoTotalGrupo(folioConsecutivo))            
+            {
+                Helper.logger.Debug("Error actualizando el abono total de grupo Folio Consecutivo {0}", folioConsecutivo);
+                MessageBox.Show("Error actualizando el abono total grupo");
+            }
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using NLog;
+using PelviVan.clsSelvenix;
+using System.Data;
+
+namespace PelviVan.models
+{
+    /// <summary>
+    /// Sale taxes, linked to their sale through FolioDocumento.
+    /// </summary>
+    class ImpuestosVentaModel
+    {
+        private const string tabla = "ImpuestosVenta";
+        private static Logger logger = LogManager.GetCurrentClassLogger();
+        private clsAccesoDatos ad;
+
+        public ImpuestosVentaModel()
+        {
+            ad = new clsAccesoDatos();
+        }
+
+        /// <summary>
+        /// Returns all tax rows of one sale document. On error the message is logged and the data
+        /// layer's table is returned.
+        /// </summary>
+        public DataTable ObtenerImpuestos(string folioDocumento)
+        {
+            string sql = string.Format("SELECT * FROM [Tabla]{0} WHERE FolioDocumento = '{1}'", tabla, Escapar(folioDocumento));
+
+            string error = "";
+            DataTable registros = ad.RegistroConsultado(out error, sql);
+
+            if (error != "")
+                logger.Error(error, "Error obteniendo los registro a sincronizar Documento {0}", tabla);
+
+            return registros;
+        }
+
+        /// <summary>
+        /// Call with the same old and new folios used for the document rename, so the taxes stay
+        /// attached to the renamed sale.
+        /// </summary>
+        public bool actualizarImpuestos(string oldFolio, string newFolio)
+        {
+
+            string sql = "UPDATE [Tabla]ImpuestosVenta SET FolioDocumento='" + Escapar(newFolio) + "' WHERE FolioDocumento='" + Escapar(oldFolio) + "'";
+
+            string error = ad.RegistroModificado(sql, "", "");
+
+            if (error == "")
+            {
+                logger.Info("Actualizado correctamente el Folio, Impuestos {0} FolioDocumentoNuevo {1}", oldFolio, newFolio);
+                return true;
+            }
+            else
+            {
+                logger.Error("Error actualizando el Folio, Impuestos {0} FolioDocumentoNuevo {1}", oldFolio, newFolio);
+                return false;
+            }
+
+        }
+
+        private static string Escapar(string valor)
+        {
+            return valor == null ? null : valor.Replace("'", "''");
+        }
+    }
+}
