@@ -15,7 +15,7 @@ namespace COMACCESSLib
     [ClassInterface((short)0)]
     [ComSourceInterfaces("COMACCESSLib._ICLaunchEvents\0\0")]
     [ComImport]
-    public class CLaunchClass : ICLaunch, CLaunch, _ICLaunchEvents_Event
+    public partial class CLaunchClass : ICLaunch, CLaunch, _ICLaunchEvents_Event
     {
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime)]
         [DispId(1)]

@@ -51,7 +51,7 @@ namespace PelviVan
         private static string TamFuente;
 
         public static Snackbar Snackbar;
-        private clsSelvenix.clsAccesoDatos ad;
+        private DrasaLor.clsSelvenix.clsAccesoDatos ad;
         private clsAccesoDatosGeneral Ad;
         private clsSelvenix.AppData Data;
         /// <summary>
@@ -85,7 +85,7 @@ namespace PelviVan
 
             InitializeComponent();
             LlenarCmbFontSize();
-            ad = new clsSelvenix.clsAccesoDatos();
+            ad = new DrasaLor.clsSelvenix.clsAccesoDatos();
             Ad = new clsAccesoDatosGeneral();
             Ad.Aplicacion = "WPF";
             Ad.DireccionBD = @"C:\Selvenix\PelviVan";
@@ -438,7 +438,7 @@ namespace PelviVan
 
         private void EliminarFicha(object sender)
         {
-            clsSelvenix.clsAccesoDatos accesoDatos = new clsSelvenix.clsAccesoDatos();
+            DrasaLor.clsSelvenix.clsAccesoDatos accesoDatos = new DrasaLor.clsSelvenix.clsAccesoDatos();
             
             Button boton = sender as Button;
             var tabItem = boton.Tag as TabItem;
@@ -613,7 +613,7 @@ namespace PelviVan
         private bool Cambiar_Estados()
         {
             string Error = "";
-            clsSelvenix.clsAccesoDatos accesoDatos = new clsSelvenix.clsAccesoDatos();
+            DrasaLor.clsSelvenix.clsAccesoDatos accesoDatos = new DrasaLor.clsSelvenix.clsAccesoDatos();
             controllers.clsDocumentoVenta Doc = new controllers.clsDocumentoVenta();
             DataTable Proceso = new DataTable();
             Proceso = accesoDatos.RegistroConsultado(out Error, "SELECT Folio FROM [Tabla]documentoventa WHERE Estado = 'En Proceso' AND Folio LIKE '%TMP%'");
@@ -914,7 +914,7 @@ namespace PelviVan
         private void ConfiguracionesPredeterminadas()
         {
             controllers.clsConfiguracion Configuracion = new controllers.clsConfiguracion();
-            clsSelvenix.clsAccesoDatos Acceso = new clsSelvenix.clsAccesoDatos();
+            DrasaLor.clsSelvenix.clsAccesoDatos Acceso = new DrasaLor.clsSelvenix.clsAccesoDatos();
             //TEXTO DE IMPRESIONES**************************************
             string NombreImpresora = Configuracion.obtenerConfiguracionNoBoleana("Printer", "SelectedPrinter", App.SessionCurrentUser);
             string Estilo = Acceso.DatoTablas("SELECT Valor FROM [Tabla]Configuraciones WHERE Dato='EstiloFuente'", "");

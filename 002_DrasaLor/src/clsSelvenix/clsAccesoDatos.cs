@@ -1,4 +1,4 @@
-using DrasaLor;
+using PelviVan;
 using System;
 using System.Data;
 using System.Data.SqlClient;

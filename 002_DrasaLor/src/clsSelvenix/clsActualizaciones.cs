@@ -15,7 +15,6 @@ using System.Xml.Serialization;
 using System.Security.Cryptography;
 using System.Security;
 using System.Xml.XPath;
-using clsNComercial;
 
 namespace DrasaLor.clsSelvenix
 {

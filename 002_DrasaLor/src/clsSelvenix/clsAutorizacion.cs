@@ -5,7 +5,6 @@ namespace DrasaLor.clsSelvenix
     using System.Web;
     using System.Web.Security;
     using System.Web.UI;
-    using DrasaLor.clsSoftware;
 
     public class clsAutorizacion : Page
     {

@@ -3,7 +3,6 @@ using System.Data;
 using System.Web;
 using System.Web.UI;
 using System.Data.SqlClient;
-using DrasaLor.Complementos;
 
 
 namespace DrasaLor.clsSelvenix
@@ -101,7 +100,7 @@ namespace DrasaLor.clsSelvenix
         public void DatosIniciales(out string FacturasAnio, out string FacturaSemana, out string FacturaMes, out string ArticulosSemana, out string ArticulosMes, out string ArticulosAnio, out string ClienteSemana, out string ClienteMes, out string ClienteAnio, string CodigoEmpresa, string UsuarioCreacion)
         {
              string Mensaje = "";
-            clsAutorizacion Auto = new Complementos.clsAutorizacion();
+            clsAutorizacion Auto = new clsAutorizacion();
 
             // The figures are returned only when both permissions come back as the string "1". Any
             // other answer, including another truthy-looking value, yields empty strings.

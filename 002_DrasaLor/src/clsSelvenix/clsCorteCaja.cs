@@ -378,7 +378,7 @@ namespace DrasaLor.clsSelvenix
             string FechaOperacion = consultasSql.FechaActual();
 
             string FolioTMP = fol.Consecutivo("CorteCaja", "Folio", "CAST(REPLACE(Folio, 'TMP', '') AS INT)", "", "", "", "", "");
-            if (DrasaLor.App.SessionAplicacion == "WPF")
+            if (PelviVan.App.SessionAplicacion == "WPF")
             {
                 FolioTMP = "TMP" + FolioTMP;
             }

@@ -1,4 +1,3 @@
-using DrasaLor.clsItem;
 using System.ComponentModel.DataAnnotations;
 using System.Web;
 
@@ -7,7 +6,7 @@ namespace DrasaLor.clsSelvenix
     /// <summary>
     /// Page subclass with no members of its own, so all behaviour comes from System.Web.UI.Page.
     /// </summary>
-    public class clsCrearEmpresa: System.Web.UI.Page
+    public partial class clsCrearEmpresa: System.Web.UI.Page
     {
     }
 }

@@ -9,26 +9,10 @@ using System.Security.Cryptography;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Security.AccessControl;
-using clsEmpresas;
-using clsArticulos;
-using clsClientes;
-using clsPersonal;
-using clsVariables;
-using clsUsuarios;
-using clsAutorizacion;
-using clsProveedores;
-using clsControles;
-using clsPlc;
 using Ionic.Zip;
 using System.Web.Mvc;
-using wspdo.CFDi;
-using wspdo.CFDi33;
 using Microsoft.Reporting.WebForms;
 using ThoughtWorks.QRCode.Codec;
-using clsSeries;
-using clsDepartamentos;
-using clsImpresion;
-using clsServicios;
 using Chilkat;
 
 

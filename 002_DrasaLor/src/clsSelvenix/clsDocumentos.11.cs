@@ -8,7 +8,6 @@ using System.Web.Mvc;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using SW.Tools;
-using SW.Tools.Log;
 using Ionic.Zip;
 
 namespace DrasaLor.clsSelvenix
@@ -37,7 +36,7 @@ namespace DrasaLor.clsSelvenix
                 {
                     if (Lista[i].Contains("Fecha"))
                     {
-                        if (DrasaLor.App.SessionAplicacion == "MVC")
+                        if (PelviVan.App.SessionAplicacion == "MVC")
                             aux = " FORMAT(" + Lista[i] + ", 'yyyy-MM-dd') ";
                         else
                             aux = " FORMAT(" + Lista[i] + ", 'yyyy-MM-dd') ";
@@ -53,7 +52,7 @@ namespace DrasaLor.clsSelvenix
                     else if (Lista[i].Contains("Total") || Lista[i].Contains("Abono") || Lista[i].Contains("Saldo") || Lista[i].Contains("Costo")
                         || Lista[i].Contains("Precio") || Lista[i].Contains("Existencias") || Lista[i].Contains("InventarioInicial") )
                     {
-                        if (DrasaLor.App.SessionAplicacion == "MVC")
+                        if (PelviVan.App.SessionAplicacion == "MVC")
                             aux = "FORMAT(" + Lista[i] + ",'F2','es-MX') ";
                         else
                             aux = " FORMAT(" + Lista[i] + ",'F2','es-MX') ";

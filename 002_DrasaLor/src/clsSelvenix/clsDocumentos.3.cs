@@ -86,7 +86,7 @@ namespace DrasaLor.clsSelvenix
                 }
 
                 // // NO Tocar estas consultas. Afecta directamente al inventario. 
-                if (DrasaLor.App.SessionAplicacion == "MVC")
+                if (PelviVan.App.SessionAplicacion == "MVC")
                     Instruccion = "UPDATE a SET a.Existencias " + inventarioDisponible + " Actualizados " + sumarPreferido +
                         "FROM [Tabla]articulos a INNER JOIN [Tabla]desglose" + Tabla + " d ON a.Codigo = d.CodigoArticulo WHERE d.Id IN (" + IdDesglose + ")";
                 else
@@ -101,7 +101,7 @@ namespace DrasaLor.clsSelvenix
 
                 Funcion.RegistroModificado(Instruccion);
 
-                if (DrasaLor.App.SessionAplicacion == "MVC")
+                if (PelviVan.App.SessionAplicacion == "MVC")
                     Instruccion = "UPDATE d SET d.Actualizados =  CASE WHEN  (d.Actualizados > 0) THEN d.Cantidad ELSE d.Actualizados END " + campoPreferido +
                         " FROM  [Tabla]desglose" + Tabla + " d WHERE d.Id =" + IdDesglose;
                 else
@@ -129,7 +129,7 @@ namespace DrasaLor.clsSelvenix
                 }
 
                 //Guardamos los movimientos de los articulos.
-                if (DrasaLor.App.SessionAplicacion == "MVC")
+                if (PelviVan.App.SessionAplicacion == "MVC")
                 {
                     if (Convert.ToDouble(drDesglose["Actualizados"].ToString()) > 0)
                     {
@@ -333,7 +333,7 @@ namespace DrasaLor.clsSelvenix
                 }
                 else
                 {
-                    if (DrasaLor.App.SessionAplicacion == "MVC")
+                    if (PelviVan.App.SessionAplicacion == "MVC")
                     {
                         Instruccion = " SELECT DISTINCT C.Folio AS Folio, '" + Documento + "' AS " + Documento + CamposFormato + ", FORMAT(C.FechaCreacion, 'yyyy-MM-dd') AS FechaCreacion, " +
                             " FORMAT(C.Total, 'N', 'es-MX') AS Total, FORMAT(C.Abonos, 'N', 'es-MX') AS Abonos, FORMAT(C.Saldo, 'N', 'es-MX')  AS Saldo " +

@@ -344,7 +344,7 @@ namespace DrasaLor.clsSelvenix
                         FolioDocumento = Folio2.Consecutivo("documento" + Documento, "Folio", "FechaCreacion", "", "", "Folio NOT LIKE '%" + Serie + "%'");
                     else
                         FolioDocumento = Folio2.Consecutivo("documento" + Documento, "Folio", "FechaCreacion");
-                    if (DrasaLor.App.SessionAplicacion == "WPF")
+                    if (PelviVan.App.SessionAplicacion == "WPF")
                         FolioDocumento = "TMP" + FolioDocumento;
 
                 }

@@ -5,7 +5,6 @@ using DrasaLor.clsSelvenix;
 using Ionic.Zip;
 using Microsoft.Reporting.WebForms;
 using System.Runtime.InteropServices;
-using ThoughtWorksQRCodeWeb1;
 using System.Web;
 using System.Net.Mail;
 using System.Xml.Serialization;

@@ -9,7 +9,6 @@ using System.Drawing.Imaging;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Runtime;
-using SAT.SW.Timbrado;
 using ThoughtWorks.QRCode;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -18,7 +17,6 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Security.Cryptography;
 using Microsoft.Reporting.WebForms;
-using DrasaLor.clsUtilidades;
 using Ionic.Zip;
 using DrasaLor.clsSelvenix;
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Web;
 using System.Web.Mvc;
-using ThoughtWorks.QRCode.Codec.Data;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Drawing.Imaging;

@@ -1745,12 +1745,12 @@ namespace DrasaLor.clsSelvenix
             }
         }
 
-        public string Codigo = DrasaLor.App.SessionCodigo;
-        public string Sucursal = DrasaLor.App.SessionSucursal;
-        public string Usuario = DrasaLor.App.SessionCurrentUser;
-        public string NombreBD = DrasaLor.App.SessionNombreBD;
-        public string Aplicacion = DrasaLor.App.SessionAplicacion;
-        public string DireccionBD = DrasaLor.App.SessionDireccionBD;
+        public string Codigo = PelviVan.App.SessionCodigo;
+        public string Sucursal = PelviVan.App.SessionSucursal;
+        public string Usuario = PelviVan.App.SessionCurrentUser;
+        public string NombreBD = PelviVan.App.SessionNombreBD;
+        public string Aplicacion = PelviVan.App.SessionAplicacion;
+        public string DireccionBD = PelviVan.App.SessionDireccionBD;
         private clsAccesoDatos Funcion = new clsAccesoDatos();
 
         public clsImprimir()

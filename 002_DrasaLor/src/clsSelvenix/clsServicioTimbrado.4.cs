@@ -12,7 +12,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ServiceModel;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
-using mx.gob.sat.timbrado;
 using System.Xml.Schema;
 using DrasaLor.clsSelvenix;
 

@@ -1,5 +1,3 @@
-using DrasaLor.cDocumento;
-using DrasaLor.clsUtiles;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;

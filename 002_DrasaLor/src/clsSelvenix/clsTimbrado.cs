@@ -11,7 +11,6 @@ using System;
     using System.Web.UI.HtmlControls;
     using Microsoft.Reporting.WebForms;
     using ThoughtWorks.QRCode.Codec;
-    using ThoughtWorks.QRCode.Codec.Data;
     using System.Xml.Serialization;
     using System.Security.Cryptography.X509Certificates;
     using System.IO.Compression;
@@ -26,7 +25,7 @@ using System;
 
     public class clsTimbrado : System.Web.UI.Page
     {
-        public string Aplicacion = DrasaLor.App.SessionAplicacion;
+        public string Aplicacion = PelviVan.App.SessionAplicacion;
 
 
 

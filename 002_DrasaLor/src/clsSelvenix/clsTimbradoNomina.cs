@@ -20,7 +20,6 @@ using System.Security.Cryptography.Pkcs;
 
 using Microsoft.Reporting.WebForms;
 
-using DrasaLor.Datos;
 
 namespace DrasaLor.clsSelvenix
 {
@@ -1611,6 +1610,6 @@ namespace DrasaLor.clsSelvenix
             }
             return strDato;
         }
-        public string Aplicacion = DrasaLor.App.SessionAplicacion;
+        public string Aplicacion = PelviVan.App.SessionAplicacion;
     }
 }

@@ -1,4 +1,5 @@
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using PelviVan.models;
 using PelviVan.wsopravy;
 using System.Data;

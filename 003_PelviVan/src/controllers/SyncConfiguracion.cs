@@ -5,6 +5,7 @@ using System.Data;
 using System.IO;
 using System.Text;
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using NLog;
 using System.Windows;
 using System.Xml;

@@ -1,5 +1,6 @@
 using NLog;
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using PelviVan.models;
 using PelviVan.wsopravy;
 using PelviVan.wsopravypro;

@@ -123,7 +123,7 @@ namespace PelviVan.controllers
                 if ((Error == "" && SePesa == "1") & CheckEtiqueta)
                 {
                     clsImprimirEtiqueta Acceso = new clsImprimirEtiqueta();
-                    PelviVan.clsSelvenix.clsAccesoDatos Funcion = new PelviVan.clsSelvenix.clsAccesoDatos();
+                    DrasaLor.clsSelvenix.clsAccesoDatos Funcion = new DrasaLor.clsSelvenix.clsAccesoDatos();
                     string NombreImpesora = Funcion.DatoTablas("SELECT Valor FROM [Tabla]Configuraciones WHERE Dato ='NombreImpresora'", "");
 
                     string Pesada = string.Format("{0:#0.00}", CantidadFinal);
@@ -152,7 +152,7 @@ namespace PelviVan.controllers
         {
 
             // Llamamos al componente de acceso a datos
-            PelviVan.clsSelvenix.clsAccesoDatos Funcion = new PelviVan.clsSelvenix.clsAccesoDatos();
+            DrasaLor.clsSelvenix.clsAccesoDatos Funcion = new DrasaLor.clsSelvenix.clsAccesoDatos();
             string Error = "";
 
             Instruccion = "SELECT " + Campos + " FROM [Tabla]articulos " + TablaExtra + " WHERE " + Llave + "='" + Codigo?.Replace("'", "''") + "'";
@@ -174,7 +174,7 @@ namespace PelviVan.controllers
             if (MonedaOrigen != MonedaDestino)
             {
                 decimal TCO = 1, TCD = 1;
-                PelviVan.clsSelvenix.clsAccesoDatos Funcion = new PelviVan.clsSelvenix.clsAccesoDatos();
+                DrasaLor.clsSelvenix.clsAccesoDatos Funcion = new DrasaLor.clsSelvenix.clsAccesoDatos();
                 Instruccion = "SELECT TipoCambio FROM [Tabla]moneda WHERE Codigo LIKE '" + MonedaOrigen?.Replace("'", "''") + "'";
                 TCO = Convert.ToDecimal(Funcion.DatoTablas(Instruccion));
                 Instruccion = "SELECT TipoCambio FROM [Tabla]moneda WHERE Codigo LIKE '" + MonedaDestino?.Replace("'", "''") + "'";
@@ -197,7 +197,7 @@ namespace PelviVan.controllers
 
 
             // Llamamos al componente de acceso a datos y lo instanciamos en objeto
-            PelviVan.clsSelvenix.clsAccesoDatos Funcion = new PelviVan.clsSelvenix.clsAccesoDatos();
+            DrasaLor.clsSelvenix.clsAccesoDatos Funcion = new DrasaLor.clsSelvenix.clsAccesoDatos();
             DrasaLor.clsSelvenix.clsAutorizacion Autorizacion = new DrasaLor.clsSelvenix.clsAutorizacion();
             DrasaLor.clsSelvenix.clsCatalogos Catalogo = new DrasaLor.clsSelvenix.clsCatalogos();
 

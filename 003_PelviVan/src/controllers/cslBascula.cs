@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.IO.Ports;
 using System.Windows;
-using PelviVan.utils;
 
 namespace PelviVan.controllers
 {

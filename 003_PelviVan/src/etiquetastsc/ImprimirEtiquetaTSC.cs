@@ -31,7 +31,7 @@ namespace PelviVan.etiquetastsc
             string Ruta = $"C:\\Selvenix\\PelviVan\\impresiones\\{FormatoImpresion}.txt";
 
             // Llamamos al componente de acceso a datos nuevo
-            PelviVan.clsSelvenix.clsAccesoDatos Acceso = new PelviVan.clsSelvenix.clsAccesoDatos();
+            DrasaLor.clsSelvenix.clsAccesoDatos Acceso = new DrasaLor.clsSelvenix.clsAccesoDatos();
             DataTable dt = new DataTable();
             Acceso.DireccionBD = "C:\\Selvenix\\PelviVan";
             Acceso.Aplicacion = "WPF";

@@ -8,14 +8,14 @@ namespace PelviVan.models
     {
         private const string tabla = "articulos";
 
-        PelviVan.clsSelvenix.clsAccesoDatos ad;
+        DrasaLor.clsSelvenix.clsAccesoDatos ad;
         string error = "";
         string camposSeleccionados = "*";
         private static Logger logger = LogManager.GetCurrentClassLogger();
 
         public ArticulosModel()
         {
-            ad = new PelviVan.clsSelvenix.clsAccesoDatos();
+            ad = new DrasaLor.clsSelvenix.clsAccesoDatos();
         }
 
         public DataTable findByAttributes(string codigo)

@@ -1,5 +1,6 @@
 using NLog;
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using System.Data;
 
 namespace PelviVan.models

@@ -1,5 +1,6 @@
 using NLog;
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using System.Collections.Generic;
 using System.Data;
 

@@ -1,6 +1,7 @@
 using MaterialDesignThemes.Wpf;
 using Microsoft.Reporting.WebForms;
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using PelviVan.ucPopups;
 using System;
 using System.Data;

@@ -40,7 +40,7 @@ namespace PelviVan.ucMDI
         private void Configuraciones()
         {
             String Mensaje;
-            clsSelvenix.clsAccesoDatosGeneral accesoDatosGeneral = new clsSelvenix.clsAccesoDatosGeneral
+            DrasaLor.clsSelvenix.clsAccesoDatosGeneral accesoDatosGeneral = new DrasaLor.clsSelvenix.clsAccesoDatosGeneral
             {
                 DireccionBD = @"C:\Selvenix\PelviVan",
                 Aplicacion = "WPF"
@@ -81,7 +81,7 @@ namespace PelviVan.ucMDI
 
         private void LlenarListado(String TextoBusqueda = "")
         {
-            clsSelvenix.clsAccesoDatos accesoDatos = new clsSelvenix.clsAccesoDatos();
+            DrasaLor.clsSelvenix.clsAccesoDatos accesoDatos = new DrasaLor.clsSelvenix.clsAccesoDatos();
             if (TextoBusqueda.Contains("UPDATE ") || TextoBusqueda.Contains("INSERT INTO ") || TextoBusqueda.Contains("DELETE"))
             {
                 if (accesoDatos.RegistroModificado(TextoBusqueda, "", "") == null)

@@ -34,7 +34,7 @@ namespace PelviVan.ucMDI
         public static Snackbar Snackbar;
         DrasaLor.clsSelvenix.clsDocumentos Documento = new DrasaLor.clsSelvenix.clsDocumentos();
         ConfiguracionModel Configuracion = new ConfiguracionModel();
-        PelviVan.clsSelvenix.clsAccesoDatos ad;
+        DrasaLor.clsSelvenix.clsAccesoDatos ad;
         string Pagina = "1";
         string LimitePagina = "25";
         string OffSet = "0";
@@ -55,7 +55,7 @@ namespace PelviVan.ucMDI
             LlenarListado("", filtroNotas(Configuracion.obtenerConfiguracionNoBoleana("FiltrarPor", "Venta")));
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action(() => txtBuscarElemento.Focus()));
             Cobros = new PelviVan.controllers.clsCobro();
-            ad = new PelviVan.clsSelvenix.clsAccesoDatos();
+            ad = new DrasaLor.clsSelvenix.clsAccesoDatos();
 
             Configuraciones();
             // Set last because XAML assigns txtNumPag's initial text during InitializeComponent.
@@ -113,7 +113,7 @@ namespace PelviVan.ucMDI
             string Filtro = Configuracion.obtenerConfiguracionNoBoleana("Filtros", "Cobros");
             string Campos = Configuracion.obtenerConfiguracionNoBoleana("Campos", "Cobros");
             DrasaLor.clsSelvenix.clsDocumentos Docum = new DrasaLor.clsSelvenix.clsDocumentos();
-            PelviVan.clsSelvenix.clsAccesoDatos a = new PelviVan.clsSelvenix.clsAccesoDatos();
+            DrasaLor.clsSelvenix.clsAccesoDatos a = new DrasaLor.clsSelvenix.clsAccesoDatos();
             string Registros = a.DatoTablas("SELECT COUNT(*) FROM [Tabla]documentoVenta C LEFT JOIN [Tabla]clientes P ON P.Codigo = C.ReceptorFacturacion LEFT JOIN [Tabla]clientesdireccion  O  ON O.Codigocliente = P.Codigo  AND C.SucursalFacturacion = O.Sucursal LEFT JOIN [Tabla]documentoFacturaCliente E ON E.Folio = C.FolioFactura  AND E.Estado <> 'Cancelado'LEFT JOIN [Tabla]Cfdiemitidos S ON S.FolioFactura = E.Folio WHERE " + filtroSaldo + " AND C.Estado <> 'Cancelado' AND C.NombreValidacion LIKE '%5%' AND (C.NombreValidacion  LIKE '%5%' OR  C.NombreValidacion  LIKE '%%')", "");
             // Page count is floor(rows / page size) + 1, so it is at least 1 even with no rows.
             // With 60 rows and 25 per page, floor(2.4) + 1 = 3.
@@ -330,7 +330,7 @@ namespace PelviVan.ucMDI
         {
             string Error = "";
 
-            clsSelvenix.clsAccesoDatosGeneral ad = new clsSelvenix.clsAccesoDatosGeneral();
+            DrasaLor.clsSelvenix.clsAccesoDatosGeneral ad = new DrasaLor.clsSelvenix.clsAccesoDatosGeneral();
             ad.DireccionBD = @"C:\Selvenix\PelviVan";
             ad.Aplicacion = "WPF";
 
@@ -430,7 +430,7 @@ namespace PelviVan.ucMDI
         {
             string Error;
 
-            clsSelvenix.clsAccesoDatosGeneral ad = new clsSelvenix.clsAccesoDatosGeneral();
+            DrasaLor.clsSelvenix.clsAccesoDatosGeneral ad = new DrasaLor.clsSelvenix.clsAccesoDatosGeneral();
             ad.DireccionBD = @"C:\Selvenix\PelviVan";
             ad.Aplicacion = "WPF";
 

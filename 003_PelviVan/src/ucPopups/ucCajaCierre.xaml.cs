@@ -24,7 +24,7 @@ namespace PelviVan.ucPopups
             InitializeComponent();
             Catalogos = new clsCatalogos();
             CorteCaja = new DrasaLor.clsSelvenix.clsCorteCaja();
-            ad = new PelviVan.clsSelvenix.clsAccesoDatos();
+            ad = new DrasaLor.clsSelvenix.clsAccesoDatos();
             // Not awaited. The constructor returns at the first await while the opening dialog is
             // showing.
             traerPagos();
@@ -32,7 +32,7 @@ namespace PelviVan.ucPopups
         #region Variables publicas
         clsCorteCaja CorteCaja;
         DrasaLor.clsSelvenix.clsCatalogos Catalogos;
-        PelviVan.clsSelvenix.clsAccesoDatos ad;
+        DrasaLor.clsSelvenix.clsAccesoDatos ad;
         string Valor0 = "";
         string Valor = "";
         DrasaLor.clsSelvenix.clsArticulos Art = new clsArticulos();

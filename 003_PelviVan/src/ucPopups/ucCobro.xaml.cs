@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using MaterialDesignThemes.Wpf;
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using PelviVan.controllers;
 
 namespace PelviVan.ucPopups

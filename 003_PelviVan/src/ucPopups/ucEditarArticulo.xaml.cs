@@ -1,4 +1,5 @@
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using System;
 using System.Collections.Generic;
 using System.Data;

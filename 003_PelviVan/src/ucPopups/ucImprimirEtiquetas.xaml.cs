@@ -9,6 +9,7 @@ using PelviVan.controllers;
 using PelviVan.ucMDI;
 using System.Windows.Automation.Peers;
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using System.Data;
 
 namespace PelviVan.ucPopups

@@ -108,7 +108,7 @@ namespace PelviVan.ucPopups
             GridDocumento.Visibility = Visibility.Visible;
             btnAceptar.IsEnabled = false;
             btnSeries.Visibility = Visibility.Collapsed;
-            clsSelvenix.clsAccesoDatos AccesoDatos = new clsSelvenix.clsAccesoDatos();
+            DrasaLor.clsSelvenix.clsAccesoDatos AccesoDatos = new DrasaLor.clsSelvenix.clsAccesoDatos();
             string ComprobarConexion = "";
             string Datos = "";
 
@@ -170,7 +170,7 @@ namespace PelviVan.ucPopups
             if (GridDocumento.SelectedItem != null)
             {
                 DataRowView drv = (DataRowView)GridDocumento.SelectedItems[0];
-                clsSelvenix.clsAccesoDatos Datos = new clsSelvenix.clsAccesoDatos();
+                DrasaLor.clsSelvenix.clsAccesoDatos Datos = new DrasaLor.clsSelvenix.clsAccesoDatos();
                 string ComprobarConexion = "";
 
                 string desglose;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using PelviVan.clsSelvenix;
+using DrasaLor.clsSelvenix;
 using PelviVan.controllers;
 using NLog;
 
