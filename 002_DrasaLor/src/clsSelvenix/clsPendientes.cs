@@ -300,7 +300,7 @@ namespace DrasaLor.clsSelvenix
                 "",
                 "",
                 "",
-                0);
+                puntos: 0);
             
             if (Error != "")
                 return;

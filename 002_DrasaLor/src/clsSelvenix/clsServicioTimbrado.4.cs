@@ -382,18 +382,24 @@ namespace DrasaLor.clsSelvenix
         public void ActualizarDatosFactura(string Folios)
         {
             string Respuesta = "";
+            foreach (string Instruccion in InstruccionesDatosFactura(Folios))
+            {
+                RegistroModificado(out Respuesta, Instruccion);
+                if (Respuesta != "") return;
+            }
+        }
+
+        //Instrucciones que recalculan abonos y saldo de cada factura de la lista (folios entre comillas, separados por coma)
+        internal static System.Collections.Generic.IEnumerable<string> InstruccionesDatosFactura(string Folios)
+        {
             string[] Lista = Folios.Split(',');
             for (int Recorrido = 0; Recorrido < Lista.Length; Recorrido++)
             {
-                this.Instruccion = "UPDATE F SET F.Abonos =  (SELECT SUM(V.Abonos)" +
+                yield return "UPDATE F SET F.Abonos =  (SELECT SUM(V.Abonos)" +
                     " FROM [Tabla]documentofacturacliente F INNER JOIN [Tabla]documentoventa V ON F.Folio = V.FolioFactura WHERE F.Folio=" + Lista[Recorrido] +
                     " GROUP BY V.FolioFactura) FROM [Tabla]documentofacturacliente F INNER JOIN [Tabla]documentoventa V ON F.Folio = V.FolioFactura WHERE F.Folio =" + Lista[Recorrido];
-                RegistroModificado(out Respuesta, this.Instruccion);
-                if (Respuesta != "") return;
 
-                this.Instruccion = "UPDATE F SET F.Saldo = F.Total- F.Abonos FROM [Tabla]documentofacturacliente F INNER JOIN [Tabla]documentoventa V ON F.Folio = V.FolioFactura WHERE F.Folio=" + Lista[Recorrido];
-                RegistroModificado(out Respuesta, this.Instruccion);
-                if (Respuesta != "") return;
+                yield return "UPDATE F SET F.Saldo = F.Total- F.Abonos FROM [Tabla]documentofacturacliente F INNER JOIN [Tabla]documentoventa V ON F.Folio = V.FolioFactura WHERE F.Folio=" + Lista[Recorrido];
             }
         }
         #endregion

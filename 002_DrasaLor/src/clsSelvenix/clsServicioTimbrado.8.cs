@@ -393,7 +393,7 @@ namespace DrasaLor.clsSelvenix
             }
         }
 
-        protected void DatosEmpresa(out string Error, string Usuario, string Contrasena, string CodigoEmpresa, bool EncriptarContrasena)
+        protected void DatosEmpresa(out string Error, string Usuario, string Contrasena, string CodigoEmpresa, bool EncriptarContrasena = true)
         {
             string ContrasenaFinal = Contrasena;
             if (EncriptarContrasena) ContrasenaFinal = Encriptar(Contrasena);

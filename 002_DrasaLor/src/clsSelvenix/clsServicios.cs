@@ -354,7 +354,7 @@ namespace DrasaLor.clsSelvenix
             clsDocumentos Documentos = new clsDocumentos();
             Documentos.CalcularImportes(out Error, "desglosefactura", "Id", Ids, DesglosarPrecio, TipoDescuento);
             //GUARDAR TOTALES (Subtotal, Descuento, Importe, IEPS, IVA, Retenciones, Isr, Total) del documento
-            Documentos.GuardarTotales(out Error, "factura", "IdDocumento", IdRegistrado);
+            Documentos.GuardarTotales(out Error, "factura", "IdDocumento", IdRegistrado, Moneda);
         }
         public void SeleccionarDocumento(out string Error, string Id, string Documento, out DataTable dtDocumento, string CodigoEmpresa)
         {

@@ -65,3 +65,13 @@ namespace DrasaLor.pruebatimbrado {
     public interface wsTimbradoSoapChannel : DrasaLor.pruebatimbrado.wsTimbradoSoap, System.ServiceModel.IClientChannel {
     }
 }
+namespace DrasaLor.pruebatimbrado {
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9032.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://sufacturacion.com/")]
+    public partial class timbrarBase64Response {
+    }
+}

@@ -1,4 +1,5 @@
 namespace DrasaLor.smartwebautenticacion {
+    using DrasaLor.pruebaautenticacion;
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://sufacturacion.com/", ConfigurationName="smartwebautenticacion.wsAutenticacionSoap")]
     public interface wsAutenticacionSoap {
@@ -29,6 +30,7 @@ namespace DrasaLor.smartwebautenticacion {
     }
 }
 namespace DrasaLor.smartwebcancelacion {
+    using DrasaLor.pruebacancelacion;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://sufacturacion.com/", ConfigurationName="smartwebcancelacion.wsCancelacionSoap")]
@@ -72,6 +74,7 @@ namespace DrasaLor.smartwebcancelacion {
 
 }
 namespace DrasaLor.smartwebtimbrado {
+    using DrasaLor.pruebatimbrado;
 
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://sufacturacion.com/", ConfigurationName="smartwebtimbrado.wsTimbradoSoap")]
@@ -127,4 +130,28 @@ namespace DrasaLor.smartwebtimbrado {
 		System.Threading.Tasks.Task<TimbrarCFDIResponse> TimbrarCFDIAsync(TimbrarCFDIRequest request);
     }
 
+}
+namespace DrasaLor.smartwebautenticacion {
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class wsAutenticacionSoapClient : System.ServiceModel.ClientBase<DrasaLor.smartwebautenticacion.wsAutenticacionSoap> {
+        
+        public string AutenticarBasico(string usuario, string password) {
+            DrasaLor.pruebaautenticacion.AutenticarBasicoRequest inValue = new DrasaLor.pruebaautenticacion.AutenticarBasicoRequest();
+            inValue.Body = new DrasaLor.pruebaautenticacion.AutenticarBasicoRequestBody();
+            inValue.Body.usuario = usuario;
+            inValue.Body.password = password;
+            return base.Channel.AutenticarBasico(inValue).Body.AutenticarBasicoResult;
+        }
+    }
+}
+namespace DrasaLor.smartwebcancelacion {
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public partial class wsCancelacionSoapClient : System.ServiceModel.ClientBase<DrasaLor.smartwebcancelacion.wsCancelacionSoap> {
+        
+        public string CancelarPEM(string PEMCer, string PEMKey, string RFCEmisor, string[] UUIDs, string tokenAutenticacion) {
+            return base.Channel.CancelarPEM(PEMCer, PEMKey, RFCEmisor, UUIDs, tokenAutenticacion);
+        }
+    }
 }
