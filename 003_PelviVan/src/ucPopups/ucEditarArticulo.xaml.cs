@@ -1,4 +1,3 @@
-using PelviVan.clsSelvenix;
 using DrasaLor.clsSelvenix;
 using System;
 using System.Collections.Generic;

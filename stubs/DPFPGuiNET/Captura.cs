@@ -1,0 +1,50 @@
+// Stand-in for the fingerprint reader SDK's capture (namespace DPFP.Capture): the reader is a device that is
+// not here, so a capture started here waits for a reader that never comes and raises no event.
+namespace DPFP.Capture
+{
+    /// <summary>
+    /// Receives what a reader reports during a capture.
+    /// </summary>
+    public interface EventHandler
+    {
+        void OnComplete(object Capture, string ReaderSerialNumber, Sample Sample);
+        void OnFingerGone(object Capture, string ReaderSerialNumber);
+        void OnFingerTouch(object Capture, string ReaderSerialNumber);
+        void OnReaderConnect(object Capture, string ReaderSerialNumber);
+        void OnReaderDisconnect(object Capture, string ReaderSerialNumber);
+        void OnSampleQuality(object Capture, string ReaderSerialNumber, CaptureFeedback CaptureFeedback);
+    }
+
+    public enum CaptureFeedback
+    {
+        None,
+        Good
+    }
+
+    /// <summary>
+    /// A capture from the readers attached. None is attached, so EventHandler is never called.
+    /// </summary>
+    public class Capture : System.IDisposable
+    {
+        private bool capturando;
+
+        public EventHandler EventHandler { get; set; }
+
+        public void StartCapture()
+        {
+            capturando = true;
+        }
+
+        public void StopCapture()
+        {
+            capturando = false;
+        }
+
+        public void Dispose()
+        {
+            if (capturando)
+                StopCapture();
+            EventHandler = null;
+        }
+    }
+}
