@@ -810,7 +810,6 @@ namespace PelviVan
             try
             {
                 clsAccesoDatos accesoDatos = new clsAccesoDatos();
-                clsImprimirTicket Impresion = new clsImprimirTicket();
                 _nombreImpresora = (sender as ComboBox).SelectedItem.ToString();
                 accesoDatos.GuardarenUsuarioyReferenciaConfiguraciones("NombreImpresora", _nombreImpresora, "", App.SessionUsuario, "");
                 string Error;

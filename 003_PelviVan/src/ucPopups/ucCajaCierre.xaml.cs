@@ -1,6 +1,5 @@
 using DrasaLor.clsSelvenix;
 using PelviVan.models;
-using PelviVan.windows;
 using System;
 using System.Data;
 using System.Data.SqlClient;
