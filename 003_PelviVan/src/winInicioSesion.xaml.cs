@@ -16,9 +16,10 @@ namespace PelviVan
         public winInicioSesion()
         {
             InitializeComponent();
-            // Antes de cualquier clsAccesoDatos: solo "WPF" ejecuta las consultas locales.
+            // Antes de cualquier clsAccesoDatos: solo "WPF" ejecuta las consultas locales, y la
+            // carpeta es la de las bases de datos (clsAccesoDatos.ConexionBD).
             App.SessionAplicacion = "WPF";
-            App.SessionDireccionBD = @"C:\Selvenix\PelviVan";
+            App.SessionDireccionBD = @"C:\Selvenix\Selvenix GARROBEX";
             Ad = new clsAccesoDatosGeneral();
             Ad.Aplicacion = "WPF";
             Ad.DireccionBD = @"C:\Selvenix\PelviVan";
