@@ -345,7 +345,7 @@ namespace DrasaLor.clsSelvenix
             }
         }
         //Metodo que regresa DatosTablas
-        public string DatoTablas(string InstruccionSQL, string CodigoEmpresa)
+        public string DatoTablas(string InstruccionSQL, string CodigoEmpresa = "")
         {
             string Mensaje = "";
             DataTable tabla = new DataTable();
@@ -748,11 +748,167 @@ namespace DrasaLor.clsSelvenix
         //Metodo para guardar un registroen configuraciones Basico
         public void GuardarenConfiguraciones(string Dato, string Valor, string Descripcion = "", string camposextra = "", string valoresExtra = "")
         {
+            GuardarConfiguracion(Dato, Valor, Descripcion, "", "", camposextra, valoresExtra);
         }
 
         //Metodo 2 para guardar un registroen configuraciones Basico
         public void GuardarenUsuarioyReferenciaConfiguraciones(string Dato, string Valor, string Descripcion = "", string Usuario = "", string Referencia = "")
         {
+            GuardarConfiguracion(Dato, Valor, Descripcion, Usuario, Referencia, "", "");
+        }
+
+        //Actualiza el registro de [Tabla]configuraciones con el mismo Dato, Usuario y Referencia, si no existe lo agrega.
+        //Los campos extra son nombres de columna separados por coma con sus valores en el mismo orden.
+        private void GuardarConfiguracion(string Dato, string Valor, string Descripcion, string UsuarioConfiguracion, string Referencia, string CamposExtra, string ValoresExtra)
+        {
+            string Error;
+            string ActualizarExtra = "";
+            string InsertarCampos = "";
+            string InsertarValores = "";
+            SqlCommand Cmd = new SqlCommand();
+            Cmd.Parameters.AddWithValue("@Dato", Dato ?? "");
+            Cmd.Parameters.AddWithValue("@Valor", Valor ?? "");
+            Cmd.Parameters.AddWithValue("@Descripcion", Descripcion ?? "");
+            Cmd.Parameters.AddWithValue("@Usuario", UsuarioConfiguracion ?? "");
+            Cmd.Parameters.AddWithValue("@Referencia", Referencia ?? "");
+            Cmd.Parameters.AddWithValue("@UsuarioModificacion", Usuario ?? "");
+
+            if (!string.IsNullOrEmpty(CamposExtra) && !string.IsNullOrEmpty(ValoresExtra))
+            {
+                string[] Campos = CamposExtra.Split(',');
+                string[] Valores = ValoresExtra.Split(',');
+                for (int i = 0; i < Campos.Length && i < Valores.Length; i++)
+                {
+                    string Campo = Campos[i].Trim();
+                    if (!Regex.IsMatch(Campo, "^[A-Za-z0-9_]+$")) continue;
+                    ActualizarExtra += ", " + Campo + "=@Extra" + i;
+                    InsertarCampos += ", " + Campo;
+                    InsertarValores += ", @Extra" + i;
+                    Cmd.Parameters.AddWithValue("@Extra" + i, Valores[i].Trim());
+                }
+            }
+
+            Cmd.CommandText = "UPDATE [Tabla]configuraciones SET Valor=@Valor, FechaModificacion=GETDATE(), UsuarioModificacion=@UsuarioModificacion" + ActualizarExtra +
+                " WHERE Dato=@Dato AND Usuario=@Usuario AND Referencia=@Referencia";
+            if (RegistroModificado(out Error, Cmd) == 0 && Error == "")
+            {
+                Cmd.CommandText = "INSERT INTO [Tabla]configuraciones (Dato, Valor, Descripcion, Usuario, Referencia, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion" + InsertarCampos +
+                    ") VALUES (@Dato, @Valor, @Descripcion, @Usuario, @Referencia, 'Activo', GETDATE(), @UsuarioModificacion, GETDATE(), @UsuarioModificacion" + InsertarValores + ")";
+                RegistroModificado(out Error, Cmd);
+            }
+        }
+
+        //Metodo que consulta con parametros, la instrucción puede usar [Tabla]
+        public DataTable RegistroConsultado(out string Error, SqlCommand Cmd)
+        {
+            DataTable tabla = new DataTable();
+            Error = "";
+            Cmd.CommandText = Cmd.CommandText.Replace("[Tabla]", Codigo);
+            using (SqlConnection con = new SqlConnection(ConexionBD()))
+            {
+                Cmd.Connection = con;
+                try
+                {
+                    SqlDataAdapter ada = new SqlDataAdapter(Cmd);
+                    ada.Fill(tabla);
+                    return tabla;
+                }
+                catch (Exception e)
+                {
+                    Error = e.Message;
+                    return null;
+                }
+            }
+        }
+
+        //Metodo que modifica con parametros y regresa los registros afectados, la instrucción puede usar [Tabla]
+        public int RegistroModificado(out string Error, SqlCommand Cmd)
+        {
+            Error = "";
+            Cmd.CommandText = Cmd.CommandText.Replace("[Tabla]", Codigo);
+            using (SqlConnection con = new SqlConnection(ConexionBD()))
+            {
+                Cmd.Connection = con;
+                try
+                {
+                    con.Open();
+                    return Cmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    Error = e.Message;
+                    return 0;
+                }
+            }
+        }
+
+        //Metodo que llama una operación del servicio web central (selvenix) por su nombre.
+        //Servidor vacio toma el servidor de la sesión: "opravymx" usa wsopravy, cualquier otro wsopravypro.
+        public string wsDescargaXml(out string Error, string Metodo, string Servidor, string Usuario, string Contrasena, string CodigoEmpresa, string Tabla = "", string Condicion = "", string Campos = "")
+        {
+            Error = "";
+            string AplicacionServicio = (Aplicacion ?? "").ToLower();
+            if (Servidor == "") Servidor = App.SessionNombreServidor;
+            try
+            {
+                if (Servidor == "opravymx")
+                {
+                    PelviVan.wsopravy.selvenix ws = new PelviVan.wsopravy.selvenix();
+                    if (Metodo == "SubirDatos") return ws.SubirDatos(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, Condicion, AplicacionServicio);
+                    if (Metodo == "DescargarTabla") return ws.DescargarTabla(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
+                    if (Metodo == "DescargarTablaGeneral") return ws.DescargarTablaGeneral(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
+                    if (Metodo == "FechaActual") return ws.FechaActual(Usuario, Contrasena, CodigoEmpresa, AplicacionServicio);
+                    if (Metodo == "DescargaEsquemaCampo") return ws.DescargaEsquemaCampo(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, AplicacionServicio);
+                }
+                else
+                {
+                    PelviVan.wsopravypro.selvenix ws = new PelviVan.wsopravypro.selvenix();
+                    if (Metodo == "SubirDatos") return ws.SubirDatos(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, Condicion, AplicacionServicio);
+                    if (Metodo == "DescargarTabla") return ws.DescargarTabla(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
+                    if (Metodo == "DescargarTablaGeneral") return ws.DescargarTablaGeneral(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
+                    if (Metodo == "FechaActual") return ws.FechaActual(Usuario, Contrasena, CodigoEmpresa, AplicacionServicio);
+                    if (Metodo == "DescargaEsquemaCampo") return ws.DescargaEsquemaCampo(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, AplicacionServicio);
+                }
+                Error = "Operacion del servicio no reconocida: " + Metodo;
+            }
+            catch (Exception e)
+            {
+                Error = Metodo + ": " + e.Message;
+            }
+            return "";
+        }
+
+        //Metodo que revisa los datos de una subida o bajada que fallo y regresa el motivo encontrado
+        public string VerificarDatosSubidaBajada(string Usuario, string Contrasena, string CodigoEmpresa, string Datos, string Aplicacion)
+        {
+            if (string.IsNullOrEmpty(Usuario) || string.IsNullOrEmpty(Contrasena) || string.IsNullOrEmpty(CodigoEmpresa) || string.IsNullOrEmpty(Aplicacion))
+                return "Faltan el usuario, la contraseña, la empresa o la aplicacion de la sesion. ";
+            if (string.IsNullOrEmpty(Datos))
+                return "No hay datos enviados o recibidos del servidor. ";
+
+            string Texto;
+            try
+            {
+                Texto = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Datos));
+            }
+            catch
+            {
+                return "Los datos no estan en Base64. ";
+            }
+            if (Texto.Contains("Error") || Texto.Contains("error"))
+                return Texto;
+            if (Texto.TrimStart().StartsWith("<"))
+            {
+                try
+                {
+                    new DataSet().ReadXml(new StringReader(Texto));
+                }
+                catch (Exception e)
+                {
+                    return "Los datos no son un XML valido: " + e.Message;
+                }
+            }
+            return "Los datos son correctos, revise la conexion con el servidor. ";
         }
 
         //Metodo que regresa el nombre del Servidor de correo que se trabaja

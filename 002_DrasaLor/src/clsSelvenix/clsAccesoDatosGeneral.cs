@@ -252,6 +252,37 @@ namespace DrasaLor.clsSelvenix
             }
         }
 
+        public string DatoConfiguracion(out string Error, string Campo, string ValorPredeterminado)
+        {   // Retorna un Registro de la tabla de Configuraciones, o el valor predeterminado si no existe.
+
+            SqlCommand Cmd = new SqlCommand("SELECT Valor FROM configuraciones WHERE Dato=@Campo");
+            Cmd.Parameters.AddWithValue("@Campo", (object)Campo ?? DBNull.Value);
+            DataTable Tabla = RegistroConsultado(out Error, Cmd);
+            if (Tabla == null || Tabla.Rows.Count == 0) return ValorPredeterminado;
+            return Tabla.Rows[0]["Valor"].ToString();
+        }
+
+        public DataTable RegistroConsultado(out string Error, SqlCommand Cmd)
+        {   // Función que devuelve un registro en base de datos SQL, con parámetros
+            Error = "";
+            using (SqlConnection Con = new SqlConnection("Server = (LocalDB)\\Selvenix; Integrated Security = true; AttachDbFileName = C:\\Selvenix\\Selvenix GARROBEX\\pelvivan_.mdf"))
+            {
+                Cmd.Connection = Con;
+                try
+                {
+                    SqlDataAdapter Datos = new SqlDataAdapter(Cmd);
+                    DataTable Tabla = new DataTable();
+                    Datos.Fill(Tabla);
+                    return Tabla;
+                }
+                catch (Exception ex)
+                {
+                    Error = "Registro Consultado: " + ex.Message;
+                    return null;
+                }
+            }
+        }
+
         public string DatoTablas(out string Error, string InstruccionSQL)
         {   // Función que devuelve un valor especificado.
             if (this.Aplicacion == "WPF")

@@ -2,6 +2,9 @@ using DPFP;
 
 namespace PelviVan.clsSelvenix
 {
+    // Aviso a la interfaz de que cambiaron las huellas registradas.
+    public delegate void OnChangeHandler();
+
     // Stores application data.
     public class AppData
     {

@@ -1,3 +1,4 @@
+using DrasaLor.clsSelvenix;
 using System;
 using System.Data;
 using System.Threading.Tasks;

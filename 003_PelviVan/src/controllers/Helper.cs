@@ -93,6 +93,36 @@ namespace PelviVan.controllers
             }
         }
 
+        /// <summary>
+        /// Efectivo en las cajas abiertas (saldo inicial, caja chica y cobros en efectivo "01",
+        /// menos gastos y retiros) contra los limites EfectivoMaximo y EfectivoAviso de la
+        /// configuracion. Regresa "Maximo|limite", "Aviso|limite" o "Normal|efectivo"; un limite
+        /// vacio o 0 no se revisa.
+        /// </summary>
+        public static string control_Efectivo()
+        {
+            string Error = "";
+            string Cadena = "SELECT ISNULL(SUM(C.SaldoInicial + C.CajaChica), 0) " +
+                "+ (SELECT ISNULL(SUM(AbonoTotal - Cambio), 0) FROM [Tabla]cobros WHERE FormatoPago = '01' AND Estado <> 'Cancelado' AND FolioCaja IN (SELECT Folio FROM [Tabla]cortecaja WHERE Estado <> 'Cerrada')) " +
+                "- (SELECT ISNULL(SUM(AbonoTotal), 0) FROM [Tabla]pagos WHERE Estado <> 'Cancelado' AND FolioCaja IN (SELECT Folio FROM [Tabla]cortecaja WHERE Estado <> 'Cerrada')) " +
+                "FROM [Tabla]cortecaja C WHERE C.Estado <> 'Cerrada'";
+            DataTable dtbEfectivo = ad.RegistroConsultado(out Error, Cadena);
+            if (Error != "" || dtbEfectivo.Rows.Count == 0)
+            {
+                logger.Error("Error obteniendo el efectivo en caja {0}", Error);
+                return "Error|" + Error;
+            }
+            decimal Efectivo = Convert.ToDecimal(dtbEfectivo.Rows[0][0]);
+            decimal Maximo = stringToDecimal(ad.DatoConfiguracion("EfectivoMaximo", "0"));
+            decimal Aviso = stringToDecimal(ad.DatoConfiguracion("EfectivoAviso", "0"));
+
+            if (Maximo > 0 && Efectivo >= Maximo)
+                return "Maximo|" + Maximo;
+            if (Aviso > 0 && Efectivo >= Aviso)
+                return "Aviso|" + Aviso;
+            return "Normal|" + Efectivo;
+        }
+
         public static string removerSignoDolar(string stringToParse)
         {
             return stringToParse.Replace("$", "").Trim();

@@ -21,8 +21,12 @@ namespace PelviVan.controllers
             DocumentoVentaModel = new DocumentoVentaModel();
         }
 
-        public void cobrarNotas(IList selected, string tipoCobro, string efectivoTotal, string saldo
-            , string observaciones, string horaYFecha, string folioConsecutivo)
+        /// <summary>
+        /// Registra el abono de cada nota seleccionada hasta agotar el monto recibido. Sin
+        /// folioConsecutivo el grupo es el folio de la ultima nota cobrada, que es lo que regresa.
+        /// </summary>
+        public string cobrarNotas(IList selected, string tipoCobro, string efectivoTotal, string saldo
+            , string observaciones, string horaYFecha, string folioConsecutivo = "")
         {
 
             List<string> data = new List<string>();
@@ -58,11 +62,13 @@ namespace PelviVan.controllers
 
                 
             }
+            if (folioConsecutivo == "") folioConsecutivo = folioCobro;
             if (!model.actualizarAbonoTotalGrupo(folioConsecutivo))            
             {
                 Helper.logger.Debug("Error actualizando el abono total de grupo Folio Consecutivo {0}", folioConsecutivo);
                 MessageBox.Show("Error actualizando el abono total grupo");
             }
+            return folioCobro;
         }
     }
 }

@@ -65,15 +65,15 @@ namespace PelviVan.ucPopups
                         {
                             if (Codigo == TablaSeries.Rows[i]["CodigoArticulo"].ToString())
                             {
-                                Descripcion = TablaSeries.Rows[i]["CodigoSerie"].ToString();
+                                CodigoBarras = TablaSeries.Rows[i]["CodigoSerie"].ToString();
                                 Precio = ((TextBlock)GridDesglose.Columns[4].GetCellContent(dgr)).Text;
                                 Cantidad = TablaSeries.Rows[i]["Cantidad"].ToString();
                                 decimal cant = Convert.ToDecimal(Cantidad);
                                 Cantidad = Convert.ToString(Math.Floor(cant));
-                                CodigoBarras = ((TextBlock)GridDesglose.Columns[6].GetCellContent(dgr)).Text;
-                                Descripcion += "Serie";
+                                Descripcion = ((TextBlock)GridDesglose.Columns[3].GetCellContent(dgr)).Text;
+                                CodigoBarras += "Serie";
                                 if (Convert.ToInt16(Cantidad) > 0)
-                                    Imprimir.ImprimirEtiquetaArticulos(Codigo, Descripcion, Precio, CodigoBarras, Cantidad, Impresora, ucMDI.ucListadoArticulos.obtenerFormatoImpresion(), ucMDI.ucListadoArticulos.obtenerModoImpresion());
+                                    Imprimir.ImprimirEtiquetaArticulos(Codigo, CodigoBarras, Descripcion, Precio, Cantidad, Impresora, ucMDI.ucListadoArticulos.obtenerFormatoImpresion(), ucMDI.ucListadoArticulos.obtenerModoImpresion());
                             }
                         }
                     }
@@ -87,7 +87,7 @@ namespace PelviVan.ucPopups
                         Cantidad = Convert.ToString(Math.Floor(cant));
                         CodigoBarras = ((TextBlock)GridDesglose.Columns[6].GetCellContent(dgr)).Text;
                         if (Convert.ToInt16(Cantidad) > 0)
-                            Imprimir.ImprimirEtiquetaArticulos(Codigo, Descripcion, Precio, CodigoBarras, Cantidad, Impresora, ucMDI.ucListadoArticulos.obtenerFormatoImpresion(), ucMDI.ucListadoArticulos.obtenerModoImpresion());
+                            Imprimir.ImprimirEtiquetaArticulos(Codigo, CodigoBarras, Descripcion, Precio, Cantidad, Impresora, ucMDI.ucListadoArticulos.obtenerFormatoImpresion(), ucMDI.ucListadoArticulos.obtenerModoImpresion());
                     }
                 }
                 z++;

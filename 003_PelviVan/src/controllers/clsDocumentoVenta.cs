@@ -1,0 +1,166 @@
+using DrasaLor.clsSelvenix;
+using PelviVan.models;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Text.RegularExpressions;
+
+namespace PelviVan.controllers
+{
+    /// <summary>
+    /// Documento de venta de la caja: encabezado y partidas en [Tabla]documentoventa y
+    /// [Tabla]desgloseventa, con los calculos de importes, impuestos, totales e inventario de
+    /// clsDocumentos, su estado y sus tipos de validacion.
+    /// </summary>
+    class clsDocumentoVenta
+    {
+        private clsAccesoDatos Acceso = new clsAccesoDatos();
+
+        /// <summary>
+        /// Crea o actualiza el documento y, salvo con Accion "Guardar", agrega la partida del
+        /// articulo (o la actualiza si trae Id). Regresa {mensaje, folio}: el mensaje es "" o el
+        /// aviso de existencias de clsDocumentos.InsertarDesglose.
+        /// </summary>
+        public List<string> guardarDesglose(out string Error, string Id, string Documento, string Folio, string FolioAleatorio, string NombreValidacion, string FechaDocumento,
+            string CondicionPago, string DiasCredito, string CodigoPromocion, string CodigoMoneda, string TipoCambio, string DesglosarPrecio, string ReceptorFacturacion,
+            string SucursalFacturacion, string Observaciones, string CorreoEnvio, string CodigoEquipo, string DescripcionFallo, string Adicional1, string Adicional2, string Adicional3,
+            string Adicional4, string Adicional5, string Estado, string FolioServicio, string Vendedor, string Ruta, string TipoDescuento, bool Acumular, bool Preferido,
+            string DescripcionComplementaria, decimal Cantidad, bool ActualizarInventario, string PrecioPreferente, DataTable Articulo, string CodigoArticulo, int CantidadMultiplicar,
+            bool SeNecesitaCalculadora, string Descuento, decimal ValorUnitario, string DocumentoDesglose, string Accion)
+        {
+            clsDocumentos Documentos = new clsDocumentos();
+            string FolioRegistrado;
+
+            Documentos.InsertarDocumento(out Error, out FolioRegistrado, Documento, Folio, FolioAleatorio, "", "", "", "", "", "", "", "", "", Folio, NombreValidacion,
+                FechaDocumento, "", "", "", "", CondicionPago, DiasCredito, CodigoPromocion, CodigoMoneda, TipoCambio, DesglosarPrecio, ReceptorFacturacion, SucursalFacturacion,
+                "", "", "", "", Observaciones, CorreoEnvio, CodigoEquipo, DescripcionFallo, "0", "0", TipoDescuento, "0", "0", "0", "0", "0", "0", "0", "0", "0", "",
+                Adicional1, Adicional2, Adicional3, Adicional4, Adicional5, Estado, "", "", "", "", "", "", "", "", "", "", FolioServicio, Vendedor, Ruta,
+                "", "", "", App.SessionCodigo, App.SessionCurrentUser);
+            if (Error != "" || Accion == "Guardar")
+                return new List<string> { Error, FolioRegistrado };
+
+            if (CantidadMultiplicar > 0) Cantidad = Cantidad * CantidadMultiplicar;
+            if (DocumentoDesglose == "") DocumentoDesglose = Documento;
+            if (Id != "")
+            {
+                // La cantidad editada se guarda antes, asi el inventario y los importes se calculan con ella.
+                SqlCommand Cmd = new SqlCommand("UPDATE [Tabla]desglose" + Nombre(DocumentoDesglose) + " SET Cantidad = @Cantidad WHERE Id = @Id");
+                Cmd.Parameters.AddWithValue("@Cantidad", Cantidad);
+                Cmd.Parameters.AddWithValue("@Id", Id);
+                Acceso.RegistroModificado(out Error, Cmd);
+                if (Error != "") return new List<string> { Error, FolioRegistrado };
+            }
+
+            string IdRegistrado;
+            Documentos.InsertarDesglose(out Error, out IdRegistrado, DocumentoDesglose, Id, FolioRegistrado, 0, CodigoArticulo, Cantidad, "", 0, DescripcionComplementaria,
+                ValorUnitario, Convert.ToDecimal(Descuento), TipoDescuento, 0, 0, 0, 0, 0, 0, "", 0, 0, 0, "", NombreValidacion, ActualizarInventario.ToString(),
+                DesglosarPrecio, CodigoMoneda, TipoCambio, "", "", Acumular.ToString(), "", "", "", "", "", "", "", "", "", "", "", Preferido, App.SessionCodigo, App.SessionCurrentUser);
+            return new List<string> { Error, FolioRegistrado };
+        }
+
+        /// <summary>
+        /// Aplica el descuento general (porcentaje) a las partidas del documento y recalcula sus
+        /// importes y los totales. Regresa {mensaje, folio}.
+        /// </summary>
+        public List<string> actualizarDatosDeDesglose(DataTable Desglose, string Folio, string CodigoCliente, int DescuentoGeneral)
+        {
+            string Error;
+            clsDocumentos Documentos = new clsDocumentos();
+            DataRow Documento = DatosDocumento(out Error, Folio);
+            if (Documento == null) return new List<string> { Error, Folio };
+
+            foreach (DataRow Renglon in Desglose.Rows)
+            {
+                SqlCommand Cmd = new SqlCommand("UPDATE [Tabla]desgloseventa SET Descuento = @Descuento, TipoDescuento = 'Porcentaje' WHERE Id = @Id; " +
+                    "SELECT NumeroArticulo, CodigoArticulo FROM [Tabla]desgloseventa WHERE Id = @Id");
+                Cmd.Parameters.AddWithValue("@Descuento", DescuentoGeneral);
+                Cmd.Parameters.AddWithValue("@Id", Renglon["Id"].ToString());
+                DataTable Linea = Acceso.RegistroConsultado(out Error, Cmd);
+                if (Linea == null || Linea.Rows.Count == 0) continue;
+                Documentos.CalcularImportesVenta(out Error, "desgloseventa", "FolioDocumento", Folio, Documento["DesglosarPrecio"].ToString(), "Venta",
+                    Linea.Rows[0]["NumeroArticulo"].ToString(), Linea.Rows[0]["CodigoArticulo"].ToString(), "Porcentaje");
+            }
+
+            SqlCommand General = new SqlCommand("UPDATE [Tabla]documentoventa SET DescuentoGeneral = @Descuento, TipoDescuento = 'Porcentaje' WHERE Folio = @Folio");
+            General.Parameters.AddWithValue("@Descuento", DescuentoGeneral);
+            General.Parameters.AddWithValue("@Folio", Folio);
+            Acceso.RegistroModificado(out Error, General);
+            Documentos.GuardarTotales(out Error, "Venta", "Folio", Folio, Documento["CodigoMoneda"].ToString());
+            return new List<string> { Error, Folio };
+        }
+
+        //Elimina la partida, regresa su inventario y recalcula los totales; "" es correcto
+        public string eliminarDesglose(string IdDesglose, string Folio)
+        {
+            string Error;
+            DataRow Documento = DatosDocumento(out Error, Folio);
+            if (Documento == null) return Error == "" ? "No existe el documento " + Folio : Error;
+            clsDocumentos Documentos = new clsDocumentos();
+            Documentos.EliminarArticulo(out Error, "Venta", "Venta", IdDesglose, Folio, false, true, Documento["DesglosarPrecio"].ToString(),
+                Documento["NombreValidacion"].ToString(), Documento["CodigoMoneda"].ToString(), false, false, App.SessionCodigo, App.SessionCurrentUser);
+            return Error;
+        }
+
+        //Cambia el Estado del documento ("", "Capturando", "En Proceso")
+        public void CambiarEstadoDocumento(string Documento, string Folio, string Estado)
+        {
+            string Error;
+            SqlCommand Cmd = new SqlCommand("UPDATE [Tabla]documento" + Nombre(Documento) + " SET Estado = @Estado WHERE Folio = @Folio");
+            Cmd.Parameters.AddWithValue("@Estado", Estado ?? "");
+            Cmd.Parameters.AddWithValue("@Folio", Folio ?? "");
+            Acceso.RegistroModificado(out Error, Cmd);
+        }
+
+        //Ventas temporales que quedaron sin terminar
+        public DataTable CargarVentas()
+        {
+            string Error;
+            return Acceso.RegistroConsultado(out Error, "SELECT Folio FROM [Tabla]documentoventa WHERE Folio LIKE '%TMP%' AND Estado = 'Capturando' ORDER BY FechaCreacion") ?? new DataTable();
+        }
+
+        //Validacion predeterminada de la venta ("Id - Validacion")
+        public string NombreValidacion()
+        {
+            return new ConfiguracionesValidacionModel().obtenerConfiguracionValidacion();
+        }
+
+        //Tipos de validacion de la venta ("Id - Validacion")
+        public List<string> obtenerValidaciones()
+        {
+            string Error;
+            List<string> Validaciones = new List<string>();
+            DataTable Tabla = Acceso.RegistroConsultado(out Error, "SELECT CONCAT(Id, ' - ', Validacion) AS Validacion FROM [Tabla]configuracionesvalidacion WHERE Documento = 'Venta' ORDER BY Orden");
+            if (Tabla != null)
+                foreach (DataRow Renglon in Tabla.Rows)
+                    Validaciones.Add(Renglon["Validacion"].ToString());
+            return Validaciones;
+        }
+
+        //Si la validacion ("Id - Validacion") mueve el inventario
+        public bool AfectaInventario(string Validacion)
+        {
+            string Error;
+            SqlCommand Cmd = new SqlCommand("SELECT AfectaInventario FROM [Tabla]configuracionesvalidacion WHERE Id = @Id");
+            Cmd.Parameters.AddWithValue("@Id", (Validacion ?? "").Split('-')[0].Trim());
+            DataTable Tabla = Acceso.RegistroConsultado(out Error, Cmd);
+            return Tabla != null && Tabla.Rows.Count > 0 && Tabla.Rows[0]["AfectaInventario"].ToString() == "1";
+        }
+
+        private DataRow DatosDocumento(out string Error, string Folio)
+        {
+            SqlCommand Cmd = new SqlCommand("SELECT DesglosarPrecio, CodigoMoneda, NombreValidacion FROM [Tabla]documentoventa WHERE Folio = @Folio");
+            Cmd.Parameters.AddWithValue("@Folio", Folio ?? "");
+            DataTable Tabla = Acceso.RegistroConsultado(out Error, Cmd);
+            return Tabla != null && Tabla.Rows.Count > 0 ? Tabla.Rows[0] : null;
+        }
+
+        // Nombre del documento para formar el nombre de sus tablas.
+        private static string Nombre(string Documento)
+        {
+            if (!Regex.IsMatch(Documento ?? "", "^[A-Za-z]+$"))
+                throw new ArgumentException("Documento no valido: " + Documento);
+            return Documento;
+        }
+    }
+}
