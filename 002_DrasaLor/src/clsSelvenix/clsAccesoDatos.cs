@@ -761,17 +761,18 @@ namespace DrasaLor.clsSelvenix
         //Los campos extra son nombres de columna separados por coma con sus valores en el mismo orden.
         private void GuardarConfiguracion(string Dato, string Valor, string Descripcion, string UsuarioConfiguracion, string Referencia, string CamposExtra, string ValoresExtra)
         {
-            string Error;
             string ActualizarExtra = "";
             string InsertarCampos = "";
             string InsertarValores = "";
-            SqlCommand Cmd = new SqlCommand();
-            Cmd.Parameters.AddWithValue("@Dato", Dato ?? "");
-            Cmd.Parameters.AddWithValue("@Valor", Valor ?? "");
-            Cmd.Parameters.AddWithValue("@Descripcion", Descripcion ?? "");
-            Cmd.Parameters.AddWithValue("@Usuario", UsuarioConfiguracion ?? "");
-            Cmd.Parameters.AddWithValue("@Referencia", Referencia ?? "");
-            Cmd.Parameters.AddWithValue("@UsuarioModificacion", Usuario ?? "");
+            System.Collections.Generic.List<SqlParameter> Parametros = new System.Collections.Generic.List<SqlParameter>
+            {
+                new SqlParameter("@Dato", Dato ?? ""),
+                new SqlParameter("@Valor", Valor ?? ""),
+                new SqlParameter("@Descripcion", Descripcion ?? ""),
+                new SqlParameter("@Usuario", UsuarioConfiguracion ?? ""),
+                new SqlParameter("@Referencia", Referencia ?? ""),
+                new SqlParameter("@UsuarioModificacion", Usuario ?? "")
+            };
 
             if (!string.IsNullOrEmpty(CamposExtra) && !string.IsNullOrEmpty(ValoresExtra))
             {
@@ -784,62 +785,15 @@ namespace DrasaLor.clsSelvenix
                     ActualizarExtra += ", " + Campo + "=@Extra" + i;
                     InsertarCampos += ", " + Campo;
                     InsertarValores += ", @Extra" + i;
-                    Cmd.Parameters.AddWithValue("@Extra" + i, Valores[i].Trim());
+                    Parametros.Add(new SqlParameter("@Extra" + i, Valores[i].Trim()));
                 }
             }
 
-            Cmd.CommandText = "UPDATE [Tabla]configuraciones SET Valor=@Valor, FechaModificacion=GETDATE(), UsuarioModificacion=@UsuarioModificacion" + ActualizarExtra +
-                " WHERE Dato=@Dato AND Usuario=@Usuario AND Referencia=@Referencia";
-            if (RegistroModificado(out Error, Cmd) == 0 && Error == "")
-            {
-                Cmd.CommandText = "INSERT INTO [Tabla]configuraciones (Dato, Valor, Descripcion, Usuario, Referencia, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion" + InsertarCampos +
-                    ") VALUES (@Dato, @Valor, @Descripcion, @Usuario, @Referencia, 'Activo', GETDATE(), @UsuarioModificacion, GETDATE(), @UsuarioModificacion" + InsertarValores + ")";
-                RegistroModificado(out Error, Cmd);
-            }
-        }
-
-        //Metodo que consulta con parametros, la instrucción puede usar [Tabla]
-        public DataTable RegistroConsultado(out string Error, SqlCommand Cmd)
-        {
-            DataTable tabla = new DataTable();
-            Error = "";
-            Cmd.CommandText = Cmd.CommandText.Replace("[Tabla]", Codigo);
-            using (SqlConnection con = new SqlConnection(ConexionBD()))
-            {
-                Cmd.Connection = con;
-                try
-                {
-                    SqlDataAdapter ada = new SqlDataAdapter(Cmd);
-                    ada.Fill(tabla);
-                    return tabla;
-                }
-                catch (Exception e)
-                {
-                    Error = e.Message;
-                    return null;
-                }
-            }
-        }
-
-        //Metodo que modifica con parametros y regresa los registros afectados, la instrucción puede usar [Tabla]
-        public int RegistroModificado(out string Error, SqlCommand Cmd)
-        {
-            Error = "";
-            Cmd.CommandText = Cmd.CommandText.Replace("[Tabla]", Codigo);
-            using (SqlConnection con = new SqlConnection(ConexionBD()))
-            {
-                Cmd.Connection = con;
-                try
-                {
-                    con.Open();
-                    return Cmd.ExecuteNonQuery();
-                }
-                catch (Exception e)
-                {
-                    Error = e.Message;
-                    return 0;
-                }
-            }
+            clsConsultasParametros.Modificar("IF EXISTS (SELECT 1 FROM [Tabla]configuraciones WHERE Dato=@Dato AND Usuario=@Usuario AND Referencia=@Referencia) " +
+                "UPDATE [Tabla]configuraciones SET Valor=@Valor, FechaModificacion=GETDATE(), UsuarioModificacion=@UsuarioModificacion" + ActualizarExtra +
+                " WHERE Dato=@Dato AND Usuario=@Usuario AND Referencia=@Referencia " +
+                "ELSE INSERT INTO [Tabla]configuraciones (Dato, Valor, Descripcion, Usuario, Referencia, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion" + InsertarCampos +
+                ") VALUES (@Dato, @Valor, @Descripcion, @Usuario, @Referencia, 'Activo', GETDATE(), @UsuarioModificacion, GETDATE(), @UsuarioModificacion" + InsertarValores + ")", Parametros.ToArray());
         }
 
         //Metodo que llama una operación del servicio web central (selvenix) por su nombre.

@@ -149,13 +149,11 @@ namespace PelviVan.clsSelvenix
         public void Listados(out string Error, out DataTable Resultado, string NombreListado, string Buscar, int Limite)
         {
             string Limitar = Limite > 0 ? "TOP (@Limite) " : "";
-            SqlCommand Cmd = new SqlCommand();
-            Cmd.Parameters.AddWithValue("@Buscar", "%" + Buscar + "%");
-            Cmd.Parameters.AddWithValue("@Limite", Limite);
+            string Instruccion;
             if (NombreListado == "ruta")
-                Cmd.CommandText = "SELECT " + Limitar + "Codigo, Nombre FROM [Tabla]rutas WHERE Codigo LIKE @Buscar OR Nombre LIKE @Buscar ORDER BY Codigo";
+                Instruccion = "SELECT " + Limitar + "Codigo, Nombre FROM [Tabla]rutas WHERE Codigo LIKE @Buscar OR Nombre LIKE @Buscar ORDER BY Codigo";
             else if (NombreListado == "autocompletarclientes")
-                Cmd.CommandText = "SELECT " + Limitar + "C.Codigo, D.Sucursal, C.NombreEmpresa, C.Estado FROM [Tabla]clientes C LEFT JOIN [Tabla]clientesdireccion D ON D.CodigoCliente = C.Codigo " +
+                Instruccion = "SELECT " + Limitar + "C.Codigo, D.Sucursal, C.NombreEmpresa, C.Estado FROM [Tabla]clientes C LEFT JOIN [Tabla]clientesdireccion D ON D.CodigoCliente = C.Codigo " +
                     "WHERE C.Codigo NOT LIKE '%x_x%' AND (C.Codigo LIKE @Buscar OR C.NombreEmpresa LIKE @Buscar OR D.RazonSocial LIKE @Buscar) ORDER BY C.NombreEmpresa";
             else
             {
@@ -163,25 +161,21 @@ namespace PelviVan.clsSelvenix
                 Resultado = new DataTable();
                 return;
             }
-            clsAccesoDatos Acceso = new clsAccesoDatos();
-            Resultado = Acceso.RegistroConsultado(out Error, Cmd) ?? new DataTable();
+            Resultado = clsConsultasParametros.Consultar(out Error, Instruccion, new SqlParameter("@Buscar", "%" + Buscar + "%"), new SqlParameter("@Limite", Limite));
         }
 
         //Clasificaciones de los articulos activos, una ficha de botones por cada una
         public void ListarClasificaciones(out string Error, out string[] Clasificaciones)
         {
-            clsAccesoDatos Acceso = new clsAccesoDatos();
-            DataTable Tabla = Acceso.RegistroConsultado(out Error, "SELECT DISTINCT Clasificacion FROM [Tabla]articulos WHERE Estado = 'Activo' AND Clasificacion <> '' ORDER BY Clasificacion");
-            Clasificaciones = Tabla == null ? new string[0] : Tabla.Rows.Cast<DataRow>().Select(r => r["Clasificacion"].ToString()).ToArray();
+            DataTable Tabla = clsConsultasParametros.Consultar(out Error, "SELECT DISTINCT Clasificacion FROM [Tabla]articulos WHERE Estado = 'Activo' AND Clasificacion <> '' ORDER BY Clasificacion");
+            Clasificaciones = Tabla.Rows.Cast<DataRow>().Select(r => r["Clasificacion"].ToString()).ToArray();
         }
 
         //Codigos y descripciones de los articulos activos de una clasificacion
         public void ListarCodigosArticulos(out string Error, out string[] Codigos, out string[] Descripciones, string Clasificacion)
         {
-            clsAccesoDatos Acceso = new clsAccesoDatos();
-            SqlCommand Cmd = new SqlCommand("SELECT Codigo, Descripcion FROM [Tabla]articulos WHERE Clasificacion = @Clasificacion AND Estado = 'Activo' AND Codigo NOT LIKE '%x_x%' ORDER BY Descripcion");
-            Cmd.Parameters.AddWithValue("@Clasificacion", Clasificacion ?? "");
-            DataTable Tabla = Acceso.RegistroConsultado(out Error, Cmd) ?? new DataTable();
+            DataTable Tabla = clsConsultasParametros.Consultar(out Error, "SELECT Codigo, Descripcion FROM [Tabla]articulos WHERE Clasificacion = @Clasificacion AND Estado = 'Activo' AND Codigo NOT LIKE '%x_x%' ORDER BY Descripcion",
+                new SqlParameter("@Clasificacion", Clasificacion ?? ""));
             Codigos = Tabla.Rows.Cast<DataRow>().Select(r => r["Codigo"].ToString()).ToArray();
             Descripciones = Tabla.Rows.Cast<DataRow>().Select(r => r["Descripcion"].ToString()).ToArray();
         }
@@ -189,10 +183,8 @@ namespace PelviVan.clsSelvenix
         //Desglose de la venta con sus primeros NumCampos campos
         public void ListarDesgloseDocumento(out string Error, out DataTable Desglose, string NumCampos, string Folio)
         {
-            clsAccesoDatos Acceso = new clsAccesoDatos();
-            SqlCommand Cmd = new SqlCommand("SELECT * FROM [Tabla]desgloseventa WHERE FolioDocumento = @Folio AND Estado <> 'Eliminado' ORDER BY NumeroArticulo");
-            Cmd.Parameters.AddWithValue("@Folio", Folio ?? "");
-            Desglose = Acceso.RegistroConsultado(out Error, Cmd) ?? new DataTable();
+            Desglose = clsConsultasParametros.Consultar(out Error, "SELECT * FROM [Tabla]desgloseventa WHERE FolioDocumento = @Folio AND Estado <> 'Eliminado' ORDER BY NumeroArticulo",
+                new SqlParameter("@Folio", Folio ?? ""));
             int Campos = Convert.ToInt32(NumCampos);
             while (Desglose.Columns.Count > Campos)
                 Desglose.Columns.RemoveAt(Desglose.Columns.Count - 1);
@@ -202,22 +194,16 @@ namespace PelviVan.clsSelvenix
         public DataTable obtenerDocumento(string Documento, string Folio)
         {
             string Error;
-            clsAccesoDatos Acceso = new clsAccesoDatos();
-            SqlCommand Cmd = new SqlCommand("SELECT * FROM [Tabla]documento" + NombreDocumento(Documento) + " WHERE Folio = @Folio");
-            Cmd.Parameters.AddWithValue("@Folio", Folio ?? "");
-            return Acceso.RegistroConsultado(out Error, Cmd) ?? new DataTable();
+            return clsConsultasParametros.Consultar(out Error, "SELECT * FROM [Tabla]documento" + NombreDocumento(Documento) + " WHERE Folio = @Folio", new SqlParameter("@Folio", Folio ?? ""));
         }
 
         //Suma de las cantidades del desglose del documento, como texto
         public string obtenerCantidadArticuloPorDocumento(string Documento, string Folio)
         {
             string Error;
-            clsAccesoDatos Acceso = new clsAccesoDatos();
-            SqlCommand Cmd = new SqlCommand("SELECT ISNULL(SUM(Cantidad), 0) FROM [Tabla]desglose" + NombreDocumento(Documento) + " WHERE FolioDocumento = @Folio AND Estado <> 'Eliminado'");
-            Cmd.Parameters.AddWithValue("@Folio", Folio ?? "");
-            DataTable Tabla = Acceso.RegistroConsultado(out Error, Cmd);
-            if (Tabla == null || Tabla.Rows.Count == 0) return "0";
-            return string.Format("{0:0.###}", Convert.ToDecimal(Tabla.Rows[0][0]));
+            string Cantidad = clsConsultasParametros.Dato(out Error, "SELECT ISNULL(SUM(Cantidad), 0) FROM [Tabla]desglose" + NombreDocumento(Documento) + " WHERE FolioDocumento = @Folio AND Estado <> 'Eliminado'",
+                new SqlParameter("@Folio", Folio ?? ""));
+            return Cantidad == "" ? "0" : string.Format("{0:0.###}", Convert.ToDecimal(Cantidad));
         }
 
         //Valida el permiso del usuario en sesion (ValorPermitido vacio: cualquier valor menos ValorNoPermitido)

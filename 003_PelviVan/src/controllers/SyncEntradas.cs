@@ -21,8 +21,8 @@ namespace PelviVan.controllers
             clsAccesoDatos ad = new clsAccesoDatos();
             string resultado = "";
             string Error;
-            DataTable entradas = ad.RegistroConsultado(out Error, "SELECT * FROM [Tabla]documentoentrada WHERE Folio LIKE '%TMP%' AND Estado <> 'Capturando' ORDER BY FechaCreacion");
-            if (entradas == null)
+            DataTable entradas = clsConsultasParametros.Consultar(out Error, "SELECT * FROM [Tabla]documentoentrada WHERE Folio LIKE '%TMP%' AND Estado <> 'Capturando' ORDER BY FechaCreacion");
+            if (Error != "")
                 return "Error obteniendo las entradas " + Error;
 
             foreach (DataRow row in entradas.Rows)
@@ -31,9 +31,9 @@ namespace PelviVan.controllers
                 DataTable documentoentrada = entradas.Clone();
                 documentoentrada.ImportRow(row);
                 documentoentrada.TableName = "documentoentrada";
-                DataTable desgloseentrada = Consultar(ad, "SELECT * FROM [Tabla]desgloseentrada WHERE FolioDocumento = @Folio", folioViejo);
+                DataTable desgloseentrada = clsConsultasParametros.Consultar(out Error, "SELECT * FROM [Tabla]desgloseentrada WHERE FolioDocumento = @Folio", new SqlParameter("@Folio", folioViejo));
                 desgloseentrada.TableName = "desgloseentrada";
-                DataTable impuestos = Consultar(ad, "SELECT * FROM [Tabla]impuestosentrada WHERE FolioDocumento = @Folio", folioViejo);
+                DataTable impuestos = clsConsultasParametros.Consultar(out Error, "SELECT * FROM [Tabla]impuestosentrada WHERE FolioDocumento = @Folio", new SqlParameter("@Folio", folioViejo));
                 impuestos.TableName = "impuestos";
 
                 string subir = serializarBase64(datasetToXml(new List<DataTable> { documentoentrada, desgloseentrada, impuestos }));
@@ -54,25 +54,15 @@ namespace PelviVan.controllers
                 if (!(xml.Contains("Error") || xml.Contains("error")))
                 {
                     logger.Info("Entrada folio viejo {0}, folio nuevo {1}", folioViejo, xml);
-                    SqlCommand Cmd = new SqlCommand("UPDATE [Tabla]documentoentrada SET Folio = @Nuevo, FolioSalidaEntrada = @Nuevo WHERE Folio = @Viejo; " +
+                    clsConsultasParametros.Modificar("UPDATE [Tabla]documentoentrada SET Folio = @Nuevo, FolioSalidaEntrada = @Nuevo WHERE Folio = @Viejo; " +
                         "UPDATE [Tabla]desgloseentrada SET FolioDocumento = @Nuevo WHERE FolioDocumento = @Viejo; " +
-                        "UPDATE [Tabla]impuestosentrada SET FolioDocumento = @Nuevo WHERE FolioDocumento = @Viejo");
-                    Cmd.Parameters.AddWithValue("@Nuevo", xml);
-                    Cmd.Parameters.AddWithValue("@Viejo", folioViejo);
-                    ad.RegistroModificado(out Error, Cmd);
+                        "UPDATE [Tabla]impuestosentrada SET FolioDocumento = @Nuevo WHERE FolioDocumento = @Viejo",
+                        new SqlParameter("@Nuevo", xml), new SqlParameter("@Viejo", folioViejo));
                 }
                 else
                     resultado = xml;
             }
             return resultado;
-        }
-
-        private DataTable Consultar(clsAccesoDatos ad, string Instruccion, string Folio)
-        {
-            string Error;
-            SqlCommand Cmd = new SqlCommand(Instruccion);
-            Cmd.Parameters.AddWithValue("@Folio", Folio);
-            return ad.RegistroConsultado(out Error, Cmd) ?? new DataTable();
         }
     }
 }

@@ -15,8 +15,6 @@ namespace PelviVan.controllers
     /// </summary>
     class clsDocumentoVenta
     {
-        private clsAccesoDatos Acceso = new clsAccesoDatos();
-
         /// <summary>
         /// Crea o actualiza el documento y, salvo con Accion "Guardar", agrega la partida del
         /// articulo (o la actualiza si trae Id). Regresa {mensaje, folio}: el mensaje es "" o el
@@ -45,10 +43,8 @@ namespace PelviVan.controllers
             if (Id != "")
             {
                 // La cantidad editada se guarda antes, asi el inventario y los importes se calculan con ella.
-                SqlCommand Cmd = new SqlCommand("UPDATE [Tabla]desglose" + Nombre(DocumentoDesglose) + " SET Cantidad = @Cantidad WHERE Id = @Id");
-                Cmd.Parameters.AddWithValue("@Cantidad", Cantidad);
-                Cmd.Parameters.AddWithValue("@Id", Id);
-                Acceso.RegistroModificado(out Error, Cmd);
+                Error = clsConsultasParametros.Modificar("UPDATE [Tabla]desglose" + Nombre(DocumentoDesglose) + " SET Cantidad = @Cantidad WHERE Id = @Id",
+                    new SqlParameter("@Cantidad", Cantidad), new SqlParameter("@Id", Id));
                 if (Error != "") return new List<string> { Error, FolioRegistrado };
             }
 
@@ -72,20 +68,15 @@ namespace PelviVan.controllers
 
             foreach (DataRow Renglon in Desglose.Rows)
             {
-                SqlCommand Cmd = new SqlCommand("UPDATE [Tabla]desgloseventa SET Descuento = @Descuento, TipoDescuento = 'Porcentaje' WHERE Id = @Id; " +
-                    "SELECT NumeroArticulo, CodigoArticulo FROM [Tabla]desgloseventa WHERE Id = @Id");
-                Cmd.Parameters.AddWithValue("@Descuento", DescuentoGeneral);
-                Cmd.Parameters.AddWithValue("@Id", Renglon["Id"].ToString());
-                DataTable Linea = Acceso.RegistroConsultado(out Error, Cmd);
-                if (Linea == null || Linea.Rows.Count == 0) continue;
+                DataTable Linea = clsConsultasParametros.Consultar(out Error, "UPDATE [Tabla]desgloseventa SET Descuento = @Descuento, TipoDescuento = 'Porcentaje' WHERE Id = @Id; " +
+                    "SELECT NumeroArticulo, CodigoArticulo FROM [Tabla]desgloseventa WHERE Id = @Id", new SqlParameter("@Descuento", DescuentoGeneral), new SqlParameter("@Id", Renglon["Id"].ToString()));
+                if (Linea.Rows.Count == 0) continue;
                 Documentos.CalcularImportesVenta(out Error, "desgloseventa", "FolioDocumento", Folio, Documento["DesglosarPrecio"].ToString(), "Venta",
                     Linea.Rows[0]["NumeroArticulo"].ToString(), Linea.Rows[0]["CodigoArticulo"].ToString(), "Porcentaje");
             }
 
-            SqlCommand General = new SqlCommand("UPDATE [Tabla]documentoventa SET DescuentoGeneral = @Descuento, TipoDescuento = 'Porcentaje' WHERE Folio = @Folio");
-            General.Parameters.AddWithValue("@Descuento", DescuentoGeneral);
-            General.Parameters.AddWithValue("@Folio", Folio);
-            Acceso.RegistroModificado(out Error, General);
+            Error = clsConsultasParametros.Modificar("UPDATE [Tabla]documentoventa SET DescuentoGeneral = @Descuento, TipoDescuento = 'Porcentaje' WHERE Folio = @Folio",
+                new SqlParameter("@Descuento", DescuentoGeneral), new SqlParameter("@Folio", Folio));
             Documentos.GuardarTotales(out Error, "Venta", "Folio", Folio, Documento["CodigoMoneda"].ToString());
             return new List<string> { Error, Folio };
         }
@@ -105,18 +96,15 @@ namespace PelviVan.controllers
         //Cambia el Estado del documento ("", "Capturando", "En Proceso")
         public void CambiarEstadoDocumento(string Documento, string Folio, string Estado)
         {
-            string Error;
-            SqlCommand Cmd = new SqlCommand("UPDATE [Tabla]documento" + Nombre(Documento) + " SET Estado = @Estado WHERE Folio = @Folio");
-            Cmd.Parameters.AddWithValue("@Estado", Estado ?? "");
-            Cmd.Parameters.AddWithValue("@Folio", Folio ?? "");
-            Acceso.RegistroModificado(out Error, Cmd);
+            clsConsultasParametros.Modificar("UPDATE [Tabla]documento" + Nombre(Documento) + " SET Estado = @Estado WHERE Folio = @Folio",
+                new SqlParameter("@Estado", Estado ?? ""), new SqlParameter("@Folio", Folio ?? ""));
         }
 
         //Ventas temporales que quedaron sin terminar
         public DataTable CargarVentas()
         {
             string Error;
-            return Acceso.RegistroConsultado(out Error, "SELECT Folio FROM [Tabla]documentoventa WHERE Folio LIKE '%TMP%' AND Estado = 'Capturando' ORDER BY FechaCreacion") ?? new DataTable();
+            return clsConsultasParametros.Consultar(out Error, "SELECT Folio FROM [Tabla]documentoventa WHERE Folio LIKE '%TMP%' AND Estado = 'Capturando' ORDER BY FechaCreacion");
         }
 
         //Validacion predeterminada de la venta ("Id - Validacion")
@@ -130,10 +118,9 @@ namespace PelviVan.controllers
         {
             string Error;
             List<string> Validaciones = new List<string>();
-            DataTable Tabla = Acceso.RegistroConsultado(out Error, "SELECT CONCAT(Id, ' - ', Validacion) AS Validacion FROM [Tabla]configuracionesvalidacion WHERE Documento = 'Venta' ORDER BY Orden");
-            if (Tabla != null)
-                foreach (DataRow Renglon in Tabla.Rows)
-                    Validaciones.Add(Renglon["Validacion"].ToString());
+            DataTable Tabla = clsConsultasParametros.Consultar(out Error, "SELECT CONCAT(Id, ' - ', Validacion) AS Validacion FROM [Tabla]configuracionesvalidacion WHERE Documento = 'Venta' ORDER BY Orden");
+            foreach (DataRow Renglon in Tabla.Rows)
+                Validaciones.Add(Renglon["Validacion"].ToString());
             return Validaciones;
         }
 
@@ -141,18 +128,15 @@ namespace PelviVan.controllers
         public bool AfectaInventario(string Validacion)
         {
             string Error;
-            SqlCommand Cmd = new SqlCommand("SELECT AfectaInventario FROM [Tabla]configuracionesvalidacion WHERE Id = @Id");
-            Cmd.Parameters.AddWithValue("@Id", (Validacion ?? "").Split('-')[0].Trim());
-            DataTable Tabla = Acceso.RegistroConsultado(out Error, Cmd);
-            return Tabla != null && Tabla.Rows.Count > 0 && Tabla.Rows[0]["AfectaInventario"].ToString() == "1";
+            return clsConsultasParametros.Dato(out Error, "SELECT AfectaInventario FROM [Tabla]configuracionesvalidacion WHERE Id = @Id",
+                new SqlParameter("@Id", (Validacion ?? "").Split('-')[0].Trim())) == "1";
         }
 
         private DataRow DatosDocumento(out string Error, string Folio)
         {
-            SqlCommand Cmd = new SqlCommand("SELECT DesglosarPrecio, CodigoMoneda, NombreValidacion FROM [Tabla]documentoventa WHERE Folio = @Folio");
-            Cmd.Parameters.AddWithValue("@Folio", Folio ?? "");
-            DataTable Tabla = Acceso.RegistroConsultado(out Error, Cmd);
-            return Tabla != null && Tabla.Rows.Count > 0 ? Tabla.Rows[0] : null;
+            DataTable Tabla = clsConsultasParametros.Consultar(out Error, "SELECT DesglosarPrecio, CodigoMoneda, NombreValidacion FROM [Tabla]documentoventa WHERE Folio = @Folio",
+                new SqlParameter("@Folio", Folio ?? ""));
+            return Tabla.Rows.Count > 0 ? Tabla.Rows[0] : null;
         }
 
         // Nombre del documento para formar el nombre de sus tablas.

@@ -162,9 +162,7 @@ namespace PelviVan.etiquetaszebra
                     ds.ReadXml(new XmlTextReader(new StringReader(Encoding.UTF8.GetString(Convert.FromBase64String(Respuesta)))));
                     return ds.Tables[0].Rows[0][0].ToString();
                 }
-                SqlCommand Cmd = new SqlCommand("SELECT " + Campo + " FROM [Tabla]articulos WHERE Codigo=@Codigo");
-                Cmd.Parameters.AddWithValue("@Codigo", Codigo ?? "");
-                return Acceso.RegistroConsultado(out Error, Cmd).Rows[0][0].ToString();
+                return DrasaLor.clsSelvenix.clsConsultasParametros.Dato(out Error, "SELECT " + Campo + " FROM [Tabla]articulos WHERE Codigo=@Codigo", new SqlParameter("@Codigo", Codigo ?? ""));
             }
             catch
             {

@@ -1,0 +1,58 @@
+using PelviVan.clsSelvenix;
+using PelviVan.etiquetaszebra;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace PelviVan.Tests
+{
+    public class EtiquetasTests
+    {
+        // La ruta fija del programa; fuera de Windows es un archivo del directorio actual con ese nombre.
+        private const string Ruta = "C:\\Selvenix\\PelviVan\\impresiones\\pruebaetiqueta.txt";
+
+        private static void EscribirFormato()
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            string Carpeta = Path.GetDirectoryName(Ruta);
+            if (!string.IsNullOrEmpty(Carpeta)) Directory.CreateDirectory(Carpeta);
+            File.WriteAllLines(Ruta, new[] {
+                "CONFIGURACION;500;250",
+                "TEXTO;0.5;0.25;CAPTURA;12.5;10;14;$ {0:0.00}",
+                "CODIGOBARRAS;0.5;1;CAPTURA;750100;0.025;1" });
+        }
+
+        [Fact]
+        public void EtiquetaEplConMedidasEnPuntosTextoFormateadoCodigoYCantidad()
+        {
+            EscribirFormato();
+
+            string Etiqueta = new ImprimirEtiquetaZebra("A1", "3", "pruebaetiqueta", "").ToZebraInstruction("1");
+
+            Assert.Equal("\nN\nq400\nQ200,24\nA40,20,0,4,1,1,N,\"$ 12.50\"\nB40,80,0,1,2,2,80,B,\"750100\"\nP3,1\n", Etiqueta);
+        }
+
+        [Fact]
+        public void EtiquetaZplConLasMismasReglasDelFormato()
+        {
+            EscribirFormato();
+
+            string Etiqueta = new ImprimirEtiquetaZPL().ImprimirEtiquetaZpl("A1", "3", "pruebaetiqueta", "Zebra", "");
+
+            Assert.Equal("^XA\n^PW400\n^LL200\n^FO40,20^A0N,24,24^FD$ 12.50^FS\n^FO40,80^BY2^BCN,80,Y,N,N^FD750100^FS\n^PQ3\n^XZ\n", Etiqueta);
+        }
+
+        [Fact]
+        public void HuellaPasaABase64YRegresaIgual()
+        {
+            clsWpfModelo Modelo = new clsWpfModelo();
+            byte[] Plantilla = { 0, 1, 254, 255, 128 };
+
+            string Texto = Modelo.SerializacionB64(Plantilla);
+
+            Assert.Equal("AAH+/4A=", Texto);
+            Assert.Equal(Plantilla, Modelo.DeserializarByte(Texto));
+        }
+    }
+}
