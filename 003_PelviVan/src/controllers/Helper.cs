@@ -103,7 +103,7 @@ namespace PelviVan.controllers
         {
             string Error = "";
             string Cadena = "SELECT ISNULL(SUM(C.SaldoInicial + C.CajaChica), 0) " +
-                "+ (SELECT ISNULL(SUM(AbonoTotal - Cambio), 0) FROM [Tabla]cobros WHERE FormatoPago = '01' AND Estado <> 'Cancelado' AND FolioCaja IN (SELECT Folio FROM [Tabla]cortecaja WHERE Estado <> 'Cerrada')) " +
+                "+ (SELECT ISNULL(SUM(AbonoTotal), 0) FROM [Tabla]cobros WHERE FormatoPago = '01' AND Estado <> 'Cancelado' AND FolioCaja IN (SELECT Folio FROM [Tabla]cortecaja WHERE Estado <> 'Cerrada')) " +
                 "- (SELECT ISNULL(SUM(AbonoTotal), 0) FROM [Tabla]pagos WHERE Estado <> 'Cancelado' AND FolioCaja IN (SELECT Folio FROM [Tabla]cortecaja WHERE Estado <> 'Cerrada')) " +
                 "FROM [Tabla]cortecaja C WHERE C.Estado <> 'Cerrada'";
             DataTable dtbEfectivo = ad.RegistroConsultado(out Error, Cadena);
