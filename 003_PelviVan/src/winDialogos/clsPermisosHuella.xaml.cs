@@ -76,11 +76,8 @@ namespace PelviVan.winDialogos
         private bool PermisoModificar(string Usuario)
         {
             string Error = "";
-            clsAccesoDatos ad = new clsAccesoDatos();
-            SqlCommand Cmd = new SqlCommand("SELECT ClientesModificar FROM usuarios WHERE Usuario = @Usuario AND CodigoEmpresa = @CodigoEmpresa");
-            Cmd.Parameters.AddWithValue("@Usuario", Usuario);
-            Cmd.Parameters.AddWithValue("@CodigoEmpresa", "E" + App.SessionCodigoEmpresa);
-            DataTable permiso = ad.RegistroConsultado(out Error, Cmd);
+            DataTable permiso = clsConsultasParametros.Consultar(out Error, "SELECT ClientesModificar FROM usuarios WHERE Usuario = @Usuario AND CodigoEmpresa = @CodigoEmpresa",
+                new SqlParameter("@Usuario", Usuario), new SqlParameter("@CodigoEmpresa", "E" + App.SessionCodigoEmpresa));
             return Error == "" && permiso.Rows.Count > 0 && permiso.Rows[0][0].ToString() != "0";
         }
 
