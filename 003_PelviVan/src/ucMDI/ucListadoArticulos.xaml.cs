@@ -1,5 +1,6 @@
 namespace PelviVan.ucMDI
 {
+    using DrasaLor.clsSelvenix;
     using PelviVan.clsSelvenix;
     using PelviVan.ucPopups;
     using PelviVan.models;
