@@ -1,5 +1,4 @@
 using MaterialDesignThemes.Wpf;
-using Microsoft.Reporting.WebForms;
 using PelviVan.clsSelvenix;
 using DrasaLor.clsSelvenix;
 using PelviVan.ucPopups;
@@ -20,7 +19,6 @@ namespace PelviVan.ucMDI
 
         models.ConfiguracionModel Config = new models.ConfiguracionModel();
         clsAccesoDatos AD = new clsAccesoDatos();
-        clsAccesoDatosExterno ADE = new clsAccesoDatosExterno();
         clsTimbradoArcos TA = new clsTimbradoArcos();
         DataTable Tabla = new DataTable();
         clsWpfModelo WM = new clsWpfModelo();
@@ -86,7 +84,7 @@ namespace PelviVan.ucMDI
             CargarListado(Tabla);
             else
             {
-                ucPopupAviso Popup = new ucPopupAviso(Error, "");
+                ucPopupAviso Popup = new ucPopupAviso(Error);
                 DialogHost.Show(Popup, "RootDialog");
             }
         }
