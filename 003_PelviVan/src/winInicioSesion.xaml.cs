@@ -30,7 +30,7 @@ namespace PelviVan
                 Ad.VerificarDBG();
                 clsActualizacionesGeneral Actualizaciones = new clsActualizacionesGeneral();
                 Actualizaciones.Verificar(out Error);
-                txtUsuario.Text = Ad.DatoConfiguracion(out Error, "UsuarioReciente") ?? "";
+                if (Error == "") txtUsuario.Text = Ad.DatoConfiguracion(out Error, "UsuarioReciente") ?? "";
             }
             catch (Exception ex)
             {
