@@ -109,9 +109,9 @@ namespace DrasaLor.clsSelvenix
             if (Limite > 0)
             {
                 if(Paginacion == "1")
-                    Instruccion = Instruccion + " OFFSET 1 ROWS FETCH NEXT " + Limite + " ROWS ONLY";
+                    Instruccion = Instruccion + " OFFSET 0 ROWS FETCH NEXT " + Limite + " ROWS ONLY";
                 else if(Convert.ToInt32(Paginacion) > 1)
-                    Instruccion = Instruccion + " OFFSET " + (Convert.ToInt32(Paginacion) * Limite) + " ROWS FETCH NEXT " + Limite + " ROWS ONLY; ";
+                    Instruccion = Instruccion + " OFFSET " + ((Convert.ToInt32(Paginacion) - 1) * Limite) + " ROWS FETCH NEXT " + Limite + " ROWS ONLY; ";
             }
             return Instruccion;
         }
