@@ -116,8 +116,12 @@ namespace DrasaLor.clsSelvenix
                                 DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ALTER COLUMN ClaveLocalidad nvarchar(100)", "");
                                 DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='8' WHERE Dato='Actualizacion'", "");
                                 break;
+                            case "8":
+                                DatosG.RegistroModificado(out Error, @"CREATE TABLE usuarioshuellas (Id int DEFAULT 0, NombreUsuario  nvarchar(15) DEFAULT '', Mascara  int DEFAULT 0, Huella  nvarchar(max) DEFAULT '', Estado  nvarchar(15) DEFAULT '', FechaCreacion   datetime DEFAULT '', UsuarioCreacion  nvarchar(15) DEFAULT '', FechaModificacion   datetime DEFAULT '', UsuarioModificacion  nvarchar(15) DEFAULT '')", "");
+                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='9' WHERE Dato='Actualizacion'", "");
+                                break;
                             default:
-                                // Any version with no case, including the current highest '8',
+                                // Any version with no case, including the current highest '9',
                                 // ends the loop; a new step needs a new case here and must bump
                                 // the value to a number that is also handled.
                                 ActualizacionNueva = false;

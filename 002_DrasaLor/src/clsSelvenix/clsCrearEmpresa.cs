@@ -246,6 +246,7 @@ namespace DrasaLor.clsSelvenix
             // Links clients to promotions. Only Id is unique, so the same client and promotion
             // pair can appear more than once.
             AccesoDatos.RegistroModificado("CREATE TABLE  " + CodigoEmpresa + "clientespromociones (Id int IDENTITY(1,1) NOT NULL,CodigoCliente nvarchar(15) DEFAULT '',CodigoPromocion nvarchar(15) DEFAULT '',CONSTRAINT CLIP" + Sufijo + " PRIMARY KEY (Id))", "", "");
+            AccesoDatos.RegistroModificado("CREATE TABLE  " + CodigoEmpresa + "clienteshuellas (Id int DEFAULT 0,CodigoCliente nvarchar(15) DEFAULT '',SucursalCliente nvarchar(15) DEFAULT '',Mascara int DEFAULT 0,Huella nvarchar(max) DEFAULT '',Estado nvarchar(15) DEFAULT '',FechaCreacion datetime DEFAULT '',UsuarioCreacion nvarchar(15) DEFAULT '',FechaModificacion datetime DEFAULT '',UsuarioModificacion nvarchar(15) DEFAULT '')", "", "");
             // Keyed by Codigo. The CodigoRuta and DiaVisita columns of the address tables refer
             // here by value.
             AccesoDatos.RegistroModificado("CREATE TABLE  " + CodigoEmpresa + "rutas (Codigo nvarchar(15) DEFAULT '',Nombre nvarchar(100) DEFAULT '',DiasVisita nvarchar(15) DEFAULT '',CONSTRAINT RUTA" + Sufijo + " PRIMARY KEY (Codigo))", "", "");
