@@ -1,13 +1,18 @@
 using PelviVan.clsSelvenix;
+using PelviVan.controllers;
 using PelviVan.etiquetaszebra;
+using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Threading;
 using Xunit;
 
 namespace PelviVan.Tests
 {
-    public class EtiquetasTests
+    // El programa (003): etiquetas, huellas y la subida de la sincronizacion.
+    public class PelviVanTests
     {
         // La ruta fija del programa; fuera de Windows es un archivo del directorio actual con ese nombre.
         private const string Ruta = "C:\\Selvenix\\PelviVan\\impresiones\\pruebaetiqueta.txt";
@@ -53,6 +58,23 @@ namespace PelviVan.Tests
 
             Assert.Equal("AAH+/4A=", Texto);
             Assert.Equal(Plantilla, Modelo.DeserializarByte(Texto));
+        }
+
+        [Fact]
+        public void TablasDeLaSubidaPasanPorBase64YRegresanComoElMismoXml()
+        {
+            SyncDocuments Sync = (SyncDocuments)FormatterServices.GetUninitializedObject(typeof(SyncDocuments));
+            DataTable Tabla = new DataTable("documentoventa");
+            Tabla.Columns.Add("Folio");
+            Tabla.Columns.Add("Total");
+            Tabla.Rows.Add("V0001", "150.50");
+
+            string Xml = Sync.datasetToXml(new List<DataTable> { Tabla });
+
+            Assert.Equal(Xml, Sync.deserializarBase64(Sync.serializarBase64(Xml)));
+            Assert.Contains("<documentoventa>", Xml);
+            Assert.Contains("<Folio>V0001</Folio>", Xml);
+            Assert.Contains("<Total>150.50</Total>", Xml);
         }
     }
 }

@@ -1,0 +1,57 @@
+using DrasaLor.clsSelvenix;
+using System.Globalization;
+using System.Runtime.Serialization;
+using System.Threading;
+using Xunit;
+
+namespace PelviVan.Tests
+{
+    // La biblioteca (002): lo que corre sin App y sin base de datos.
+    public class DrasaLorTests
+    {
+        // El constructor de clsAccesoDatos lee App; los miembros probados no usan esos campos.
+        private static clsAccesoDatos AccesoDatos()
+        {
+            return (clsAccesoDatos)FormatterServices.GetUninitializedObject(typeof(clsAccesoDatos));
+        }
+
+        [Fact]
+        public void ContrasenaEncriptadaRegresaIgualYOtraContrasenaDaOtroTexto()
+        {
+            clsAccesoDatosGeneral Ad = new clsAccesoDatosGeneral();
+
+            string Encriptada = Ad.Encriptar("Caja#2021");
+
+            Assert.NotEqual("Caja#2021", Encriptada);
+            Assert.Equal("Caja#2021", Ad.DesEncriptar(Encriptada));
+            Assert.NotEqual(Encriptada, Ad.Encriptar("Caja#2022"));
+        }
+
+        [Fact]
+        public void ContrasenaDelInicioDeSesionRegresaIgualYNoEsLaDeLaClaseGeneral()
+        {
+            clsAccesoDatos Ad = AccesoDatos();
+
+            string Encriptada = Ad.Encriptar("Caja#2021");
+
+            Assert.Equal("Caja#2021", Ad.DesEncriptar(Encriptada));
+            Assert.NotEqual(new clsAccesoDatosGeneral().Encriptar("Caja#2021"), Encriptada);
+        }
+
+        [Fact]
+        public void CantidadEnLetraConMilesYCentavos()
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+
+            Assert.Equal("VEINTICINCO MIL TRESCIENTOS DIEZ PESOS 45/100 MXN", AccesoDatos().CantidadEnLetra(25310.45));
+        }
+
+        [Fact]
+        public void SiguienteFolioConservaSerieYCerosYQuitaLaMarcaTMP()
+        {
+            Assert.Equal("A0100", clsFolios.SiguienteNumero("A0099"));
+            Assert.Equal("16", clsFolios.SiguienteNumero("TMP15"));
+            Assert.Equal("A1", clsFolios.SiguienteNumero("A"));
+        }
+    }
+}
