@@ -51,7 +51,7 @@ namespace PelviVan
         private static string TamFuente;
 
         public static Snackbar Snackbar;
-        private DrasaLor.clsSelvenix.clsAccesoDatos ad;
+        private DrasaLor.clsSelvenix.clsAccesoDatos ad => new DrasaLor.clsSelvenix.clsAccesoDatos();
         private clsAccesoDatosGeneral Ad;
         private clsSelvenix.AppData Data;
         /// <summary>
@@ -85,7 +85,6 @@ namespace PelviVan
 
             InitializeComponent();
             LlenarCmbFontSize();
-            ad = new DrasaLor.clsSelvenix.clsAccesoDatos();
             Ad = new clsAccesoDatosGeneral();
             Ad.Aplicacion = "WPF";
             Ad.DireccionBD = @"C:\Selvenix\PelviVan";
@@ -1212,7 +1211,7 @@ namespace PelviVan
 
                 // The template is stored as Base64 text together with the finger's own value, not
                 // the combined mask.
-                string Consulta = "INSERT INTO usuarioshuellas (NombreUsuario, Mascara, Huella, Estado, UsuarioCreacion, FechaCreacion, UsuarioModificacion, FechaModificacion) VALUES('" + SqlTexto(App.SessionCurrentUser) + "', " + MascaraIndividual + ", '" + Huella + "', 'Activo', '" + SqlTexto(App.SessionCurrentUser) + "', '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + SqlTexto(App.SessionCurrentUser) + "', '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "');";
+                string Consulta = "INSERT INTO usuarioshuellas (Id, NombreUsuario, Mascara, Huella, Estado, UsuarioCreacion, FechaCreacion, UsuarioModificacion, FechaModificacion) VALUES((SELECT ISNULL(MIN(Id), 0) - 1 FROM usuarioshuellas WHERE Id < 0), '" + SqlTexto(App.SessionCurrentUser) + "', " + MascaraIndividual + ", '" + Huella + "', 'Activo', '" + SqlTexto(App.SessionCurrentUser) + "', '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + SqlTexto(App.SessionCurrentUser) + "', '" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "');";
                 Ad.RegistroModificado(out Error, Consulta, "");
 
                 this.ExchangeData(true); //Update parameters

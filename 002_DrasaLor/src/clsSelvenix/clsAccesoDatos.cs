@@ -829,16 +829,16 @@ namespace DrasaLor.clsSelvenix
             {
                 Error = Metodo + ": " + e.Message;
             }
-            return "";
+            return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("Error: " + Error));
         }
 
         //Metodo que revisa los datos de una subida o bajada que fallo y regresa el motivo encontrado
         public string VerificarDatosSubidaBajada(string Usuario, string Contrasena, string CodigoEmpresa, string Datos, string Aplicacion)
         {
             if (string.IsNullOrEmpty(Usuario) || string.IsNullOrEmpty(Contrasena) || string.IsNullOrEmpty(CodigoEmpresa) || string.IsNullOrEmpty(Aplicacion))
-                return "Faltan el usuario, la contraseña, la empresa o la aplicacion de la sesion. ";
+                return "Error: Faltan el usuario, la contraseña, la empresa o la aplicacion de la sesion. ";
             if (string.IsNullOrEmpty(Datos))
-                return "No hay datos enviados o recibidos del servidor. ";
+                return "Error: No hay datos enviados o recibidos del servidor. ";
 
             string Texto;
             try
@@ -847,7 +847,7 @@ namespace DrasaLor.clsSelvenix
             }
             catch
             {
-                return "Los datos no estan en Base64. ";
+                return "Error: Los datos no estan en Base64. ";
             }
             if (Texto.Contains("Error") || Texto.Contains("error"))
                 return Texto;
@@ -859,10 +859,10 @@ namespace DrasaLor.clsSelvenix
                 }
                 catch (Exception e)
                 {
-                    return "Los datos no son un XML valido: " + e.Message;
+                    return "Error: Los datos no son un XML valido: " + e.Message;
                 }
             }
-            return "Los datos son correctos, revise la conexion con el servidor. ";
+            return "Error: Los datos son correctos, revise la conexion con el servidor. ";
         }
 
         //Metodo que regresa el nombre del Servidor de correo que se trabaja

@@ -120,8 +120,12 @@ namespace DrasaLor.clsSelvenix
                                 DatosG.RegistroModificado(out Error, @"CREATE TABLE usuarioshuellas (Id int DEFAULT 0, NombreUsuario  nvarchar(15) DEFAULT '', Mascara  int DEFAULT 0, Huella  nvarchar(max) DEFAULT '', Estado  nvarchar(15) DEFAULT '', FechaCreacion   datetime DEFAULT '', UsuarioCreacion  nvarchar(15) DEFAULT '', FechaModificacion   datetime DEFAULT '', UsuarioModificacion  nvarchar(15) DEFAULT '')", "");
                                 DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='9' WHERE Dato='Actualizacion'", "");
                                 break;
+                            case "9":
+                                DatosG.RegistroModificado(out Error, @"INSERT INTO configuraciones (Dato,Valor) VALUES ('AbrirCajon','No'), ('ImpresoraCajon',''), ('ImpresoraDocumentos','Ticket'), ('ImpresoraEtiquetas','Etiquetas'), ('CopiasDocumentos','1'), ('FormatoImpresionCodigos','codigos0001'), ('ModoImpresionCodigos','EcLine'), ('CantidadEtiquetasCodigos','1')", "");
+                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='10' WHERE Dato='Actualizacion'", "");
+                                break;
                             default:
-                                // Any version with no case, including the current highest '9',
+                                // Any version with no case, including the current highest '10',
                                 // ends the loop; a new step needs a new case here and must bump
                                 // the value to a number that is also handled.
                                 ActualizacionNueva = false;

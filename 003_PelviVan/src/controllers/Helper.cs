@@ -10,7 +10,7 @@ namespace PelviVan.controllers
 {
     class Helper
     {
-        private static clsAccesoDatos ad = new clsAccesoDatos();
+        private static clsAccesoDatos ad => new clsAccesoDatos();
         public static NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
 
         /// <summary>

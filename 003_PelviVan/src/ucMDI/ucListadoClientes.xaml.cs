@@ -128,8 +128,8 @@ namespace PelviVan.ucMDI
             clsWpfModelo WM = new clsWpfModelo();
             string Huella = WM.SerializacionB64(bytes);
 
-            string Error = clsConsultasParametros.Modificar("INSERT INTO [Tabla]ClientesHuellas (CodigoCliente, SucursalCliente, Mascara, Huella, Estado, UsuarioCreacion, FechaCreacion, UsuarioModificacion, FechaModificacion) " +
-                "VALUES (@CodigoCliente, @SucursalCliente, @Mascara, @Huella, 'Activo', @Usuario, @Fecha, @Usuario, @Fecha)",
+            string Error = clsConsultasParametros.Modificar("INSERT INTO [Tabla]ClientesHuellas (Id, CodigoCliente, SucursalCliente, Mascara, Huella, Estado, UsuarioCreacion, FechaCreacion, UsuarioModificacion, FechaModificacion) " +
+                "VALUES ((SELECT ISNULL(MIN(Id), 0) - 1 FROM [Tabla]ClientesHuellas WHERE Id < 0), @CodigoCliente, @SucursalCliente, @Mascara, @Huella, 'Activo', @Usuario, @Fecha, @Usuario, @Fecha)",
                 new SqlParameter("@CodigoCliente", CodigoCliente), new SqlParameter("@SucursalCliente", SucursalCliente),
                 new SqlParameter("@Mascara", MascaraIndividual), new SqlParameter("@Huella", Huella),
                 new SqlParameter("@Usuario", App.SessionCurrentUser ?? ""), new SqlParameter("@Fecha", DateTime.Now));
