@@ -946,9 +946,10 @@ namespace PelviVan
             Ad.DireccionBD = @"C:\Selvenix\PelviVan";
             Ad.Aplicacion = "WPF";
             _AbrirCajon = Ad.DatoConfiguracion(out Error, "AbrirCajon", "No");
-            // With no ImpresoraCajon stored, the printer saved as NombreImpresora is used for the
+            // With no ImpresoraCajon chosen, the printer saved as NombreImpresora is used for the
             // drawer.
             _ImpresoraCajon = Ad.DatoConfiguracion(out Error, "ImpresoraCajon", ImpCajon);
+            if (_ImpresoraCajon == "") _ImpresoraCajon = ImpCajon;
 
             cmbImpresoraCajon.Text = _ImpresoraCajon;
             cmbAbrirCajon.Text = _AbrirCajon;

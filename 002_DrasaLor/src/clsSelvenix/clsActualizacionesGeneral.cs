@@ -40,8 +40,8 @@ namespace DrasaLor.clsSelvenix
             try
             {
                 // Each pass reads the current version, applies exactly one step and writes the
-                // next number, so a database at version 1 runs steps 1 to 7 in turn and stops at
-                // 8.
+                // next number, so a database at version 1 runs steps 1 to 9 in turn and stops at
+                // 10.
                 do
                 {
                     // An empty value is taken to mean the configuraciones table does not exist
