@@ -22,10 +22,10 @@ namespace Chilkat
         // "base64" or "hex".
         public string EncodingMode { get; set; } = "base64";
 
-        // The vendor's unlock call: this replacement has nothing to unlock, so it always succeeds.
+        // The vendor's unlock call, a licence check: a replacement may not pass it, so it always refuses.
         public bool UnlockComponent(string unlockCode)
         {
-            return true;
+            return false;
         }
 
         public bool ImportPrivateKey(string xml)

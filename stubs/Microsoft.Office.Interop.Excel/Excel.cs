@@ -22,7 +22,7 @@ namespace Microsoft.Office.Interop.Excel
         Workbooks Workbooks { get; }
         Range Cells { get; }
         Range Columns { get; }
-        bool Visible { get; set; }
+        bool Visible { set; }
     }
 
     public class ApplicationClass : Application
@@ -34,7 +34,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public Application Application => this;
         public Workbooks Workbooks { get; }
-        public bool Visible { get; set; }
+        public bool Visible { set { } }
 
         /// <summary>
         /// Cells and Columns belong to the active workbook, the one added last.
@@ -71,37 +71,22 @@ namespace Microsoft.Office.Interop.Excel
     }
 
     /// <summary>
-    /// The cells of one sheet, numbered from 1 as in Excel, and the width of each column in characters.
+    /// The cells of one sheet, numbered from 1 as in Excel.
     /// </summary>
     public class Range
     {
         private readonly Dictionary<Tuple<int, int>, object> celdas = new Dictionary<Tuple<int, int>, object>();
-        private readonly Dictionary<int, int> anchos = new Dictionary<int, int>();
 
         public object this[object RowIndex, object ColumnIndex]
         {
-            get
-            {
-                object valor;
-                celdas.TryGetValue(Clave(RowIndex, ColumnIndex), out valor);
-                return valor;
-            }
             set { celdas[Clave(RowIndex, ColumnIndex)] = value; }
         }
 
         /// <summary>
-        /// Each column gets the width of its longest text.
+        /// Nothing is shown, so there are no column widths to fit.
         /// </summary>
         public void AutoFit()
         {
-            anchos.Clear();
-            foreach (KeyValuePair<Tuple<int, int>, object> celda in celdas)
-            {
-                int largo = Convert.ToString(celda.Value).Length;
-                int ancho;
-                if (!anchos.TryGetValue(celda.Key.Item2, out ancho) || largo > ancho)
-                    anchos[celda.Key.Item2] = largo;
-            }
         }
 
         private static Tuple<int, int> Clave(object fila, object columna)

@@ -10,7 +10,8 @@ namespace DrasaLor.clsSelvenix
         private string Instruccion;
 
         //Metodo que regresa el siguiente folio/código de una tabla: toma el último según OrdenarPor
-        //(descendente, o NombreCampo si viene vacío) con las condiciones indicadas y le suma uno.
+        //(descendente, o NombreCampo si viene vacío; en el mismo segundo de FechaCreacion gana el folio mayor)
+        //con las condiciones indicadas y le suma uno.
         //CondicionExtra se agrega tal cual (" AND ..."), Condicion se agrega entre paréntesis,
         //Serie deja solo los folios que empiezan con ella y Prefijo va antes del folio nuevo.
         public string Consecutivo(string NombreTabla, string NombreCampo, string OrdenarPor, string CondicionExtra = "", string Serie = "",
@@ -23,6 +24,7 @@ namespace DrasaLor.clsSelvenix
             if (Serie != "") Instruccion += " AND " + NombreCampo + " LIKE @Serie + '%'";
             if (Condicion != "") Instruccion += " AND (" + Condicion + ")";
             Instruccion += " ORDER BY " + OrdenarPor + " DESC";
+            if (OrdenarPor.Contains("FechaCreacion")) Instruccion += ", LEN(" + NombreCampo + ") DESC, " + NombreCampo + " DESC";
 
             string Ultimo = clsConsultasParametros.Dato(out Error, Instruccion, new SqlParameter("@Serie", Serie));
             if (Error != "") throw new Exception(Error);

@@ -37,7 +37,6 @@ namespace DrasaLor.opravymx {
 }
 namespace DrasaLor.opravymx {
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.2556.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public partial class CatalogosSATCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
@@ -59,7 +58,6 @@ namespace DrasaLor.opravymx {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.2556.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public partial class DescargaEsquemaCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
@@ -81,7 +79,6 @@ namespace DrasaLor.opravymx {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.2556.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public partial class DescargaEsquemaGeneralCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
@@ -103,7 +100,6 @@ namespace DrasaLor.opravymx {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.2556.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public partial class DescargarTablaCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
@@ -125,7 +121,6 @@ namespace DrasaLor.opravymx {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.2556.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public partial class DescargarTablaGeneralCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
@@ -147,7 +142,6 @@ namespace DrasaLor.opravymx {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.2556.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public partial class NombreServidorCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
@@ -169,7 +163,6 @@ namespace DrasaLor.opravymx {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.2556.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public partial class SubirDatosCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
@@ -191,7 +184,6 @@ namespace DrasaLor.opravymx {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.2556.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public partial class VerificarPermisoCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {
@@ -213,7 +205,6 @@ namespace DrasaLor.opravymx {
     }
     
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.7.2556.0")]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     public partial class VerificarUsuarioCompletedEventArgs : System.ComponentModel.AsyncCompletedEventArgs {

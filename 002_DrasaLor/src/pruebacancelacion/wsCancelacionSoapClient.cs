@@ -1,6 +1,5 @@
 namespace DrasaLor.pruebacancelacion {
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9032.0")]
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
@@ -9,7 +8,6 @@ namespace DrasaLor.pruebacancelacion {
     }
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class wsCancelacionSoapClient : System.ServiceModel.ClientBase<DrasaLor.pruebacancelacion.wsCancelacionSoap> {
         
         public string CancelarPEM(string PEMCer, string PEMKey, string RFCEmisor, string[] UUIDs, string tokenAutenticacion) {

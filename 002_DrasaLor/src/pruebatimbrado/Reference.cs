@@ -67,7 +67,6 @@ namespace DrasaLor.pruebatimbrado {
 }
 namespace DrasaLor.pruebatimbrado {
     /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.8.9032.0")]
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]

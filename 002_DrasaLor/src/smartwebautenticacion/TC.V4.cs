@@ -133,7 +133,6 @@ namespace DrasaLor.smartwebtimbrado {
 }
 namespace DrasaLor.smartwebautenticacion {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class wsAutenticacionSoapClient : System.ServiceModel.ClientBase<DrasaLor.smartwebautenticacion.wsAutenticacionSoap> {
         
         public string AutenticarBasico(string usuario, string password) {
@@ -147,7 +146,6 @@ namespace DrasaLor.smartwebautenticacion {
 }
 namespace DrasaLor.smartwebcancelacion {
     [System.Diagnostics.DebuggerStepThroughAttribute()]
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public partial class wsCancelacionSoapClient : System.ServiceModel.ClientBase<DrasaLor.smartwebcancelacion.wsCancelacionSoap> {
         
         public string CancelarPEM(string PEMCer, string PEMKey, string RFCEmisor, string[] UUIDs, string tokenAutenticacion) {

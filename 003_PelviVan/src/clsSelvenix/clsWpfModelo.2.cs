@@ -13,13 +13,21 @@ namespace PelviVan.clsSelvenix
             Error = "";
             string ErrorPDF;
             string Formato = new clsConfiguracion().obtenerConfiguracionNoBoleana("FormatoImpresion", Documento);
+            if (Documento == "Venta" && winMaster.obtenerFormato() != "") Formato = winMaster.obtenerFormato();
             if (Imprimir)
             {
-                clsImprimir Impresion = new clsImprimir();
-                DataSet Datos = Impresion.DatosReporte(out Error, Folio, Documento, Formato, App.SessionCodigo);
-                if (Error != "") return;
-                clsImprimirModoTexto ModoTexto = new clsImprimirModoTexto();
-                ModoTexto.ImprimirModoTexto(out Error, Datos, Copias, Formato, ImpresoraDocumentos());
+                try
+                {
+                    clsImprimir Impresion = new clsImprimir();
+                    DataSet Datos = Impresion.DatosReporte(out Error, Folio, Documento, Formato, App.SessionCodigo);
+                    if (Error != "") return;
+                    clsImprimirModoTexto ModoTexto = new clsImprimirModoTexto();
+                    ModoTexto.ImprimirModoTexto(out Error, Datos, Copias, Formato, ImpresoraDocumentos());
+                }
+                catch (System.Exception ex)
+                {
+                    Error = ex.Message;
+                }
             }
             GuardarPDF(out ErrorPDF, Folio, Documento, Copias, false);
         }
@@ -28,11 +36,12 @@ namespace PelviVan.clsSelvenix
         public void GuardarPDF(out string Error, string Folio, string Documento, string Copias, bool Imprimir)
         {
             string Formato = new clsConfiguracion().obtenerConfiguracionNoBoleana("FormatoImpresion", Documento);
-            clsImprimir Impresion = new clsImprimir();
-            MemoryStream PDF = Impresion.DescargarPDF(out Error, Folio, Documento, Formato, "PDF", App.SessionCodigo);
-            if (Error != "" || PDF == null) return;
+            if (Documento == "Venta" && winMaster.obtenerFormato() != "") Formato = winMaster.obtenerFormato();
             try
             {
+                clsImprimir Impresion = new clsImprimir();
+                MemoryStream PDF = Impresion.DescargarPDF(out Error, Folio, Documento, Formato, "PDF", App.SessionCodigo);
+                if (Error != "" || PDF == null) return;
                 Directory.CreateDirectory(CarpetaPDF);
                 File.WriteAllBytes(CarpetaPDF + "\\" + Documento + ".pdf", PDF.ToArray());
             }

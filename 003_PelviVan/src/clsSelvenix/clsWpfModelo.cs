@@ -194,14 +194,14 @@ namespace PelviVan.clsSelvenix
         public DataTable obtenerDocumento(string Documento, string Folio)
         {
             string Error;
-            return clsConsultasParametros.Consultar(out Error, "SELECT * FROM [Tabla]documento" + NombreDocumento(Documento) + " WHERE Folio = @Folio", new SqlParameter("@Folio", Folio ?? ""));
+            return clsConsultasParametros.Consultar(out Error, "SELECT * FROM [Tabla]documento" + Documento + " WHERE Folio = @Folio", new SqlParameter("@Folio", Folio ?? ""));
         }
 
         //Suma de las cantidades del desglose del documento, como texto
         public string obtenerCantidadArticuloPorDocumento(string Documento, string Folio)
         {
             string Error;
-            string Cantidad = clsConsultasParametros.Dato(out Error, "SELECT ISNULL(SUM(Cantidad), 0) FROM [Tabla]desglose" + NombreDocumento(Documento) + " WHERE FolioDocumento = @Folio AND Estado <> 'Eliminado'",
+            string Cantidad = clsConsultasParametros.Dato(out Error, "SELECT ISNULL(SUM(Cantidad), 0) FROM [Tabla]desglose" + Documento + " WHERE FolioDocumento = @Folio AND Estado <> 'Eliminado'",
                 new SqlParameter("@Folio", Folio ?? ""));
             return Cantidad == "" ? "0" : string.Format("{0:0.###}", Convert.ToDecimal(Cantidad));
         }
@@ -235,8 +235,6 @@ namespace PelviVan.clsSelvenix
             string Ruta = CarpetaPDF + "\\" + Documento + ".pdf";
             try
             {
-                clsAccesoDatos Acceso = new clsAccesoDatos();
-                int Espera = Convert.ToInt32(Acceso.DatoConfiguracion("TiempoImpresionPDF", "10"));
                 for (int i = 0; i < Convert.ToInt32(Copias); i++)
                 {
                     ProcessStartInfo Inicio = new ProcessStartInfo(Ruta)
@@ -247,12 +245,7 @@ namespace PelviVan.clsSelvenix
                         CreateNoWindow = true,
                         WindowStyle = ProcessWindowStyle.Hidden
                     };
-                    using (Process Proceso = Process.Start(Inicio))
-                    {
-                        // El visor de PDF se cierra al terminar la espera configurada.
-                        if (Proceso != null && !Proceso.WaitForExit(Espera * 1000))
-                            Proceso.Kill();
-                    }
+                    Process.Start(Inicio);
                 }
             }
             catch (Exception ex)
@@ -271,14 +264,6 @@ namespace PelviVan.clsSelvenix
         public byte[] DeserializarByte(string Datos)
         {
             return Convert.FromBase64String(Datos);
-        }
-
-        // Nombre del documento para formar el nombre de sus tablas (documentoventa, desgloseventa...).
-        private static string NombreDocumento(string Documento)
-        {
-            if (!Regex.IsMatch(Documento ?? "", "^[A-Za-z]+$"))
-                throw new ArgumentException("Documento no valido: " + Documento);
-            return Documento;
         }
     }
 }

@@ -23,7 +23,8 @@ namespace PelviVan.controllers
 
         /// <summary>
         /// Registra el abono de cada nota seleccionada hasta agotar el monto recibido. Sin
-        /// folioConsecutivo el grupo es el folio de la ultima nota cobrada, que es lo que regresa.
+        /// folioConsecutivo el grupo es App.SessionValor02Dialogo, el folio del pago que RegistrarAbono
+        /// guarda en FolioGrupo. Regresa el folio de la ultima nota cobrada.
         /// </summary>
         public string cobrarNotas(IList selected, string tipoCobro, string efectivoTotal, string saldo
             , string observaciones, string horaYFecha, string folioConsecutivo = "")
@@ -62,7 +63,7 @@ namespace PelviVan.controllers
 
                 
             }
-            if (folioConsecutivo == "") folioConsecutivo = folioCobro;
+            if (folioConsecutivo == "") folioConsecutivo = App.SessionValor02Dialogo;
             if (!model.actualizarAbonoTotalGrupo(folioConsecutivo))            
             {
                 Helper.logger.Debug("Error actualizando el abono total de grupo Folio Consecutivo {0}", folioConsecutivo);

@@ -35,6 +35,8 @@ namespace PelviVan.controllers
                 "", "", "", "", Observaciones, CorreoEnvio, CodigoEquipo, DescripcionFallo, "0", "0", TipoDescuento, "0", "0", "0", "0", "0", "0", "0", "0", "0", "",
                 Adicional1, Adicional2, Adicional3, Adicional4, Adicional5, Estado, "", "", "", "", "", "", "", "", "", "", FolioServicio, Vendedor, Ruta,
                 "", "", "", App.SessionCodigo, App.SessionCurrentUser);
+            if (Error == "") Error = clsConsultasParametros.Modificar("UPDATE [Tabla]documento" + Nombre(Documento) + " SET PrecioPreferente = @PrecioPreferente WHERE Folio = @Folio",
+                new SqlParameter("@PrecioPreferente", PrecioPreferente), new SqlParameter("@Folio", FolioRegistrado));
             if (Error != "" || Accion == "Guardar")
                 return new List<string> { Error, FolioRegistrado };
 
