@@ -22,9 +22,9 @@ namespace PelviVan.controllers
         }
 
         /// <summary>
-        /// Registra el abono de cada nota seleccionada hasta agotar el monto recibido. Sin
-        /// folioConsecutivo el grupo es App.SessionValor02Dialogo, el folio del pago que RegistrarAbono
-        /// guarda en FolioGrupo. Regresa el folio de la ultima nota cobrada.
+        /// Registra el abono de cada nota seleccionada hasta agotar el monto recibido. El grupo es
+        /// App.SessionValor02Dialogo, el folio del pago que RegistrarAbono guarda en FolioGrupo.
+        /// Regresa el folio de la ultima nota cobrada.
         /// </summary>
         public string cobrarNotas(IList selected, string tipoCobro, string efectivoTotal, string saldo
             , string observaciones, string horaYFecha, string folioConsecutivo = "")
@@ -63,10 +63,9 @@ namespace PelviVan.controllers
 
                 
             }
-            if (folioConsecutivo == "") folioConsecutivo = App.SessionValor02Dialogo;
-            if (!model.actualizarAbonoTotalGrupo(folioConsecutivo))            
+            if (!model.actualizarAbonoTotalGrupo(App.SessionValor02Dialogo))            
             {
-                Helper.logger.Debug("Error actualizando el abono total de grupo Folio Consecutivo {0}", folioConsecutivo);
+                Helper.logger.Debug("Error actualizando el abono total de grupo Folio Consecutivo {0}", App.SessionValor02Dialogo);
                 MessageBox.Show("Error actualizando el abono total grupo");
             }
             return folioCobro;
