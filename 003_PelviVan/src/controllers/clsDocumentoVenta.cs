@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using System.Text.RegularExpressions;
 
 namespace PelviVan.controllers
 {
@@ -35,7 +34,7 @@ namespace PelviVan.controllers
                 "", "", "", "", Observaciones, CorreoEnvio, CodigoEquipo, DescripcionFallo, "0", "0", TipoDescuento, "0", "0", "0", "0", "0", "0", "0", "0", "0", "",
                 Adicional1, Adicional2, Adicional3, Adicional4, Adicional5, Estado, "", "", "", "", "", "", "", "", "", "", FolioServicio, Vendedor, Ruta,
                 "", "", "", App.SessionCodigo, App.SessionCurrentUser);
-            if (Error == "") Error = clsConsultasParametros.Modificar("UPDATE [Tabla]documento" + Nombre(Documento) + " SET PrecioPreferente = @PrecioPreferente WHERE Folio = @Folio",
+            if (Error == "") Error = clsConsultasParametros.Modificar("UPDATE [Tabla]documento" + Documento + " SET PrecioPreferente = @PrecioPreferente WHERE Folio = @Folio",
                 new SqlParameter("@PrecioPreferente", PrecioPreferente), new SqlParameter("@Folio", FolioRegistrado));
             if (Error != "" || Accion == "Guardar")
                 return new List<string> { Error, FolioRegistrado };
@@ -45,7 +44,7 @@ namespace PelviVan.controllers
             if (Id != "")
             {
                 // La cantidad editada se guarda antes, asi el inventario y los importes se calculan con ella.
-                Error = clsConsultasParametros.Modificar("UPDATE [Tabla]desglose" + Nombre(DocumentoDesglose) + " SET Cantidad = @Cantidad WHERE Id = @Id",
+                Error = clsConsultasParametros.Modificar("UPDATE [Tabla]desglose" + DocumentoDesglose + " SET Cantidad = @Cantidad WHERE Id = @Id",
                     new SqlParameter("@Cantidad", Cantidad), new SqlParameter("@Id", Id));
                 if (Error != "") return new List<string> { Error, FolioRegistrado };
             }
@@ -98,7 +97,7 @@ namespace PelviVan.controllers
         //Cambia el Estado del documento ("", "Capturando", "En Proceso")
         public void CambiarEstadoDocumento(string Documento, string Folio, string Estado)
         {
-            clsConsultasParametros.Modificar("UPDATE [Tabla]documento" + Nombre(Documento) + " SET Estado = @Estado WHERE Folio = @Folio",
+            clsConsultasParametros.Modificar("UPDATE [Tabla]documento" + Documento + " SET Estado = @Estado WHERE Folio = @Folio",
                 new SqlParameter("@Estado", Estado ?? ""), new SqlParameter("@Folio", Folio ?? ""));
         }
 
@@ -139,14 +138,6 @@ namespace PelviVan.controllers
             DataTable Tabla = clsConsultasParametros.Consultar(out Error, "SELECT DesglosarPrecio, CodigoMoneda, NombreValidacion FROM [Tabla]documentoventa WHERE Folio = @Folio",
                 new SqlParameter("@Folio", Folio ?? ""));
             return Tabla.Rows.Count > 0 ? Tabla.Rows[0] : null;
-        }
-
-        // Nombre del documento para formar el nombre de sus tablas.
-        private static string Nombre(string Documento)
-        {
-            if (!Regex.IsMatch(Documento ?? "", "^[A-Za-z]+$"))
-                throw new ArgumentException("Documento no valido: " + Documento);
-            return Documento;
         }
     }
 }
