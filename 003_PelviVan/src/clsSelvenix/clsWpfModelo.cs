@@ -49,11 +49,11 @@ namespace PelviVan.clsSelvenix
             App.SessionNombreComercial = NombreComercial;
         }
 
-        //Base de datos de la empresa elegida; si aun no existe en el equipo pide su carga inicial (LlenarBDEmpresa)
+        //Base de datos de la empresa elegida; si aun no existe en el equipo la crea con sus tablas y el registro de la empresa, y pide su carga inicial (LlenarBDEmpresa)
         public void EmpresaSeleccionada(out string Error, string Codigo, string Usuario, string Contrasena)
         {
             clsAccesoDatosGeneral AccesoGeneral = new clsAccesoDatosGeneral();
-            SqlCommand Cmd = new SqlCommand("SELECT e.NombreBD FROM empresas e INNER JOIN usuarios u ON e.Codigo = u.CodigoEmpresa WHERE e.Codigo = @Codigo AND u.Usuario = @Usuario");
+            SqlCommand Cmd = new SqlCommand("SELECT e.* FROM empresas e INNER JOIN usuarios u ON e.Codigo = u.CodigoEmpresa WHERE e.Codigo = @Codigo AND u.Usuario = @Usuario");
             Cmd.Parameters.AddWithValue("@Codigo", Codigo ?? "");
             Cmd.Parameters.AddWithValue("@Usuario", Usuario ?? "");
             DataTable Tabla = AccesoGeneral.RegistroConsultado(out Error, Cmd);
@@ -68,14 +68,9 @@ namespace PelviVan.clsSelvenix
             App.SessionAplicacion = "WPF";
             App.SessionNombreBD = Tabla.Rows[0]["NombreBD"].ToString();
             App.SessionDireccionBD = "C:\\Selvenix\\Selvenix GARROBEX";
-            if (!File.Exists(App.SessionDireccionBD + "\\" + App.SessionNombreBD + ".mdf"))
-                App.SessionValor01Dialogo = "LlenarBDEmpresa";
-        }
+            string RutaBD = App.SessionDireccionBD + "\\" + App.SessionNombreBD + ".mdf";
+            if (File.Exists(RutaBD)) return;
 
-        //Carga inicial: crea la base y las tablas de la empresa y descarga sus datos del servidor
-        public void DatosInicialesEmpresa(out string Error, string CodigoEmpresa, string Usuario, string Contrasena)
-        {
-            Error = "";
             clsAccesoDatos Acceso = new clsAccesoDatos();
             try
             {
@@ -86,14 +81,21 @@ namespace PelviVan.clsSelvenix
                 Error = "No se pudo crear la base de datos " + Acceso.NombreBD + ": " + ex.Message;
                 return;
             }
+            clsCrearEmpresa Empresa = new clsCrearEmpresa();
+            Empresa.CrearEmpresa(out Error, Codigo, Usuario, "0");
+            if (Error != "") return;
+            App.SessionValor01Dialogo = "LlenarBDEmpresa";
 
-            if (Acceso.RegistroConsultado(out Error, "SELECT TOP 1 Dato FROM [Tabla]configuraciones") == null)
-            {
-                clsCrearEmpresa Empresa = new clsCrearEmpresa();
-                Empresa.CrearEmpresa(out Error, CodigoEmpresa, Usuario, "0");
-                if (Error != "") return;
-            }
+            // Las impresiones (clsImprimir.DatosReporte) leen el registro de la empresa de su propia base.
+            Tabla.TableName = "empresas";
+            DataSet Datos = new DataSet();
+            Datos.Tables.Add(Tabla);
+            LlenarBDSqlite(out Error, Datos, RutaBD, Codigo);
+        }
 
+        //Carga inicial: descarga del servidor los datos de la empresa a la base que creo EmpresaSeleccionada
+        public void DatosInicialesEmpresa(out string Error, string CodigoEmpresa, string Usuario, string Contrasena)
+        {
             clsSincronizar Sincronizar = new clsSincronizar();
             Sincronizar.SincronizarDatos(out Error);
         }

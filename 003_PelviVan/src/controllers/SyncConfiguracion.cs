@@ -613,10 +613,8 @@ namespace PelviVan.controllers
 			string columna = "";
 			string Error = "";
 
-			if (Tabla != "usuarios")
-				CantidaCampos = cad.RegistroConsultado(out Error, "SELECT TOP 1 * FROM [Tabla]" + Tabla);
-			else
-				CantidaCampos = cad.RegistroConsultado(out Error, "SELECT TOP 1 * FROM " + Tabla);
+			string NombreTabla = Tabla != "usuarios" ? "[Tabla]" + Tabla : Tabla;
+			CantidaCampos = cad.RegistroConsultado(out Error, "SELECT TOP 1 * FROM " + NombreTabla);
 
 			if (CantidaCampos.Columns.Count != Datos.Columns.Count)
 			{
@@ -625,18 +623,18 @@ namespace PelviVan.controllers
 					try
 					{
 						busqueda = Datos.Columns[i].ColumnName.ToString();
-						Verificacion = cad.RegistroConsultado(out Error, "SELECT TOP 1 " + busqueda + " FROM [Tabla]" + Tabla);
+						Verificacion = cad.RegistroConsultado(out Error, "SELECT TOP 1 " + busqueda + " FROM " + NombreTabla);
 						if (Verificacion == null)
 						{
 							DescargarStringBase64 = cad.wsDescargaXml(out Error, "DescargaEsquemaCampo", "", App.SessionUsuario, App.SessionContrasenaUsuario, App.SessionCodigo, App.SessionCodigo + Tabla, "", busqueda);
 							byte[] BytesConvertidos = Convert.FromBase64String(DescargarStringBase64);
 							Encoding encoding = Encoding.GetEncoding("utf-8");
 							columna = encoding.GetString(BytesConvertidos);
-							insertar = "ALTER TABLE [Tabla]" + Tabla + " ADD " + columna;
+							insertar = "ALTER TABLE " + NombreTabla + " ADD " + columna;
 							cad.RegistroModificado(insertar);
-							if (columna.Contains("INTEGER") || columna.Contains("DECIMAL") || columna.Contains("MONEY")) cad.RegistroModificado("UPDATE [Tabla]" + Tabla + " SET " + busqueda + "=0");
-							else if (columna.Contains("NVARCHAR")) cad.RegistroModificado("UPDATE [Tabla]" + Tabla + " SET " + busqueda + "=''");
-							else if (columna.Contains("DATETIME")) cad.RegistroModificado("UPDATE [Tabla]" + Tabla + " SET " + busqueda + "='1900-01-01 00:00:00'");
+							if (columna.Contains("INTEGER") || columna.Contains("DECIMAL") || columna.Contains("MONEY")) cad.RegistroModificado("UPDATE " + NombreTabla + " SET " + busqueda + "=0");
+							else if (columna.Contains("NVARCHAR")) cad.RegistroModificado("UPDATE " + NombreTabla + " SET " + busqueda + "=''");
+							else if (columna.Contains("DATETIME")) cad.RegistroModificado("UPDATE " + NombreTabla + " SET " + busqueda + "='1900-01-01 00:00:00'");
 						}
 					}
 					catch
