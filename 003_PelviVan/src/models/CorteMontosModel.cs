@@ -36,7 +36,7 @@ namespace PelviVan.models
         {
             // Along with the folio, FechaModificacion is stamped with the current date, without a
             // time part.
-            string sql = "UPDATE [Tabla]CorteMontos SET FolioCorte = '" + Escapar(newFolio) + "', FechaModificacion = date('now') WHERE FolioCorte = '" + Escapar(oldFolio) + "'";
+            string sql = "UPDATE [Tabla]CorteMontos SET FolioCorte = '" + Escapar(newFolio) + "', FechaModificacion = CONVERT(date, GETDATE()) WHERE FolioCorte = '" + Escapar(oldFolio) + "'";
 
             string error = ad.RegistroModificado(sql, "", "");
 
