@@ -566,8 +566,8 @@ namespace DrasaLor.clsSelvenix
             {
                 string DocumentCompra = "Compra";
                 string strScriptDocumento = "SELECT (e.Telefono + ' ' + dir.Telefono) AS TelCliente, (e.Celular + ' ' + dir.Celular) AS CelCliente,* " +
-                    "FROM " + CodigoEmpresa + Documento + " c INNER JOIN " + CodigoEmpresa + "documento" + DocumentCompra +
-                    " d ON c.FolioVentaCompra=d.Folio INNER JOIN " + CodigoEmpresa + "proveedores e ON e.Codigo = d.ReceptorFacturacion LEFT JOIN " +
+                    "FROM " + CodigoEmpresa + Documento + " c LEFT JOIN " + CodigoEmpresa + "documento" + DocumentCompra +
+                    " d ON c.FolioVentaCompra=d.Folio LEFT JOIN " + CodigoEmpresa + "proveedores e ON e.Codigo = d.ReceptorFacturacion LEFT JOIN " +
                     CodigoEmpresa + "proveedoresdireccion dir ON dir.CodigoProveedor=e.Codigo AND dir.Sucursal = d.SucursalFacturacion" +
                     " WHERE c.FolioGrupo='" + Registro + "' AND C.Estado <> 'Cancelado'";
                 if (Aplicacion == "MVC")
