@@ -805,24 +805,12 @@ namespace DrasaLor.clsSelvenix
             if (Servidor == "") Servidor = App.SessionNombreServidor;
             try
             {
-                if (Servidor == "opravymx")
-                {
-                    PelviVan.wsopravy.selvenix ws = new PelviVan.wsopravy.selvenix();
-                    if (Metodo == "SubirDatos") return ws.SubirDatos(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, Condicion, AplicacionServicio);
-                    if (Metodo == "DescargarTabla") return ws.DescargarTabla(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
-                    if (Metodo == "DescargarTablaGeneral") return ws.DescargarTablaGeneral(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
-                    if (Metodo == "FechaActual") return ws.FechaActual(Usuario, Contrasena, CodigoEmpresa, AplicacionServicio);
-                    if (Metodo == "DescargaEsquemaCampo") return ws.DescargaEsquemaCampo(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, AplicacionServicio);
-                }
-                else
-                {
-                    PelviVan.wsopravypro.selvenix ws = new PelviVan.wsopravypro.selvenix();
-                    if (Metodo == "SubirDatos") return ws.SubirDatos(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, Condicion, AplicacionServicio);
-                    if (Metodo == "DescargarTabla") return ws.DescargarTabla(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
-                    if (Metodo == "DescargarTablaGeneral") return ws.DescargarTablaGeneral(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
-                    if (Metodo == "FechaActual") return ws.FechaActual(Usuario, Contrasena, CodigoEmpresa, AplicacionServicio);
-                    if (Metodo == "DescargaEsquemaCampo") return ws.DescargaEsquemaCampo(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, AplicacionServicio);
-                }
+                PelviVan.wsopravy.selvenix ws = Servidor == "opravymx" ? new PelviVan.wsopravy.selvenix() : new PelviVan.wsopravypro.selvenix();
+                if (Metodo == "SubirDatos") return ws.SubirDatos(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, Condicion, AplicacionServicio);
+                if (Metodo == "DescargarTabla") return ws.DescargarTabla(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
+                if (Metodo == "DescargarTablaGeneral") return ws.DescargarTablaGeneral(Usuario, Contrasena, CodigoEmpresa, Tabla, Condicion, Campos, AplicacionServicio);
+                if (Metodo == "FechaActual") return ws.FechaActual(Usuario, Contrasena, CodigoEmpresa, AplicacionServicio);
+                if (Metodo == "DescargaEsquemaCampo") return ws.DescargaEsquemaCampo(Usuario, Contrasena, CodigoEmpresa, Tabla, Campos, AplicacionServicio);
                 Error = "Operacion del servicio no reconocida: " + Metodo;
             }
             catch (Exception e)
