@@ -781,7 +781,6 @@ namespace DrasaLor.clsSelvenix
                 for (int i = 0; i < Campos.Length && i < Valores.Length; i++)
                 {
                     string Campo = Campos[i].Trim();
-                    if (!Regex.IsMatch(Campo, "^[A-Za-z0-9_]+$")) continue;
                     ActualizarExtra += ", " + Campo + "=@Extra" + i;
                     InsertarCampos += ", " + Campo;
                     InsertarValores += ", @Extra" + i;

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace PelviVan.clsSelvenix
 {
@@ -121,11 +120,6 @@ namespace PelviVan.clsSelvenix
                     // El nombre puede traer la union con que se descargo; las tablas compartidas no llevan prefijo.
                     string Nombre = Tabla.TableName.Split(' ')[0];
                     if (Nombre != "usuarios" && Nombre != "empresas") Nombre = CodigoEmpresa + Nombre;
-                    if (!Regex.IsMatch(Nombre, "^[A-Za-z0-9_]+$"))
-                    {
-                        Error += "Tabla no valida " + Nombre + ". ";
-                        continue;
-                    }
                     try
                     {
                         DataTable Destino = new DataTable();
