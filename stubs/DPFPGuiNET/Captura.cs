@@ -26,24 +26,19 @@ namespace DPFP.Capture
     /// </summary>
     public class Capture : System.IDisposable
     {
-        private bool capturando;
-
         public EventHandler EventHandler { get; set; }
 
+        // No reader is attached: there is nothing to start or stop.
         public void StartCapture()
         {
-            capturando = true;
         }
 
         public void StopCapture()
         {
-            capturando = false;
         }
 
         public void Dispose()
         {
-            if (capturando)
-                StopCapture();
             EventHandler = null;
         }
     }

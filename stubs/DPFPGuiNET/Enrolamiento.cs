@@ -30,7 +30,6 @@ namespace DPFP.Gui.Enrollment
 
         public EnrollmentControl()
         {
-            MaxEnrollFingerCount = 10;
             Controls.Add(lblEstado);
             MostrarEstado();
         }
