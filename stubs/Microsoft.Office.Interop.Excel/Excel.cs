@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.Office.Interop.Excel. Excel is a host program driven through COM automation,
 // which no package serves and which does not exist off Windows, so this is a plain stand-in with only the
 // members ucDocumento's export calls (Application, Workbooks.Add, Cells[fila, columna], Columns.AutoFit,
-// Visible). It keeps the workbooks in memory: nothing is shown and nothing is saved.
+// Visible). It keeps the workbook in memory: nothing is shown and nothing is saved.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -45,23 +45,12 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Workbooks
     {
-        private readonly List<Workbook> libros = new List<Workbook>();
+        internal Workbook Activo { get; private set; }
 
         public Workbook Add(object Template)
         {
-            Workbook libro = new Workbook();
-            libros.Add(libro);
-            return libro;
-        }
-
-        internal Workbook Activo
-        {
-            get
-            {
-                if (libros.Count == 0)
-                    throw new InvalidOperationException("No hay un libro abierto.");
-                return libros[libros.Count - 1];
-            }
+            Activo = new Workbook();
+            return Activo;
         }
     }
 
@@ -79,7 +68,7 @@ namespace Microsoft.Office.Interop.Excel
 
         public object this[object RowIndex, object ColumnIndex]
         {
-            set { celdas[Clave(RowIndex, ColumnIndex)] = value; }
+            set { celdas[Tuple.Create(Convert.ToInt32(RowIndex), Convert.ToInt32(ColumnIndex))] = value; }
         }
 
         /// <summary>
@@ -87,14 +76,6 @@ namespace Microsoft.Office.Interop.Excel
         /// </summary>
         public void AutoFit()
         {
-        }
-
-        private static Tuple<int, int> Clave(object fila, object columna)
-        {
-            int f = Convert.ToInt32(fila), c = Convert.ToInt32(columna);
-            if (f < 1 || c < 1)
-                throw new ArgumentOutOfRangeException(f < 1 ? "RowIndex" : "ColumnIndex", "Las filas y columnas empiezan en 1.");
-            return Tuple.Create(f, c);
         }
     }
 }
