@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using Org.BouncyCastle.Crypto.Parameters;
-using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Pkcs;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
@@ -55,18 +54,7 @@ namespace Chilkat
 
         public bool ExportCertPemFile(string path)
         {
-            if (Certificado == null)
-                return false;
-            try
-            {
-                using (StreamWriter escritor = new StreamWriter(path))
-                    new PemWriter(escritor).WriteObject(Certificado);
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return Certificado != null && PrivateKey.EscribirPem(path, Certificado);
         }
 
         // False when the key is not the pair of the certificate's public key.

@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.OpenSsl;
 using Org.BouncyCastle.Security;
 
@@ -32,7 +33,7 @@ namespace Chilkat
         {
             using (RSA rsa = RSA.Create())
             {
-                rsa.ImportParameters(DotNetUtilities.ToRSAParameters((Org.BouncyCastle.Crypto.Parameters.RsaPrivateCrtKeyParameters)Llave));
+                rsa.ImportParameters(DotNetUtilities.ToRSAParameters((RsaPrivateCrtKeyParameters)Llave));
                 return rsa.ToXmlString(true);
             }
         }
@@ -40,13 +41,13 @@ namespace Chilkat
         // PKCS#8 "PRIVATE KEY", unencrypted.
         public bool SavePkcs8PemFile(string path)
         {
-            return Guardar(path, new Org.BouncyCastle.OpenSsl.Pkcs8Generator(Llave));
+            return Llave != null && EscribirPem(path, new Pkcs8Generator(Llave));
         }
 
         // PKCS#1 "RSA PRIVATE KEY".
         public bool SaveRsaPemFile(string path)
         {
-            return Guardar(path, Llave);
+            return Llave != null && EscribirPem(path, Llave);
         }
 
         // Reads either PEM form written above.
@@ -71,10 +72,9 @@ namespace Chilkat
             }
         }
 
-        private bool Guardar(string path, object objeto)
+        // Also writes Cert's certificate.
+        internal static bool EscribirPem(string path, object objeto)
         {
-            if (Llave == null)
-                return false;
             try
             {
                 using (StreamWriter escritor = new StreamWriter(path))

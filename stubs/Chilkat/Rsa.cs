@@ -47,7 +47,7 @@ namespace Chilkat
 
         public string SignStringENC(string str, string hashAlg)
         {
-            ISigner firmador = SignerUtilities.GetSigner(hashAlg.Replace("-", "").ToUpperInvariant() + "withRSA");
+            ISigner firmador = SignerUtilities.GetSigner(hashAlg + "withRSA");
             firmador.Init(true, Llave);
             byte[] datos = Encoding.GetEncoding(Charset).GetBytes(str);
             firmador.BlockUpdate(datos, 0, datos.Length);
