@@ -141,9 +141,10 @@ namespace Microsoft.Reporting.WebForms
             return salida.Append(')').ToString();
         }
 
+        private const string ss = "urn:schemas-microsoft-com:office:spreadsheet";
+
         private byte[] LibroExcel()
         {
-            const string ss = "urn:schemas-microsoft-com:office:spreadsheet";
             MemoryStream salida = new MemoryStream();
             using (XmlWriter xml = XmlWriter.Create(salida, new XmlWriterSettings { Encoding = new UTF8Encoding(false), Indent = true }))
             {
@@ -175,7 +176,6 @@ namespace Microsoft.Reporting.WebForms
 
         private static void FilaExcel(XmlWriter xml, IEnumerable<object> valores)
         {
-            const string ss = "urn:schemas-microsoft-com:office:spreadsheet";
             xml.WriteStartElement("Row", ss);
             foreach (object valor in valores)
             {
