@@ -800,7 +800,7 @@ namespace DrasaLor.clsSelvenix
         public string wsDescargaXml(out string Error, string Metodo, string Servidor, string Usuario, string Contrasena, string CodigoEmpresa, string Tabla = "", string Condicion = "", string Campos = "")
         {
             Error = "";
-            string AplicacionServicio = (Aplicacion ?? "").ToLower();
+            string AplicacionServicio = Aplicacion.ToLower();
             if (Servidor == "") Servidor = App.SessionNombreServidor;
             try
             {

@@ -16,7 +16,7 @@ namespace DrasaLor.clsSelvenix
             string Error = "";
             Instruccion = "SELECT " + Campos + " FROM [Tabla]articulos " + TablaExtra + " WHERE " + Llave + "=@Codigo " + Condicion;
 
-            DataTable tabla = clsConsultasParametros.Consultar(out Error, Instruccion, new SqlParameter("@Codigo", Codigo ?? ""));
+            DataTable tabla = clsConsultasParametros.Consultar(out Error, Instruccion, new SqlParameter("@Codigo", Codigo));
             if (Error != "") throw new Exception(Error);
             return tabla.Rows[0];
         }
@@ -108,7 +108,7 @@ namespace DrasaLor.clsSelvenix
                 "ExistenciasCajas = CASE WHEN @PorCaja > 0 THEN FLOOR((ExistenciasPiezas " + Signo + " @Piezas) / @PorCaja) ELSE ExistenciasCajas END, " +
                 "UsuarioModificacion = @Usuario WHERE CodigoSerie=@CodigoSerie AND CodigoArticulo=@CodigoArticulo";
             Error = clsConsultasParametros.Modificar(Instruccion, new SqlParameter("@Piezas", Piezas), new SqlParameter("@PorCaja", PorCaja),
-                new SqlParameter("@Usuario", Usuario ?? ""), new SqlParameter("@CodigoSerie", CodigoSerie), new SqlParameter("@CodigoArticulo", CodigoArticulo));
+                new SqlParameter("@Usuario", Usuario), new SqlParameter("@CodigoSerie", CodigoSerie), new SqlParameter("@CodigoArticulo", CodigoArticulo));
             if (Error != "" || !Pendiente) return;
 
             Error = clsConsultasParametros.Modificar("UPDATE [Tabla]" + TablaSeries + " SET Actualizados = Cantidad" + Condicion, Filtros());

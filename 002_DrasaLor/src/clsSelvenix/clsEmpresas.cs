@@ -14,7 +14,7 @@ namespace DrasaLor.clsSelvenix
             string Codigo = string.IsNullOrEmpty(CodigoEmisor) ? CodigoEmpresa : CodigoEmisor;
             if (string.IsNullOrEmpty(Codigo)) Codigo = PelviVan.App.SessionCodigo;
 
-            DataTable tabla = clsConsultasParametros.Consultar(out Error, "SELECT * FROM empresas WHERE Codigo=@Codigo", new SqlParameter("@Codigo", Codigo ?? ""));
+            DataTable tabla = clsConsultasParametros.Consultar(out Error, "SELECT * FROM empresas WHERE Codigo=@Codigo", new SqlParameter("@Codigo", Codigo));
             if (Error != "") throw new Exception(Error);
             return tabla;
         }

@@ -70,15 +70,7 @@ namespace DrasaLor.clsSelvenix
         protected string SerializacionTexto(out string Error, string Texto)
         {
             Error = "";
-            try
-            {
-                return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Texto));
-            }
-            catch (Exception e)
-            {
-                Error = e.Message;
-                return "";
-            }
+            return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Texto));
         }
     }
 }
