@@ -76,7 +76,7 @@ namespace PelviVan.controllers
                     Linea.Rows[0]["NumeroArticulo"].ToString(), Linea.Rows[0]["CodigoArticulo"].ToString(), "Porcentaje");
             }
 
-            Error = clsConsultasParametros.Modificar("UPDATE [Tabla]documentoventa SET DescuentoGeneral = @Descuento, TipoDescuento = 'Porcentaje' WHERE Folio = @Folio",
+            clsConsultasParametros.Modificar("UPDATE [Tabla]documentoventa SET DescuentoGeneral = @Descuento, TipoDescuento = 'Porcentaje' WHERE Folio = @Folio",
                 new SqlParameter("@Descuento", DescuentoGeneral), new SqlParameter("@Folio", Folio));
             Documentos.GuardarTotales(out Error, "Venta", "Folio", Folio, Documento["CodigoMoneda"].ToString());
             return new List<string> { Error, Folio };

@@ -9,7 +9,6 @@ namespace PelviVan.ucMDI
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using NLog;
 
     /// <summary>
     /// Lógica de interacción para ucListadoClientes.xaml
