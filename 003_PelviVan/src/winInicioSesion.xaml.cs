@@ -71,20 +71,11 @@ namespace PelviVan
         /// </summary>
         private void GuardarUsuarioReciente(string Usuario)
         {
-            try
-            {
-                using (SqlConnection Con = new SqlConnection("Server = (LocalDB)\\Selvenix; Integrated Security = true; AttachDbFileName = C:\\Selvenix\\Selvenix GARROBEX\\pelvivan_.mdf"))
-                {
-                    SqlCommand Cmd = new SqlCommand("UPDATE configuraciones SET Valor=@Usuario WHERE Dato='UsuarioReciente'", Con);
-                    Cmd.Parameters.AddWithValue("@Usuario", Usuario);
-                    Con.Open();
-                    Cmd.ExecuteNonQuery();
-                }
-            }
-            catch (Exception ex)
-            {
-                logger.Error(ex, "Error guardando el usuario reciente");
-            }
+            string Error;
+            SqlCommand Cmd = new SqlCommand("UPDATE configuraciones SET Valor=@Usuario WHERE Dato='UsuarioReciente'");
+            Cmd.Parameters.AddWithValue("@Usuario", Usuario);
+            Ad.RegistroConsultado(out Error, Cmd);
+            if (Error != "") logger.Error("Error guardando el usuario reciente {0}", Error);
         }
     }
 }
