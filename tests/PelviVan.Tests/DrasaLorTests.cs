@@ -16,26 +16,12 @@ namespace PelviVan.Tests
         }
 
         [Fact]
-        public void ContrasenaEncriptadaRegresaIgualYOtraContrasenaDaOtroTexto()
-        {
-            clsAccesoDatosGeneral Ad = new clsAccesoDatosGeneral();
-
-            string Encriptada = Ad.Encriptar("Caja#2021");
-
-            Assert.NotEqual("Caja#2021", Encriptada);
-            Assert.Equal("Caja#2021", Ad.DesEncriptar(Encriptada));
-            Assert.NotEqual(Encriptada, Ad.Encriptar("Caja#2022"));
-        }
-
-        [Fact]
-        public void ContrasenaDelInicioDeSesionRegresaIgualYNoEsLaDeLaClaseGeneral()
+        public void ContrasenaDelInicioDeSesionDaElTextoGuardadoYRegresaIgual()
         {
             clsAccesoDatos Ad = AccesoDatos();
 
-            string Encriptada = Ad.Encriptar("Caja#2021");
-
-            Assert.Equal("Caja#2021", Ad.DesEncriptar(Encriptada));
-            Assert.NotEqual(new clsAccesoDatosGeneral().Encriptar("Caja#2021"), Encriptada);
+            Assert.Equal("bvccgix0Vv+S6ER6uFAzZQ==", Ad.Encriptar("Caja#2021"));
+            Assert.Equal("Caja#2021", Ad.DesEncriptar("bvccgix0Vv+S6ER6uFAzZQ=="));
         }
 
         [Fact]

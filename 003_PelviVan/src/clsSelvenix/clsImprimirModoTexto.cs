@@ -212,7 +212,7 @@ namespace PelviVan.clsSelvenix
             bool EnLlave = false;
             //Procesa Renglon en blanco (Enter)
             if (Comando == "")
-                CampoActual = "\x1Bd\x01";
+                CampoActual = "\u001Bd\u0001";
             
             //Verifica si es un comando de corte de papel
             else if (Comando.Contains("***") && Comando.Contains("CORTE"))
@@ -524,7 +524,7 @@ namespace PelviVan.clsSelvenix
         private void ImprimeTexto(string Comando)
         {
             clsImpresora.SendStringToPrinter(_Impresora, Comando);
-            clsImpresora.SendStringToPrinter(_Impresora, "\x1Bd\x01");
+            clsImpresora.SendStringToPrinter(_Impresora, "\u001Bd\u0001");
         }
 
 
@@ -572,7 +572,7 @@ namespace PelviVan.clsSelvenix
             }
             catch
             {
-                ImprimeTexto("\x1Bd\x01");
+                ImprimeTexto("\u001Bd\u0001");
             }
         }
     }

@@ -802,7 +802,7 @@ namespace PelviVan.ucMDI
         private void AlSeleccionarOpcionDesglosar(object sender, SelectionChangedEventArgs e)
         {
             ComboBox comboBox = sender as ComboBox;
-            var respuestaActualizacion = ConfiguracionController.actualizarConfiguracionNoBoleana(comboBox.SelectedValue.ToString(), "Desgloseprecio", "Venta");
+            var respuestaActualizacion = ConfiguracionController.actualizarConfiguracionNoBoleana(comboBox.SelectedValue.ToString(), "DesglosarPrecio", "Venta");
         }
 
         //Cambiando el modo de captura
