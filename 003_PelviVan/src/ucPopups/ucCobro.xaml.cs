@@ -797,7 +797,7 @@ namespace PelviVan.ucPopups
             }
         }
 
-        protected DPFP.FeatureSet ExtractFeatures(DPFP.Sample Sample, DPFP.Processing.DataPurpose Purpose)
+        internal static DPFP.FeatureSet ExtractFeatures(DPFP.Sample Sample, DPFP.Processing.DataPurpose Purpose)
         {
             DPFP.Processing.FeatureExtraction extractor = new DPFP.Processing.FeatureExtraction();
             DPFP.Capture.CaptureFeedback retroalimentacion = DPFP.Capture.CaptureFeedback.None;

@@ -46,7 +46,7 @@ namespace PelviVan.winDialogos
 
         public void OnComplete(object Capture, string ReaderSerialNumber, DPFP.Sample Sample)
         {
-            DPFP.FeatureSet caracteristicas = ExtractFeatures(Sample, DPFP.Processing.DataPurpose.Verification);
+            DPFP.FeatureSet caracteristicas = ucPopups.ucCobro.ExtractFeatures(Sample, DPFP.Processing.DataPurpose.Verification);
             if (caracteristicas == null || Huellas == null) return;
 
             clsWpfModelo modelo = new clsWpfModelo();
@@ -79,17 +79,6 @@ namespace PelviVan.winDialogos
             DataTable permiso = clsConsultasParametros.Consultar(out Error, "SELECT ClientesModificar FROM usuarios WHERE Usuario = @Usuario AND CodigoEmpresa = @CodigoEmpresa",
                 new SqlParameter("@Usuario", Usuario), new SqlParameter("@CodigoEmpresa", "E" + App.SessionCodigoEmpresa));
             return Error == "" && permiso.Rows.Count > 0 && permiso.Rows[0][0].ToString() != "0";
-        }
-
-        protected DPFP.FeatureSet ExtractFeatures(DPFP.Sample Sample, DPFP.Processing.DataPurpose Purpose)
-        {
-            DPFP.Processing.FeatureExtraction extractor = new DPFP.Processing.FeatureExtraction();
-            DPFP.Capture.CaptureFeedback retroalimentacion = DPFP.Capture.CaptureFeedback.None;
-            DPFP.FeatureSet caracteristicas = new DPFP.FeatureSet();
-            extractor.CreateFeatureSet(Sample, Purpose, ref retroalimentacion, ref caracteristicas);
-            if (retroalimentacion == DPFP.Capture.CaptureFeedback.Good)
-                return caracteristicas;
-            return null;
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
