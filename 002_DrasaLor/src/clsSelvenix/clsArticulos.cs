@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using static DrasaLor.clsSelvenix.clsConsultasParametros;
 
 namespace DrasaLor.clsSelvenix
 {
@@ -133,12 +134,6 @@ namespace DrasaLor.clsSelvenix
                 FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion };
 
             Error = clsConsultasParametros.Guardar("series" + Documento, Id, Campos, Valores);
-        }
-
-        //Cantidad escrita como texto; vacía cuenta como cero
-        private static decimal Numero(string Valor)
-        {
-            return string.IsNullOrEmpty(Valor) ? 0 : Convert.ToDecimal(Valor);
         }
     }
 }

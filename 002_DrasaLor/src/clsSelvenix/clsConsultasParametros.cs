@@ -79,5 +79,11 @@ namespace DrasaLor.clsSelvenix
             else
                 return Modificar("UPDATE [Tabla]" + Tabla + " SET " + string.Join(",", Asignaciones) + " WHERE Id=@Id", Parametros);
         }
+
+        //Cantidad o importe escrito como texto para un parámetro; vacío cuenta como cero
+        public static decimal Numero(string Valor)
+        {
+            return string.IsNullOrEmpty(Valor) ? 0 : Convert.ToDecimal(Valor);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Data.SqlClient;
+using static DrasaLor.clsSelvenix.clsConsultasParametros;
 
 namespace DrasaLor.clsSelvenix
 {
@@ -77,12 +78,6 @@ namespace DrasaLor.clsSelvenix
             {
                 if (clsConsultasParametros.Modificar(Instruccion) != "") return;
             }
-        }
-
-        //Importe escrito como texto; vacío cuenta como cero
-        private static decimal Numero(string Valor)
-        {
-            return string.IsNullOrEmpty(Valor) ? 0 : Convert.ToDecimal(Valor);
         }
     }
 }
