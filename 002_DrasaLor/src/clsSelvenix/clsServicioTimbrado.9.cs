@@ -21,7 +21,7 @@ namespace DrasaLor.clsSelvenix
         protected string Consecutivo(string NombreTabla, string NombreCampo, string Orden)
         {
             string Ultimo = DatoTablas("SELECT TOP 1 " + NombreCampo + " FROM [Tabla]" + NombreTabla + " ORDER BY " + Orden + " DESC");
-            return clsFolios.SiguienteNumero(Ultimo == "" ? "0" : Ultimo);
+            return clsFolios.SiguienteNumero(Ultimo);
         }
 
         protected string Encriptar(string Dato)
