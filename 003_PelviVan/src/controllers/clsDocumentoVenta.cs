@@ -14,6 +14,9 @@ namespace PelviVan.controllers
     /// </summary>
     class clsDocumentoVenta
     {
+        //Campos de la venta que leen el descuento general y la eliminacion de partidas
+        private const string CamposDocumento = "c.DesglosarPrecio, c.CodigoMoneda, c.NombreValidacion";
+
         /// <summary>
         /// Crea o actualiza el documento y, salvo con Accion "Guardar", agrega la partida del
         /// articulo (o la actualiza si trae Id). Regresa {mensaje, folio}: el mensaje es "" o el
@@ -64,7 +67,7 @@ namespace PelviVan.controllers
         {
             string Error;
             clsDocumentos Documentos = new clsDocumentos();
-            DataRow Documento = DatosDocumento(out Error, Folio);
+            DataRow Documento = Documentos.DatosDocumento(out Error, CamposDocumento, Folio, "Venta");
             if (Documento == null) return new List<string> { Error, Folio };
 
             foreach (DataRow Renglon in Desglose.Rows)
@@ -86,9 +89,9 @@ namespace PelviVan.controllers
         public string eliminarDesglose(string IdDesglose, string Folio)
         {
             string Error;
-            DataRow Documento = DatosDocumento(out Error, Folio);
-            if (Documento == null) return Error == "" ? "No existe el documento " + Folio : Error;
             clsDocumentos Documentos = new clsDocumentos();
+            DataRow Documento = Documentos.DatosDocumento(out Error, CamposDocumento, Folio, "Venta");
+            if (Documento == null) return Error;
             Documentos.EliminarArticulo(out Error, "Venta", "Venta", IdDesglose, Folio, false, true, Documento["DesglosarPrecio"].ToString(),
                 Documento["NombreValidacion"].ToString(), Documento["CodigoMoneda"].ToString(), false, false, App.SessionCodigo, App.SessionCurrentUser);
             return Error;
@@ -131,13 +134,6 @@ namespace PelviVan.controllers
             string Error;
             return clsConsultasParametros.Dato(out Error, "SELECT AfectaInventario FROM [Tabla]configuracionesvalidacion WHERE Id = @Id",
                 new SqlParameter("@Id", (Validacion ?? "").Split('-')[0].Trim())) == "1";
-        }
-
-        private DataRow DatosDocumento(out string Error, string Folio)
-        {
-            DataTable Tabla = clsConsultasParametros.Consultar(out Error, "SELECT DesglosarPrecio, CodigoMoneda, NombreValidacion FROM [Tabla]documentoventa WHERE Folio = @Folio",
-                new SqlParameter("@Folio", Folio ?? ""));
-            return Tabla.Rows.Count > 0 ? Tabla.Rows[0] : null;
         }
     }
 }
