@@ -12,8 +12,7 @@ namespace PelviVan.clsSelvenix
         {
             Error = "";
             string ErrorPDF;
-            string Formato = new clsConfiguracion().obtenerConfiguracionNoBoleana("FormatoImpresion", Documento);
-            if (Documento == "Venta" && winMaster.obtenerFormato() != "") Formato = winMaster.obtenerFormato();
+            string Formato = FormatoDocumento(Documento);
             if (Imprimir)
             {
                 try
@@ -35,8 +34,7 @@ namespace PelviVan.clsSelvenix
         //Genera el PDF del documento con su formato, lo guarda como el ultimo de su tipo y lo imprime si se pide
         public void GuardarPDF(out string Error, string Folio, string Documento, string Copias, bool Imprimir)
         {
-            string Formato = new clsConfiguracion().obtenerConfiguracionNoBoleana("FormatoImpresion", Documento);
-            if (Documento == "Venta" && winMaster.obtenerFormato() != "") Formato = winMaster.obtenerFormato();
+            string Formato = FormatoDocumento(Documento);
             try
             {
                 clsImprimir Impresion = new clsImprimir();
@@ -57,6 +55,13 @@ namespace PelviVan.clsSelvenix
         public void ImprimirDocumentoLocal(out string Error, string Folio, string Documento, string Copias, bool Imprimir)
         {
             GuardarPDF(out Error, Folio, Documento, Copias, Imprimir);
+        }
+
+        //Formato de impresion del documento; la venta usa el que se eligio en la pantalla principal, si hay uno
+        private static string FormatoDocumento(string Documento)
+        {
+            if (Documento == "Venta" && winMaster.obtenerFormato() != "") return winMaster.obtenerFormato();
+            return new clsConfiguracion().obtenerConfiguracionNoBoleana("FormatoImpresion", Documento);
         }
 
         private static string ImpresoraDocumentos()

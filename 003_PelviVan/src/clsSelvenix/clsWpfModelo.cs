@@ -22,12 +22,7 @@ namespace PelviVan.clsSelvenix
         //Empresas (con su sucursal y nombre comercial) a las que tiene acceso el usuario; CodigoEmpresa limita a una sola
         public DataTable EmpresasDisponibles(out string Error, string Usuario, string CodigoEmpresa)
         {
-            clsAccesoDatosGeneral AccesoGeneral = new clsAccesoDatosGeneral();
-            SqlCommand Cmd = new SqlCommand("SELECT e.* FROM empresas e INNER JOIN usuarios u ON e.Codigo = u.CodigoEmpresa WHERE u.Usuario = @Usuario" +
-                (CodigoEmpresa != "" ? " AND e.Codigo = @Codigo" : "") + " ORDER BY e.Codigo");
-            Cmd.Parameters.AddWithValue("@Usuario", Usuario ?? "");
-            Cmd.Parameters.AddWithValue("@Codigo", CodigoEmpresa ?? "");
-            DataTable Empresas = AccesoGeneral.RegistroConsultado(out Error, Cmd);
+            DataTable Empresas = EmpresasUsuario(out Error, Usuario, CodigoEmpresa);
             if (Empresas == null) return null;
 
             DataTable Tabla = new DataTable();
@@ -37,6 +32,17 @@ namespace PelviVan.clsSelvenix
             foreach (DataRow Empresa in Empresas.Rows)
                 Tabla.Rows.Add(Empresa["Codigo"], Empresas.Columns.Contains("Sucursal") ? Empresa["Sucursal"] : "", Empresa["NombreComercial"]);
             return Tabla;
+        }
+
+        //Registros de las empresas del usuario en la base general; CodigoEmpresa limita a una sola
+        private static DataTable EmpresasUsuario(out string Error, string Usuario, string CodigoEmpresa)
+        {
+            clsAccesoDatosGeneral AccesoGeneral = new clsAccesoDatosGeneral();
+            SqlCommand Cmd = new SqlCommand("SELECT e.* FROM empresas e INNER JOIN usuarios u ON e.Codigo = u.CodigoEmpresa WHERE u.Usuario = @Usuario" +
+                (CodigoEmpresa != "" ? " AND e.Codigo = @Codigo" : "") + " ORDER BY e.Codigo");
+            Cmd.Parameters.AddWithValue("@Usuario", Usuario ?? "");
+            Cmd.Parameters.AddWithValue("@Codigo", CodigoEmpresa ?? "");
+            return AccesoGeneral.RegistroConsultado(out Error, Cmd);
         }
 
         //Valores de la sesion de la empresa elegida; Codigo es el prefijo de sus tablas (E0001)
@@ -51,11 +57,7 @@ namespace PelviVan.clsSelvenix
         //Base de datos de la empresa elegida; si aun no existe en el equipo la crea con sus tablas y el registro de la empresa, y pide su carga inicial (LlenarBDEmpresa)
         public void EmpresaSeleccionada(out string Error, string Codigo, string Usuario, string Contrasena)
         {
-            clsAccesoDatosGeneral AccesoGeneral = new clsAccesoDatosGeneral();
-            SqlCommand Cmd = new SqlCommand("SELECT e.* FROM empresas e INNER JOIN usuarios u ON e.Codigo = u.CodigoEmpresa WHERE e.Codigo = @Codigo AND u.Usuario = @Usuario");
-            Cmd.Parameters.AddWithValue("@Codigo", Codigo ?? "");
-            Cmd.Parameters.AddWithValue("@Usuario", Usuario ?? "");
-            DataTable Tabla = AccesoGeneral.RegistroConsultado(out Error, Cmd);
+            DataTable Tabla = EmpresasUsuario(out Error, Usuario, Codigo);
             if (Error != "") return;
             if (Tabla.Rows.Count == 0)
             {
