@@ -66,7 +66,7 @@ namespace Microsoft.Reporting.WebForms
         {
             foreach (ReportDataSource fuente in DataSources)
             {
-                DataTable tabla = fuente.Value as DataTable;
+                DataTable tabla = fuente.Value;
                 yield return fuente.Name;
                 if (tabla == null)
                     continue;
@@ -159,7 +159,7 @@ namespace Microsoft.Reporting.WebForms
                     xml.WriteStartElement("Worksheet", ss);
                     xml.WriteAttributeString("Name", ss, hoja.Length > 31 ? hoja.Substring(0, 31) : hoja);
                     xml.WriteStartElement("Table", ss);
-                    DataTable tabla = fuente.Value as DataTable;
+                    DataTable tabla = fuente.Value;
                     if (tabla != null)
                     {
                         FilaExcel(xml, tabla.Columns.Cast<DataColumn>().Select(c => (object)c.ColumnName));

@@ -12,8 +12,8 @@ namespace Microsoft.Reporting.WebForms
             Value = dataSourceValue;
         }
 
-        public string Name { get; set; }
+        public string Name { get; }
 
-        public object Value { get; set; }
+        public DataTable Value { get; }
     }
 }
