@@ -43,10 +43,8 @@ namespace PelviVan.ucMDI
             clsClientes Clientes = new clsClientes();
             string ErrNum = "";
 
-            // The search runs over the configured filter fields; with none configured, over the
-            // same fields as the client search of the sale.
+            // The search runs over the configured filter fields.
             string Filtros = Configuracion.obtenerConfiguracionNoBoleana("Filtros", "Clientes");
-            if (Filtros == "") Filtros = "C.Codigo,C.NombreEmpresa,D.RazonSocial";
 
             DataTable res = Clientes.Listar(out ErrNum, " C.Codigo NOT LIKE '%x_x%' ", 0, "NombreEmpresa", "ASC", Filtros, TextoBusqueda, "1", App.SessionCodigo, App.SessionCurrentUser);
 
