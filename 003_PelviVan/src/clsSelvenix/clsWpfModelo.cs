@@ -204,11 +204,11 @@ namespace PelviVan.clsSelvenix
             return Cantidad == "" ? "0" : string.Format("{0:0.###}", Convert.ToDecimal(Cantidad));
         }
 
-        //Valida el permiso del usuario en sesion (ValorPermitido vacio: cualquier valor menos ValorNoPermitido)
-        public bool tienePermiso(string NombrePermiso, string ValorPermitido, string ValorNoPermitido)
+        //Valida el permiso del usuario en sesion, u otro si se da (ValorPermitido vacio: cualquier valor menos ValorNoPermitido)
+        public bool tienePermiso(string NombrePermiso, string ValorPermitido, string ValorNoPermitido, string Usuario = null)
         {
             clsAutorizacion Autorizacion = new clsAutorizacion();
-            string Valor = Autorizacion.ValidaPermiso(App.SessionCurrentUser, App.SessionCodigo, NombrePermiso, App.SessionCodigo);
+            string Valor = Autorizacion.ValidaPermiso(Usuario ?? App.SessionCurrentUser, App.SessionCodigo, NombrePermiso, App.SessionCodigo);
             if (ValorPermitido != "") return Valor == ValorPermitido;
             return Valor != ValorNoPermitido;
         }

@@ -26,7 +26,7 @@ namespace PelviVan.ucPopups
             txtUsuario.Focus();
         }
 
-        //Igual que clsWpfModelo.tienePermiso, pero con el usuario que autoriza
+        //Valida la contraseña y el permiso del usuario que autoriza
         private void btnAceptar_Click(object sender, RoutedEventArgs e)
         {
             string Error;
@@ -36,8 +36,7 @@ namespace PelviVan.ucPopups
                 txtError.Text = Error != "" ? Error : "Usuario o contraseña incorrectos.";
                 return;
             }
-            string Valor = Autorizacion.ValidaPermiso(txtUsuario.Text.Trim(), App.SessionCodigo, NombrePermiso, App.SessionCodigo);
-            if (ValorPermitido != "" ? Valor != ValorPermitido : Valor == ValorNoPermitido)
+            if (!new clsSelvenix.clsWpfModelo().tienePermiso(NombrePermiso, ValorPermitido, ValorNoPermitido, txtUsuario.Text.Trim()))
             {
                 txtError.Text = "El usuario " + txtUsuario.Text.Trim() + " no tiene el permiso " + NombrePermiso + ".";
                 return;
