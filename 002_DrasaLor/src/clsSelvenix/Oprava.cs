@@ -321,7 +321,6 @@ namespace DrasaLor.clsSelvenix
 /// An HttpPostedFileBase is bound from a multipart upload field of the same name. When no file is
 /// chosen, it is null, and the form needs enctype multipart/form-data for it to bind at all.
 /// </summary>
-[FileExtensions(Extensions = "jpg,jpeg")]
         public HttpPostedFileBase ImportarXml { get; set; }
         /// <summary>
         /// Lists bind only from indexed field names such as userList[0].Id. A gap in the indices
