@@ -542,7 +542,8 @@ namespace DrasaLor.clsSelvenix
         public DateTime Fecha()
         {
 
-            int Diferencia = Convert.ToInt16(DatoConfiguracion("HorarioLocal"));
+            int Diferencia;
+            int.TryParse(DatoConfiguracion("HorarioLocal"), out Diferencia);
             return DateTime.UtcNow.AddHours(Diferencia);
         }
         //Metodo que retorna la fecha actual en ingles
