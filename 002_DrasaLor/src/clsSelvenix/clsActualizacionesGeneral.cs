@@ -32,8 +32,8 @@ namespace DrasaLor.clsSelvenix
             DataTable Datos = new DataTable();
             clsAccesoDatosGeneral DatosG = new clsAccesoDatosGeneral();
             clsAccesoDatos Datos2 = new clsAccesoDatos();
-            // Stays true until the stored version is one that no case handles, which is what ends
-            // the loop.
+            // Stays true until the stored version is one that no case handles or a step reports
+            // an error, which is what ends the loop.
             bool ActualizacionNueva = true;
             Error = "";
 
@@ -74,8 +74,8 @@ namespace DrasaLor.clsSelvenix
 
                                 DatosG.RegistroModificado(out Error, @"CREATE TABLE usuarios (Usuario  nvarchar(15) DEFAULT '', Contrasena  nvarchar(100) DEFAULT '', CodigoEmpresa  nvarchar(15) DEFAULT '', Estado  nvarchar(15) DEFAULT '', FechaCreacion   datetime DEFAULT '', UsuarioCreacion  nvarchar(15) DEFAULT '', FechaModificacion   datetime DEFAULT '', UsuarioModificacion  nvarchar(15) DEFAULT '', CONSTRAINT USU1 PRIMARY KEY (Usuario))", "");
 
-                                // If this update is skipped or fails, the same version is read
-                                // again on the next pass and the step is repeated.
+                                // If this update fails, the loop stops and its error is
+                                // returned.
                                 DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='2' WHERE Dato='Actualizacion'", "");
                                 break;
                             case "2":
@@ -132,6 +132,9 @@ namespace DrasaLor.clsSelvenix
                                 break;
                         }
                     }
+
+                    if (Error != "")
+                        ActualizacionNueva = false;
                 } while (ActualizacionNueva);
             }
             catch (Exception E)
