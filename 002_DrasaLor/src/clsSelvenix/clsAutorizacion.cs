@@ -31,7 +31,7 @@ namespace DrasaLor.clsSelvenix
         public string PermisoReportes(string Usuario, string IdReporte, string CodigoEmpresa)
         {
             clsAccesoDatos datos = new clsAccesoDatos();
-            return datos.DatoTablas("SELECT (COUNT(NivelSeguridad) + (SELECT NivelSeguridad FROM [Tabla]reportes WHERE Id = " + IdReporte + ")) AS Bandera FROM [Tabla]reportes WHERE UsuarioAcceso LIKE '%;" + TextoSql(Usuario) + ";%' AND Id = " + IdReporte, CodigoEmpresa);
+            return datos.DatoTablas("SELECT (COUNT(NivelSeguridad) + (SELECT NivelSeguridad FROM [Tabla]reportes WHERE Id = '" + TextoSql(IdReporte) + "')) AS Bandera FROM [Tabla]reportes WHERE UsuarioAcceso LIKE '%;" + TextoSql(Usuario) + ";%' AND Id = '" + TextoSql(IdReporte) + "'", CodigoEmpresa);
         }
 
         public void IniciarSesion(out string Error, out HttpCookie Cookie, string Usuario, string Contrasena)
