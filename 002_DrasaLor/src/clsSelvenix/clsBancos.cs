@@ -50,7 +50,7 @@ namespace DrasaLor.clsSelvenix
                 {
                     Condicion = str;
                 }
-                else
+                else if (str != "")
                 {
                     Condicion = Condicion + " AND " + str;
                 }
@@ -213,6 +213,10 @@ namespace DrasaLor.clsSelvenix
                 clsAccesoDatos datos = new clsAccesoDatos();
                 DateTime time = Convert.ToDateTime(FechaMovimiento);
                 DateTime time2 = Convert.ToDateTime(datos.FechaActual());
+                if (Bancos == "")
+                {
+                    return (Error = "No ha especificado ningun banco");
+                }
                 this.Instruccion = "SELECT Saldo, FechaCorte FROM [Tabla]bancos WHERE Id = '" + TextoSql(Bancos) + "'";
                 DataTable table = datos.RegistroConsultado(out Error, this.Instruccion, Codigo);
                 DateTime time3 = Convert.ToDateTime(table.Rows[0]["FechaCorte"]);
@@ -329,7 +333,7 @@ namespace DrasaLor.clsSelvenix
                     double num4 = num3 - num2;
                     this.Instruccion = "UPDATE [Tabla]bancos SET  Saldo = '" + num4 + "' WHERE Id = " + num;
                     this.Funcion.RegistroModificado(this.Instruccion, "bancos", "");
-                    this.Instruccion = "UPDATE [Tabla]bancosCortes SET  SaldoFinal = '" + num4 + "' WHERE IdBanco = " + num;
+                    this.Instruccion = "UPDATE [Tabla]bancosCortes SET  SaldoFinal = '" + num4 + "' WHERE IdBanco = " + num + "  AND  '" + time.ToString(this.Funcion.DatoConfiguracion("FormatoFecha", "", "", "")) + "' BETWEEN FechaInicial and FechaFinal ";
                     this.Funcion.RegistroModificado(this.Instruccion, "bancosCortes", "");
                 }
                 this.Instruccion = "UPDATE [Tabla]bancosOperaciones SET Estado = 'Cancelado', UsuarioCancelacion = '" + TextoSql(Usuario) + "' WHERE Id = '" + TextoSql(Id) + "'";
