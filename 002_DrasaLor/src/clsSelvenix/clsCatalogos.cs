@@ -46,13 +46,14 @@ namespace DrasaLor.clsSelvenix
         public string InsertarMonedas(out string Error, string Id, string Codigo, string TipoCambio, string FechaCreacion, string UsuarioCreacion, string FechaModificacion, string Estado, string CodigoEmpresa)
         {
             DataRow Dr = SeleccionarTipoCambio(out Error, Codigo, "Moneda");
+            Error = "";
             if ((Id == null || Id == "") && Dr == null)
             {
-                Instruccion = "INSERT INTO [Tabla]Moneda (Codigo, TipoCambio, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion) VALUES('" + Codigo + "', '" + TipoCambio + "', '" + Estado + "' , '" + FechaCreacion + "', '" + UsuarioCreacion + "', '" + Funcion.FechaActual() + "')";
+                Instruccion = "INSERT INTO [Tabla]Moneda (Codigo, TipoCambio, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion) VALUES('" + Texto(Codigo) + "', '" + Texto(TipoCambio) + "', '" + Texto(Estado) + "' , '" + Texto(FechaCreacion) + "', '" + Texto(UsuarioCreacion) + "', '" + Funcion.FechaActual() + "')";
             }
             else
             {
-                Instruccion = " UPDATE [Tabla]Moneda SET TipoCambio='" + TipoCambio + "',Estado='" + Estado + "',FechaModificacion=' ', UsuarioModificacion='" + UsuarioCreacion + "' WHERE Codigo = '" + Codigo + "'";
+                Instruccion = " UPDATE [Tabla]Moneda SET TipoCambio='" + Texto(TipoCambio) + "',Estado='" + Texto(Estado) + "',FechaModificacion=' ', UsuarioModificacion='" + Texto(UsuarioCreacion) + "' WHERE Codigo = '" + Texto(Codigo) + "'";
             }
             try
             {
@@ -65,18 +66,19 @@ namespace DrasaLor.clsSelvenix
             finally
             {
             }
-            return Error = "";
+            return Error;
         }
         public string InsertarRutas(out string Error, string Id, string Codigo, string Nombre, string DiaVisita)
         {
             DataRow Dr = SeleccionarTipoCambio(out Error, Codigo, "Rutas");
+            Error = "";
             if ((Id == null || Id == "") && Dr == null)
             {
-                Instruccion = "INSERT INTO [Tabla]Rutas (Codigo, Nombre, DiasVisita) VALUES('" + Codigo + "', '" + Nombre + "', '" + DiaVisita + "')";
+                Instruccion = "INSERT INTO [Tabla]Rutas (Codigo, Nombre, DiasVisita) VALUES('" + Texto(Codigo) + "', '" + Texto(Nombre) + "', '" + Texto(DiaVisita) + "')";
             }
             else
             {
-                Instruccion = " UPDATE [Tabla]Rutas SET Nombre='" + Nombre + "',DiasVisita='" + DiaVisita + "' WHERE Codigo = '" + Codigo + "'";
+                Instruccion = " UPDATE [Tabla]Rutas SET Nombre='" + Texto(Nombre) + "',DiasVisita='" + Texto(DiaVisita) + "' WHERE Codigo = '" + Texto(Codigo) + "'";
             }
             try
             {
@@ -89,11 +91,12 @@ namespace DrasaLor.clsSelvenix
             finally
             {
             }
-            return Error = "";
+            return Error;
         }
         public string Insertarimpuestos(out string Error, string Id, string Codigo, string NombreImpuesto, string TipoImpuesto, string Monto, string TipoAplicacion, string Orden, string Estado, string CodigoSAT, string UsuarioCreacion)
         {
             DataRow Dr = SeleccionarTipoCambio(out Error, Codigo, "Impuestos");
+            Error = "";
             if (CodigoSAT == "IVA")
                 CodigoSAT = "002";
             else if (CodigoSAT == "IEPS")
@@ -102,11 +105,11 @@ namespace DrasaLor.clsSelvenix
                 CodigoSAT = "001";
             if ((Id == null || Id == "") && Dr == null)
             {
-                Instruccion = "INSERT INTO [Tabla]Impuestos (Codigo, NombreImpuesto, TipoImpuesto, Monto, TipoAplicacion, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion, Ordencalculo,CodigoSAT) VALUES('" + Codigo + "', '" + NombreImpuesto + "', '" + TipoImpuesto + "', '" + Monto + "', '" + TipoAplicacion + "', '" + Estado + "', '" + Funcion.FechaActual() + "', '" + UsuarioCreacion + "', '" + Funcion.FechaActual() + "', '" + UsuarioCreacion + "','" + Orden + "','" + CodigoSAT + "')";
+                Instruccion = "INSERT INTO [Tabla]Impuestos (Codigo, NombreImpuesto, TipoImpuesto, Monto, TipoAplicacion, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion, Ordencalculo,CodigoSAT) VALUES('" + Texto(Codigo) + "', '" + Texto(NombreImpuesto) + "', '" + Texto(TipoImpuesto) + "', '" + Texto(Monto) + "', '" + Texto(TipoAplicacion) + "', '" + Texto(Estado) + "', '" + Funcion.FechaActual() + "', '" + Texto(UsuarioCreacion) + "', '" + Funcion.FechaActual() + "', '" + Texto(UsuarioCreacion) + "','" + Texto(Orden) + "','" + Texto(CodigoSAT) + "')";
             }
             else
             {
-                Instruccion = "UPDATE [Tabla]Impuestos SET NombreImpuesto='" + NombreImpuesto + "',TipoImpuesto='" + TipoImpuesto + "',Monto='" + Monto + "',TipoAplicacion='" + TipoAplicacion + "',Estado='" + Estado + "', FechaModificacion='" + Funcion.FechaActual() + "',UsuarioModificacion='" + UsuarioCreacion + "', OrdenCalculo='" + Orden + "', CodigoSAT='" + CodigoSAT + "' WHERE Codigo = '" + Codigo + "'";
+                Instruccion = "UPDATE [Tabla]Impuestos SET NombreImpuesto='" + Texto(NombreImpuesto) + "',TipoImpuesto='" + Texto(TipoImpuesto) + "',Monto='" + Texto(Monto) + "',TipoAplicacion='" + Texto(TipoAplicacion) + "',Estado='" + Texto(Estado) + "', FechaModificacion='" + Funcion.FechaActual() + "',UsuarioModificacion='" + Texto(UsuarioCreacion) + "', OrdenCalculo='" + Texto(Orden) + "', CodigoSAT='" + Texto(CodigoSAT) + "' WHERE Codigo = '" + Texto(Codigo) + "'";
             }
 
             try
@@ -120,18 +123,19 @@ namespace DrasaLor.clsSelvenix
             finally
             {
             }
-            return Error = "";
+            return Error;
         }
         public string InsertarComisiones(out string Error, string Id, string Codigo, string Monto, string TipoAplicacion, string VentaRequerida, string TipoVenta, string Estado, string UsuarioCreacion)
         {
             DataRow Dr = SeleccionarTipoCambio(out Error, Codigo, "Comisiones");
+            Error = "";
             if ((Id == null || Id == "") && Dr == null)
             {
-                Instruccion = "INSERT INTO [Tabla]Comisiones (Codigo, Monto, TipoAplicacion, VentaRequerida, TipoVenta, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion) VALUES('" + Codigo + "', '" + Monto + "', '" + TipoAplicacion + "', '" + VentaRequerida + "', '" + TipoVenta + "', '" + Estado + "', '" + Funcion.FechaActual() + "', '" + UsuarioCreacion + "', '" + Funcion.FechaActual() + "', '" + UsuarioCreacion + "')";
+                Instruccion = "INSERT INTO [Tabla]Comisiones (Codigo, Monto, TipoAplicacion, VentaRequerida, TipoVenta, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion) VALUES('" + Texto(Codigo) + "', '" + Texto(Monto) + "', '" + Texto(TipoAplicacion) + "', '" + Texto(VentaRequerida) + "', '" + Texto(TipoVenta) + "', '" + Texto(Estado) + "', '" + Funcion.FechaActual() + "', '" + Texto(UsuarioCreacion) + "', '" + Funcion.FechaActual() + "', '" + Texto(UsuarioCreacion) + "')";
             }
             else
             {
-                Instruccion = "UPDATE [Tabla]Comisiones SET Monto='" + Monto + "',TipoAplicacion='" + TipoAplicacion + "',VentaRequerida='" + VentaRequerida + "',TipoVenta='" + TipoVenta + "',Estado='" + Estado + "', FechaModificacion='" + Funcion.FechaActual() + "',UsuarioModificacion='" + UsuarioCreacion + "' WHERE Codigo = '" + Codigo + "'";
+                Instruccion = "UPDATE [Tabla]Comisiones SET Monto='" + Texto(Monto) + "',TipoAplicacion='" + Texto(TipoAplicacion) + "',VentaRequerida='" + Texto(VentaRequerida) + "',TipoVenta='" + Texto(TipoVenta) + "',Estado='" + Texto(Estado) + "', FechaModificacion='" + Funcion.FechaActual() + "',UsuarioModificacion='" + Texto(UsuarioCreacion) + "' WHERE Codigo = '" + Texto(Codigo) + "'";
             }
             try
             {
@@ -144,20 +148,21 @@ namespace DrasaLor.clsSelvenix
             finally
             {
             }
-            return Error = "";
+            return Error;
         }
         public string InsertarEstados(out string Error, string Id, string Documento, string Validacion, string ValidacionRequerida, string AfectaInventario, string Orden)
         {
             DataRow Dr = SeleccionarTipoCambio(out Error, Id, "configuracionesvalidacion", "Id");
+            Error = "";
             if (Dr == null)
             {
-                Instruccion = "INSERT INTO [Tabla]configuracionesvalidacion (Documento, Validacion, ValidacionRequerida, AfectaInventario, Orden) VALUES('" + Documento + "', '" + Validacion + "', '" + ValidacionRequerida + "', '" + AfectaInventario + "', '" + Orden + "')";
+                Instruccion = "INSERT INTO [Tabla]configuracionesvalidacion (Documento, Validacion, ValidacionRequerida, AfectaInventario, Orden) VALUES('" + Texto(Documento) + "', '" + Texto(Validacion) + "', '" + Texto(ValidacionRequerida) + "', '" + Texto(AfectaInventario) + "', '" + Texto(Orden) + "')";
             }
             else
             {
                 if (Dr["Validacion"].ToString() != Validacion)
                     ReemplazarCodigoEliminado(Dr["Validacion"].ToString(), "NombreValidacion", "Estados", Validacion, "Actualizar", Documento);
-                Instruccion = "UPDATE [Tabla]configuracionesvalidacion SET Documento='" + Documento + "',Validacion='" + Validacion + "',ValidacionRequerida='" + ValidacionRequerida + "',AfectaInventario='" + AfectaInventario + "',Orden='" + Orden + "' WHERE Id = '" + Id + "'";
+                Instruccion = "UPDATE [Tabla]configuracionesvalidacion SET Documento='" + Texto(Documento) + "',Validacion='" + Texto(Validacion) + "',ValidacionRequerida='" + Texto(ValidacionRequerida) + "',AfectaInventario='" + Texto(AfectaInventario) + "',Orden='" + Texto(Orden) + "' WHERE Id = '" + Texto(Id) + "'";
             }
 
             try
@@ -171,7 +176,7 @@ namespace DrasaLor.clsSelvenix
             finally
             {
             }
-            return Error = "";
+            return Error;
         }
         public string InsertarPromocion(out string Error, string Id, string Codigo, string TipoPromocion, decimal MontoOtorgado, string TipoAplicacion, decimal VentaRequerida, string FormaVenta, string TipoVenta, int Acumulable, string Prioridad, string AplicaPara, string Vigencia, string InicioVigencia, string FinVigencia, string DiaSemana, int DiaMes, string Estado, string FechaCreacion, string UsuarioCreacion, string FechaModificacion, string UsuarioModificacion)
         {
@@ -183,13 +188,14 @@ namespace DrasaLor.clsSelvenix
             if (FinVigencia != null)
                 FinVigencia = Convert.ToDateTime(FinVigencia).ToString(sFormatoFecha);
             DataRow Dr = SeleccionarTipoCambio(out Error, Codigo, "Promociones");
+            Error = "";
             if ((Id == null || Id == "") && Dr == null)
             {
-                Instruccion = "INSERT INTO [Tabla]Promociones (Codigo, TipoPromocion, MontoOtorgado, TipoAplicacion, VentaRequerida, FormaVenta, TipoVenta, Acumulable, Prioridad, AplicaPara, Vigencia, InicioVigencia, FinVigencia, DiaSemana, DiaMes, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion) VALUES('" + Codigo + "', '" + TipoPromocion + "', " + MontoOtorgado + ", '" + TipoAplicacion + "', " + VentaRequerida + ", '" + FormaVenta + "', '" + TipoVenta + "', " + Acumulable + ", " + Prioridad + ", '" + AplicaPara + "', '" + Vigencia + "', '" + InicioVigencia + "', '" + FinVigencia + "', '" + DiaSemana + "', " + DiaMes + ", '" + Estado + "', '" + Funcion.FechaActual() + "', '" + UsuarioCreacion + "', '" + Funcion.FechaActual() + "', '" + UsuarioCreacion + "')";
+                Instruccion = "INSERT INTO [Tabla]Promociones (Codigo, TipoPromocion, MontoOtorgado, TipoAplicacion, VentaRequerida, FormaVenta, TipoVenta, Acumulable, Prioridad, AplicaPara, Vigencia, InicioVigencia, FinVigencia, DiaSemana, DiaMes, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion) VALUES('" + Texto(Codigo) + "', '" + Texto(TipoPromocion) + "', " + MontoOtorgado + ", '" + Texto(TipoAplicacion) + "', " + VentaRequerida + ", '" + Texto(FormaVenta) + "', '" + Texto(TipoVenta) + "', " + Acumulable + ", " + Prioridad + ", '" + Texto(AplicaPara) + "', '" + Texto(Vigencia) + "', '" + Texto(InicioVigencia) + "', '" + Texto(FinVigencia) + "', '" + Texto(DiaSemana) + "', " + DiaMes + ", '" + Texto(Estado) + "', '" + Funcion.FechaActual() + "', '" + Texto(UsuarioCreacion) + "', '" + Funcion.FechaActual() + "', '" + Texto(UsuarioCreacion) + "')";
             }
             else
             {
-                Instruccion = " UPDATE [Tabla]Promociones SET TipoPromocion='" + TipoPromocion + "',MontoOtorgado=" + MontoOtorgado + ",TipoAplicacion='" + TipoAplicacion + "',VentaRequerida=" + VentaRequerida + ",FormaVenta='" + FormaVenta + "',TipoVenta='" + TipoVenta + "',Acumulable=" + Acumulable + ",Prioridad=" + Prioridad + ",AplicaPara='" + AplicaPara + "',Vigencia='" + Vigencia + "',InicioVigencia='" + InicioVigencia + "',FinVigencia='" + FinVigencia + "',DiaSemana='" + DiaSemana + "',DiaMes='" + DiaMes + "',Estado='" + Estado + "',FechaModificacion='" + Funcion.FechaActual() + "',UsuarioModificacion='" + UsuarioCreacion + "' WHERE Codigo = '" + Codigo + "'";
+                Instruccion = " UPDATE [Tabla]Promociones SET TipoPromocion='" + Texto(TipoPromocion) + "',MontoOtorgado=" + MontoOtorgado + ",TipoAplicacion='" + Texto(TipoAplicacion) + "',VentaRequerida=" + VentaRequerida + ",FormaVenta='" + Texto(FormaVenta) + "',TipoVenta='" + Texto(TipoVenta) + "',Acumulable=" + Acumulable + ",Prioridad=" + Prioridad + ",AplicaPara='" + Texto(AplicaPara) + "',Vigencia='" + Texto(Vigencia) + "',InicioVigencia='" + Texto(InicioVigencia) + "',FinVigencia='" + Texto(FinVigencia) + "',DiaSemana='" + Texto(DiaSemana) + "',DiaMes='" + DiaMes + "',Estado='" + Texto(Estado) + "',FechaModificacion='" + Funcion.FechaActual() + "',UsuarioModificacion='" + Texto(UsuarioCreacion) + "' WHERE Codigo = '" + Texto(Codigo) + "'";
             }
 
             try
@@ -203,11 +209,11 @@ namespace DrasaLor.clsSelvenix
             finally
             {
             }
-            return Error = "";
+            return Error;
         }
         public DataRow SeleccionarTipoCambio(out string Error, string Codigo, string formulario, string Llave = "Codigo", string CodigoEmpresa = "")
         {
-            Instruccion = "SELECT * FROM [Tabla]" + formulario + " WHERE " + Llave + "='" + Codigo + "'";
+            Instruccion = "SELECT * FROM [Tabla]" + formulario + " WHERE " + Llave + "='" + Texto(Codigo) + "'";
             try
             {
                 Error = "";
@@ -222,7 +228,7 @@ namespace DrasaLor.clsSelvenix
         public DataRow Seleccionar(out string Error, string Codigo, string Tabla, string Llave = "Codigo", string Campos = "*", string Condicion = "", string CodigoEmpresa = "")
         {
             Instruccion = "SELECT " + Campos + " FROM [Tabla]" + Tabla;
-            if (Llave != "" && Codigo != "") Instruccion += " WHERE " + Llave + "='" + Codigo + "' ";
+            if (Llave != "" && Codigo != "") Instruccion += " WHERE " + Llave + "='" + Texto(Codigo) + "' ";
             if (Condicion != "") Instruccion += Condicion;
             try
             {
@@ -263,6 +269,8 @@ namespace DrasaLor.clsSelvenix
                 Folio.CodigoAleatorio(out CadenaAleatoria, 2, CodigoEmpresa);
                 CodigoRemplazo = "x_x" + CadenaAleatoria + Codigo;
             }
+            Codigo = Texto(Codigo);
+            CodigoRemplazo = Texto(CodigoRemplazo);
             if (Tabla == "Monedas")
             {
                 Instruccion = "UPDATE [Tabla]articulos SET " + CampoReferencia + " = '" + CodigoRemplazo + "' WHERE " + CampoReferencia + " = '" + Codigo + "'";
@@ -439,9 +447,11 @@ namespace DrasaLor.clsSelvenix
             else if (Tabla == "Comisiones")
             {
                 Instruccion = "UPDATE [Tabla]articuloscomisiones SET " + CampoReferencia + " = '" + CodigoRemplazo + "' WHERE " + CampoReferencia + " = '" + Codigo + "'";
+                Funcion.RegistroModificado(Instruccion, "", "");
                 if (Accion == "Eliminar")
                 {
                     Instruccion = "UPDATE [Tabla]comisiones SET " + CampoReferencia + " = '" + CodigoRemplazo + "' WHERE " + CampoReferencia + " = '" + Codigo + "'";
+                    Funcion.RegistroModificado(Instruccion, "", "");
                 }
             }
             else if (Tabla == "Estados" || Tabla == "configuracionesvalidacion")
@@ -467,6 +477,7 @@ namespace DrasaLor.clsSelvenix
         public string Eliminar(out string Error, string Codigo, string Tabla, string CampoReferencia, string Documento, string Llave = "Codigo")
         {
             DataRow Dr = SeleccionarTipoCambio(out Error, Codigo, Tabla, Llave);
+            Error = "";
             try
             {
                 ReemplazarCodigoEliminado(Codigo, CampoReferencia, Tabla, "", "Eliminar", Documento);
@@ -475,7 +486,7 @@ namespace DrasaLor.clsSelvenix
             {
                 Error = ex.Message;
             }
-            return Error = "";
+            return Error;
         }
 
     }
