@@ -12,6 +12,11 @@ namespace DrasaLor.clsSelvenix
         private clsRegistroActividades RActividades = new clsRegistroActividades();
         private string Instruccion;
 
+        private static string EscaparSql(string Valor)
+        {
+            return Valor == null ? Valor : Valor.Replace("'", "''");
+        }
+
         #region FUNCIONES PARA SISTEMA SELVENIX
 
         public string GuardarCliente( out string Error, string Codigo
@@ -38,7 +43,7 @@ namespace DrasaLor.clsSelvenix
                     Codigo = Folio.ConsecutivoFolio("clientes", "Codigo", "", "", "", "");
 
                 // Comprobar que no exista un Codigo igual.
-                string CodigoActual = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]clientes WHERE Codigo='" + Codigo + "'", CodigoEmpresa);
+                string CodigoActual = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]clientes WHERE Codigo='" + EscaparSql(Codigo) + "'", CodigoEmpresa);
                 if (CodigoActual != "")
                     Codigo = Folio.ConsecutivoFolio("clientes", "Codigo", "", "", "", "");
 
@@ -46,19 +51,19 @@ namespace DrasaLor.clsSelvenix
 
                 Instruccion = "INSERT INTO [Tabla]clientes (Codigo,CodigoAleatorio,NombreEmpresa,Telefono,Celular,Correo,PrecioPreferente,ListaPreferente,MetodoDePago,DiasCredito,"
                     + "LimiteCredito,NotificarActividad,NotificarFinanzas,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,Estado,FechaCreacion,UsuarioCreacion,FechaModificacion,UsuarioModificacion)"
-                    + "VALUES ('" + Codigo + "','" + CodigoAleatorio + "','" + NombreEmpresa + "','" + Telefono + "','" + Celular + "','" + Correo + "','" + PrecioPreferente + "','" + ListaPreferente + "','"
-                    + CondicionPago + "','" + DiasCredito + "','" + LimiteCredito + "','" + NotificarActividad + "','" + NotificarFinanzas + "','"
-                    + Adicional1 + "','" + Adicional2 + "','" + Adicional3 + "','" + Adicional4 + "','" + Adicional5 + "','Activo','" + Convert.ToDateTime(FechaCreacion).ToString(FormatoFecha) + "','" 
-                    + UsuarioCreacion + "','" + Convert.ToDateTime(FechaModificacion).ToString(FormatoFecha) + "','" + UsuarioCreacion + "')";
+                    + "VALUES ('" + EscaparSql(Codigo) + "','" + EscaparSql(CodigoAleatorio) + "','" + EscaparSql(NombreEmpresa) + "','" + EscaparSql(Telefono) + "','" + EscaparSql(Celular) + "','" + EscaparSql(Correo) + "','" + EscaparSql(PrecioPreferente) + "','" + EscaparSql(ListaPreferente) + "','"
+                    + EscaparSql(CondicionPago) + "','" + DiasCredito + "','" + LimiteCredito + "','" + NotificarActividad + "','" + NotificarFinanzas + "','"
+                    + EscaparSql(Adicional1) + "','" + EscaparSql(Adicional2) + "','" + EscaparSql(Adicional3) + "','" + EscaparSql(Adicional4) + "','" + EscaparSql(Adicional5) + "','Activo','" + Convert.ToDateTime(FechaCreacion).ToString(FormatoFecha) + "','" 
+                    + EscaparSql(UsuarioCreacion) + "','" + Convert.ToDateTime(FechaModificacion).ToString(FormatoFecha) + "','" + EscaparSql(UsuarioCreacion) + "')";
             }
             //Modificar el Registro.
             else
             {
-                 Instruccion = " UPDATE [Tabla]clientes SET Codigo='" + Codigo + "',CodigoAleatorio='" + CodigoAleatorio + "',NombreEmpresa='" + NombreEmpresa + "',Telefono='" + Telefono
-                    + "', Celular='" + Celular + "',Correo='" + Correo + "',PrecioPreferente='" + PrecioPreferente + "',ListaPreferente='" + ListaPreferente + "',MetodoDePago='" + CondicionPago
+                 Instruccion = " UPDATE [Tabla]clientes SET Codigo='" + EscaparSql(Codigo) + "',CodigoAleatorio='" + EscaparSql(CodigoAleatorio) + "',NombreEmpresa='" + EscaparSql(NombreEmpresa) + "',Telefono='" + EscaparSql(Telefono)
+                    + "', Celular='" + EscaparSql(Celular) + "',Correo='" + EscaparSql(Correo) + "',PrecioPreferente='" + EscaparSql(PrecioPreferente) + "',ListaPreferente='" + EscaparSql(ListaPreferente) + "',MetodoDePago='" + EscaparSql(CondicionPago)
                     + "',DiasCredito='" + DiasCredito + "',LimiteCredito='" + LimiteCredito + "',NotificarActividad='" + NotificarActividad + "',NotificarFinanzas='" + NotificarFinanzas
-                    + "',Adicional1='" + Adicional1 + "',Adicional2='" + Adicional2 + "',Adicional3='" + Adicional3 + "',Adicional4='" + Adicional4 + "',Adicional5='" + Adicional5
-                    + "',Estado='" + Estado + "',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(FormatoFecha) + "',UsuarioModificacion='" + UsuarioCreacion + "' WHERE Codigo = '" + VarCodigo + "'";
+                    + "',Adicional1='" + EscaparSql(Adicional1) + "',Adicional2='" + EscaparSql(Adicional2) + "',Adicional3='" + EscaparSql(Adicional3) + "',Adicional4='" + EscaparSql(Adicional4) + "',Adicional5='" + EscaparSql(Adicional5)
+                    + "',Estado='" + EscaparSql(Estado) + "',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(FormatoFecha) + "',UsuarioModificacion='" + EscaparSql(UsuarioCreacion) + "' WHERE Codigo = '" + EscaparSql(VarCodigo) + "'";
             }
 
             try
@@ -92,21 +97,21 @@ namespace DrasaLor.clsSelvenix
                 Instruccion = "INSERT INTO [Tabla]clientesdireccion (Sucursal,CodigoCliente,Rfc,RazonSocial,Calle,NoExterior,NoInterior"
                         + ",Colonia,Localidad, Referencia,Municipio,EntidadFederativa,Pais,CodigoPostal,Telefono,Celular,Correo,CodigoVendedor,CodigoRuta,DiaVisita,"
                         + "FormaPago,NumCtaPago,CodigoMoneda,CuentaContable,FechaCreacion,UsuarioCreacion,FechaModificacion,UsuarioModificacion, NumRegIdTrib, UsoCFDI, CodigoBanco )"
-                        + "VALUES('" + Sucursal + "','" + CodigoCliente + "','" + Rfc + "','" + RazonSocial + "','" + Calle + "','" + NoExterior + "','" + NoInterior + "','"
-                        + Colonia + "','" + Localidad + "','" + Referencia + "','" + Municipio + "','" + EntidadFederativa + "','"+Pais+"','" + CodigoPostal + "','" + Telefono + "','" + Celular + "','"
-                        + Correo + "','" + CodigoVendedor + "','" + CodigoRuta + "','" + DiaVisita + "','" + FormaPago + "','" + NumCtaPago + "','" + CodigoMoneda + "','"
-                        + CuentaContable + "','" + Convert.ToDateTime(FechaCreacion).ToString(FormatoFecha) + "','" + UsuarioCreacion + "','" + Convert.ToDateTime(FechaModificacion).ToString(FormatoFecha) + "','" 
-                        + UsuarioCreacion + "','" + RegistroFiscal + "','" + UsoCfdi + "','" + CodigoBanco + "')";
+                        + "VALUES('" + EscaparSql(Sucursal) + "','" + EscaparSql(CodigoCliente) + "','" + EscaparSql(Rfc) + "','" + EscaparSql(RazonSocial) + "','" + EscaparSql(Calle) + "','" + EscaparSql(NoExterior) + "','" + EscaparSql(NoInterior) + "','"
+                        + EscaparSql(Colonia) + "','" + EscaparSql(Localidad) + "','" + EscaparSql(Referencia) + "','" + EscaparSql(Municipio) + "','" + EscaparSql(EntidadFederativa) + "','"+EscaparSql(Pais)+"','" + EscaparSql(CodigoPostal) + "','" + EscaparSql(Telefono) + "','" + EscaparSql(Celular) + "','"
+                        + EscaparSql(Correo) + "','" + EscaparSql(CodigoVendedor) + "','" + EscaparSql(CodigoRuta) + "','" + EscaparSql(DiaVisita) + "','" + EscaparSql(FormaPago) + "','" + EscaparSql(NumCtaPago) + "','" + EscaparSql(CodigoMoneda) + "','"
+                        + EscaparSql(CuentaContable) + "','" + Convert.ToDateTime(FechaCreacion).ToString(FormatoFecha) + "','" + EscaparSql(UsuarioCreacion) + "','" + Convert.ToDateTime(FechaModificacion).ToString(FormatoFecha) + "','" 
+                        + EscaparSql(UsuarioCreacion) + "','" + EscaparSql(RegistroFiscal) + "','" + EscaparSql(UsoCfdi) + "','" + EscaparSql(CodigoBanco) + "')";
             }
             // Modificar la direccion.
             else
-                Instruccion = Instruccion = " UPDATE [Tabla]clientesdireccion SET Sucursal='" + Sucursal + "',CodigoCliente='" + CodigoCliente
-                        + "',Rfc='" + Rfc + "',RazonSocial='" + RazonSocial + "',Calle='" + Calle + "',NoExterior='" + NoExterior + "',NoInterior='" + NoInterior
-                        + "',Colonia='" + Colonia + "',Localidad='" + Localidad + "',Referencia='" + Referencia + "',Municipio='" + Municipio
-                        + "',EntidadFederativa='" + EntidadFederativa + "',Pais='" + Pais + "',CodigoPostal='" + CodigoPostal + "',Telefono='" + Telefono + "',Celular='" + Celular
-                        + "',Correo='" + Correo + "',CodigoVendedor='" + CodigoVendedor + "',CodigoRuta='" + CodigoRuta + "',DiaVisita='" + DiaVisita + "',FormaPago='" + FormaPago
-                        + "',NumCtaPago='" + NumCtaPago + "',CodigoMoneda='" + CodigoMoneda + "',CuentaContable='" +CuentaContable + "',UsuarioModificacion='" + UsuarioCreacion + "',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(FormatoFecha) + "'"
-                        + ", NumRegIdTrib='" + RegistroFiscal + "', UsoCFDI='" + UsoCfdi + "', CodigoBanco='" + CodigoBanco + "'"
+                Instruccion = Instruccion = " UPDATE [Tabla]clientesdireccion SET Sucursal='" + EscaparSql(Sucursal) + "',CodigoCliente='" + EscaparSql(CodigoCliente)
+                        + "',Rfc='" + EscaparSql(Rfc) + "',RazonSocial='" + EscaparSql(RazonSocial) + "',Calle='" + EscaparSql(Calle) + "',NoExterior='" + EscaparSql(NoExterior) + "',NoInterior='" + EscaparSql(NoInterior)
+                        + "',Colonia='" + EscaparSql(Colonia) + "',Localidad='" + EscaparSql(Localidad) + "',Referencia='" + EscaparSql(Referencia) + "',Municipio='" + EscaparSql(Municipio)
+                        + "',EntidadFederativa='" + EscaparSql(EntidadFederativa) + "',Pais='" + EscaparSql(Pais) + "',CodigoPostal='" + EscaparSql(CodigoPostal) + "',Telefono='" + EscaparSql(Telefono) + "',Celular='" + EscaparSql(Celular)
+                        + "',Correo='" + EscaparSql(Correo) + "',CodigoVendedor='" + EscaparSql(CodigoVendedor) + "',CodigoRuta='" + EscaparSql(CodigoRuta) + "',DiaVisita='" + EscaparSql(DiaVisita) + "',FormaPago='" + EscaparSql(FormaPago)
+                        + "',NumCtaPago='" + EscaparSql(NumCtaPago) + "',CodigoMoneda='" + EscaparSql(CodigoMoneda) + "',CuentaContable='" +EscaparSql(CuentaContable) + "',UsuarioModificacion='" + EscaparSql(UsuarioCreacion) + "',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(FormatoFecha) + "'"
+                        + ", NumRegIdTrib='" + EscaparSql(RegistroFiscal) + "', UsoCFDI='" + EscaparSql(UsoCfdi) + "', CodigoBanco='" + EscaparSql(CodigoBanco) + "'"
                         + " WHERE Id = "+Id+"";
             
             try { Funcion.RegistroModificado(Instruccion, "clientesdireccion"); }
@@ -153,17 +158,17 @@ namespace DrasaLor.clsSelvenix
             string Existe = "";
             if (Accion == "Agregar")
             {
-                Existe = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]clientes WHERE Codigo ='" + Codigo + "' ", CodigoEmpresa);
+                Existe = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]clientes WHERE Codigo ='" + EscaparSql(Codigo) + "' ", CodigoEmpresa);
                 Error = "Ya existe un cliente registrado con ese Código.";
                 if (Existe != "")
                     return;
 
-                string RfcExiste = Funcion.DatoTablas("SELECT TOP 1 Rfc FROM [Tabla]clientes WHERE Rfc = '" + Rfc + "'", CodigoEmpresa);
+                string RfcExiste = Funcion.DatoTablas("SELECT TOP 1 Rfc FROM [Tabla]clientes WHERE Rfc = '" + EscaparSql(Rfc) + "'", CodigoEmpresa);
                 Error = "Ya existe un cliente registrado con ese RFC";
                 if (RfcExiste != "")
                     return;
 
-                string RazonSocialExiste = Funcion.DatoTablas("SELECT TOP 1 RazonSocial FROM [Tabla]clientes WHERE RazonSocial = '" + RazonSocial + "'", CodigoEmpresa);
+                string RazonSocialExiste = Funcion.DatoTablas("SELECT TOP 1 RazonSocial FROM [Tabla]clientes WHERE RazonSocial = '" + EscaparSql(RazonSocial) + "'", CodigoEmpresa);
                 Error = "Ya existe una cliente registrado con esa Razon Social";
                 if (RazonSocialExiste != "")
                     return;
@@ -171,7 +176,7 @@ namespace DrasaLor.clsSelvenix
 
             if (Accion == "Modificar")
             {
-                Existe = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]clientes WHERE ''<>'" + Codigo + "' AND Codigo='" + Codigo + "' AND NombreEmpresa='" + NombreEmpresa + "' AND RazonSocial='" + RazonSocial + "' AND Id <> '" + Id + "'", CodigoEmpresa);
+                Existe = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]clientes WHERE ''<>'" + EscaparSql(Codigo) + "' AND Codigo='" + EscaparSql(Codigo) + "' AND NombreEmpresa='" + EscaparSql(NombreEmpresa) + "' AND RazonSocial='" + EscaparSql(RazonSocial) + "' AND Id <> '" + EscaparSql(Id) + "'", CodigoEmpresa);
                 Error = "Ya existe un cliente registrado con ese Código.";
                 if (Existe != "")
                     return;
@@ -202,7 +207,7 @@ namespace DrasaLor.clsSelvenix
                 if (Condicion == "")
                     Condicion = CondicionStr;
                 else
-                    Condicion = CondicionStr + " AND (" + Condicion + ")";
+                    Condicion = (string.IsNullOrEmpty(CondicionStr) ? "" : CondicionStr + " AND ") + "(" + Condicion + ")";
                 #endregion
 
                 Instruccion = Funcion.DatoConfiguracion("Campos", "", " Referencia = 'Clientes' AND Usuario = '' ", "");
@@ -252,7 +257,7 @@ namespace DrasaLor.clsSelvenix
                 + ", D.FormaPago, D.UsoCFDI, P.Adicional1, P.Adicional2, P.Adicional3, P.Adicional4, P.Adicional5, P.PrecioPreferente, CodigoVendedor, CodigoRuta "
                 + "FROM [Tabla]Clientes P LEFT JOIN [Tabla]clientesdireccion D ON P.Codigo = D.CodigoCliente "
                 + "LEFT JOIN [Tabla]moneda M ON D.CodigoMoneda = M.Codigo "
-                + " WHERE P.Codigo='" + Id + "' and P.Estado='Activo'" + IdDir;
+                + " WHERE P.Codigo='" + EscaparSql(Id) + "' and P.Estado='Activo'" + IdDir;
             try
             {
                 Error = "";
@@ -295,24 +300,24 @@ namespace DrasaLor.clsSelvenix
                 Instruccion = "INSERT INTO [Tabla]clientes (Codigo, NombreEmpresa, Rfc, RazonSocial, Calle, "
                     + "NoExterior, NoInterior, Colonia, Localidad, Referencia, Municipio, Estado, Pais, CodigoPostal, "
                     + "Telefono, Celular, Correo, PrecioPreferente, MetodoDePago, DiasCredito, LimiteCredito, "
-                    + "Vendedor, Ruta, NumCtaPago,Adicional1, Adicional2, Adicional3, Adicional4,  Adicional5, FechaModificacion,MetodoDePago) "
-                    + "VALUES ('" + Codigo + "','" + NombreEmpresa + "','" + Rfc + "','" + RazonSocial + "','" + Calle
-                    + "','" + NoExterior + "','" + NoInterior + "','" + Colonia + "','" + Localidad + "','" + Referencia
-                    + "','" + Municipio + "','" + Estado + "','" + Pais + "','" + CodigoPostal + "','" + Telefono
-                    + "','" + Celular + "','" + Correo + "','" + PrecioPreferente + "','" + MetodoDePago + "','" + DiasCredito
-                    + "','" + LimiteCredito + "','" + Vendedor + "','" + Ruta + "','" + NumCtaPago + "','" + Adicional1 + "','" + Adicional2 + "','" + Adicional3 + "','" + Adicional4 + "','" + Adicional5
-                    + "','" + Funcion.FechaActual() + "','" + MetodoDePago + "')";
+                    + "Vendedor, Ruta, NumCtaPago,Adicional1, Adicional2, Adicional3, Adicional4,  Adicional5, FechaModificacion,CondicionPago) "
+                    + "VALUES ('" + EscaparSql(Codigo) + "','" + EscaparSql(NombreEmpresa) + "','" + EscaparSql(Rfc) + "','" + EscaparSql(RazonSocial) + "','" + EscaparSql(Calle)
+                    + "','" + EscaparSql(NoExterior) + "','" + EscaparSql(NoInterior) + "','" + EscaparSql(Colonia) + "','" + EscaparSql(Localidad) + "','" + EscaparSql(Referencia)
+                    + "','" + EscaparSql(Municipio) + "','" + EscaparSql(Estado) + "','" + EscaparSql(Pais) + "','" + EscaparSql(CodigoPostal) + "','" + EscaparSql(Telefono)
+                    + "','" + EscaparSql(Celular) + "','" + EscaparSql(Correo) + "','" + EscaparSql(PrecioPreferente) + "','" + EscaparSql(MetodoDePago) + "','" + EscaparSql(DiasCredito)
+                    + "','" + EscaparSql(LimiteCredito) + "','" + EscaparSql(Vendedor) + "','" + EscaparSql(Ruta) + "','" + EscaparSql(NumCtaPago) + "','" + EscaparSql(Adicional1) + "','" + EscaparSql(Adicional2) + "','" + EscaparSql(Adicional3) + "','" + EscaparSql(Adicional4) + "','" + EscaparSql(Adicional5)
+                    + "','" + Funcion.FechaActual() + "','" + EscaparSql(CondicionPago) + "')";
             }
             // Modificar el registro.
             else
             {
-                Instruccion = "UPDATE [Tabla]clientes SET Codigo='" + Codigo + "',NombreEmpresa='" + NombreEmpresa
-                    + "',Rfc='" + Rfc + "',RazonSocial='" + RazonSocial + "',Calle='" + Calle + "',NoExterior='" + NoExterior
-                    + "',NoInterior='" + NoInterior + "',Colonia='" + Colonia + "',Localidad='" + Localidad + "',Referencia='" + Referencia + "',Municipio='" + Municipio
-                    + "',Estado='" + Estado + "',Pais='" + Pais + "',CodigoPostal='" + CodigoPostal + "',Telefono='" + Telefono + "',Celular='" + Celular + "',Correo='" + Correo + "',PrecioPreferente='" + PrecioPreferente
-                    + "',MetodoDePago='" + MetodoDePago + "',DiasCredito='" + DiasCredito + "',LimiteCredito='" + LimiteCredito
-                    + "',Vendedor='" + Vendedor + "',Ruta='" + Ruta + "',NumCtaPago='" + NumCtaPago + "',Adicional1='" + Adicional1 + "',Adicional2='" + Adicional2 + "',Adicional3='" + Adicional3 + "',Adicional4='" + Adicional4 + "',Adicional5='" + Adicional5
-                    + "',FechaModificacion='" + Funcion.FechaActual() + "',MetodoDePago='" + MetodoDePago + "' WHERE Id=" + Id;
+                Instruccion = "UPDATE [Tabla]clientes SET Codigo='" + EscaparSql(Codigo) + "',NombreEmpresa='" + EscaparSql(NombreEmpresa)
+                    + "',Rfc='" + EscaparSql(Rfc) + "',RazonSocial='" + EscaparSql(RazonSocial) + "',Calle='" + EscaparSql(Calle) + "',NoExterior='" + EscaparSql(NoExterior)
+                    + "',NoInterior='" + EscaparSql(NoInterior) + "',Colonia='" + EscaparSql(Colonia) + "',Localidad='" + EscaparSql(Localidad) + "',Referencia='" + EscaparSql(Referencia) + "',Municipio='" + EscaparSql(Municipio)
+                    + "',Estado='" + EscaparSql(Estado) + "',Pais='" + EscaparSql(Pais) + "',CodigoPostal='" + EscaparSql(CodigoPostal) + "',Telefono='" + EscaparSql(Telefono) + "',Celular='" + EscaparSql(Celular) + "',Correo='" + EscaparSql(Correo) + "',PrecioPreferente='" + EscaparSql(PrecioPreferente)
+                    + "',MetodoDePago='" + EscaparSql(MetodoDePago) + "',DiasCredito='" + EscaparSql(DiasCredito) + "',LimiteCredito='" + EscaparSql(LimiteCredito)
+                    + "',Vendedor='" + EscaparSql(Vendedor) + "',Ruta='" + EscaparSql(Ruta) + "',NumCtaPago='" + EscaparSql(NumCtaPago) + "',Adicional1='" + EscaparSql(Adicional1) + "',Adicional2='" + EscaparSql(Adicional2) + "',Adicional3='" + EscaparSql(Adicional3) + "',Adicional4='" + EscaparSql(Adicional4) + "',Adicional5='" + EscaparSql(Adicional5)
+                    + "',FechaModificacion='" + Funcion.FechaActual() + "',CondicionPago='" + EscaparSql(CondicionPago) + "' WHERE Id=" + Id;
             }
 
             try
@@ -354,13 +359,13 @@ namespace DrasaLor.clsSelvenix
                 Instruccion = "INSERT INTO [Tabla]clientes (Codigo, NombreEmpresa, Rfc, RazonSocial, Calle, "
                     + "NoExterior, NoInterior, Colonia, Localidad, Municipio, Estado, Pais, CodigoPostal, "
                     + "Telefono, Celular, Correo, PrecioPreferente, MetodoDePago, NumCtaPago, FechaModificacion) "
-                    + "VALUES ('" + Codigo + "','" + NombreEmpresa + "','" + Rfc + "','" + RazonSocial + "','" + Calle + "','" + NoExterior + "','" + NoInterior + "','" + Colonia + "','" + Localidad + "','" + Municipio + "','" + Estado + "','" + Pais + "','" + CodigoPostal + "','" + Telefono + "','" + Celular + "','" + Correo + "','" + PrecioPreferente + "','" + MetodoDePago + "','" + NumCtaPago + "','" + Funcion.FechaActual() + "')";
+                    + "VALUES ('" + EscaparSql(Codigo) + "','" + EscaparSql(NombreEmpresa) + "','" + EscaparSql(Rfc) + "','" + EscaparSql(RazonSocial) + "','" + EscaparSql(Calle) + "','" + EscaparSql(NoExterior) + "','" + EscaparSql(NoInterior) + "','" + EscaparSql(Colonia) + "','" + EscaparSql(Localidad) + "','" + EscaparSql(Municipio) + "','" + EscaparSql(Estado) + "','" + EscaparSql(Pais) + "','" + EscaparSql(CodigoPostal) + "','" + EscaparSql(Telefono) + "','" + EscaparSql(Celular) + "','" + EscaparSql(Correo) + "','" + EscaparSql(PrecioPreferente) + "','" + EscaparSql(MetodoDePago) + "','" + EscaparSql(NumCtaPago) + "','" + Funcion.FechaActual() + "')";
 
             }
             // Modificar el registro.
             else
             {
-                Instruccion = "UPDATE [Tabla]clientes SET Rfc='" + Rfc + "',RazonSocial='" + RazonSocial + "',Calle = '" + Calle + "',NoExterior = '" + NoExterior + "', NoInterior = '" + NoInterior + "',Colonia = '" + Colonia + "',Localidad = '" + Localidad + "', Codigo = '" + Codigo + "',Celular = '" + Celular + "',Municipio = '" + Municipio + "',NombreEmpresa = '" + NombreEmpresa + "',Estado = '" + Estado + "', Pais = '" + Pais + "',CodigoPostal = '" + CodigoPostal + "',Telefono = '" + Telefono + "', Correo = '" + Correo + "',PrecioPreferente = '" + PrecioPreferente + "',MetodoDePago = '" + MetodoDePago + "',NumCtaPago = '" + NumCtaPago + "',FechaModificacion = '" + Funcion.FechaActual() + "' WHERE Id=" + Id;
+                Instruccion = "UPDATE [Tabla]clientes SET Rfc='" + EscaparSql(Rfc) + "',RazonSocial='" + EscaparSql(RazonSocial) + "',Calle = '" + EscaparSql(Calle) + "',NoExterior = '" + EscaparSql(NoExterior) + "', NoInterior = '" + EscaparSql(NoInterior) + "',Colonia = '" + EscaparSql(Colonia) + "',Localidad = '" + EscaparSql(Localidad) + "', Codigo = '" + EscaparSql(Codigo) + "',Celular = '" + EscaparSql(Celular) + "',Municipio = '" + EscaparSql(Municipio) + "',NombreEmpresa = '" + EscaparSql(NombreEmpresa) + "',Estado = '" + EscaparSql(Estado) + "', Pais = '" + EscaparSql(Pais) + "',CodigoPostal = '" + EscaparSql(CodigoPostal) + "',Telefono = '" + EscaparSql(Telefono) + "', Correo = '" + EscaparSql(Correo) + "',PrecioPreferente = '" + EscaparSql(PrecioPreferente) + "',MetodoDePago = '" + EscaparSql(MetodoDePago) + "',NumCtaPago = '" + EscaparSql(NumCtaPago) + "',FechaModificacion = '" + Funcion.FechaActual() + "' WHERE Id=" + Id;
 
             }
 
@@ -408,24 +413,24 @@ namespace DrasaLor.clsSelvenix
                 Instruccion = "INSERT INTO [Tabla]clientes (Codigo, NombreEmpresa, Rfc, RazonSocial, Calle, "
                     + "NoExterior, NoInterior, Colonia, Municipio, Estado, Pais, CodigoPostal, "
                     + "Telefono, Celular, Correo, PrecioPreferente,NumCtaPago, CondicionPago, FechaModificacion, Vendedor, Ruta, DiasCredito) "
-                    + "VALUES ('" + Codigo + "','" + NombreEmpresa + "','" + Rfc + "','" + RazonSocial + "','" + Calle + "','" + NoExterior + "','" + NoInterior + "','" + Colonia + "','" + Municipio
-                    + "','" + Estado + "','" + Pais + "','" + CodigoPostal + "','" + Telefono + "','" + Celular + "','" + Correo + "','Precio1','" + NumCtaPago + "','" + CondicionPago + "','" + Funcion.FechaActual() + "','" + vendedor + "','" + ruta + "','" + DiasCreditos + "')";
+                    + "VALUES ('" + EscaparSql(Codigo) + "','" + EscaparSql(NombreEmpresa) + "','" + EscaparSql(Rfc) + "','" + EscaparSql(RazonSocial) + "','" + EscaparSql(Calle) + "','" + EscaparSql(NoExterior) + "','" + EscaparSql(NoInterior) + "','" + EscaparSql(Colonia) + "','" + EscaparSql(Municipio)
+                    + "','" + EscaparSql(Estado) + "','" + EscaparSql(Pais) + "','" + EscaparSql(CodigoPostal) + "','" + EscaparSql(Telefono) + "','" + EscaparSql(Celular) + "','" + EscaparSql(Correo) + "','Precio1','" + EscaparSql(NumCtaPago) + "','" + EscaparSql(CondicionPago) + "','" + Funcion.FechaActual() + "','" + EscaparSql(vendedor) + "','" + EscaparSql(ruta) + "','" + EscaparSql(DiasCreditos) + "')";
             }
             // Modificar el registro.
             else
             {
                 // Modificar la actualizacion de los clientes.
-                Instruccion = "UPDATE [Tabla]documentoservicio SET CelularReceptor= ' " + Celular + " ' WHERE IdReceptor= " + Id;
+                Instruccion = "UPDATE [Tabla]documentoservicio SET CelularReceptor= ' " + EscaparSql(Celular) + " ' WHERE IdReceptor= " + Id;
                 Funcion.RegistroModificado(Instruccion, "documentoservicio");
 
-                Instruccion = "UPDATE [Tabla]clientes SET Rfc='" + Rfc + "',RazonSocial='" 
-                    + RazonSocial + "',Calle = '" + Calle + "',NoExterior = '" + NoExterior + "', NoInterior = '" 
-                    + NoInterior + "',Colonia = '" + Colonia + "', Codigo = '" + Codigo 
-                    + "',Celular = '" + Celular + "',DiasCredito = '" + DiasCreditos + "',Municipio = '" + Municipio
-                    + "',NombreEmpresa = '" + NombreEmpresa + "',Estado = '" + Estado + "', Pais = '" 
-                    + Pais + "',CodigoPostal = '" + CodigoPostal + "',Telefono = '" + Telefono + "', Correo = '"
-                    + Correo + "',NumCtaPago = '" + NumCtaPago + "',CondicionPago = '" + CondicionPago 
-                    + "', FechaModificacion = '" + Funcion.FechaActual() + "', Vendedor= '" + vendedor + "', Ruta= '" + ruta + "' WHERE Id=" + Id;
+                Instruccion = "UPDATE [Tabla]clientes SET Rfc='" + EscaparSql(Rfc) + "',RazonSocial='" 
+                    + EscaparSql(RazonSocial) + "',Calle = '" + EscaparSql(Calle) + "',NoExterior = '" + EscaparSql(NoExterior) + "', NoInterior = '" 
+                    + EscaparSql(NoInterior) + "',Colonia = '" + EscaparSql(Colonia) + "', Codigo = '" + EscaparSql(Codigo) 
+                    + "',Celular = '" + EscaparSql(Celular) + "',DiasCredito = '" + EscaparSql(DiasCreditos) + "',Municipio = '" + EscaparSql(Municipio)
+                    + "',NombreEmpresa = '" + EscaparSql(NombreEmpresa) + "',Estado = '" + EscaparSql(Estado) + "', Pais = '" 
+                    + EscaparSql(Pais) + "',CodigoPostal = '" + EscaparSql(CodigoPostal) + "',Telefono = '" + EscaparSql(Telefono) + "', Correo = '"
+                    + EscaparSql(Correo) + "',NumCtaPago = '" + EscaparSql(NumCtaPago) + "',CondicionPago = '" + EscaparSql(CondicionPago) 
+                    + "', FechaModificacion = '" + Funcion.FechaActual() + "', Vendedor= '" + EscaparSql(vendedor) + "', Ruta= '" + EscaparSql(ruta) + "' WHERE Id=" + Id;
 
             }
 
@@ -436,7 +441,7 @@ namespace DrasaLor.clsSelvenix
             catch (Exception ex) { Error = ex.Message; }
 
             // Mandar el mensaje de clientes duplicados.
-            if (DuplicadoId != "") Id = DuplicadoId;
+            if (DuplicadoId != "" && DuplicadoId != "0") Id = DuplicadoId;
             return Id;
         }
 
@@ -538,7 +543,7 @@ namespace DrasaLor.clsSelvenix
                 else
                 {
                     IdEquipo = "0";
-                    IdCliente = Funcion.DatoTablas("SELECT Id FROM [Tabla]clientes WHERE Codigo = '" + CadenaTexto + "' ", CodigoEmpresa);
+                    IdCliente = Funcion.DatoTablas("SELECT Id FROM [Tabla]clientes WHERE Codigo = '" + EscaparSql(CadenaTexto) + "' ", CodigoEmpresa);
                 }
             }
             catch (Exception ex)
@@ -578,7 +583,8 @@ namespace DrasaLor.clsSelvenix
 
                 ListaId = valor;
 
-                dtDir = ListarDirecciones(" Id IN ('" + valor + "')", 0, "Id", "DESC");
+                string ErrorDir;
+                dtDir = Funcion.RegistroConsultado(out ErrorDir, "SELECT * FROM [Tabla]" + Tabla + " WHERE Id IN ('" + valor + "') ORDER BY Id DESC", CodigoEmpresa);
 
                 valor = dtDir.Rows[0]["Sucursal"].ToString();
 
@@ -621,7 +627,7 @@ namespace DrasaLor.clsSelvenix
 
                 CampoCliente = "CodigoCliente";
             }
-            else if (Tabla == "Proveedores")
+            else if (Tabla.Contains("Proveedores"))
             {
                 Instruccion = "UPDATE [Tabla]documentorequisicion SET " + CampoReferencia + " = '" + NombreEliminado
                     + "' WHERE " + CampoReferencia + " = '" + valor + "'" + CondicionAgregada;
