@@ -128,7 +128,7 @@ namespace DrasaLor.clsSelvenix
                 Instruccion += " AND " + Condicion;
             }
 
-            Instruccion += "ORDER BY Folio DESC ";
+            Instruccion += " ORDER BY Folio DESC ";
 
             if (Limite > 0)
             {
@@ -264,102 +264,102 @@ namespace DrasaLor.clsSelvenix
                 consultasSql.RegistroModificado(Instruccion, "CorteCaja");
 
                 if (EfectivoRegistrado > 0 || EfectivoContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '01' AND MontoRegistrado = '" + EfectivoRegistrado + "' AND MontoContado = '" + EfectivoContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '01' AND MontoRegistrado = '" + EfectivoRegistrado + "' AND MontoContado = '" + EfectivoContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','01','" + EfectivoRegistrado + "','" + EfectivoContado + "') END");
 
                 if (ChequeNominativoRegistrado > 0 || ChequeNominativoContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '02' AND MontoRegistrado = '" + ChequeNominativoRegistrado + "' AND MontoContado = '" + ChequeNominativoContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '02' AND MontoRegistrado = '" + ChequeNominativoRegistrado + "' AND MontoContado = '" + ChequeNominativoContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','02','" + ChequeNominativoRegistrado + "','" + ChequeNominativoContado + "') END");
 
                 if (TransferenciaElectrónicaFondosRegistrado > 0 || TransferenciaElectrónicaFondosContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '03' AND MontoRegistrado = '" + TransferenciaElectrónicaFondosRegistrado + "' AND MontoContado = '" + TransferenciaElectrónicaFondosContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '03' AND MontoRegistrado = '" + TransferenciaElectrónicaFondosRegistrado + "' AND MontoContado = '" + TransferenciaElectrónicaFondosContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','03','" + TransferenciaElectrónicaFondosRegistrado + "','" + TransferenciaElectrónicaFondosContado + "') END");
 
                 if (TarjetaCreditoRegistrado > 0 || TarjetaCreditoContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '04' AND MontoRegistrado = '" + TarjetaCreditoRegistrado + "' AND MontoContado = '" + TarjetaCreditoContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '04' AND MontoRegistrado = '" + TarjetaCreditoRegistrado + "' AND MontoContado = '" + TarjetaCreditoContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','04','" + TarjetaCreditoRegistrado + "','" + TarjetaCreditoContado + "') END ");
 
                 if (MonederoElectrónicoRegistrado > 0 || MonederoElectrónicoContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '05' AND MontoRegistrado = '" + MonederoElectrónicoRegistrado + "' AND MontoContado = '" + MonederoElectrónicoContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '05' AND MontoRegistrado = '" + MonederoElectrónicoRegistrado + "' AND MontoContado = '" + MonederoElectrónicoContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','05','" + MonederoElectrónicoRegistrado + "','" + MonederoElectrónicoContado + "') END");
 
                 if (DineroElectronicoRegistrado > 0 || DineroElectronicoContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '06' AND MontoRegistrado = '" + DineroElectronicoRegistrado + "' AND MontoContado = '" + DineroElectronicoContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '06' AND MontoRegistrado = '" + DineroElectronicoRegistrado + "' AND MontoContado = '" + DineroElectronicoContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','06','" + DineroElectronicoRegistrado + "','" + DineroElectronicoContado + "') END");
 
                 if (ValesDespensaRegistrado > 0 || ValesDespensaContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '08' AND MontoRegistrado = '" + ValesDespensaRegistrado + "' AND MontoContado = '" + ValesDespensaContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '08' AND MontoRegistrado = '" + ValesDespensaRegistrado + "' AND MontoContado = '" + ValesDespensaContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','08','" + ValesDespensaRegistrado + "','" + ValesDespensaContado + "') END");
 
                 if (DacionPagoRegistrado > 0 || DacionPagoContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '12' AND MontoRegistrado = '" + DacionPagoRegistrado + "' AND MontoContado = '" + DacionPagoContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '12' AND MontoRegistrado = '" + DacionPagoRegistrado + "' AND MontoContado = '" + DacionPagoContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','12','" + DacionPagoRegistrado + "','" + DacionPagoContado + "') END");
 
                 if (PagoSubrogacionRegistrado > 0 || PagoSubrogacionContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '13' AND MontoRegistrado = '" + PagoSubrogacionRegistrado + "' AND MontoContado = '" + PagoSubrogacionContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '13' AND MontoRegistrado = '" + PagoSubrogacionRegistrado + "' AND MontoContado = '" + PagoSubrogacionContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','13','" + PagoSubrogacionRegistrado + "','" + PagoSubrogacionContado + "') END");
 
                 if (PagoConsignacionRegistrado > 0 || PagoConsignacionContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '14' AND MontoRegistrado = '" + PagoConsignacionRegistrado + "' AND MontoContado = '" + PagoConsignacionContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '14' AND MontoRegistrado = '" + PagoConsignacionRegistrado + "' AND MontoContado = '" + PagoConsignacionContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','14','" + PagoConsignacionRegistrado + "','" + PagoConsignacionContado + "') END");
 
                 if (CondonacionRegistrado > 0 || CondonacionContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '15' AND MontoRegistrado = '" + CondonacionRegistrado + "' AND MontoContado = '" + CondonacionContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '15' AND MontoRegistrado = '" + CondonacionRegistrado + "' AND MontoContado = '" + CondonacionContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','15','" + CondonacionRegistrado + "','" + CondonacionContado + "') END");
 
                 if (CompensacionRegistrado > 0 || CompensacionContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '17' AND MontoRegistrado = '" + CompensacionRegistrado + "' AND MontoContado = '" + CompensacionContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '17' AND MontoRegistrado = '" + CompensacionRegistrado + "' AND MontoContado = '" + CompensacionContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','17','" + CompensacionRegistrado + "','" + CompensacionContado + "') END");
 
                 if (NovacionRegistrado > 0 || NovacionContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '23' AND MontoRegistrado = '" + NovacionRegistrado + "' AND MontoContado = '" + NovacionContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '23' AND MontoRegistrado = '" + NovacionRegistrado + "' AND MontoContado = '" + NovacionContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','23','" + NovacionRegistrado + "','" + NovacionContado + "') END");
 
                 if (ConfusionRegistrado > 0 || ConfusionContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '24' AND MontoRegistrado = '" + CondonacionRegistrado + "' AND MontoContado = '" + ConfusionContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '24' AND MontoRegistrado = '" + ConfusionRegistrado + "' AND MontoContado = '" + ConfusionContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','24','" + ConfusionRegistrado + "','" + ConfusionContado + "') END");
 
                 if (RemisiónDeudaRegistrado > 0 || RemisiónDeudaContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '25' AND MontoRegistrado = '" + RemisiónDeudaRegistrado + "' AND MontoContado = '" + RemisiónDeudaContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '25' AND MontoRegistrado = '" + RemisiónDeudaRegistrado + "' AND MontoContado = '" + RemisiónDeudaContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','25','" + RemisiónDeudaRegistrado + "','" + RemisiónDeudaContado + "') END");
 
                 if (PrescripcionCaducidadRegistrado > 0 || PrescripcionCaducidadContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '26' AND MontoRegistrado = '" + PrescripcionCaducidadRegistrado + "' AND MontoContado = '" + PrescripcionCaducidadContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '26' AND MontoRegistrado = '" + PrescripcionCaducidadRegistrado + "' AND MontoContado = '" + PrescripcionCaducidadContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','26','" + PrescripcionCaducidadRegistrado + "','" + PrescripcionCaducidadContado + "') END");
 
                 if (AsatisfaccionAcreedorRegistrado > 0 || AsatisfaccionAcreedorContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '27' AND MontoRegistrado = '" + AsatisfaccionAcreedorRegistrado + "' AND MontoContado = '" + AsatisfaccionAcreedorContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '27' AND MontoRegistrado = '" + AsatisfaccionAcreedorRegistrado + "' AND MontoContado = '" + AsatisfaccionAcreedorContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','27','" + AsatisfaccionAcreedorRegistrado + "','" + AsatisfaccionAcreedorContado + "') END");
 
                 if (TarjetaDebitoRegistrado > 0 || TarjetaDebitoContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '28' AND MontoRegistrado = '" + TarjetaDebitoRegistrado + "' AND MontoContado = '" + TarjetaDebitoContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '28' AND MontoRegistrado = '" + TarjetaDebitoRegistrado + "' AND MontoContado = '" + TarjetaDebitoContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','28','" + TarjetaDebitoRegistrado + "','" + TarjetaDebitoContado + "') END");
 
                 if (TarjetaServicioRegistrado > 0 || TarjetaServicioContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '29' AND MontoRegistrado = '" + TarjetaServicioRegistrado + "' AND MontoContado = '" + TarjetaServicioContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '29' AND MontoRegistrado = '" + TarjetaServicioRegistrado + "' AND MontoContado = '" + TarjetaServicioContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','29','" + TarjetaServicioRegistrado + "','" + TarjetaServicioContado + "') END");
 
                 if (AplicacionAnticiposRegistrado > 0 || AplicacionAnticiposContado > 0)
-                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE CodigoMoneda = '" + CodigoMoneda + "' AND TipoCambio = '30' AND MontoRegistrado = '" + AplicacionAnticiposRegistrado + "' AND MontoContado = '" + AplicacionAnticiposContado + "') " +
+                    consultasSql.RegistroModificado("IF NOT EXISTS (SELECT * FROM [Tabla]CorteMontos WHERE FolioCorte = '" + Folio + "' AND CodigoMoneda = '" + CodigoMoneda + "' AND FormatoMonto = '30' AND MontoRegistrado = '" + AplicacionAnticiposRegistrado + "' AND MontoContado = '" + AplicacionAnticiposContado + "') " +
                                                        "BEGIN INSERT INTO [Tabla]CorteMontos (FolioCorte,CodigoMoneda,TipoCambio,FormatoMonto,MontoRegistrado,MontoContado) VALUES " +
                                                        "('" + Folio + "','" + CodigoMoneda + "','" + TipoCambio + "','30','" + AplicacionAnticiposRegistrado + "','" + AplicacionAnticiposContado + "') END");
 
