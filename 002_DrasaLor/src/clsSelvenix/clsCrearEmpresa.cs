@@ -22,8 +22,10 @@ namespace DrasaLor.clsSelvenix
 
             // CodigoEmpresa is pasted into the SQL text as part of table and constraint names,
             // where no query parameter can stand in. For that reason only letters, digits and
-            // underscores are accepted. For example "EMP_01" passes, while "EMP-01" or "EMP 01"
-            // sets Error and returns before any statement is sent. Null or empty skips the check.
+            // underscores are accepted, and the first may not be a digit, since a table name such
+            // as "0001clientes" is not valid SQL. For example "EMP_01" passes, while "EMP-01",
+            // "EMP 01" or "0001" sets Error and returns before any statement is sent. Null or
+            // empty skips the check.
             // C# turns a null in string concatenation into an empty string, so the tables are then
             // created under their bare names, such as "clientes", with constraints such as "CLI1".
             // The pattern sets no upper length. SQL Server identifiers hold at most 128
@@ -31,7 +33,7 @@ namespace DrasaLor.clsSelvenix
             // "listarevisioncreditoproveedor" at 29 characters, so codes of up to 99 characters
             // keep every table name within that limit. The shared tables store the code in
             // nvarchar(15) columns.
-            if (!string.IsNullOrEmpty(CodigoEmpresa) && !Regex.IsMatch(CodigoEmpresa, "^[A-Za-z0-9_]+$"))
+            if (!string.IsNullOrEmpty(CodigoEmpresa) && !Regex.IsMatch(CodigoEmpresa, "^[A-Za-z_][A-Za-z0-9_]*$"))
             {
                 Error = "Codigo de empresa no valido";
                 return;
@@ -313,7 +315,7 @@ namespace DrasaLor.clsSelvenix
             // One row per stock change, recording existencias before, the quantity, and
             // existencias after. The source document is identified by folio and table name as
             // plain text, so the database ties nothing here to the document tables below.
-            AccesoDatos.RegistroModificado("CREATE TABLE  " + CodigoEmpresa + "inventariomovimientos (Id int IDENTITY(1,1) NOT NULL,FolioDocumento nvarchar(15) DEFAULT '',TablaDocumento nvarchar(100) DEFAULT '',EstadoDocumento nvarchar(15) DEFAULT '',ValidacionDocumento nvarchar(15) DEFAULT '',FechaMovimiento datetime DEFAULT '',DescripcionMovimiento nvarchar(15) DEFAULT '',CodigoArticulo nvarchar(15) DEFAULT '',ExistenciasAnteriores decimal(18, 4) DEFAULT 0,Cantidad decimal(18, 4) DEFAULT 0,ExistenciasActuales decimal(18, 4) DEFAULT 0,Estado nvarchar(15) DEFAULT 'Activo',FechaCreacion datetime DEFAULT '',UsuarioCreacion nvarchar(15) DEFAULT '',FechaModificacion datetime DEFAULT '',UsuarioModificacion nvarchar(15) DEFAULT '',CONSTRAINT INVEM" + Sufijo + " PRIMARY KEY (Id))", "", "");
+            AccesoDatos.RegistroModificado("CREATE TABLE  " + CodigoEmpresa + "inventariomovimientos (Id int IDENTITY(1,1) NOT NULL,FolioDocumento nvarchar(15) DEFAULT '',TablaDocumento nvarchar(100) DEFAULT '',EstadoDocumento nvarchar(15) DEFAULT '',ValidacionDocumento nvarchar(15) DEFAULT '',FechaMovimiento datetime DEFAULT '',DescripcionMovimiento nvarchar(15) DEFAULT '',CodigoArticulo nvarchar(50) DEFAULT '',ExistenciasAnteriores decimal(18, 4) DEFAULT 0,Cantidad decimal(18, 4) DEFAULT 0,ExistenciasActuales decimal(18, 4) DEFAULT 0,Estado nvarchar(15) DEFAULT 'Activo',FechaCreacion datetime DEFAULT '',UsuarioCreacion nvarchar(15) DEFAULT '',FechaModificacion datetime DEFAULT '',UsuarioModificacion nvarchar(15) DEFAULT '',CONSTRAINT INVEM" + Sufijo + " PRIMARY KEY (Id))", "", "");
 
             // Kilometraje and Horometraje are float(53), which is double precision, unlike the
             // decimal(18, 4) quantity columns elsewhere.
