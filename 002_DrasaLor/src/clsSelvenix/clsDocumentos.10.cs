@@ -250,9 +250,9 @@ namespace DrasaLor.clsSelvenix
                         dtsolicitado = BuscarEnCodigo(out Error, "CodigoArticulo", CodigoBarras, D.Folio, D.Documento);
                         if (dtsolicitado.Rows.Count > 0)
                         {
-                            TablaCorrectos = LlenarGrillasTemporales(out TablaExtra, out Total, dtsolicitado.Rows[0]["IdDesgloseServicio"].ToString(),
+                            dtArticulos = LlenarGrillasTemporales(out TablaExtra, out Total, dtsolicitado.Rows[0]["IdDesglose" + D.Documento].ToString(),
                                         CodigoBarras, CodigoBarras, dtsolicitado.Rows[0]["Descripcion"].ToString(), dtsolicitado.Rows[0]["ValorUnitario"].ToString(),
-                                        dtsolicitado.Rows[0]["Cantidad"].ToString(), Escaneados, "Correctos", TablaCorrectos, null);
+                                        dtsolicitado.Rows[0]["Cantidad"].ToString(), Escaneados, "Correctos", dtArticulos, null);
                             if (TablaExtra != "")
                             {
                                 TablaIncorrectos = LlenarGrillasTemporales(out TablaExtra, out Total, "", D.CodigoArticulo,
@@ -273,9 +273,9 @@ namespace DrasaLor.clsSelvenix
                             if (D.Cantidad != "")
                             {
                                 CantidadEnCodigoBarras(out Error, out Escaneados, out CodigoBarras, D.CodigoArticulo, D.Cantidad);
-                                TablaCorrectos = LlenarGrillasTemporales(out TablaExtra, out Total, dtsolicitado.Rows[0]["IdDesglose" + D.Documento].ToString(),
+                                dtArticulos = LlenarGrillasTemporales(out TablaExtra, out Total, dtsolicitado.Rows[0]["IdDesglose" + D.Documento].ToString(),
                                             D.CodigoArticulo, CodigoBarras, dtsolicitado.Rows[0]["Descripcion"].ToString(), dtsolicitado.Rows[0]["ValorUnitario"].ToString(),
-                                            dtsolicitado.Rows[0]["Cantidad"].ToString(), D.Cantidad, "Correctos", TablaCorrectos, null);
+                                            dtsolicitado.Rows[0]["Cantidad"].ToString(), D.Cantidad, "Correctos", dtArticulos, null);
                                 if (TablaExtra != "")
                                 {
                                     TablaIncorrectos = LlenarGrillasTemporales(out TablaExtra, out Total, "", D.CodigoArticulo,
@@ -302,7 +302,7 @@ namespace DrasaLor.clsSelvenix
                     
                     dtArticulos = LlenarGrillasTemporales(out TablaExtra, out Total, dtsolicitado.Rows[0]["IdDesgloseServicio"].ToString(), CodigoBarras, 
                         D.CodigoArticulo, dtsolicitado.Rows[0]["Descripcion"].ToString(), 
-                        dtsolicitado.Rows[0]["ValorUnitario"].ToString(), "", Escaneados, "Correctos", dtArticulos, null);
+                        dtsolicitado.Rows[0]["ValorUnitario"].ToString(), dtsolicitado.Rows[0]["Cantidad"].ToString(), Escaneados, "Correctos", dtArticulos, null);
 
 
                     if (TablaExtra != "")
@@ -359,7 +359,7 @@ namespace DrasaLor.clsSelvenix
                 }
                 if (Kid == "")
                 {
-                    dtArtculosCorrectos.Rows.Add(Id,Codigo,Serie,Descripcion, ValorUnitario, Pedido, Escaneados,Convert.ToDecimal(Pedido) - Convert.ToDecimal(Escaneados));
+                    dtArtculosCorrectos.Rows.Add(Id,Codigo,Serie,Codigo,Descripcion, ValorUnitario, Pedido, Escaneados,Convert.ToDecimal(Pedido) - Convert.ToDecimal(Escaneados));
                 }
                     return dtArtculosCorrectos;
             }
