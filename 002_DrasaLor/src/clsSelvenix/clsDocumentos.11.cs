@@ -238,7 +238,7 @@ namespace DrasaLor.clsSelvenix
             else
             {
                 SerieNueva = SerieAsignado; FolioNuevo = FolioAsignado; FolioCompletoNuevo = SerieAsignado + FolioAsignado; ;
-                Instruccion = "UPDATE [Tabla]Documento" + Documento + " SET Folio = '" + FolioAsignadoSql + "', FolioFactura = '" + FolioAsignadoSql + "' WHERE FolioDocumento = '" + FolioActualSql + "'";
+                Instruccion = "UPDATE [Tabla]Documento" + Documento + " SET Folio = '" + FolioAsignadoSql + "', FolioFactura = '" + FolioAsignadoSql + "' WHERE Folio = '" + FolioActualSql + "'";
                 Funcion.RegistroModificado(Instruccion, "", "");
 
                 Instruccion = "UPDATE [Tabla]Desglose" + Documento + " SET FolioDocumento = '" + FolioAsignadoSql + "' WHERE FolioDocumento = '" + FolioActualSql + "'";
@@ -283,7 +283,7 @@ namespace DrasaLor.clsSelvenix
         {
             String Error = "";
 
-            Funcion.RegistroModificado("UPDATE [Tabla]Documento" + Documento + " SET DesglosarPrecio=''", "", "");
+            Funcion.RegistroModificado("UPDATE [Tabla]Documento" + Documento + " SET DesglosarPrecio='' WHERE Folio = '" + Literal(FolioDocumento) + "'", "", "");
 
             String FolioDocumentoSql = Literal(FolioDocumento);
 
@@ -316,9 +316,9 @@ namespace DrasaLor.clsSelvenix
                 {
 
                     if (i < Correos.Length)
-                        CorreoF = Correos[i].ToString() + ";";
+                        CorreoF += Correos[i].ToString() + ";";
                     else
-                        CorreoF = Correos[i].ToString();
+                        CorreoF += Correos[i].ToString();
                 }
             }
             else
