@@ -190,6 +190,7 @@ namespace DrasaLor.clsSelvenix
             if (ValorDolaresMercancia != "")
             {
                 string NuevoTotalUsd = Funcion.DatoTablas("SELECT SUM(ValorDolares) FROM [Tabla]exteriormercancias WHERE FolioDocumento='" + FolioDocumento + "'", CodigoEmpresa);
+                if (NuevoTotalUsd == "") NuevoTotalUsd = "0";
                 Instruccion = "UPDATE [Tabla]exteriorcomplemento SET TotalUSD = " + NuevoTotalUsd + " WHERE FolioDocumento='" + FolioDocumento + "'";
                 Funcion.RegistroModificado(Instruccion);
             }
@@ -227,6 +228,7 @@ namespace DrasaLor.clsSelvenix
         {
             Error = "";
             drDocumento = null;
+            if (Id != null) Id = Id.Replace("'", "''");
             if (Documento == "FacturaCliente") Instruccion = "SELECT * FROM  [Tabla]documento" + Documento + " F " +
                     "INNER JOIN [Tabla]cfdiemitidos E ON E.FolioFactura = F.Folio INNER JOIN [Tabla]clientes C ON C.Codigo = F.ReceptorFacturacion " +
                     "LEFT JOIN [Tabla]clientesdireccion I ON I.Sucursal = F.SucursalFacturacion " +
