@@ -138,21 +138,21 @@ namespace DrasaLor.clsSelvenix
                         if (dtSeries.Rows[i]["VentaPorCaja"].ToString() == "1") Categoria = "Caja";
 
                         Instruccion = "UPDATE S SET S.ExistenciasPiezas " + signo + " C.Cantidad - C.Actualizados FROM [Tabla]series" + Documento + " C INNER JOIN [Tabla]Series S ON S.CodigoArticulo = c.CodigoArticulo AND S.CodigoSerie = C.CodigoSerie "
-                        + " WHERE S.CodigoArticulo = '" + dtSeries.Rows[i]["CodigoArticulo"].ToString() + "' AND S.CodigoSerie = '" + dtSeries.Rows[i]["CodigoSerie"].ToString() + "' ";
+                        + " WHERE S.CodigoArticulo = '" + dtSeries.Rows[i]["CodigoArticulo"].ToString() + "' AND S.CodigoSerie = '" + dtSeries.Rows[i]["CodigoSerie"].ToString() + "' AND C.FolioDocumento = '" + Folio + "' ";
                         Funcion.RegistroModificado(Instruccion, "", "");
 
                         if (Documento != "InventarioSeries")
                         {
-                            Instruccion = "UPDATE C SET C.Actualizados = C.Cantidad - C.Actualizados "
+                            Instruccion = "UPDATE C SET C.Actualizados = C.Cantidad "
                                + " FROM [Tabla]series" + Documento + " C INNER JOIN [Tabla]Series S ON S.CodigoArticulo = c.CodigoArticulo AND S.CodigoSerie = C.CodigoSerie "
-                               + " WHERE S.CodigoArticulo = '" + dtSeries.Rows[i]["CodigoArticulo"].ToString() + "' AND S.CodigoSerie = '" + dtSeries.Rows[i]["CodigoSerie"].ToString() + "' ";
+                               + " WHERE S.CodigoArticulo = '" + dtSeries.Rows[i]["CodigoArticulo"].ToString() + "' AND S.CodigoSerie = '" + dtSeries.Rows[i]["CodigoSerie"].ToString() + "' AND C.FolioDocumento = '" + Folio + "' ";
                             Funcion.RegistroModificado(Instruccion, "", "");
                         }
                         if (Categoria == "Caja")
                         {
                             if (dtSeries.Rows[i]["PiezasPorCaja"].ToString() != "" && dtSeries.Rows[i]["PiezasPorCaja"].ToString() != "0.0000")
                             {
-                                Instruccion = "UPDATE [Tabla]series SET ExistenciasCajas =FLOOR(ExistenciasCajas/" + dtSeries.Rows[i]["PiezasPorCaja"].ToString() + "), "
+                                Instruccion = "UPDATE [Tabla]series SET ExistenciasCajas =FLOOR(ExistenciasPiezas/" + dtSeries.Rows[i]["PiezasPorCaja"].ToString() + ") "
                                 + " WHERE CodigoArticulo = '" + dtSeries.Rows[i]["CodigoArticulo"].ToString() + "' AND CodigoSerie = '" + dtSeries.Rows[i]["CodigoSerie"].ToString() + "' ";
                                 Funcion.RegistroModificado(Instruccion, "", "");
                             }
@@ -160,7 +160,7 @@ namespace DrasaLor.clsSelvenix
                     }
                 }
             }
-            catch { }
+            catch (Exception ex) { Error = ex.Message; }
         }
         public bool RestringirCobranza(string FolioDocumento, string CodigoEmpresa)
         {
@@ -241,7 +241,7 @@ namespace DrasaLor.clsSelvenix
                             AbonoTotalGrupo = Funcion.DatoTablas("SELECT SUM(AbonoTotal) AS AbonoTotal FROM [Tabla]Pagos WHERE FolioGrupo = '" + Dtpagos.Rows[i]["FolioGrupo"].ToString() + "' AND Folio <> '" + Dtpagos.Rows[i]["Folio"].ToString() + "' AND Estado <>  'Cancelado'", CodigoEmpresa);
                             if (AbonoTotalGrupo != "" && AbonoTotalGrupo != null)
                             {
-                                Funcion.RegistroModificado("UPDATE [Tabla]Pagos SET AbonoTotalGrupo = '" + AbonoTotalGrupo + "', AbonoTotalGrupoLetra = '" + Funcion.CantidadEnLetra(Convert.ToDouble(AbonoTotalGrupo), "") + "' WHERE Grupo = '" + Dtpagos.Rows[i]["FolioGrupo"].ToString() + "' AND Estado <>  'Cancelado'", "", "");
+                                Funcion.RegistroModificado("UPDATE [Tabla]Pagos SET AbonoTotalGrupo = '" + AbonoTotalGrupo + "', AbonoTotalGrupoLetra = '" + Funcion.CantidadEnLetra(Convert.ToDouble(AbonoTotalGrupo), "") + "' WHERE FolioGrupo = '" + Dtpagos.Rows[i]["FolioGrupo"].ToString() + "' AND Estado <>  'Cancelado'", "", "");
                             }
                         }
                     }
