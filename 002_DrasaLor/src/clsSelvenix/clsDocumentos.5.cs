@@ -106,9 +106,9 @@ namespace DrasaLor.clsSelvenix
                 {
                     if (Registro["FolioDevolucion"].ToString() != "")  //Si el Credito se relaciona a una Devolución se le quita el foliodev a la Devolución
                     {
-                        Instruccion = "UPDATE [Tabla]documentoventa SET FolioFactura = '' WHERE Folio = '" + Registro["FolioVentaCompra"].ToString() + "' ";
+                        Instruccion = "UPDATE [Tabla]documentoDevolucion SET FolioCredito = '' WHERE Folio = '" + Registro["FolioDevolucion"].ToString() + "' ";
                         Funcion.RegistroModificado(Instruccion);
-                        Instruccion = "UPDATE [Tabla]documento" + Documento + " SET FolioVentaCompra = '' WHERE Folio = '" + FolioDocumento + "' ";
+                        Instruccion = "UPDATE [Tabla]documento" + Documento + " SET FolioDevolucion = '' WHERE Folio = '" + FolioDocumento + "' ";
                         Funcion.RegistroModificado(Instruccion);
                     }
                 }
@@ -192,7 +192,7 @@ namespace DrasaLor.clsSelvenix
                 }
                 if (Tipo == "Multiple")
                 {
-                    Dt = DatosDocumentos(out Error, "Saldo, D.CodigoMoneda, TipoCambio, Rfc ", TablaCompleta, Condicion);
+                    Dt = DatosDocumentos(out Error, "Saldo, D.CodigoMoneda, TipoCambio, Rfc ", TablaCompleta, Condicion, CodigoEmpresa);
                     for (int i = 0; i < Dt.Rows.Count; i++)
                     {
                         if (Rfc == "_")
@@ -452,7 +452,7 @@ namespace DrasaLor.clsSelvenix
                         if (FolioServ != "" && FolioServ != null)
                         { // ComprobarFolioServicio
                             String ComprobacionFolioServicio;
-                            ComprobacionFolioServicio = Funcion.DatoTablas("SELECT Folio FROM [Tabla]DocumentoVenta WHERE FolioServicio = '" + FolioServ + "' AND Folio <> '" + Folio + "' ", CodigoEmpresa);
+                            ComprobacionFolioServicio = Funcion.DatoTablas("SELECT Folio FROM [Tabla]DocumentoVenta WHERE FolioServicio = '" + FolioServ.Replace("'", "''") + "' AND Folio <> '" + Folio + "' ", CodigoEmpresa);
                             if (ComprobacionFolioServicio != "" && ComprobacionFolioServicio != null)
                             {
                                 Error = "El Folio de servicio ya exite en el Folio de Venta " + ComprobacionFolioServicio;
