@@ -29,9 +29,10 @@ namespace DrasaLor.clsSelvenix
             clsFolios nFolio = new clsFolios();
             Error = ""; //Obtenemos todos los folios
             string[] Folios = Ids.Replace("'", "").Split(',');
+            string IdsSql = string.Join("','", Folios);
             string DatosFactura = "true";
             //Comprobamos que se enviaron los datos necesarios para la factura
-            ComprobarDatos(out Error, Ids, CodigoEmpresa, UsuarioCreacion);
+            ComprobarDatos(out Error, IdsSql, CodigoEmpresa, UsuarioCreacion);
             if (Error != "") return;
 
             try
@@ -63,7 +64,7 @@ namespace DrasaLor.clsSelvenix
                 //Si el desgloce no es global obtenemos datos del cliente
                 if (Global == "")
                 {
-                    Instruccion = "SELECT d.*,N.FormaPago,N.UsoCFDI,c.MetodoDePago FROM [Tabla]documentoventa d LEFT JOIN [Tabla]clientes c ON d.ReceptorFacturacion = c.Codigo LEFT JOIN [Tabla]clientesdireccion N on N.Sucursal = d.SucursalFacturacion  AND N.CodigoCliente = C.Codigo WHERE d.Folio IN ('" + Ids + "') ORDER BY ReceptorFacturacion, d.Folio DESC";
+                    Instruccion = "SELECT d.*,N.FormaPago,N.UsoCFDI,c.MetodoDePago FROM [Tabla]documentoventa d LEFT JOIN [Tabla]clientes c ON d.ReceptorFacturacion = c.Codigo LEFT JOIN [Tabla]clientesdireccion N on N.Sucursal = d.SucursalFacturacion  AND N.CodigoCliente = C.Codigo WHERE d.Folio IN ('" + IdsSql + "') ORDER BY ReceptorFacturacion, d.Folio DESC";
                     orden = Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa).Rows[0];
                     FormaPago = orden["FormaPago"].ToString();
                     if (FormaPago == "99")
@@ -116,7 +117,7 @@ namespace DrasaLor.clsSelvenix
                 for (int i = 0; i < Folios.Length; i++)
                     RecalcularValorUnitario(Folios[i], "venta");
 
-                Instruccion = "SELECT E.*,DesglosarPrecio FROM [Tabla]desgloseventa E INNER JOIN [Tabla]documentoventa D ON D.Folio = E.FolioDocumento WHERE E.FolioDocumento IN ('" + Ids + "') AND E.Estado <> 'Eliminado'";
+                Instruccion = "SELECT E.*,DesglosarPrecio FROM [Tabla]desgloseventa E INNER JOIN [Tabla]documentoventa D ON D.Folio = E.FolioDocumento WHERE E.FolioDocumento IN ('" + IdsSql + "') AND E.Estado <> 'Eliminado'";
                 System.Data.DataTable dt2 = Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
                 SqlIns = "0";
                 string p = "";
@@ -201,7 +202,7 @@ namespace DrasaLor.clsSelvenix
 
                 }
                 //Actualizamos el id de la factura
-                Instruccion = "UPDATE [Tabla]documentoventa SET FolioFactura='" + Serie + FolioFinalTmp + "' WHERE Folio IN('" + Ids + "')";
+                Instruccion = "UPDATE [Tabla]documentoventa SET FolioFactura='" + Serie + FolioFinalTmp + "' WHERE Folio IN('" + IdsSql + "')";
                 Funcion.RegistroModificado(Instruccion, "", "");
                 clsFinanzas Finanzas = new clsFinanzas();
                 Finanzas.ActualizarDatosFactura(Serie + FolioFinalTmp);
@@ -224,7 +225,7 @@ namespace DrasaLor.clsSelvenix
                     Instruccion = "UPDATE [Tabla]impuestosfacturacliente SET FolioDocumento='" + Folio4 + "' WHERE FolioDocumento='" + Serie + FolioFinalTmp + "'";
                     Funcion.RegistroModificado(Instruccion, "", "");
 
-                    Instruccion = "UPDATE [Tabla]documentoventa SET FolioFactura='' WHERE Folio IN('" + Ids + "')";
+                    Instruccion = "UPDATE [Tabla]documentoventa SET FolioFactura='' WHERE Folio IN('" + IdsSql + "')";
                     Funcion.RegistroModificado(Instruccion, "", "");
                 }
                 Error = "Error al crear la factura: " + e.Message;
@@ -293,7 +294,7 @@ namespace DrasaLor.clsSelvenix
             {
                 if (Complemento == "Donatarias")
                 {
-                    Instruccion = "UPDATE [Tabla]" + TablaCfdi + " SET NoAutorizacion ='" + NoAutorizacion + "', FechaAutorizacion='" + Convert.ToDateTime(FechaAutorizacion).ToString(FormatoFecha) + "', Leyenda = '" + Leyenda + "' WHERE FolioFactura = '" + Folio + "' ";
+                    Instruccion = "UPDATE [Tabla]" + TablaCfdi + " SET NoAutorizacion ='" + EscaparTexto(NoAutorizacion) + "', FechaAutorizacion='" + Convert.ToDateTime(FechaAutorizacion).ToString(FormatoFecha) + "', Leyenda = '" + EscaparTexto(Leyenda) + "' WHERE FolioFactura = '" + EscaparTexto(Folio) + "' ";
                     Funcion.RegistroModificado(Instruccion, "", "");
 
                     Funcion.GuardarenConfiguraciones("NoAutorizacion", NoAutorizacion, "", "", "");
@@ -319,13 +320,13 @@ namespace DrasaLor.clsSelvenix
                     if (Id == "")
                     {
                         Instruccion = "INSERT INTO [Tabla]exteriorcomplemento(FolioDocumento,Version,TipoOperacion,ClaveDePedimento,CertificadoOrigen,NumCertificadoOrigen,NumeroExportadorConfiable,Incoterm,Subdivision,Observaciones,TipoCambioUSD,TotalUSD,NumRegIdTribPropietario,ResidenciaFiscalPropietario,MotivoTraslado,UsuarioCreacion,FechaCreacion,FechaModificacion,UsuarioModificacion) VALUES " +
-                                    "('" + Folio + "','1.1','" + TipoOperacion + "','" + ClaveDePedimento + "','" + CertificadoOrigen + "','" + NumCertificadoOrigen + "','" + NumeroExportadorConfiable + "','" + Incoterm + "','" + Subdivision + "','" + Observaciones + "','" + TipoCambioUSD + "','" + TotalUSD + "','" + NumRegIdTribPropietario + "','" + ResidenciaFiscalPropietario + "','" + MotivoTraslado + "','" + Usuario + "','" + Fecha + "','" + Fecha + "','" + Usuario + "') ";
+                                    "('" + EscaparTexto(Folio) + "','1.1','" + EscaparTexto(TipoOperacion) + "','" + EscaparTexto(ClaveDePedimento) + "','" + EscaparTexto(CertificadoOrigen) + "','" + EscaparTexto(NumCertificadoOrigen) + "','" + EscaparTexto(NumeroExportadorConfiable) + "','" + EscaparTexto(Incoterm) + "','" + EscaparTexto(Subdivision) + "','" + EscaparTexto(Observaciones) + "','" + EscaparTexto(TipoCambioUSD) + "','" + EscaparTexto(TotalUSD) + "','" + EscaparTexto(NumRegIdTribPropietario) + "','" + EscaparTexto(ResidenciaFiscalPropietario) + "','" + EscaparTexto(MotivoTraslado) + "','" + EscaparTexto(Usuario) + "','" + Fecha + "','" + Fecha + "','" + EscaparTexto(Usuario) + "') ";
                     }
                     else
                     {
-                        Instruccion = "UPDATE [Tabla]exteriorcomplemento SET TipoOperacion='" + TipoOperacion + "',ClaveDePedimento='" + ClaveDePedimento + "',CertificadoOrigen='" + CertificadoOrigen +
-                         "',NumCertificadoOrigen='" + NumCertificadoOrigen + "',NumeroExportadorConfiable='" + NumeroExportadorConfiable + "',Incoterm='" + Incoterm + "',SubDivision='" + Subdivision + "',Observaciones='" + Observaciones + "'," +
-                         "TipoCambioUSD='" + TipoCambioUSD + "',NumRegIdTribPropietario='" + NumRegIdTribPropietario + "',ResidenciaFiscalPropietario='" + ResidenciaFiscalPropietario + "',MotivoTraslado='" + MotivoTraslado + "',FechaModificacion='" + Fecha + "',UsuarioModificacion='" + Usuario + "' WHERE Id=" + Id;
+                        Instruccion = "UPDATE [Tabla]exteriorcomplemento SET TipoOperacion='" + EscaparTexto(TipoOperacion) + "',ClaveDePedimento='" + EscaparTexto(ClaveDePedimento) + "',CertificadoOrigen='" + EscaparTexto(CertificadoOrigen) +
+                         "',NumCertificadoOrigen='" + EscaparTexto(NumCertificadoOrigen) + "',NumeroExportadorConfiable='" + EscaparTexto(NumeroExportadorConfiable) + "',Incoterm='" + EscaparTexto(Incoterm) + "',SubDivision='" + EscaparTexto(Subdivision) + "',Observaciones='" + EscaparTexto(Observaciones) + "'," +
+                         "TipoCambioUSD='" + EscaparTexto(TipoCambioUSD) + "',NumRegIdTribPropietario='" + EscaparTexto(NumRegIdTribPropietario) + "',ResidenciaFiscalPropietario='" + EscaparTexto(ResidenciaFiscalPropietario) + "',MotivoTraslado='" + EscaparTexto(MotivoTraslado) + "',FechaModificacion='" + Fecha + "',UsuarioModificacion='" + EscaparTexto(Usuario) + "' WHERE Id=" + Id;
                     }
 
                     Funcion.RegistroModificado(Instruccion, "", "");
@@ -522,13 +523,13 @@ namespace DrasaLor.clsSelvenix
         public void EliminarImpuestoLocal(string Id, string CodigoEmpresa)
         {
             clsAccesoDatos DatosAcceso = new clsAccesoDatos();
-            string FolioDocumento = DatosAcceso.DatoTablas("SELECT FolioDocumento FROM [Tabla]impuestoslocalesemitidos WHERE Id=" + Id, CodigoEmpresa);
-            string NomImpLocal = DatosAcceso.DatoTablas("SELECT NomImpLocal FROM [Tabla]impuestoslocalesemitidos WHERE Id=" + Id, CodigoEmpresa);
+            string FolioDocumento = DatosAcceso.DatoTablas("SELECT FolioDocumento FROM [Tabla]impuestoslocalesemitidos WHERE Id='" + EscaparTexto(Id) + "'", CodigoEmpresa);
+            string NomImpLocal = DatosAcceso.DatoTablas("SELECT NomImpLocal FROM [Tabla]impuestoslocalesemitidos WHERE Id='" + EscaparTexto(Id) + "'", CodigoEmpresa);
             string TipoImpuesto = DatosAcceso.DatoTablas("SELECT TipoImpuesto FROM [Tabla]impuestos WHERE NombreImpuesto='" + NomImpLocal + "' AND Estado='Activo'", CodigoEmpresa);
             string Codigo = DatosAcceso.DatoTablas("SELECT Codigo FROM [Tabla]impuestos WHERE NombreImpuesto='" + NomImpLocal + "' AND Estado='Activo'", CodigoEmpresa);
             string Documento = "FacturaCliente";
 
-            Instruccion = "DELETE FROM [Tabla]impuestoslocalesemitidos WHERE Id=" + Id;
+            Instruccion = "DELETE FROM [Tabla]impuestoslocalesemitidos WHERE Id='" + EscaparTexto(Id) + "'";
             DatosAcceso.RegistroModificado(Instruccion, "", "");
              CalcularImpuestosLocales(FolioDocumento, Documento, NomImpLocal,TipoImpuesto);
 
