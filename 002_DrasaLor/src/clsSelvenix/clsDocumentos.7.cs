@@ -41,13 +41,18 @@ namespace DrasaLor.clsSelvenix
 
                 }
 
+                Dato01 = EscaparTexto(Dato01); Dato02 = EscaparTexto(Dato02); Dato03 = EscaparTexto(Dato03); Dato04 = EscaparTexto(Dato04); Dato05 = EscaparTexto(Dato05);
+                Dato06 = EscaparTexto(Dato06); Dato07 = EscaparTexto(Dato07); Dato08 = EscaparTexto(Dato08); Dato09 = EscaparTexto(Dato09); Dato10 = EscaparTexto(Dato10);
+                Dato11 = EscaparTexto(Dato11); Dato12 = EscaparTexto(Dato12); Dato13 = EscaparTexto(Dato13); Dato14 = EscaparTexto(Dato14); Dato15 = EscaparTexto(Dato15);
+                Estado = EscaparTexto(Estado); UsuarioCreacion = EscaparTexto(UsuarioCreacion); UsuarioModificacion = EscaparTexto(UsuarioModificacion);
+
                 if (VarCodigoEquipo == "" || VarCodigoEquipo == null)
                 {
                     /// Crear Equipo
                     Instruccion = "INSERT INTO [Tabla]Equipos ( "
                         + "Codigo,Dato01,Dato02,Dato03,Dato04,Dato05,Dato06,Dato07,Dato08,Dato09,Dato10,Dato11,Dato12,Dato13,Dato14,Dato15,"
                         + "Estado,FechaCreacion,UsuarioCreacion,FechaModificacion,UsuarioModificacion) VALUES ("
-                        + "'" + Codigo + "'"
+                        + "'" + EscaparTexto(Codigo) + "'"
                         + ",'" + Dato01 + "'"
                         + ",'" + Dato02 + "'"
                         + ",'" + Dato03 + "'"
@@ -74,7 +79,7 @@ namespace DrasaLor.clsSelvenix
                 else
                 {
                     Instruccion = "UPDATE [Tabla]Equipos SET "
-                        + "Codigo= '" + Codigo + "'"
+                        + "Codigo= '" + EscaparTexto(Codigo) + "'"
                         + ",Dato01= '" + Dato01 + "'"
                         + ",Dato02= '" + Dato02 + "'"
                         + ",Dato03= '" + Dato03 + "'"
@@ -93,7 +98,7 @@ namespace DrasaLor.clsSelvenix
                         + ",Estado= '" + Estado + "'"
                         + ",FechaModificacion= '" + FechaModificacion + "'"
                         + ",UsuarioModificacion= '" + UsuarioModificacion + "' "
-                        + " WHERE Codigo = '" + VarCodigoEquipo + "'";
+                        + " WHERE Codigo = '" + EscaparTexto(VarCodigoEquipo) + "'";
                 }
             }
             else { VarCodigoEquipo = ""; }
@@ -121,6 +126,12 @@ namespace DrasaLor.clsSelvenix
 
             if (FolioDocumento != "")
             {
+                if (Documento == null || !Documento.All(char.IsLetterOrDigit))
+                {
+                    Error = "Documento no válido";
+                    return;
+                }
+                FolioDocumento = EscaparTexto(FolioDocumento);
                 DataTable DocTemporal = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]Documento" + Documento + " WHERE Folio = '" + FolioDocumento + "' ", CodigoEmpresa);
                 CodigoCliente = DocTemporal.Rows[0]["ReceptorFacturacion"].ToString();
                 SucursalCliente = DocTemporal.Rows[0]["SucursalFacturacion"].ToString();
@@ -128,11 +139,12 @@ namespace DrasaLor.clsSelvenix
 
             }
 
+            CodigoCliente = EscaparTexto(CodigoCliente);
             string CampoCredito ="";
             string BanderaCredito = "";
             string ResultadoError = "";
             
-            DataRow Restriccion = Funcion.RegistroConsultado(out Error, "SELECT NotaPendiente, NotaVencida, LimiteCredito,EstatusSuspendido FROM Usuarios WHERE CodigoEmpresa = '" + CodigoEmpresa + "' AND Usuario = '" + UsuarioCreacion + "' ", "").Rows[0];
+            DataRow Restriccion = Funcion.RegistroConsultado(out Error, "SELECT NotaPendiente, NotaVencida, LimiteCredito,EstatusSuspendido FROM Usuarios WHERE CodigoEmpresa = '" + EscaparTexto(CodigoEmpresa) + "' AND Usuario = '" + EscaparTexto(UsuarioCreacion) + "' ", "").Rows[0];
 
             for (int i = 0; i < 4; i++)
             {
@@ -280,6 +292,10 @@ namespace DrasaLor.clsSelvenix
             else
                 FechaEntregado = "1900/01/01";
 
+            Observaciones = EscaparTexto(Observaciones);
+            DescripcionFallo = EscaparTexto(DescripcionFallo);
+            FolioServicio = EscaparTexto(FolioServicio);
+
                         bool banPrincipal = true;
             do
             {                
@@ -298,7 +314,7 @@ namespace DrasaLor.clsSelvenix
                 {
                     banPrincipal = false;
                 }
-                else if (Renglon != null && (FolioRepetido != null || FolioRepetido != ""))
+                else if (Renglon != null || (FolioRepetido != null && FolioRepetido != ""))
                 {
                     banPrincipal = false;
                 }
@@ -550,7 +566,7 @@ namespace DrasaLor.clsSelvenix
                 " FROM [Tabla]desglose" + Documento +
                 " WHERE CodigoArticulo = '" + CodigoArticulo + "'" +
                 " AND FolioDocumento = '" + Folio + "'" +
-                " AND DescripcionComplementaria = '" + DComplementaria + "'" +
+                " AND DescripcionComplementaria = '" + EscaparTexto(DComplementaria) + "'" +
                 " AND ValorUnitario = " + ValorUnitario +
                 " AND Estado != 'Eliminado'", CodigoEmpresa);
 
