@@ -32,6 +32,8 @@ namespace DrasaLor.clsSelvenix
             System.Data.DataRow Desglose = null;
             System.Data.DataRow Desglose2 =null;
             SeleccionarArticuloDesglose(out Error, Codigo, Documento, out Desglose, CodigoEmpresa);
+            if (!System.Text.RegularExpressions.Regex.IsMatch(Tabla, "^[A-Za-z0-9_]+$")) return Error = "Tabla no válida";
+            Codigo = Codigo.Replace("'", "''");
            
             try
             {
@@ -46,7 +48,7 @@ namespace DrasaLor.clsSelvenix
                     {
                         if (Desglose2["PiezasPorCaja"].ToString() != "" && Desglose2["PiezasPorCaja"].ToString() != "0.0000")
                         {
-                            instruccion = "UPDATE [Tabla]series SET ExistenciasCajas =FLOOR(ExistenciasCajas/" + Desglose2["PiezasPorCaja"].ToString() + ") WHERE CodigoArticulo = '" + Desglose2["Codigo"].ToString() + "' AND CodigoSerie = '" + seleccionar["CodigoSerie"].ToString() + "' ";
+                            instruccion = "UPDATE [Tabla]series SET ExistenciasCajas =FLOOR(ExistenciasPiezas/" + Desglose2["PiezasPorCaja"].ToString() + ") WHERE CodigoArticulo = '" + Desglose2["Codigo"].ToString() + "' AND CodigoSerie = '" + seleccionar["CodigoSerie"].ToString() + "' ";
                             Funcion.RegistroModificado(instruccion);
                         }
                     }
@@ -138,6 +140,7 @@ namespace DrasaLor.clsSelvenix
                     {
                         IdDesglose = IdDesglose + TablaFacturasAsociadas.Rows[j]["IdDesglose"].ToString() + ",";
                     }
+                    if (IdDesglose.Length == 0) return Error;
                     IdDesglose = IdDesglose.Substring(0, IdDesglose.Length - 1);
                     WhereIdDP = " AND D.Id IN (" + IdDesglose + ") ";
                 }
@@ -355,27 +358,27 @@ namespace DrasaLor.clsSelvenix
             decimal Impuestosretenidos;
             Impuestosretenidos = 0;
 
-            Instruccion = "UPDATE  [Tabla]" + Tabla + " SET SubImporte=(Cantidad*ValorUnitario) WHERE FolioDocumento=" + Folio + " AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
+            Instruccion = "UPDATE  [Tabla]" + Tabla + " SET SubImporte=(Cantidad*ValorUnitario) WHERE FolioDocumento='" + Folio.Replace("'", "''") + "' AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
             Funcion.RegistroModificado(Instruccion);
 
             if (TipoDescuento == "Porcentaje")
             {
-                Instruccion = "UPDATE [Tabla]" + Tabla + " SET Descuentos=((SubImporte*Descuento)/100) WHERE FolioDocumento=" + Folio + " AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
+                Instruccion = "UPDATE [Tabla]" + Tabla + " SET Descuentos=((SubImporte*Descuento)/100) WHERE FolioDocumento='" + Folio.Replace("'", "''") + "' AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
                 Funcion.RegistroModificado(Instruccion);
             }
             else
             {
-                Instruccion = "UPDATE [Tabla]" + Tabla + " SET Descuentos=Descuento WHERE FolioDocumento=" + Folio + " AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
+                Instruccion = "UPDATE [Tabla]" + Tabla + " SET Descuentos=Descuento WHERE FolioDocumento='" + Folio.Replace("'", "''") + "' AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
                 Funcion.RegistroModificado(Instruccion);
             }
-            Instruccion = "UPDATE [Tabla]" + Tabla + " SET Importe=SubImporte-Descuentos WHERE FolioDocumento=" + Folio + " AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
+            Instruccion = "UPDATE [Tabla]" + Tabla + " SET Importe=SubImporte-Descuentos WHERE FolioDocumento='" + Folio.Replace("'", "''") + "' AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
             Funcion.RegistroModificado(Instruccion);
 
             CalcularImpuestos(out Error, out Impuestostraslados, out Impuestosretenidos, CodigoArticulo, Folio);
-            Instruccion = "UPDATE [Tabla]" + Tabla + " SET ImpuestosRetenidos=" + Impuestosretenidos + ", ImpuestosTrasladados=" + Impuestostraslados + " WHERE FolioDocumento=" + Folio + " AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
+            Instruccion = "UPDATE [Tabla]" + Tabla + " SET ImpuestosRetenidos=" + Impuestosretenidos + ", ImpuestosTrasladados=" + Impuestostraslados + " WHERE FolioDocumento='" + Folio.Replace("'", "''") + "' AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
             Funcion.RegistroModificado(Instruccion);
 
-           Instruccion = "UPDATE [Tabla]" + Tabla + " SET Total=Importe WHERE FolioDocumento=" + Folio + " AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
+           Instruccion = "UPDATE [Tabla]" + Tabla + " SET Total=Importe WHERE FolioDocumento='" + Folio.Replace("'", "''") + "' AND CodigoArticulo='" + CodigoArticulo + "' AND NumeroArticulo='" + NumeroArticulo + "'";
             Funcion.RegistroModificado(Instruccion);
 
             return "";
@@ -448,7 +451,7 @@ namespace DrasaLor.clsSelvenix
                         }
                         if (Impuestos.Rows[i]["TipoAplicacion"].ToString() == "Dinero")
                         {
-                            decimal retencion = (Convert.ToDecimal(Impuestos.Rows[i]["Monto"].ToString())) + Convert.ToDecimal(desglose.Rows[0]["Importe"].ToString());
+                            decimal retencion = (Convert.ToDecimal(Impuestos.Rows[i]["Monto"].ToString()));
                             retenidos = retenidos + retencion;
                             GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, desgloseId, desglose.Rows[0]["Importe"].ToString(), retencion.ToString(),Documento,"");
                         }
@@ -463,7 +466,7 @@ namespace DrasaLor.clsSelvenix
                         }
                         if (Impuestos.Rows[i]["TipoAplicacion"].ToString() == "Dinero")
                         {
-                            decimal trasladado = (Convert.ToDecimal(Impuestos.Rows[i]["Monto"].ToString()) + Convert.ToDecimal(desglose.Rows[0]["Importe"].ToString()));
+                            decimal trasladado = (Convert.ToDecimal(Impuestos.Rows[i]["Monto"].ToString()));
                             trasladados = trasladados + trasladado;
                             GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, desgloseId, desglose.Rows[0]["Importe"].ToString(), trasladado.ToString(),Documento,"");
                         }
