@@ -44,7 +44,7 @@ namespace DrasaLor.clsSelvenix
                 }
                 else
                 {
-                    Condicion = Condicion + " AND " + CondicionInicial;
+                    if (CondicionInicial != "") Condicion = Condicion + " AND " + CondicionInicial;
                 }
                 Instruccion = "SELECT Codigo,RazonSocial,Rfc, Departamento,Estado FROM [Tabla]nominaempleados";
 
@@ -114,7 +114,7 @@ namespace DrasaLor.clsSelvenix
             }
             if (Accion == "Modificar")
             {
-                Resultado = Funcion.DatoTablas("SELECT NumEmpleado FROM [Tabla]nominaempleados WHERE  NumEmpleado='" + TextoSeguro(NumEmpleado) + "' AND Codigo <> '" + TextoSeguro(Id) + "'", CodigoEmpresa);
+                Resultado = Funcion.DatoTablas("SELECT NumEmpleado FROM [Tabla]nominaempleados WHERE  NumEmpleado='" + TextoSeguro(NumEmpleado) + "' AND Codigo <> '" + TextoSeguro(Id) + "' AND Estado <>'Eliminado' AND Codigo NOT LIKE '%x_x%' ", CodigoEmpresa);
                 Error = "Ya existe un empleado registrado con ese número.";
                 if (Resultado != "")
                 {
@@ -146,7 +146,7 @@ namespace DrasaLor.clsSelvenix
             {
                 Instruccion =string.Format("SELECT * FROM [Tabla]nominaempleados WHERE Codigo='{0}'",TextoSeguro(IdEmpleado));
                 Tabla = Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
-                Datos = Tabla.Rows[0];
+                Datos = (Tabla != null && Tabla.Rows.Count > 0) ? Tabla.Rows[0] : null;
             }
             else
             {
