@@ -37,7 +37,7 @@ namespace DrasaLor.clsSelvenix
             LocalReport LocalReport1 = new LocalReport();
             DataSet Datos = new DataSet();
 
-            Datos = DatosReporte(out Error, Registro, Documento, EstadoDocumento);
+            Datos = DatosReporte(out Error, Registro, Documento, EstadoDocumento, "", CodigoEmpresa);
             if (Error != "")
                 return LocalReport1;
 
@@ -57,10 +57,10 @@ namespace DrasaLor.clsSelvenix
                 Datos.Tables["Cliente"].Columns.Add("Folio", typeof(string));
 
                 DataTable RfcCliente = new DataTable();
-                string Sucursal = Funcion.DatoTablas("SELECT SucursalFacturacion FROM [Tabla]documento" + Documento + " WHERE Folio='" + Registro + "'", CodigoEmpresa);
-                string ReceptorFacturacion = Funcion.DatoTablas("SELECT ReceptorFacturacion FROM [Tabla]documento" + Documento + " WHERE Folio='" + Registro + "'", CodigoEmpresa);
+                string Sucursal = Funcion.DatoTablas("SELECT SucursalFacturacion FROM [Tabla]documento" + Documento + " WHERE Folio='" + TextoSql(Registro) + "'", CodigoEmpresa);
+                string ReceptorFacturacion = Funcion.DatoTablas("SELECT ReceptorFacturacion FROM [Tabla]documento" + Documento + " WHERE Folio='" + TextoSql(Registro) + "'", CodigoEmpresa);
 
-                RfcCliente = Funcion.RegistroConsultado(out Error, "SELECT RazonSocial,Rfc FROM [Tabla]clientesdireccion WHERE Sucursal='" + Sucursal + "' AND CodigoCliente='" + ReceptorFacturacion + "'", CodigoEmpresa);
+                RfcCliente = Funcion.RegistroConsultado(out Error, "SELECT RazonSocial,Rfc FROM [Tabla]clientesdireccion WHERE Sucursal='" + TextoSql(Sucursal) + "' AND CodigoCliente='" + TextoSql(ReceptorFacturacion) + "'", CodigoEmpresa);
 
                 DataTable dtCliente = Datos.Tables["Cliente"];
                 DataRow rowCliente = dtCliente.NewRow();
@@ -118,13 +118,13 @@ namespace DrasaLor.clsSelvenix
                 try
                 {
                     if (Documento == "FacturaCliente")
-                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidos WHERE FolioFactura='" + Registro + "'", CodigoEmpresa);
+                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidos WHERE FolioFactura='" + TextoSql(Registro) + "'", CodigoEmpresa);
                     else if (Documento == "CreditoCliente")
-                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidos WHERE FolioCredito='" + Registro + "'", CodigoEmpresa);
+                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidos WHERE FolioCredito='" + TextoSql(Registro) + "'", CodigoEmpresa);
                     else if (Documento == "DocumentoNomina")
-                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidos WHERE FolioNomina='" + Registro + "'", CodigoEmpresa);
+                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidos WHERE FolioNomina='" + TextoSql(Registro) + "'", CodigoEmpresa);
                     else if (Documento == "CobroCfdi")
-                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidoscobros WHERE FolioFactura='" + Registro + "'", CodigoEmpresa);
+                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidoscobros WHERE FolioFactura='" + TextoSql(Registro) + "'", CodigoEmpresa);
 
                     ArchivoAcuse = (Byte[])Archivo.Rows[0]["AcuseXml"];
                 }
@@ -134,7 +134,7 @@ namespace DrasaLor.clsSelvenix
                     {
                         clsTimbrado Problema = new clsTimbrado();
 
-                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidos WHERE FolioFactura='" + Registro + "'", CodigoEmpresa);
+                        Archivo = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]cfdiemitidos WHERE FolioFactura='" + TextoSql(Registro) + "'", CodigoEmpresa);
                         ArchivoAcuse = (Byte[])Archivo.Rows[0]["AcuseXml"];
                     }
                     catch (Exception ex)
@@ -181,8 +181,11 @@ namespace DrasaLor.clsSelvenix
                     GeneraCBBQR(out CBB_QR, Registro, Documento, CodigoEmpresa, Rfc);
 
                     Datos.Tables["dtsDocumento"].Columns.Add("CBBQR", typeof(byte[]));
-                    Datos.Tables["dtsDocumento"].Rows[0]["CBBQR"] = ImageToByte(out Error, CBB_QR);
-                    CBB_QR.Dispose();
+                    if (CBB_QR != null)
+                    {
+                        Datos.Tables["dtsDocumento"].Rows[0]["CBBQR"] = ImageToByte(out Error, CBB_QR);
+                        CBB_QR.Dispose();
+                    }
                 }
                 else if (Documento == "solicitud")
                 {
@@ -214,7 +217,7 @@ namespace DrasaLor.clsSelvenix
                     if (Documento == "pagos")
                         NombreDocumentoCuenta = "compra";
 
-                    string IdCuenta = Funcion.DatoTablas("SELECT IdCuenta FROM " + Rfc + Sucursal + Documento + " WHERE Id=" + Registro, CodigoEmpresa);
+                    string IdCuenta = Funcion.DatoTablas("SELECT IdCuenta FROM " + Rfc + Sucursal + Documento + " WHERE Id='" + TextoSql(Registro) + "'", CodigoEmpresa);
 
                     string SqlDocumento = "SELECT * FROM " + Rfc + Sucursal + "documento" + NombreDocumentoCuenta + " WHERE Id=@IdCuenta";
                     SqlDataAdapter Datos1 = new SqlDataAdapter(SqlDocumento, Conexion);
@@ -405,8 +408,8 @@ namespace DrasaLor.clsSelvenix
             string CorreoEmisor = CorreoContacto;
             if (Documento != "contrato")
             {
-                string IdEmisor = Funcion.DatoTablas("SELECT IdEmisor FROM [Tabla]documento" + Documento + " WHERE Id=" + Registro, CodigoEmpresa);
-                CorreoEmisor = Funcion.DatoTablas("SELECT CorreoContacto FROM [Tabla]empresas WHERE Id=" + IdEmisor, CodigoEmpresa);
+                string IdEmisor = Funcion.DatoTablas("SELECT IdEmisor FROM [Tabla]documento" + Documento + " WHERE Id='" + TextoSql(Registro) + "'", CodigoEmpresa);
+                CorreoEmisor = Funcion.DatoTablas("SELECT CorreoContacto FROM [Tabla]empresas WHERE Id='" + TextoSql(IdEmisor) + "'", CodigoEmpresa);
             }
 
             // DATOS DE SMTP
@@ -546,9 +549,9 @@ namespace DrasaLor.clsSelvenix
                     // DATOS DE SMTP
                     Error = "Error al llenar informacion. El correo NO fue enviado.";
 
-                    string IdEmisor = Funcion.DatoTablas("SELECT IdEmisor FROM [Tabla]documento" + Documento + " WHERE Id=" + Registro, CodigoEmpresa);
-                    string RazonSocialEmisor = Funcion.DatoTablas("SELECT RazonSocialEmisor FROM [Tabla]documento" + Documento + " WHERE Id=" + Registro, CodigoEmpresa);
-                    string SerieFolio = Funcion.DatoTablas("SELECT Serie+Folio FROM [Tabla]documento" + Documento + " WHERE Id=" + Registro, CodigoEmpresa);
+                    string IdEmisor = Funcion.DatoTablas("SELECT IdEmisor FROM [Tabla]documento" + Documento + " WHERE Id='" + TextoSql(Registro) + "'", CodigoEmpresa);
+                    string RazonSocialEmisor = Funcion.DatoTablas("SELECT RazonSocialEmisor FROM [Tabla]documento" + Documento + " WHERE Id='" + TextoSql(Registro) + "'", CodigoEmpresa);
+                    string SerieFolio = Funcion.DatoTablas("SELECT Serie+Folio FROM [Tabla]documento" + Documento + " WHERE Id='" + TextoSql(Registro) + "'", CodigoEmpresa);
 
                     if (emailSmtpCorreo == "" || emailSmtpHost == "" || emailSmtpUsername == "" || UserPassword == "" || emailSmtpPuerto == "")
                     {
@@ -559,7 +562,10 @@ namespace DrasaLor.clsSelvenix
                     if (NombreArchivos == "")
                         NombreArchivos = Documento + SerieFolio;
                     if (emailPara == "")
-                        emailPara = Funcion.DatoTablas("SELECT CorreoEnvio FROM [Tabla]documento" + Documento + " WHERE Id=" + Registro, CodigoEmpresa);
+                    {
+                        emailPara = Funcion.DatoTablas("SELECT CorreoEnvio FROM [Tabla]documento" + Documento + " WHERE Id='" + TextoSql(Registro) + "'", CodigoEmpresa);
+                        Contactos = emailPara.Split(';');
+                    }
 
                     if (emailAsunto == "")
                         emailAsunto = Documento + " " + SerieFolio + " - " + RazonSocialEmisor;
@@ -644,7 +650,7 @@ namespace DrasaLor.clsSelvenix
 
             MemoryStream xmlmen = new MemoryStream();
             MemoryStream xmlmen2 = new MemoryStream();
-            string IdEmisor = Funcion.DatoTablas("SELECT IdEmisor FROM [Tabla]documento" + Documento + " WHERE Folio='" + Registro + "'", CodigoEmpresa);
+            string IdEmisor = Funcion.DatoTablas("SELECT IdEmisor FROM [Tabla]documento" + Documento + " WHERE Folio='" + TextoSql(Registro) + "'", CodigoEmpresa);
             string CorreoEmisor = FuncionGeneral.DatoTablas(out Error, "SELECT CorreoContacto FROM empresas WHERE Id=" + IdEmisor);
 
             xmlmen = CrearPDF(out Error, LocalReport1);
@@ -676,8 +682,8 @@ namespace DrasaLor.clsSelvenix
                     // DATOS DE SMTP
                     Error = "Error al llenar informacion. El correo NO fue enviado.";
 
-                    string RazonSocialEmisor = Funcion.DatoTablas("SELECT RazonSocialEmisor FROM [Tabla]documento" + Documento + " WHERE Id=" + Registro, CodigoEmpresa);
-                    string SerieFolio = Funcion.DatoTablas("SELECT Serie+Folio FROM [Tabla]documento" + Documento + " WHERE Id=" + Registro, CodigoEmpresa);
+                    string RazonSocialEmisor = Funcion.DatoTablas("SELECT RazonSocialEmisor FROM [Tabla]documento" + Documento + " WHERE Id='" + TextoSql(Registro) + "'", CodigoEmpresa);
+                    string SerieFolio = Funcion.DatoTablas("SELECT Serie+Folio FROM [Tabla]documento" + Documento + " WHERE Id='" + TextoSql(Registro) + "'", CodigoEmpresa);
 
                     string Servidor = Funcion.SeleccionarServidorCorrero();
                     string emailSmtpHost = "";
@@ -689,7 +695,7 @@ namespace DrasaLor.clsSelvenix
                         NombreArchivos = Documento + SerieFolio;
 
                     if (emailPara == "")
-                        emailPara = Funcion.DatoTablas("SELECT CorreoEnvio FROM [Tabla]documento" + Documento + " WHERE Id=" + Registro, CodigoEmpresa);
+                        emailPara = Funcion.DatoTablas("SELECT CorreoEnvio FROM [Tabla]documento" + Documento + " WHERE Id='" + TextoSql(Registro) + "'", CodigoEmpresa);
 
                     if (emailAsunto == "")
                         emailAsunto = Documento + " " + SerieFolio + " - " + RazonSocialEmisor;
@@ -900,9 +906,9 @@ namespace DrasaLor.clsSelvenix
             Registros = Funcion.RegistroConsultado(out Error, Sql, CodigoEmpresa);
             foreach (DataRow Registro in Registros.Rows)
             {
-                ReporteLocal = LocalReporte(out Error, Documento, Registro["Id"].ToString(), "", "", FormatoImpresion);
+                ReporteLocal = LocalReporte(out Error, Documento, Registro["Id"].ToString(), "", "", FormatoImpresion, "", "", CodigoEmpresa);
 
-                Enviar(out Error, Registro["Id"].ToString(), ReporteLocal, RFC, Documento, FormatoImpresion, out NombreXml, out NombrePdf, out ArchivoXml, out ArchivoPdf, "", "true");
+                Enviar(out Error, Registro["Id"].ToString(), ReporteLocal, RFC, Documento, FormatoImpresion, out NombreXml, out NombrePdf, out ArchivoXml, out ArchivoPdf, "", "true", "", CodigoEmpresa, "[Tabla]", "", "CFDI");
 
                 Registro["NombrePDF"] = NombrePdf;
                 Registro["ArchivoPDF"] = ArchivoPdf;
@@ -988,7 +994,7 @@ namespace DrasaLor.clsSelvenix
                     return;
             }
         }
-        public LocalReport LocalReporte(out string Error, string Documento, string IdDocumento, string TipoDts, string IdCuenta, string Formato, string Previa = "",string Sistema ="")
+        public LocalReport LocalReporte(out string Error, string Documento, string IdDocumento, string TipoDts, string IdCuenta, string Formato, string Previa = "",string Sistema ="", string CodigoEmpresa = "")
         {
             ReportViewer Imprimir = new ReportViewer();
             DataSet dts = new DataSet();
@@ -999,7 +1005,7 @@ namespace DrasaLor.clsSelvenix
 
             byte[] rutaArchivoImpresos = CargarRDLC(RutaRDLC);
 
-            dts = DatosReporte(out Error, IdDocumento, Documento, "");
+            dts = DatosReporte(out Error, IdDocumento, Documento, "", "", CodigoEmpresa);
 
             if (Error == "")
             {
@@ -1035,6 +1041,10 @@ namespace DrasaLor.clsSelvenix
             archivoRDLC.Read(st, 0, st.Length);
 
             return st;
+        }
+        private string TextoSql(string Valor)
+        {
+            return (Valor ?? "").Replace("'", "''");
         }
         private clsAccesoDatos Funcion = new clsAccesoDatos();
         public void CreaPdf(out string Error, LocalReport Impresiones, out byte[] ArchivoPdf)
