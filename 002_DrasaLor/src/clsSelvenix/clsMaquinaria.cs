@@ -11,6 +11,11 @@ namespace DrasaLor.clsSelvenix
 
  
         private String Instruccion;
+
+        private static String Comillas(String Valor)
+        {
+            return Valor == null ? Valor : Valor.Replace("'", "''");
+        }
             
 
        
@@ -151,7 +156,7 @@ namespace DrasaLor.clsSelvenix
                 //CALCULOS
                 Funcion.RegistroModificado("UPDATE [Tabla]mantenimiento SET Importe =( SELECT CASE WHEN SUM(Importe) IS NULL THEN '0' ELSE SUM(Importe) END FROM [Tabla]" + Tabla + " WHERE IdMantenimiento = " + IdMantenimiento +") WHERE Id = " + IdMantenimiento, "", "");
                 Funcion.RegistroModificado("UPDATE [Tabla]mantenimiento SET Total = Importe + Costo, Saldo =Importe + Costo WHERE Id = " + IdMantenimiento, "", "");
-                Funcion.RegistroModificado("UPDATE [Tabla]mantenimiento SET TotalLetra = '" + Funcion.CantidadEnLetra(Convert.ToDouble(Funcion.DatoTablas("SELECT Total FROM [Tabla]mantenimiento WHERE Id = " + IdMantenimiento, CodigoEmpresa)), "") + "'","", "");
+                Funcion.RegistroModificado("UPDATE [Tabla]mantenimiento SET TotalLetra = '" + Funcion.CantidadEnLetra(Convert.ToDouble(Funcion.DatoTablas("SELECT Total FROM [Tabla]mantenimiento WHERE Id = " + IdMantenimiento, CodigoEmpresa)), "") + "' WHERE Id = " + IdMantenimiento, "", "");
 
             }
                else Instruccion = "DELETE FROM [Tabla]" + Tabla + " WHERE Id = " + Id;
@@ -171,7 +176,7 @@ namespace DrasaLor.clsSelvenix
         {
 
             //ESTABLECER LOS CAMPOS QUE DESEA MOSTRAR EN LA CONSULTA
-            Instruccion = "SELECT Id FROM [Tabla]maquinaria WHERE Codigo = '" + Codigo + "'";
+            Instruccion = "SELECT Id FROM [Tabla]maquinaria WHERE Codigo = '" + Comillas(Codigo) + "'";
 
             String Resultado;
             try
@@ -206,12 +211,12 @@ namespace DrasaLor.clsSelvenix
 
             if (Id == "")
             {//INSERTAR
-                Instruccion = "INSERT INTO [Tabla]maquinaria (Codigo, Descripcion, Placas, Serie, Marca, Modelo,Color, Capacidad, TipoCombustible, TipoAceite, Kilometraje, Horometraje, CostoKilometro, CostoHora, Combustible, ValorComercial, Adicional1, Adicional2, Adicional3, Adicional4, Adicional5,Clasificacion) VALUES ('" + Codigo + "','" + Descripcion + "','" + Placas + "','" + Serie + "','" + Marca + "','" + Modelo + "','" + Color + "','" + Capacidad + "','" + TipoCombustible + "','" + TipoAceite + "'," + Kilometraje + "," + Horometraje + "," +  Combustible + "," + ValorComercial + "," + CostoKilometro + "," + CostoHora + ",'" + Adicional1 + "','" + Adicional2 + "','" + Adicional3 + "','" + Adicional4 + "','" + Adicional5 + "','" + Clasificacion + "')";
+                Instruccion = "INSERT INTO [Tabla]maquinaria (Codigo, Descripcion, Placas, Serie, Marca, Modelo,Color, Capacidad, TipoCombustible, TipoAceite, Kilometraje, Horometraje, CostoKilometro, CostoHora, Combustible, ValorComercial, Adicional1, Adicional2, Adicional3, Adicional4, Adicional5,Clasificacion) VALUES ('" + Comillas(Codigo) + "','" + Comillas(Descripcion) + "','" + Comillas(Placas) + "','" + Comillas(Serie) + "','" + Comillas(Marca) + "','" + Comillas(Modelo) + "','" + Comillas(Color) + "','" + Comillas(Capacidad) + "','" + Comillas(TipoCombustible) + "','" + Comillas(TipoAceite) + "'," + Kilometraje + "," + Horometraje + "," +  Combustible + "," + ValorComercial + "," + CostoKilometro + "," + CostoHora + ",'" + Comillas(Adicional1) + "','" + Comillas(Adicional2) + "','" + Comillas(Adicional3) + "','" + Comillas(Adicional4) + "','" + Comillas(Adicional5) + "','" + Comillas(Clasificacion) + "')";
 
             }
             else
             {//MODIFICAR
-                Instruccion = "UPDATE [Tabla]maquinaria SET Codigo = '" + Codigo + "',Descripcion = '" + Descripcion + "', Placas = '" + Placas + "', Serie = '" + Serie + "', Marca = '" + Marca + "', Modelo = '" + Modelo + "', Color = '" + Color + "', Capacidad = '" + Capacidad + "', TipoCombustible = '" + TipoCombustible + "', TipoAceite = '" + TipoAceite + "', Kilometraje = " + Kilometraje + ", Horometraje = " + Horometraje + ", ValorComercial = " + ValorComercial + ", CostoKilometro = " + CostoKilometro + ", CostoHora = " + CostoHora + ",Adicional1 = '" + Adicional1 + "', Adicional2 = '" + Adicional2 + "', Adicional3 = '" + Adicional3 + "', Adicional4 = '" + Adicional4 + "', Adicional5 = '" + Adicional5 + "',Clasificacion='" + Clasificacion + "' WHERE Id=" + Id;
+                Instruccion = "UPDATE [Tabla]maquinaria SET Codigo = '" + Comillas(Codigo) + "',Descripcion = '" + Comillas(Descripcion) + "', Placas = '" + Comillas(Placas) + "', Serie = '" + Comillas(Serie) + "', Marca = '" + Comillas(Marca) + "', Modelo = '" + Comillas(Modelo) + "', Color = '" + Comillas(Color) + "', Capacidad = '" + Comillas(Capacidad) + "', TipoCombustible = '" + Comillas(TipoCombustible) + "', TipoAceite = '" + Comillas(TipoAceite) + "', Kilometraje = " + Kilometraje + ", Horometraje = " + Horometraje + ", Combustible = " + Combustible + ", ValorComercial = " + ValorComercial + ", CostoKilometro = " + CostoKilometro + ", CostoHora = " + CostoHora + ",Adicional1 = '" + Comillas(Adicional1) + "', Adicional2 = '" + Comillas(Adicional2) + "', Adicional3 = '" + Comillas(Adicional3) + "', Adicional4 = '" + Comillas(Adicional4) + "', Adicional5 = '" + Comillas(Adicional5) + "',Clasificacion='" + Comillas(Clasificacion) + "' WHERE Id=" + Id;
             }
 
             try
@@ -251,14 +256,14 @@ namespace DrasaLor.clsSelvenix
                 if (Codigo == "") return; 
                 if (Accion == "Agregar")
                 {//Comprobar Codigo
-                    Data = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]maquinaria WHERE  Codigo='" + Codigo + "'", CodigoEmpresa);
+                    Data = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]maquinaria WHERE  Codigo='" + Comillas(Codigo) + "'", CodigoEmpresa);
                     Error = "Ya existe un(a) " + NCMaquinaria + " registrado con ese Código.";
                     if (Data != "") return;
                 }
                 else if (Accion == "Modificar")
-                {//Comprobar Codigo de barras
-                    Data = Funcion.DatoTablas("SELECT CodigoBarras FROM [Tabla]maquinaria WHERE Codigo='" + Codigo + "' AND Id <> '" + Id + "'", CodigoEmpresa);
-                    Error = "Ya existe un articulo registrado con ese Código de barras.";
+                {//Comprobar Codigo
+                    Data = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]maquinaria WHERE Codigo='" + Comillas(Codigo) + "' AND Id <> '" + Id + "'", CodigoEmpresa);
+                    Error = "Ya existe un(a) " + NCMaquinaria + " registrado con ese Código.";
                     if (Data != "") return;
                 }
 
@@ -278,7 +283,7 @@ namespace DrasaLor.clsSelvenix
                 Error = "No se ha especificado el Tipo de Llenado"; if (TipoLlenado == "") return;
                 Error = "No se ha especificado el tipo de calculo: Kilometros / Horas"; if (CalcularPor == "") return;
                 Error = "No se ha especificado el combustible"; if (Articulo == "") return;
-                Error = "El kilometraje que especifico debe ser mayor al kilometraje anterior y a su vez al kilometraje actual de la maquinaria"; if (Convert.ToDecimal(KilometrajeEspecificado) <= Convert.ToDecimal(KilometrajeAnterior)) return; 
+                Error = "El kilometraje que especifico debe ser mayor al kilometraje anterior y a su vez al kilometraje actual de la maquinaria"; if (CalcularPor == "Kilometros" && Convert.ToDecimal(KilometrajeEspecificado) <= Convert.ToDecimal(KilometrajeAnterior)) return; 
                 Error = "No se ha especificado la maquinaria"; if (Codigo == "") return; 
                 Error = "";
             }
@@ -314,12 +319,12 @@ namespace DrasaLor.clsSelvenix
 
             if (Id == "")
             {//INSERTAR
-                Instruccion = "INSERT INTO [Tabla]mantenimiento (CodigoMaquinaria, FechaMantenimiento, Tipo, Descripcion, Costo, KilometrajeActual,HorometrajeActual, TipoRepeticion, PeriodoRepeticion, ProximoServicio, ProximaFecha, ServicioActivo, Importe, Total, TotalAbonos, Saldo ) VALUES ('" + CodigoMaquinaria + "','" + FechaMantenimiento + "','" + Tipo + "','" + Descripcion + "'," + Costo + "," + KilometrajeActual + "," + HorometrajeActual + ",'" + TipoRepeticion + "','" + PeriodoRepeticion + "','" + ProximoServicio + "','"+ ProximaFecha + "','" + ServicioActivo + "', 0, 0, 0, 0 )";
+                Instruccion = "INSERT INTO [Tabla]mantenimiento (CodigoMaquinaria, FechaMantenimiento, Tipo, Descripcion, Costo, KilometrajeActual,HorometrajeActual, TipoRepeticion, PeriodoRepeticion, ProximoServicio, ProximaFecha, ServicioActivo, Importe, Total, TotalAbonos, Saldo ) VALUES ('" + Comillas(CodigoMaquinaria) + "','" + Comillas(FechaMantenimiento) + "','" + Comillas(Tipo) + "','" + Comillas(Descripcion) + "'," + Costo + "," + KilometrajeActual + "," + HorometrajeActual + ",'" + Comillas(TipoRepeticion) + "','" + Comillas(PeriodoRepeticion) + "','" + Comillas(ProximoServicio) + "','"+ Comillas(ProximaFecha) + "','" + Comillas(ServicioActivo) + "', 0, 0, 0, 0 )";
 
             }
             else
             {//MODIFICAR
-                Instruccion = "UPDATE [Tabla]mantenimiento SET CodigoMaquinaria = '" + CodigoMaquinaria + "',FechaMantenimiento = '" + FechaMantenimiento + "', Tipo = '" + Tipo + "', Descripcion = '" + Descripcion + "', Costo = " + Costo + ", KilometrajeActual = " + KilometrajeActual + ", HorometrajeActual = " + HorometrajeActual + ", TipoRepeticion = '" + TipoRepeticion + "', PeriodoRepeticion = '" + PeriodoRepeticion + "', ProximoServicio = '" + ProximoServicio + "', ProximaFecha = '" + ProximaFecha + "', ServicioActivo = '" + ServicioActivo + "' WHERE Id=" + Id;
+                Instruccion = "UPDATE [Tabla]mantenimiento SET CodigoMaquinaria = '" + Comillas(CodigoMaquinaria) + "',FechaMantenimiento = '" + Comillas(FechaMantenimiento) + "', Tipo = '" + Comillas(Tipo) + "', Descripcion = '" + Comillas(Descripcion) + "', Costo = " + Costo + ", KilometrajeActual = " + KilometrajeActual + ", HorometrajeActual = " + HorometrajeActual + ", TipoRepeticion = '" + Comillas(TipoRepeticion) + "', PeriodoRepeticion = '" + Comillas(PeriodoRepeticion) + "', ProximoServicio = '" + Comillas(ProximoServicio) + "', ProximaFecha = '" + Comillas(ProximaFecha) + "', ServicioActivo = '" + Comillas(ServicioActivo) + "' WHERE Id=" + Id;
             }  
 
             try
@@ -331,7 +336,7 @@ namespace DrasaLor.clsSelvenix
                 Funcion.RegistroModificado("UPDATE [Tabla]desglosemantenimiento SET Importe = SubImporte, Total = SubImporte  WHERE IdMantenimiento = " + Id, "", "");
                 Funcion.RegistroModificado("UPDATE [Tabla]mantenimiento SET Importe =(SELECT CASE WHEN SUM(Importe) IS NULL THEN '0' ELSE SUM(Importe) END FROM [Tabla]desglosemantenimiento WHERE IdMantenimiento = " + Id + ") WHERE Id = " + Id, "", "");
                 Funcion.RegistroModificado("UPDATE [Tabla]mantenimiento SET Total = Importe + Costo, Saldo = Importe + Costo WHERE Id = " + Id, "", "");
-                Funcion.RegistroModificado("UPDATE [Tabla]mantenimiento SET TotalLetra = '" + Funcion.CantidadEnLetra(Convert.ToDouble(Funcion.DatoTablas("SELECT Total FROM [Tabla]mantenimiento WHERE Id = " + Id, CodigoEmpresa)), "") + "'", "", "");
+                Funcion.RegistroModificado("UPDATE [Tabla]mantenimiento SET TotalLetra = '" + Funcion.CantidadEnLetra(Convert.ToDouble(Funcion.DatoTablas("SELECT Total FROM [Tabla]mantenimiento WHERE Id = " + Id, CodigoEmpresa)), "") + "' WHERE Id = " + Id, "", "");
 
                 //Bitacora de Actividades
                 RActividades.Agregar(Id, "mantenimiento", Accion, UsuarioCreacion, Instruccion.Replace("'", ""));
@@ -435,9 +440,9 @@ namespace DrasaLor.clsSelvenix
                     {                 
                         Funcion.RegistroModificado("UPDATE [Tabla]cargacombustible SET HorasRecorridos = HorometrajeActual -HorometrajeAnterior WHERE Id  ="+ Id, "", "");
                         Funcion.RegistroModificado("UPDATE [Tabla]cargacombustible SET LitrosConsumidos = CASE WHEN TipoLlenado = 'Lleno' THEN Cantidad ELSE (SELECT SUM(Cantidad) FROM [Tabla]cargacombustible WHERE CodigoMaquinaria = '" + CodigoMaquinaria + "' AND TipoLlenado = 'Parcial'AND Id > (SELECT TOP 1 Id FROM [Tabla]cargacombustible WHERE TipoLlenado = 'Lleno' and CodigoMaquinaria = '" + CodigoMaquinaria + "' ORDER BY Id DESC )) END WHERE Id =" + Id, "", "");
-                        Funcion.RegistroModificado("UPDATE [Tabla]cargacombustible SET RendimientoxHrs = CASE WHEN TipoLlenado = 'Parcial' THEN 0 ELSE HorasRecorridos / LitrosConsumidos END WHERE Id =" + Id, "", "");
-                        Funcion.RegistroModificado("UPDATE [Tabla]cargacombustible SET HrxLitrox100 = CASE WHEN TipoLlenado = 'Parcial' THEN 0 ELSE (LitrosConsumidos /HorasRecorridos)*100 END WHERE Id = " + Id, "", "");
-                        Funcion.RegistroModificado("UPDATE [Tabla]cargacombustible SET CostoxHrs = CASE WHEN TipoLlenado = 'Lleno' THEN Cantidad*CostoUnitario ELSE  (SELECT SUM(Cantidad*CostoUnitario) FROM [Tabla]cargacombustible WHERE CodigoMaquinaria = '"+CodigoMaquinaria+"' AND TipoLlenado = 'Parcial'AND Id > (SELECT TOP 1 Id FROM [Tabla]cargacombustible WHERE TipoLlenado = 'Lleno' and CodigoMaquinaria = '"+CodigoMaquinaria+"' ORDER BY Id DESC )) END WHERE Id = " + Id, "", "");
+                        Funcion.RegistroModificado("UPDATE [Tabla]cargacombustible SET RendimientoxHr = CASE WHEN TipoLlenado = 'Parcial' THEN 0 ELSE HorasRecorridos / LitrosConsumidos END WHERE Id =" + Id, "", "");
+                        Funcion.RegistroModificado("UPDATE [Tabla]cargacombustible SET HrsxLitrox100 = CASE WHEN TipoLlenado = 'Parcial' THEN 0 ELSE (LitrosConsumidos /HorasRecorridos)*100 END WHERE Id = " + Id, "", "");
+                        Funcion.RegistroModificado("UPDATE [Tabla]cargacombustible SET CostoxHr = CASE WHEN TipoLlenado = 'Lleno' THEN Cantidad*CostoUnitario ELSE  (SELECT SUM(Cantidad*CostoUnitario) FROM [Tabla]cargacombustible WHERE CodigoMaquinaria = '"+CodigoMaquinaria+"' AND TipoLlenado = 'Parcial'AND Id > (SELECT TOP 1 Id FROM [Tabla]cargacombustible WHERE TipoLlenado = 'Lleno' and CodigoMaquinaria = '"+CodigoMaquinaria+"' ORDER BY Id DESC )) END WHERE Id = " + Id, "", "");
                     }
 
             }
@@ -473,7 +478,7 @@ namespace DrasaLor.clsSelvenix
                     Instruccion = "SELECT CostoPromedio FROM [Tabla]articulos WHERE Id = " + IdArticulo;
                     string TheCosto = Funcion.DatoTablas(Instruccion, CodigoEmpresa);
 
-                    Instruccion = "INSERT INTO [Tabla]desglose" + Documento + " (IdMantenimiento, IdArticulo, Cantidad, UnidadMedida, NoIdentificacion, Descripcion, ValorUnitario, Descuento, Ieps, Iva, Retencion, Isr, FechaReferencia, Costo, Tecnico, Categoria, Marca, Linea) VALUES ('" + IdMaquinaria + "', '" + IdArticulo + "', '" + Cantidad + "', '" + UnidadMedida + "', '" + NoIdentificacion + "', '" + Descripcion + "', '" + ValorUnitario + "', '" + Descuento + "', '" + Ieps + "', '" + Iva + "', '" + Retencion + "', '" + Isr + "', '" + Funcion.FechaActual() + "', '" + TheCosto + "', '" + Tecnico + "', '" + Categoria + "', '" + Marca + "', '" + Linea + "')";
+                    Instruccion = "INSERT INTO [Tabla]desglose" + Documento + " (IdMantenimiento, IdArticulo, Cantidad, UnidadMedida, NoIdentificacion, Descripcion, ValorUnitario, Descuento, Ieps, Iva, Retencion, Isr, FechaReferencia, Costo, Tecnico, Categoria, Marca, Linea) VALUES ('" + Comillas(IdMaquinaria) + "', '" + Comillas(IdArticulo) + "', '" + Comillas(Cantidad) + "', '" + Comillas(UnidadMedida) + "', '" + Comillas(NoIdentificacion) + "', '" + Comillas(Descripcion) + "', '" + Comillas(ValorUnitario) + "', '" + Comillas(Descuento) + "', '" + Comillas(Ieps) + "', '" + Comillas(Iva) + "', '" + Comillas(Retencion) + "', '" + Comillas(Isr) + "', '" + Funcion.FechaActual() + "', '" + TheCosto + "', '" + Comillas(Tecnico) + "', '" + Comillas(Categoria) + "', '" + Comillas(Marca) + "', '" + Comillas(Linea) + "')";
                     Id = Funcion.RegistroModificado(Instruccion, "desglose" + Documento, "");
 
                     //PARA REALIZAR CALCULOS
@@ -481,7 +486,7 @@ namespace DrasaLor.clsSelvenix
                     Funcion.RegistroModificado("UPDATE [Tabla]desglose" + Documento + " SET Importe = SubImporte, Total = SubImporte  WHERE IdMantenimiento = " + IdMaquinaria, "", "");
                     Funcion.RegistroModificado("UPDATE [Tabla]" + Documento + " SET Importe =(SELECT CASE WHEN SUM(Importe) IS NULL THEN '0' ELSE SUM(Importe) END FROM [Tabla]desglose" + Documento + " WHERE IdMantenimiento = " + IdMaquinaria + ") WHERE Id = " + IdMaquinaria, "", "");
                     Funcion.RegistroModificado("UPDATE [Tabla]" + Documento + " SET Total = Importe + Costo, Saldo =Importe + Costo WHERE Id = " + IdMaquinaria, "", "");
-                    Funcion.RegistroModificado("UPDATE [Tabla]" + Documento + " SET TotalLetra = '" + Funcion.CantidadEnLetra(Convert.ToDouble(Funcion.DatoTablas("SELECT Total FROM [Tabla]" + Documento + " WHERE Id = " + IdMaquinaria, CodigoEmpresa)), "") + "'", "", "");
+                    Funcion.RegistroModificado("UPDATE [Tabla]" + Documento + " SET TotalLetra = '" + Funcion.CantidadEnLetra(Convert.ToDouble(Funcion.DatoTablas("SELECT Total FROM [Tabla]" + Documento + " WHERE Id = " + IdMaquinaria, CodigoEmpresa)), "") + "' WHERE Id = " + IdMaquinaria, "", "");
 
                     if (IdArticulo != "0" && IdArticulo != "")
                     {
