@@ -464,7 +464,7 @@ namespace DrasaLor.clsSelvenix
                             NumDiasPagados = NumeroDias.ToString();
                         }
 
-                        Query = "UPDATE [Tabla]nominacomplemento SET TipoNomina='" + TipoNomina + "', Periodicidad='" + Periodicidad + "', FechaPago='" + FechaPago + "',FechaInicialPago='" + FechaInicialPago + "',FechaFinalPago='" + FechaFinalPago + "', Antiguedad='" + Antiguedad + "' WHERE FolioDocumento='" + tabla.Rows[i]["FolioNomina"] + "'";
+                        Query = "UPDATE [Tabla]nominacomplemento SET TipoNomina='" + TipoNomina + "', PeriodicidadPago='" + Periodicidad + "', FechaPago='" + FechaPago + "',FechaInicialPago='" + FechaInicialPago + "',FechaFinalPago='" + FechaFinalPago + "', Antiguedad='" + Antiguedad + "' WHERE FolioDocumento='" + tabla.Rows[i]["FolioNomina"] + "'";
                         Acceso.RegistroModificado(Query);
 
                         Query = "UPDATE [Tabla]documentonomina SET FechaDocumento='" + FechaDocumento + "', Folio='" + Serie + NuevoFolio + "', FolioNomina='" + Serie + NuevoFolio + "' WHERE FolioNomina='" + tabla.Rows[i]["FolioNomina"] + "'";
@@ -529,7 +529,7 @@ namespace DrasaLor.clsSelvenix
             try
             {
                 Instruccion = "INSERT INTO [Tabla]nomina" + Tipo + " (FolioDocumento, Periodico, TipoPercepcion,Clave, Concepto, ImporteGravado, ImporteExento,Estado,FechaCreacion,UsuarioCreacion)" +
-                              "VALUES ('" + FolioDocumento + "'," + Periodicidad + ",'" + TipoPercepcion + "','" + Clave + "','" + Concepto + "','" + ImporteGravado + "','" + ImporteExento + "','Activo','" + Acceso.FechaActual() + "','" + UsuarioCreacion + "')";
+                              "VALUES ('" + FolioDocumento + "'," + Periodicidad + ",'" + TipoPercepcion + "','" + Clave.Replace("'", "''") + "','" + Concepto.Replace("'", "''") + "','" + ImporteGravado + "','" + ImporteExento + "','Activo','" + Acceso.FechaActual() + "','" + UsuarioCreacion + "')";
                 Acceso.RegistroModificado(Instruccion);
 
             }
@@ -710,7 +710,7 @@ namespace DrasaLor.clsSelvenix
                         Periodicidad = "1";
 
                     Instruccion = "INSERT INTO [Tabla]nominaotropago (FolioDocumento,TipoOtroPago,Clave,Concepto,Importe,Periodico,Estado,FechaCreacion,Usuariocreacion)" +
-                                                "VALUES ('" + FolioDocumento + "','" + Tipo + "','" + Clave + "','" + Concepto + "'," + Importe + "," + Periodicidad + ",'Activo','" + Acceso.FechaActual() + "','" + UsuarioCreacion + "')";
+                                                "VALUES ('" + FolioDocumento + "','" + Tipo + "','" + Clave.Replace("'", "''") + "','" + Concepto.Replace("'", "''") + "'," + Importe + "," + Periodicidad + ",'Activo','" + Acceso.FechaActual() + "','" + UsuarioCreacion + "')";
                     Acceso.RegistroModificado(Instruccion);
 
                 }
@@ -846,7 +846,7 @@ namespace DrasaLor.clsSelvenix
                 Catalogos.CondicionListado(out Condicion, Filtros, Buscar, "");// genera la condicion de acuerdo a los filtos y lo que se busca
                 if (Condicion == "")
                     Condicion = Condicion2;
-                else
+                else if (Condicion2 != "")
                     Condicion = Condicion + " AND " + Condicion2;
                 try
                 {
@@ -967,6 +967,12 @@ namespace DrasaLor.clsSelvenix
 
             try
             {
+                long IdNumerico;
+                if (Tipo != "Subsidioalempleo" && !long.TryParse(Id, out IdNumerico))
+                {
+                    Error = "El identificador no es válido.";
+                    return;
+                }
                 if (Tipo == "Percepciones")
                 {
                     Instruccion = "UPDATE [Tabla]nominapercepcion SET Estado='Eliminado' WHERE Id=" + Id;
@@ -1011,7 +1017,7 @@ namespace DrasaLor.clsSelvenix
                 }
                 else if (Tipo == "Subsidioalempleo")
                 {
-                    Instruccion = "UPDATE [Tabla]nominacomplemento SET SubsidioCausado='0' WHERE FolioDocumento=" + Id;
+                    Instruccion = "UPDATE [Tabla]nominacomplemento SET SubsidioCausado='0' WHERE FolioDocumento='" + Id.Replace("'", "''") + "'";
                 }
 
                 Acceso.RegistroModificado(Instruccion);
@@ -1076,7 +1082,8 @@ namespace DrasaLor.clsSelvenix
                         else
                             FolioNuevo = FolioDocumento;
 
-                        GuardarNuevo(out Error, FolioNuevo, Serie, Fecha, Tabla.Rows[i]["Codigo"].ToString(), Grupo, FechaPago, FechaInicialPago, FechaFinalPago, PeriodicidadPago, TipoNomina, CodigoEmpresa, UsuarioCreacion);
+                        GuardarNuevo(out Error2, FolioNuevo, Serie, Fecha, Tabla.Rows[i]["Codigo"].ToString(), Grupo, FechaPago, FechaInicialPago, FechaFinalPago, PeriodicidadPago, TipoNomina, CodigoEmpresa, UsuarioCreacion);
+                        Error += Error2;
                     }
                 }
                 else
@@ -1406,7 +1413,7 @@ namespace DrasaLor.clsSelvenix
                         Instruccion = "SELECT * FROM [Tabla]nominaaccionestitulos WHERE FolioDocumento='" + Folio + "'";
                         Desgloses = Acceso.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
 
-                        if (Desgloses.Rows.Count > 0)
+                        if (Desgloses.Rows.Count > i)
                             AgregarAcciones(out Error, FolioNuevo, "", Desgloses.Rows[i]["ValorMercado"].ToString(), Desgloses.Rows[i]["PrecioAlOtorgarse"].ToString(), UsuarioCreacion);
                     }
                 }
