@@ -441,7 +441,7 @@ namespace DrasaLor.clsSelvenix
                         Instruccion = "INSERT INTO [Tabla]desgloseentrada (Folio, IdDesglose, Documento, NombreEmpresaReceptor, IdArticulo, Cantidad, UnidadMedida, NoIdentificacion, Descripcion, ValorUnitario, Descuento, Ieps, Iva, Retencion, Isr, SubImporte, Descuentos, Importe, IepsTotal, IvaTotal, RetencionTotal, IsrTotal, Total, FechaReferencia, Actualizados, Costo, Tecnico, Categoria) SELECT '" + Texto(Folio) + "', Id, '" + TipoCuenta + "', '" + Texto(NombreEmpresaReceptor) + "', IdArticulo, '" + Texto(IdsDesgloses[2, intContador]) + "', UnidadMedida, NoIdentificacion, Descripcion, ValorUnitario, Descuento, Ieps, Iva, Retencion, Isr, SubImporte, Descuentos, Importe, IepsTotal, IvaTotal, RetencionTotal, IsrTotal, Total, FechaReferencia, '" + Texto(IdsDesgloses[2, intContador]) + "', Costo, Tecnico, Categoria FROM [Tabla]desgloseentrada WHERE Id IN (" + IdsEntrada + ")";
                         Funcion.RegistroModificado(Instruccion, "", "");
 
-                        Instruccion = "UPDATE a SET a.Existencias += Cantidad-Actualizados FROM [Tabla]articulos a INNER JOIN [Tabla]desgloseentrada d ON a.Id = d.IdArticulo WHERE d.Id IN (" + IdsEntrada + ")";
+                        Instruccion = "UPDATE a SET a.Existencias += '" + Texto(IdsDesgloses[2, intContador]) + "' FROM [Tabla]articulos a WHERE a.Id IN (SELECT d.IdArticulo FROM [Tabla]desgloseentrada d WHERE d.Id IN (" + IdsEntrada + "))";
                         Funcion.RegistroModificado(Instruccion, "", "");
 
                         Instruccion = "UPDATE [Tabla]desgloseentrada SET Actualizados = Cantidad WHERE Id IN (" + IdsEntrada + ")";
