@@ -15,11 +15,11 @@ namespace DrasaLor.clsSelvenix
         {
             clsAccesoDatos Funcion = new clsAccesoDatos();
             Instruccion = "INSERT INTO [Tabla]registroactividades (IdObjeto, Objeto, Actividad, Usuario, Referencia, Fecha) VALUES ('"
-                + IdObjeto + "', '"
-                + Objeto + "', '"
-                + Actividad + "', '"
-                + Usuario + "', '"
-                + Referencia + "', '"
+                + Escapar(IdObjeto) + "', '"
+                + Escapar(Objeto) + "', '"
+                + Escapar(Actividad) + "', '"
+                + Escapar(Usuario) + "', '"
+                + Escapar(Referencia) + "', '"
                 + Funcion.FechaActual() + "')";
             try
             {
@@ -29,6 +29,11 @@ namespace DrasaLor.clsSelvenix
             {
                 throw new Exception(e.Message);
             }
+        }
+
+        private static string Escapar(string Texto)
+        {
+            return Texto == null ? Texto : Texto.Replace("'", "''");
         }
     }
 }
