@@ -124,6 +124,8 @@ namespace DrasaLor.clsSelvenix
 
             if (IdUsuario == "")
             {
+                ComprobarDatos(out Error, "", "", CodigoEmpresaExterno, "", "", "", Usuario, Contrasena, Contrasena,CodigoEmpresaExterno);
+                if (Error != "") return Error;
                 Instruccion = "INSERT INTO usuarios (Usuario,Contrasena,CodigoEmpresa,Estado,FechaCreacion,UsuarioCreacion," +
                     "FechaModificacion,UsuarioModificacion) VALUES ('" + Escapar(Usuario) + "','" + Escapar(Contrasena) + "','" + Escapar(CodigoEmpresa) + "','" + Escapar(Estado) + "','" + Convert.ToDateTime(FechaCreacion).ToString(_Format) + "','" + Escapar(UsuarioCreacion) + "'," +
                     "'" + Convert.ToDateTime(FechaModificacion).ToString(_Format) + "','" + Escapar(UsuarioModificacion) + "')";
@@ -174,7 +176,7 @@ namespace DrasaLor.clsSelvenix
             }
             Error = "";
 
-            if (CodigoRegistrado == null || CodigoRegistrado == "")
+            if (CodigoRegistrado == null || CodigoRegistrado == "" || CodigoRegistrado == "0")
             {
                 Instruccion = "INSERT INTO empresas (Codigo,NombreComercial,Sucursal,Telefono,Celular,Correo,"+
                     "Rfc,Curp,RazonSocial,RegimenFiscal,Calle,NoExterior,NoInterior,Colonia,Localidad,Referencia,Municipio,"+
@@ -202,7 +204,7 @@ namespace DrasaLor.clsSelvenix
 
                 if (CodigoRegistrado == "" || CodigoRegistrado == "0" || CodigoRegistrado == null)
                 {
-                    CodigoRegistrado = Consulta.DatoTablas("SELECT Top 1 Codigo FROM empresas ORDER BY Codigo DESC", "");
+                    CodigoRegistrado = Codigo;
 
                     string UsuarioBase = Consulta.DatoTablas("SELECT Top 1 Usuario FROM usuarios ORDER BY FechaCreacion ASC", "");// Asigna el usuario con el cual se va basar para agregar los permisos completos
                                                                                                                                   //Agregar usuario de la empresa
@@ -223,7 +225,6 @@ namespace DrasaLor.clsSelvenix
                 }
                 if (SubirCertificadoDigital != null)
                 {
-                    SubirCertificadoDigital = ConsultaGeneral.RedimensionarImagen(SubirCertificadoDigital, 0, 100);
                     Consulta.InsertarArchivo("UPDATE empresas SET CertificadoDigital = @Datos WHERE Codigo = '" + Escapar(Codigo) + "'", SubirCertificadoDigital,"");
                     if (Error != "")
                     {
@@ -233,7 +234,6 @@ namespace DrasaLor.clsSelvenix
                 }
                 if (SubirClavePrivada != null)
                 {
-                    SubirClavePrivada = ConsultaGeneral.RedimensionarImagen(SubirClavePrivada, 0, 100);
                     Consulta.InsertarArchivo("UPDATE empresas SET ClavePrivada = @Datos WHERE Codigo = '" + Escapar(Codigo) + "'", SubirClavePrivada,"");
                     if (Error != "")
                     {
@@ -410,7 +410,7 @@ namespace DrasaLor.clsSelvenix
             bool Acepto, string ServicioContratado, string RegimenFiscal, string Usuario, string ContrasenaUsuario)
         {
             clsAccesoDatosGeneral BDprincipal = new clsAccesoDatosGeneral();
-            string Instruccion, Id;
+            string Instruccion, Id, ErrorArchivos = "";
             string DatoEmpresa = "(Rfc,RazonSocial,Curp,Sucursal,Calle,NoExterior,NoInterior,Colonia,Localidad,Referencia,Municipio,Estado,Pais,CodigoPostal,Telefono,NombreContacto,TelefonoContacto,CelularContacto,CorreoContacto,"
                                 + "ContrasenaCertificado,CadenaAprobacion,FechaAprobacion,NumeroAprobacion,Activo,NombreBD,ServicioContratado,FechaCorte,RegimenFiscal)"
                                 + " VALUES ('" + Escapar(RFC) + "','" + Escapar(RazonSocial) + "','" + Escapar(Curp) + "','" + Escapar(Sucursal) + "','" + Escapar(Calle) + "','" + Escapar(NoExterior) + "','" + Escapar(NoInterior) + "','" + Escapar(Colonia) + "','" + Escapar(Localidad) + "','" + Escapar(Referencia) + "','" + Escapar(Municipio) + "','" + Escapar(Estado) + "','" + Escapar(Pais)
@@ -429,14 +429,19 @@ namespace DrasaLor.clsSelvenix
                 if (ServicioContratado.Contains("CFDI"))
                 {
                     BDprincipal.InsertarArchivo(out Error, "UPDATE empresas SET CertificadoDigital=@Datos WHERE Id=" + Id, CertificadoDigital);
+                    ErrorArchivos += Error;
                     BDprincipal.InsertarArchivo(out Error, "UPDATE empresas SET ClavePrivada=@Datos WHERE Id=" + Id, ClavePrivada);
+                    ErrorArchivos += Error;
                 }
                 else if (ServicioContratado.Contains("CBB"))
                 {
                     BDprincipal.InsertarArchivo(out Error, "UPDATE empresas SET CedulaFiscal=@Datos WHERE Id=" + Id, CedulaFiscal);
+                    ErrorArchivos += Error;
                     BDprincipal.InsertarArchivo(out Error, "UPDATE empresas SET CodigoBidimensional=@Datos WHERE Id=" + Id, CBB);
+                    ErrorArchivos += Error;
                 }
                 BDprincipal.InsertarArchivo(out Error, "UPDATE empresas SET Logotipo=@Datos WHERE Id=" + Id, Logotipo);
+                ErrorArchivos += Error;
                 DatoEmpresa = "(IdEmpresa,Usuario,Nombre,Correo,Contrasena,Calle,NoExterior,NoInterior,Colonia,Localidad,Referencia,Municipio,Estado,Pais,"
                     + "CodigoPostal,Telefono,ConfiguracionesConsultar,ConfiguracionesModificar,"
                     + "ClientesCrear,ClientesConsultar,ClientesModificar,ClientesEliminar,"
@@ -453,7 +458,7 @@ namespace DrasaLor.clsSelvenix
                 Instruccion = "INSERT INTO usuarios " + DatoEmpresa;
                 BDprincipal.RegistroModificado(out Error, Instruccion, "");
                 if (Error != "") return Error;
-                return "";
+                return ErrorArchivos;
             }
         }
 
