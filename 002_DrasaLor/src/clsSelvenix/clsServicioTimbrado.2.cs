@@ -277,10 +277,14 @@ public partial class clsServicioTimbrado : System.Web.UI.Page
                         else
                             fecha += campo[x] + ":";
                     }
-                    row[campo[0].Replace(" ", "")] = fecha;
+                    row3[campo[0].Replace(" ", "")] = fecha;
                 }
                 else
-                    row[campo[0].Replace(" ", "")] = campo[1];
+                {
+                    row3[campo[0].Replace(" ", "")] = campo[1];
+                    if (campo[0].Replace(" ", "") == "Serie")
+                        row[campo[0].Replace(" ", "")] = campo[1];
+                }
             }
             // FolioFacturaPago lists the paid invoice folios separated by '|'. Each entry becomes
             // one FacturasAbonar row, in input order. Duplicate folios give duplicate rows, and an
@@ -300,7 +304,7 @@ public partial class clsServicioTimbrado : System.Web.UI.Page
         // Rows are added only after the loop, so every value parsed from Pago is already set. The
         // header row must be added before Rows[0] is read below.
         Documento.Rows.Add(row);
-        CfdiEmitidos.Rows.Add(new object[] { CfdiEmitidos });
+        CfdiEmitidos.Rows.Add(row3);
         Complemento.Rows.Add(row4);
         cobrocfdi.Rows.Add(row5);
 
@@ -332,7 +336,7 @@ public partial class clsServicioTimbrado : System.Web.UI.Page
         DataTable dtFacturas = new DataTable();
         for (int i = 0; i < ds.Tables["FacturasAbonar"].Rows.Count; i++)
         {
-            dtFacturas = RegistroConsultado(out Error, "SELECT Folio,FolioVentaCompra,ReceptorFacturacion,SucursalFacturacion,FechaDocumento,Saldo,Abonos,Estado,CorreoEnvio,CodigoMoneda,MetodoDePago,FormaDePago FROM [Tabla]documentofacturacliente f [Tabla]cfdiemitidos c ON f.Folio=c.FolioFactura WHERE Folio='" + ds.Tables["FacturasAbonar"].Rows[i]["FolioRecibido"].ToString().Replace("'", "''") + "'");
+            dtFacturas = RegistroConsultado(out Error, "SELECT f.Folio,FolioVentaCompra,ReceptorFacturacion,SucursalFacturacion,FechaDocumento,Saldo,Abonos,Estado,CorreoEnvio,CodigoMoneda,MetodoDePago,FormaDePago FROM [Tabla]documentofacturacliente f JOIN [Tabla]cfdiemitidos c ON f.Folio=c.FolioFactura WHERE f.Folio='" + ds.Tables["FacturasAbonar"].Rows[i]["FolioRecibido"].ToString().Replace("'", "''") + "'");
             if (dtFacturas.Rows.Count > 0)
             {
                 ds.Tables["FacturasAbonar"].Rows[i]["Folio"] = dtFacturas.Rows[0]["Folio"].ToString();
