@@ -31,6 +31,7 @@ namespace DrasaLor.clsSelvenix
         string TipoDocumentoCliente = "facturacliente";
         string TipoDocumento = "venta";
         string FolioOrigen = "";
+        bool DocumentoInsertado = false;
         Error = "";
         Folio = dtsFactura.Tables["documentofacturacliente"].Rows[0]["Serie"].ToString() +
                 dtsFactura.Tables["documentofacturacliente"].Rows[0]["Folio"].ToString();
@@ -38,7 +39,7 @@ namespace DrasaLor.clsSelvenix
 
         try
         {
-            string CodigoCliente = dtsFactura.Tables["clientes"].Rows[0]["CodigoReceptor"].ToString();
+            string CodigoCliente = dtsFactura.Tables["clientes"].Rows[0]["CodigoReceptor"].ToString().Replace("'", "''");
             string Sucursal = dtsFactura.Tables["documentofacturacliente"].Rows[0]["Folio"].ToString();
             string RfcCliente = dtsFactura.Tables["clientesdireccion"].Rows[0]["RfcReceptor"].ToString();
             int NumeroPartidas = dtsFactura.Tables["desglosefacturacliente"].Rows.Count;
@@ -76,23 +77,23 @@ namespace DrasaLor.clsSelvenix
                     "INSERT INTO [Tabla]clientes (Codigo,CodigoAleatorio,NombreEmpresa,Telefono,Correo,PrecioPreferente,MetodoDePago,Estado,FechaCreacion,UsuarioCreacion) VALUES ('" +
                     CodigoCliente + "','" +
                     CodigoGenerado + "','" +
-                    dtsFactura.Tables["clientes"].Rows[0]["NombreEmpresaReceptor"].ToString() + "','" +
-                    dtsFactura.Tables["clientes"].Rows[0]["TelefonoReceptor"].ToString() + "','" +
-                    dtsFactura.Tables["clientes"].Rows[0]["CorreoEnvio"].ToString() + "','" +
-                    dtsFactura.Tables["clientes"].Rows[0]["PrecioPreferente"].ToString() + "','" +
-                    dtsFactura.Tables["clientes"].Rows[0]["MetodoDePago"].ToString() +
+                    dtsFactura.Tables["clientes"].Rows[0]["NombreEmpresaReceptor"].ToString().Replace("'", "''") + "','" +
+                    dtsFactura.Tables["clientes"].Rows[0]["TelefonoReceptor"].ToString().Replace("'", "''") + "','" +
+                    dtsFactura.Tables["clientes"].Rows[0]["CorreoEnvio"].ToString().Replace("'", "''") + "','" +
+                    dtsFactura.Tables["clientes"].Rows[0]["PrecioPreferente"].ToString().Replace("'", "''") + "','" +
+                    dtsFactura.Tables["clientes"].Rows[0]["MetodoDePago"].ToString().Replace("'", "''") +
                     "','Activo', '" + FechaActual + "','" + UsuarioAutenticado + "' )";
 
             }
             else
             {
                 Instruccion = "UPDATE [Tabla]clientes SET NombreEmpresa='" +
-                              dtsFactura.Tables["clientes"].Rows[0]["NombreEmpresaReceptor"].ToString() +
-                              "', Telefono='" + dtsFactura.Tables["clientes"].Rows[0]["TElefonoReceptor"].ToString() +
-                              "',Correo='" + dtsFactura.Tables["clientes"].Rows[0]["CorreoEnvio"].ToString() +
+                              dtsFactura.Tables["clientes"].Rows[0]["NombreEmpresaReceptor"].ToString().Replace("'", "''") +
+                              "', Telefono='" + dtsFactura.Tables["clientes"].Rows[0]["TElefonoReceptor"].ToString().Replace("'", "''") +
+                              "',Correo='" + dtsFactura.Tables["clientes"].Rows[0]["CorreoEnvio"].ToString().Replace("'", "''") +
                               "',PrecioPreferente='" +
-                              dtsFactura.Tables["clientes"].Rows[0]["PrecioPreferente"].ToString() +
-                              "',MetodoDePago='" + dtsFactura.Tables["clientes"].Rows[0]["MetodoDePago"].ToString() +
+                              dtsFactura.Tables["clientes"].Rows[0]["PrecioPreferente"].ToString().Replace("'", "''") +
+                              "',MetodoDePago='" + dtsFactura.Tables["clientes"].Rows[0]["MetodoDePago"].ToString().Replace("'", "''") +
                               "', FechaModificacion='" + FechaActual + "', UsuarioModificacion='" + UsuarioAutenticado + "' WHERE Codigo='" 
                     + CodigoCliente + "'";
             }
@@ -128,7 +129,7 @@ namespace DrasaLor.clsSelvenix
                    dtsFactura.Tables["clientesdireccion"].Rows[0]["CorreoEnvio"].ToString() + "','" +
                    dtsFactura.Tables["clientesdireccion"].Rows[0]["FormaDePago"].ToString() + "','" +
                    dtsFactura.Tables["clientesdireccion"].Rows[0]["UsoCFDI"].ToString() +
-                   "','Ativo','" + FechaActual + "','" + UsuarioAutenticado + "')";
+                   "','Activo','" + FechaActual + "','" + UsuarioAutenticado + "')";
 
             }
             else
@@ -249,7 +250,7 @@ namespace DrasaLor.clsSelvenix
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["CodigoMoneda"].ToString() + "','" +
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["TipoCambio"].ToString() + "','" +
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["DesglosarPrecio"].ToString() + "','" +
-                        dtsFactura.Tables["documentofacturacliente"].Rows[0]["CodigoReceptor"].ToString() + "','" +
+                        dtsFactura.Tables["documentofacturacliente"].Rows[0]["CodigoReceptor"].ToString().Replace("'", "''") + "','" +
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["Sucursal"].ToString() + "','" +
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["Observaciones"].ToString() + "','" +
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["CorreoEnvio"].ToString() + "','" +
@@ -274,6 +275,7 @@ namespace DrasaLor.clsSelvenix
                 Error = "documento" + Listado + " " + Error;
                 return;
             }
+            DocumentoInsertado = true;
 
 
             string CodigoPostal = DatoTablas("SELECT CodigoPostal FROM empresas WHERE Codigo='" + CodigoEmpresa + "'");
@@ -297,7 +299,7 @@ namespace DrasaLor.clsSelvenix
             if (Error != "")
             {
                 Error = "cfdiemitidos " + Error;
-                return;
+                throw new Exception(Error);
             }
 
 
@@ -330,7 +332,7 @@ namespace DrasaLor.clsSelvenix
                 if (Error != "")
                 {
                     Error = "desglose" + Listado + " " + Error;
-                    return;
+                    throw new Exception(Error);
                 }
 
                 if (ComprobarImpuestos(dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Ieps"].ToString()))
@@ -349,7 +351,7 @@ namespace DrasaLor.clsSelvenix
                         if (Error != "")
                         {
                             Error = "impuestos" + Listado + " ieps " + Error;
-                            return;
+                            throw new Exception(Error);
                         }
                     }
                 }
@@ -369,7 +371,7 @@ namespace DrasaLor.clsSelvenix
                         if (Error != "")
                         {
                             Error = "impuestos" + Listado + " iva " + Error;
-                            return;
+                            throw new Exception(Error);
                         }
                     }
                 }
@@ -389,7 +391,7 @@ namespace DrasaLor.clsSelvenix
                         if (Error != "")
                         {
                             Error = "impuestos" + Listado + " retencion " + Error;
-                            return;
+                            throw new Exception(Error);
                         }
                     }
                 }
@@ -410,7 +412,7 @@ namespace DrasaLor.clsSelvenix
                         if (Error != "")
                         {
                             Error = "impuestos" + Listado + " isr " + Error;
-                            return;
+                            throw new Exception(Error);
                         }
                     }
                 }
@@ -427,7 +429,7 @@ namespace DrasaLor.clsSelvenix
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["CodigoMoneda"].ToString() + "','" +
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["TipoCambio"].ToString() + "','" +
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["DesglosarPrecio"].ToString() + "','" +
-                        dtsFactura.Tables["documentofacturacliente"].Rows[0]["CodigoReceptor"].ToString() + "','" +
+                        dtsFactura.Tables["documentofacturacliente"].Rows[0]["CodigoReceptor"].ToString().Replace("'", "''") + "','" +
                          dtsFactura.Tables["documentofacturacliente"].Rows[0]["Sucursal"].ToString() + "','" +
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["Observaciones"].ToString() + "','" +
                         dtsFactura.Tables["documentofacturacliente"].Rows[0]["CorreoEnvio"].ToString() + "','" +
@@ -451,7 +453,7 @@ namespace DrasaLor.clsSelvenix
             if (Error != "")
             {
                 Error = "documento" + TipoDocumento + " " + Error;
-                return;
+                throw new Exception(Error);
             }
 
 
@@ -461,7 +463,7 @@ namespace DrasaLor.clsSelvenix
                 DescripcionClaveUnidad = DatoTablasGeneral("SELECT Descripcion FROM CatalogosSat WHERE Codigo='" + dtsFactura.Tables["desglosefacturacliente"].Rows[i]["ClaveUnidad"].ToString() + "' AND NombreCatalogo='c_ClaveUnidad'");
 
                 Instruccion = "INSERT INTO [Tabla]desglose" + TipoDocumento + " (FolioDocumento,NumeroArticulo,CodigoArticulo,Cantidad,UnidadMedida,ClaveUnidad,ClaveProdServ,NoIdentificacion,DescripcionComplementaria,ValorUnitario,Descuento,TipoDescuento,SubImporte,Descuentos,Importe,ImpuestosTrasladados,ImpuestosRetenidos,Total,FechaReferencia,Estado,FechaCreacion,UsuarioCreacion) VALUES ('" +
-                   Folio + "','" +
+                   FolioOrigen + "','" +
                    i.ToString() + "','" +
                    dtsFactura.Tables["desglosefacturacliente"].Rows[i]["CodigoArticulo"].ToString() + "','" +
                    dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Cantidad"].ToString() + "','" +
@@ -484,7 +486,7 @@ namespace DrasaLor.clsSelvenix
                 if (Error != "")
                 {
                     Error = "desglose" + TipoDocumento + " " + Error;
-                    return;
+                    throw new Exception(Error);
                 }
 
 
@@ -495,7 +497,7 @@ namespace DrasaLor.clsSelvenix
                     if (dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Ieps"].ToString() != "")
                     {
                         Instruccion = "INSERT INTO [Tabla]impuestos" + TipoDocumento + " (FolioDocumento,NumeroArticulo,CodigoArticulo,CodigoImpuesto,Base,Importe) VALUES ('" +
-                            Folio + "','" +
+                            FolioOrigen + "','" +
                             i.ToString() + "','" +
                             dtsFactura.Tables["desglosefacturacliente"].Rows[i]["CodigoArticulo"].ToString() + "','" +
                             dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Ieps"].ToString() + "','" +
@@ -505,7 +507,7 @@ namespace DrasaLor.clsSelvenix
                         if (Error != "")
                         {
                             Error = "impuestos" + TipoDocumento + " ieps " + Error;
-                            return;
+                            throw new Exception(Error);
                         }
                     }
                 }
@@ -515,7 +517,7 @@ namespace DrasaLor.clsSelvenix
                     if (dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Iva"].ToString() != "")
                     {
                         Instruccion = "INSERT INTO [Tabla]impuestos" + TipoDocumento + " (FolioDocumento,NumeroArticulo,CodigoArticulo,CodigoImpuesto,Base,Importe) VALUES ('" +
-                            Folio + "','" +
+                            FolioOrigen + "','" +
                             i.ToString() + "','" +
                             dtsFactura.Tables["desglosefacturacliente"].Rows[i]["CodigoArticulo"].ToString() + "','" +
                             dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Iva"].ToString() + "','" +
@@ -525,7 +527,7 @@ namespace DrasaLor.clsSelvenix
                         if (Error != "")
                         {
                             Error = "impuestos" + TipoDocumento + " iva " + Error;
-                            return;
+                            throw new Exception(Error);
                         }
                     }
                 }
@@ -535,7 +537,7 @@ namespace DrasaLor.clsSelvenix
                     if (dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Retencion"].ToString() != "")
                     {
                         Instruccion = "INSERT INTO [Tabla]impuestos" + TipoDocumento + " (FolioDocumento,NumeroArticulo,CodigoArticulo,CodigoImpuesto,Base,Importe) VALUES ('" +
-                            Folio + "','" +
+                            FolioOrigen + "','" +
                             i.ToString() + "','" +
                             dtsFactura.Tables["desglosefacturacliente"].Rows[i]["CodigoArticulo"].ToString() + "','" +
                             dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Retencion"].ToString() + "','" +
@@ -545,7 +547,7 @@ namespace DrasaLor.clsSelvenix
                         if (Error != "")
                         {
                             Error = "impuestos" + TipoDocumento + " retencion " + Error;
-                            return;
+                            throw new Exception(Error);
                         }
                     }
                 }
@@ -556,7 +558,7 @@ namespace DrasaLor.clsSelvenix
                     if (dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Isr"].ToString() != "")
                     {
                         Instruccion = "INSERT INTO [Tabla]impuestos" + TipoDocumento + " (FolioDocumento,NumeroArticulo,CodigoArticulo,CodigoImpuesto,Base,Importe) VALUES ('" +
-                            Folio + "','" +
+                            FolioOrigen + "','" +
                             i.ToString() + "','" +
                             dtsFactura.Tables["desglosefacturacliente"].Rows[i]["CodigoArticulo"].ToString() + "','" +
                             dtsFactura.Tables["desglosefacturacliente"].Rows[i]["Isr"].ToString() + "','" +
@@ -566,7 +568,7 @@ namespace DrasaLor.clsSelvenix
                         if (Error != "")
                         {
                             Error = "impuestos" + TipoDocumento + " isr " + Error;
-                            return;
+                            throw new Exception(Error);
                         }
                     }
                 }
@@ -651,6 +653,11 @@ namespace DrasaLor.clsSelvenix
         }
         catch (Exception Ex)
         {
+            if (!DocumentoInsertado)
+            {
+                Error = Ex.Message;
+                return;
+            }
             
 
             Instruccion = "DELETE FROM [Tabla]documento" + TipoDocumentoCliente + " WHERE Folio='" + Folio + "'";
