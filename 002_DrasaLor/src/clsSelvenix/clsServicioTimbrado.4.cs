@@ -66,31 +66,31 @@ namespace DrasaLor.clsSelvenix
                 "UsuarioCreacion" +
                 ") VALUES (" +
                 //-----------------
-                "'" + Folio + "'," +
+                "'" + TextoSQL(Folio) + "'," +
                 "'" + FolioAleatorio + "'," +
-                "'" + Folio + "'," +
+                "'" + TextoSQL(Folio) + "'," +
                 "'" + FolioUnico + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["FechaDocumento"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["CodigoMoneda"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["TipoCambio"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["DesglosarPrecio"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["ReceptorFacturacion"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["SucursalFacturacion"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Observaciones"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["CorreoEnvio"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["SubImporte"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["TipoDescuento"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["DescuentoIndividual"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Importe"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["ImpuestosTrasladados"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["ImpuestosRetenidos"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Total"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional1"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional2"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional3"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional4"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional5"].ToString() + "'," +
-                "'" + dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Estado"].ToString() + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["FechaDocumento"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["CodigoMoneda"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["TipoCambio"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["DesglosarPrecio"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["ReceptorFacturacion"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["SucursalFacturacion"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Observaciones"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["CorreoEnvio"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["SubImporte"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["TipoDescuento"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["DescuentoIndividual"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Importe"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["ImpuestosTrasladados"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["ImpuestosRetenidos"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Total"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional1"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional2"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional3"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional4"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Adicional5"].ToString()) + "'," +
+                "'" + TextoSQL(dtsFactura.Tables["DocumentoCobroCfdi"].Rows[0]["Estado"].ToString()) + "'," +
                 "'" + FechaCreacion + "'," +
                 "'" + this.UsuarioAutenticado + "'" +
                 ")";
@@ -150,8 +150,8 @@ namespace DrasaLor.clsSelvenix
                 //-------------------------------------------------------------------------------
 
                 //CFDI
-                string CodigoPostal = DatoTablas("SELECT CodigoPostal FROM empresas WHERE Codigo='" + CodigoEmpresa + "'");
-                string RegimenFiscal = DatoTablas("SELECT RegimenFiscal FROM empresas WHERE Codigo='" + CodigoEmpresa + "'");
+                string CodigoPostal = DatoTablas("SELECT CodigoPostal FROM empresas WHERE Codigo='" + TextoSQL(CodigoEmpresa) + "'");
+                string RegimenFiscal = DatoTablas("SELECT RegimenFiscal FROM empresas WHERE Codigo='" + TextoSQL(CodigoEmpresa) + "'");
                 this.Instruccion = "INSERT INTO [Tabla]cfdiemitidoscobros (" +
                 "FolioFactura," +
                 "Version," +
@@ -224,7 +224,7 @@ namespace DrasaLor.clsSelvenix
                     }
 
                     //Convertir el monto del abono en letra
-                    MontoEnLetra = CantidadEnLetra(System.Convert.ToDouble(dtsFactura.Tables["FacturasAbonar"].Rows[Inicio]["Saldo"].ToString()), dtsFactura.Tables["FacturasAbonar"].Rows[Inicio]["CodigoMoneda"].ToString());
+                    MontoEnLetra = CantidadEnLetra(Adelanto, dtsFactura.Tables["FacturasAbonar"].Rows[Inicio]["CodigoMoneda"].ToString());
                     MontoAcumulado = MontoAcumulado + Adelanto;
                     MontoGrupoEnLetra = CantidadEnLetra(MontoAcumulado, dtsFactura.Tables["FacturasAbonar"].Rows[Inicio]["CodigoMoneda"].ToString());
 
@@ -257,7 +257,7 @@ namespace DrasaLor.clsSelvenix
                     "'" + dtsFactura.Tables["Complemento"].Rows[0]["FormaDePago"].ToString() + "'," +
                     "'" + dtsFactura.Tables["Complemento"].Rows[0]["CodigoMoneda"].ToString() + "'," +
                     "'" + dtsFactura.Tables["Complemento"].Rows[0]["TipoCambio"].ToString() + "'," +
-                    "'" + dtsFactura.Tables["Complemento"].Rows[0]["Observaciones"].ToString() + "'," +
+                    "'" + TextoSQL(dtsFactura.Tables["Complemento"].Rows[0]["Observaciones"].ToString()) + "'," +
                     "'" + MontoEnLetra + "'," +
                     "'" + Concepto + "'," +
                     "'" + dtsFactura.Tables["FacturasAbonar"].Rows[Inicio]["FolioVentaCompra"].ToString() + "'," +
@@ -614,7 +614,7 @@ namespace DrasaLor.clsSelvenix
         protected string ComprobarPagos(string Folio, string Serie, string FechaDocumento, string FormaDePago, string Monto, DataTable FoliosFactura)
         {
             string Respuesta = "";
-            Respuesta = DatoTablas("SELECT Folio FROM [Tabla]documentofactura WHERE Folio='" + Serie + Folio + "'");
+            Respuesta = DatoTablas("SELECT Folio FROM [Tabla]documentocobrocfdi WHERE Folio='" + TextoSQL(Serie + Folio) + "'");
 
             if (Respuesta != "")
                 return "El Folio del documento ya existe. ";
