@@ -79,6 +79,7 @@ namespace DrasaLor.clsSelvenix
 
 
             string TipoComprobante = dsT.Tables["Cfdi"].Rows[0]["Complemento"].ToString();
+            if (TipoComprobante == "Pagos") TipoComprobante = "pagos";
 
             if (TipoComprobante == "pagos")
             {
@@ -86,7 +87,7 @@ namespace DrasaLor.clsSelvenix
             }
             else
             {
-                AdaptadorConceptos = new SqlDataAdapter("SELECT d.ClaveProdServ,a.CodigoBarras,d.Cantidad,d.ClaveUnidad,d.UnidadMedida,a.Descripcion,d.DescripcionComplementaria,d.ValorUnitario,d.Importe,d.SubImporte,D.Descuentos, D.NumeroArticulo, D.CodigoArticulo  FROM " + CodigoEmpresa + "desglose" + NombreDocumento + " d INNER JOIN " + CodigoEmpresa + "articulos a ON d.CodigoArticulo=a.Codigo WHERE d.FolioDocumento=@Folio AND d.Estado='Activo'", ConexionBD());
+                AdaptadorConceptos = new SqlDataAdapter("SELECT d.Id,d.ClaveProdServ,a.CodigoBarras,d.Cantidad,d.ClaveUnidad,d.UnidadMedida,a.Descripcion,d.DescripcionComplementaria,d.ValorUnitario,d.Importe,d.SubImporte,D.Descuentos, D.NumeroArticulo, D.CodigoArticulo  FROM " + CodigoEmpresa + "desglose" + NombreDocumento + " d INNER JOIN " + CodigoEmpresa + "articulos a ON d.CodigoArticulo=a.Codigo WHERE d.FolioDocumento=@Folio AND d.Estado='Activo'", ConexionBD());
             }
             AdaptadorConceptos.SelectCommand.Parameters.AddWithValue("@Folio", FolioDocumento);
             AdaptadorConceptos.Fill(dsT, "Conceptos");
@@ -588,7 +589,7 @@ namespace DrasaLor.clsSelvenix
                             emisorCE = n.CreateNode(XmlNodeType.Element, "Emisor", ns);
                             emisorCE.Prefix = prefijo2;
                             AgregaAtributo("N", "C", ref n, ref emisorCE, "Curp", dsT.Tables["Emisor"].Rows[0]["Curp"].ToString(), "");
-                            dom = n.CreateNode(XmlNodeType.Element, "Emisor", ns);
+                            dom = n.CreateNode(XmlNodeType.Element, "Domicilio", ns);
                             dom.Prefix = prefijo2;
                             AgregaAtributo("N", "C", ref n, ref dom, "Calle", dsT.Tables["Emisor"].Rows[0]["Calle"].ToString(), "");
                             AgregaAtributo("N", "C", ref n, ref dom, "NumeroExterior", dsT.Tables["Emisor"].Rows[0]["NoExterior"].ToString(), "");
@@ -675,13 +676,17 @@ namespace DrasaLor.clsSelvenix
                             comercioExt.AppendChild(mercancias);
                             Comprobante.AppendChild(complemento);
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            Error = "Error al generar el complemento: " + ex.Message;
+                            return;
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    Error = "Error al generar el complemento: " + ex.Message;
+                    return;
                 }
             }
             Comprobante.AppendChild(complemento);
