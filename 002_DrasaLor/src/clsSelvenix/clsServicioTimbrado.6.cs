@@ -343,6 +343,7 @@ namespace DrasaLor.clsSelvenix {
         
                 RegistroModificado(out _Error, "UPDATE [Tabla]documento" + NombreDocumento + " SET Estado='" + EscaparSql(TipoTimbrado) + "' WHERE Folio='" + EscaparSql(IdDocumento) + "'", "");
             } catch {
+                throw;
             }
         }
         #endregion ActualizarDocumento
