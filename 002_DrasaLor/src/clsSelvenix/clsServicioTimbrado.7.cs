@@ -59,6 +59,12 @@ namespace DrasaLor.clsSelvenix
             if (Error != "")
                 return;
 
+            if (dtCFDI.Rows.Count == 0)
+            {
+                Error = "No se encontro el CFDI emitido del documento.";
+                return;
+            }
+
             byte[] ArchivoKey=null;
             byte[] ArchivoPfx;
             string CerPEM="", KeyPEM="", Contrasena;
@@ -345,6 +351,23 @@ namespace DrasaLor.clsSelvenix
                 Contrasena = "";
                 Error = "No se encontro el cerficado, vuelva a cargar su Certificado de Sellos Digitales.  " + ex.Message;
             }
+            finally
+            {
+                BorrarArchivo(ruta + "pruebak.pem");
+                BorrarArchivo(rutaKEY);
+            }
+        }
+
+        private static void BorrarArchivo(string rutaArchivo)
+        {
+            try
+            {
+                if (File.Exists(rutaArchivo))
+                    File.Delete(rutaArchivo);
+            }
+            catch (Exception)
+            {
+            }
         }
         
         private void CrearCertificados(out string Error, DataTable dtEmpresa, out byte [] ArchivoCer, out byte[] ArchivoKey, out string Contrasena)
@@ -529,15 +552,15 @@ namespace DrasaLor.clsSelvenix
                 switch (charnext)
                 {
                             case "<":
-                            charnext = "&lt;";
+                            charnext = "<";
                         break;
      
                             case ">":
-                            charnext = "&gt;";
+                            charnext = ">";
                         break;
 
                             case "'":
-                            charnext = "&apos;";
+                            charnext = "'";
                         break;
                         default:
                             char character = Convert.ToChar(charnext);
