@@ -231,7 +231,9 @@ namespace DrasaLor.clsSelvenix
 
             DataTable dtbRptImpresion = new DataTable();
             //*****************Datos de la Impresion
-            dtbRptImpresion = RegistroConsultado(out Error, "SELECT Dato,Valor FROM [Tabla]configuraciones WHERE Descripcion='Impresion' AND Referencia='" + TextoSQL(Documento) + "' AND Dato LIKE'%Impresion%'");
+            string ErrorImpresion;
+            dtbRptImpresion = RegistroConsultado(out ErrorImpresion, "SELECT Dato,Valor FROM [Tabla]configuraciones WHERE Descripcion='Impresion' AND Referencia='" + TextoSQL(Documento) + "' AND Dato LIKE'%Impresion%'");
+            if (Error == "") Error = ErrorImpresion;
 
             DataTable dtsConfiguracionImp = new DataTable("dtsConfigImpresion");
             dtsConfiguracionImp.Columns.Add("ImpresionPagare");
@@ -350,6 +352,11 @@ namespace DrasaLor.clsSelvenix
                     Instruccion = "SELECT * FROM  [Tabla]documento" + NombreDocumento + " F INNER JOIN [Tabla]cfdiemitidos E ON E.FolioCredito = F.Folio INNER JOIN [Tabla]clientes C ON C.Codigo = F.ReceptorFacturacion LEFT JOIN [Tabla]clientesdireccion I ON I.Sucursal = F.SucursalFacturacion AND I.CodigoCliente=C.Codigo  WHERE F.Folio='" + TextoSQL(Registro) + "' ";
                 else if (NombreDocumento == "CobroCfdi")
                     Instruccion = "SELECT * FROM [Tabla]documento" + NombreDocumento + " F INNER JOIN [Tabla]cfdiemitidoscobros E ON E.FolioFactura = F.Folio INNER JOIN [Tabla]clientes C ON c.Codigo = F.ReceptorFacturacion LEFT JOIN [Tabla]clientesdireccion I ON I.Sucursal = F.SucursalFacturacion AND I.CodigoCliente=C.Codigo WHERE F.Folio='" + TextoSQL(Registro) + "' ";
+                else
+                {
+                    Error = "No se pudo crear el XML.";
+                    return null;
+                }
 
 
                 DataRow drwXml = RegistroConsultado(out Error, Instruccion).Rows[0];
@@ -381,7 +388,7 @@ namespace DrasaLor.clsSelvenix
             drDocumento = null;
 
             if (Documento == "FacturaCliente")
-                Instruccion = "SELECT * FROM  [Tabla]documento" + Documento + " F INNER JOIN [Tabla]cfdiemitidos E ON E.FolioFactura = F.Folio INNER JOIN [Tabla]clientes C ON C.Codigo = F.ReceptorFacturacion LEFT JOIN [Tabla]clientesdireccion I ON I.Sucursal = F.SucursalFacturacion  WHERE F.Folio='" + TextoSQL(Folio) + "' ";
+                Instruccion = "SELECT * FROM  [Tabla]documento" + Documento + " F INNER JOIN [Tabla]cfdiemitidos E ON E.FolioFactura = F.Folio INNER JOIN [Tabla]clientes C ON C.Codigo = F.ReceptorFacturacion LEFT JOIN [Tabla]clientesdireccion I ON I.Sucursal = F.SucursalFacturacion AND I.CodigoCliente=C.Codigo  WHERE F.Folio='" + TextoSQL(Folio) + "' ";
 
             try
             {
@@ -479,9 +486,13 @@ namespace DrasaLor.clsSelvenix
             try
             {
                 ConexionBaseDatos.Open();
-                Instruccion.ExecuteNonQuery();
                 if (Tabla != "")
-                    ID = DatoTablas("SELECT IDENT_CURRENT('[Tabla]" + TextoSQL(Tabla) + "')");
+                {
+                    Instruccion.CommandText = InstruccionSQL + "; SELECT SCOPE_IDENTITY()";
+                    ID = Convert.ToString(Instruccion.ExecuteScalar());
+                }
+                else
+                    Instruccion.ExecuteNonQuery();
             }
             catch (Exception e)
             {
