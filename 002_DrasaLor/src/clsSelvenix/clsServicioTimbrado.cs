@@ -258,7 +258,7 @@ namespace DrasaLor.clsSelvenix
                     // A fresh tax row is made for every field, but only the rows that pass the tax
                     // checks are added to the table.
                     DataRow dr_c = dt_c.NewRow();
-                    String[] item = array3[j].Split(new char[] { ':' });
+                    String[] item = array3[j].Split(new char[] { ':' }, 2);
 
                     #region articulos
                     // CodigoArticulo is remembered so the tax rows of this item can point to it. A
