@@ -57,6 +57,7 @@ namespace DrasaLor.clsSelvenix
             if (Error != "") return Error;
             try { Temporal = RegistroConsultado(out Error, Instruccion); }
             catch (Exception e) { Error = e.Message; }
+            if (Error != "") return Error;
             string Tabla1 = "";
             string[] InstruccionEnTerminos = Instruccion.Split(' ');
             for (int i = 0; i < InstruccionEnTerminos.Length; i++)
@@ -121,7 +122,7 @@ namespace DrasaLor.clsSelvenix
             else
                 strSql = "SELECT * FROM [Tabla]" + Tabla + " WHERE Id=" + Folio;
             if (Condicion != "")
-                strSql = strSql + " WHERE " + Condicion;
+                strSql = strSql + (Folio == "" ? " WHERE " : " AND ") + Condicion;
 
             if (Tabla == "usuarios")
             {
@@ -135,7 +136,7 @@ namespace DrasaLor.clsSelvenix
             }
             else if (Tabla == "clientes")
             {
-                strSql = "SELECT Id,NombreEmpresa,Rfc,RazonSocial,Calle,NoExterior,NoInterior,Colonia,Localidad,Referencia,Municipio,Estado,Pais,CodigoPostal,Telefono,Correo,PrecioPreferente,CondicionPago,DiasCredito,LimiteCredito,Vendedor,Ruta,FechaModificacion,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,'*' + Codigo AS Codigo,NumCtaPago,MetodoDePago,IdPromociones,Curp,NumRegIdTrib FROM [Tabla]clientes WHERE " + Condicion;
+                strSql = "SELECT Id,NombreEmpresa,Rfc,RazonSocial,Calle,NoExterior,NoInterior,Colonia,Localidad,Referencia,Municipio,Estado,Pais,CodigoPostal,Telefono,Correo,PrecioPreferente,CondicionPago,DiasCredito,LimiteCredito,Vendedor,Ruta,FechaModificacion,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,'*' + Codigo AS Codigo,NumCtaPago,MetodoDePago,IdPromociones,Curp,NumRegIdTrib FROM [Tabla]clientes" + (Condicion != "" ? " WHERE " + Condicion : "");
                 Temp = RegistroConsultado(out Error, strSql);
             }
             else if (Tabla == "rutas")
@@ -237,8 +238,8 @@ namespace DrasaLor.clsSelvenix
         public void ActualizarEstado(string Documento, string Id, string Estado)
         {
             string Error = "";
-            if (Documento != "" && Id != "")
-                RegistroModificado(out Error, "UPDATE [Tabla]" + Documento + " SET EstadoDocumento='" + ValorSql(Estado) + "' WHERE Id=" + Id);
+            if (Documento != "" && Id != "" && (Documento ?? "").All(c => char.IsLetterOrDigit(c) || c == '_'))
+                RegistroModificado(out Error, "UPDATE [Tabla]" + Documento + " SET EstadoDocumento='" + ValorSql(Estado) + "' WHERE Id='" + ValorSql(Id) + "'");
         }
         /// <summary>
         /// Método web que devuelve el proveedor de timbrado de la cuenta.
@@ -320,8 +321,8 @@ namespace DrasaLor.clsSelvenix
             if (Documento == "factura" || Documento == "Factura") Documento = "Factura";
             if (Documento == "credito" || Documento == "Credito") Documento = "Credito";
             if (Documento == "cobro" || Documento == "Cobro") Documento = "Cobro";
-            if (Documento != "CobroCfdi" && Documento != "cobrocfdi") Documento += "Cliente";
-            else if (Documento == "Cobro") Documento = "CobroCfdi";
+            if (Documento == "Cobro") Documento = "CobroCfdi";
+            else if (Documento != "CobroCfdi" && Documento != "cobrocfdi") Documento += "Cliente";
             string FormatoImpresion = DatoConfiguracion("FormatoImpresion", "", " Referencia='" + Documento + "' AND Usuario = ''");
             if (FormatoImpresion == "" || FormatoImpresion == " ")
             {
@@ -335,9 +336,12 @@ namespace DrasaLor.clsSelvenix
 
             LocalReport Reportlocal = new LocalReport();
             Reportlocal = CrearLocalReport(out Error, Folio, Documento, FormatoImpresion, CodigoEmpresa);
+            if (Error != "") return Resultado;
 
             PDFMemoryStream = CrearPDF(out Error, Reportlocal);//Genera el PDF
+            if (Error != "") return Resultado;
             XmlMemoryStream = CrearXml(out Error, Folio, Documento, "Cfdi");//Genera el XML
+            if (Error != "") return Resultado;
             ArchivoXml = "XML_Factura_" + Folio + ".xml";
             ArchivoPDF = "PDF_Factura_" + Folio + ".pdf";
             Resultado = ComprimirArchivos(out Error, XmlMemoryStream, PDFMemoryStream, ArchivoXml, ArchivoPDF);//Comprime los dos archivos
@@ -368,10 +372,10 @@ namespace DrasaLor.clsSelvenix
             Error = "";
             DatosEmpresa(out Error, Usuario, Contrasena, CodigoEmpresa, true);
             if (Error != "") return Resultado;
-            if (Documento != "CobroCfdi" && Documento != "cobrocfdi")
-                Documento += "Cliente";
-            else if (Documento == "Cobro")
+            if (Documento == "Cobro")
                 Documento = "CobroCfdi";
+            else if (Documento != "CobroCfdi" && Documento != "cobrocfdi")
+                Documento += "Cliente";
             Instruccion = "SELECT Estado FROM [Tabla]documento" + Documento + " WHERE Folio='" + ValorSql(Folio) + "'";
             string EstadoFactura = DatoTablas(Instruccion);
             if (Error != "") return Resultado;
@@ -379,8 +383,11 @@ namespace DrasaLor.clsSelvenix
             {
                 LocalReport Reportlocal = new LocalReport();
                 Reportlocal = CrearLocalReport(out Error, Folio, Documento, "acusecancelacion", CodigoEmpresa);
+                if (Error != "") return Resultado;
                 PDFMemoryStream = CrearPDF(out Error, Reportlocal);
+                if (Error != "") return Resultado;
                 XmlMemoryStream = CrearXml(out Error, Folio, Documento, "Acuse");
+                if (Error != "") return Resultado;
                 string archivoXml = "XML_Acuse_Factura_" + Folio + ".xml";
                 string archivoPDF = "PDF_Acuse_Factura_" + Folio + ".pdf";
                 Resultado = ComprimirArchivos(out Error, XmlMemoryStream, PDFMemoryStream, archivoXml, archivoPDF);
@@ -496,7 +503,7 @@ namespace DrasaLor.clsSelvenix
                 if (Error != "") return null;
             }
             else if (EstadoDocumento == "Cancelado")
-                Resultado = DescargarAcuse(out Error, Usuario, Contrasena, Folio, Documento, CodigoEmpresa);
+                Resultado = DescargarAcuse(out Error, Usuario, Contrasena, Folio, Documento.Replace("Cliente", ""), CodigoEmpresa);
 
             return Resultado;
         }
@@ -626,7 +633,7 @@ namespace DrasaLor.clsSelvenix
                         Error = "Error al agregar archivo adjunto. El correo NO fue enviado.";
                         Attachment MailAttachment = new System.Net.Mail.Attachment(PDFMemoryStream, NombreAdjunto.Trim());
                         Correo.Attachments.Add(MailAttachment);
-                        if (Documento == "FacturaCliente" || Documento == "Credito" || Documento == "Nominas" || Documento == "CobroCfdi") //agregado 190320214: para que los cobros timbrados se generen correctamente
+                        if (Documento == "FacturaCliente" || Documento == "CreditoCliente" || Documento == "Nominas" || Documento == "CobroCfdi") //agregado 190320214: para que los cobros timbrados se generen correctamente
                         {
                             try
                             {
