@@ -32,6 +32,10 @@ namespace DrasaLor.clsSelvenix
             if (Documento != "cotizacion" && (EstadoDocumento == "Cotizacion" || EstadoDocumento == "Solicitud"))
                 Error = "Este documento no puede ser convertido a cotizacion, recomendamos que lo cancele.";
         }
+        private string Texto(string Valor)
+        {
+            return Valor == null ? Valor : Valor.Replace("'", "''");
+        }
         #endregion
         #region funciones de informacion y datos
         public string Guardar
@@ -52,6 +56,12 @@ namespace DrasaLor.clsSelvenix
             Instruccion = "SELECT FolioServicio FROM [Tabla]documento" + Documento + " WHERE Id=" + Id;
             FolioServicio = Funcion.DatoTablas(Instruccion, CodigoEmpresa);
 
+            if (Documento == "solicitud") Documento = "cotizacion";
+            if (Documento == "compra") TipoDocumento = "";
+
+            Instruccion = "SELECT EstadoDocumento FROM [Tabla]documento" + Documento + " WHERE Id=" + Id;
+            string EstadoDocumentoAnterior = Funcion.DatoTablas(Instruccion, CodigoEmpresa);
+
             //VALIDACION DE CANCELADO
             if (EstadoDocumento == "Cancelado")
             {
@@ -59,17 +69,20 @@ namespace DrasaLor.clsSelvenix
                 if (Error != "") return "";
             }
 
-            if (Documento == "solicitud") Documento = "cotizacion";
-            if (Documento == "compra") TipoDocumento = "";
-
-            Instruccion = "SELECT EstadoDocumento FROM [Tabla]documento" + Documento + " WHERE Id=" + Id;
-            string EstadoDocumentoAnterior = Funcion.DatoTablas(Instruccion, CodigoEmpresa);
-
             //COMPROBAR QUE SE HAN INDICADO LOS DATOS MÍNIMOS PEDIDOS
             ComprobarDatos(out Error, FechaPrometido, NombreEmpresaReceptor, PaisReceptor, EstadoDocumento, EstadoDocumentoAnterior, Documento, FolioServicio, CodigoEmpresa, UsuarioCreacion, IdEmpresa);
             if (Error != "") return "";
             else
             {
+                CondicionPago = Texto(CondicionPago); Vendedor = Texto(Vendedor); Ruta = Texto(Ruta); Usuario = Texto(Usuario); Observaciones = Texto(Observaciones);
+                CodigoReceptor = Texto(CodigoReceptor); NombreEmpresaReceptor = Texto(NombreEmpresaReceptor); RfcReceptor = Texto(RfcReceptor); RazonSocialReceptor = Texto(RazonSocialReceptor);
+                CalleReceptor = Texto(CalleReceptor); NoExteriorReceptor = Texto(NoExteriorReceptor); NoInteriorReceptor = Texto(NoInteriorReceptor); ColoniaReceptor = Texto(ColoniaReceptor);
+                LocalidadReceptor = Texto(LocalidadReceptor); ReferenciaReceptor = Texto(ReferenciaReceptor); MunicipioReceptor = Texto(MunicipioReceptor); EstadoReceptor = Texto(EstadoReceptor);
+                PaisReceptor = Texto(PaisReceptor); CodigoPostalReceptor = Texto(CodigoPostalReceptor); TelefonoReceptor = Texto(TelefonoReceptor); CelularReceptor = Texto(CelularReceptor);
+                CorreoReceptor = Texto(CorreoReceptor); NumCtaPago = Texto(NumCtaPago); DescripcionFallo = Texto(DescripcionFallo);
+                Dato01 = Texto(Dato01); Dato02 = Texto(Dato02); Dato03 = Texto(Dato03); Dato04 = Texto(Dato04); Dato05 = Texto(Dato05); Dato06 = Texto(Dato06); Dato07 = Texto(Dato07); Dato08 = Texto(Dato08);
+                Dato09 = Texto(Dato09); Dato10 = Texto(Dato10); Dato11 = Texto(Dato11); Dato12 = Texto(Dato12); Dato13 = Texto(Dato13); Dato14 = Texto(Dato14); Dato15 = Texto(Dato15);
+                Adicional1 = Texto(Adicional1); Adicional2 = Texto(Adicional2); Adicional3 = Texto(Adicional3); Adicional4 = Texto(Adicional4); Adicional5 = Texto(Adicional5);
                 //GUARDAR LA CABECERA DEL DOCUMENTO
                 string RegistroActual = Id;
                 string FechaVencimiento = "";
@@ -180,7 +193,7 @@ namespace DrasaLor.clsSelvenix
                                       "DescripcionFallo='" + DescripcionFallo + "',Adicional1='" + Adicional1 + "',Adicional2='" + Adicional2 + "'," +
                                       "Adicional3='" + Adicional3 + "',Adicional4='" + Adicional4 + "',Adicional5='" + Adicional5 + "' WHERE Id=" + Id;
                         Funcion.RegistroModificado(Instruccion);
-                        GuardarEstado(out Error, Id, Documento, EstadoDocumento, Usuario);
+                        if (EstadoDocumento != "Cancelado") GuardarEstado(out Error, Id, Documento, EstadoDocumento, Usuario);
                     }
                 }
                 catch (Exception e)
@@ -217,7 +230,7 @@ namespace DrasaLor.clsSelvenix
                     }
                     if (HorasLaboradas != "" && HorasLaboradas != "0")
                     {
-                        Instruccion = "UPDATE [Tabla]maquinaria SET Horometraje = " + HorasLaboradas + " WHERE Codigo = '" + CodigoMaquinaria + "' ";
+                        Instruccion = "UPDATE [Tabla]maquinaria SET Horometraje = " + HorometrajeFinal + " WHERE Codigo = '" + CodigoMaquinaria + "' ";
                         Funcion.RegistroModificado(Instruccion, Documento);
                     }
                 }
@@ -237,12 +250,15 @@ namespace DrasaLor.clsSelvenix
                     }
                     if (HorasLaboradas != "" && HorasLaboradas != "0")
                     {
-                        Instruccion = "UPDATE [Tabla]maquinaria SET Horometraje = " + HorasLaboradas + " WHERE Codigo = '" + CodigoMaquinaria + "' ";
+                        Instruccion = "UPDATE [Tabla]maquinaria SET Horometraje = " + HorometrajeFinal + " WHERE Codigo = '" + CodigoMaquinaria + "' ";
                         Funcion.RegistroModificado(Instruccion, Documento);
                     }
                 }
             }
-            catch { }
+            catch (Exception e)
+            {
+                Error = e.Message;
+            }
 
             return RegistroActual;
         }
@@ -452,7 +468,7 @@ namespace DrasaLor.clsSelvenix
                 }
                 Instruccion = "UPDATE [Tabla]desgloseentrada SET Cantidad = 0 FROM [Tabla]desgloseentrada den "
                             + "INNER JOIN  [Tabla]desgloseservicio des ON den.IdDesglose = des.Id WHERE des.IdDocumento = " + Id;
-                Funcion.RegistroModificado(Instruccion);
+                if (Documento == "servicio") Funcion.RegistroModificado(Instruccion);
 
                 if (EstadoDocumento == "Cobranza" && Documento == "servicio")
                 {
@@ -674,10 +690,10 @@ namespace DrasaLor.clsSelvenix
                         string query2 = "";
                         if (ConsultaCadenaActualizarPrecios(out ValorCompraCost, Id, Cadena, out valorLim))
                         {
+                            ValorCompraCostNuevo = ValorCompraCost;
+                            Cadena = valorLim;
                             if (AccesoDatos.DatoConfiguracion("ActualizarPrecios", "", "", "") == "true")
                             {
-                                ValorCompraCostNuevo = ValorCompraCost;
-                                Cadena = valorLim;
 
                                 Instruccion = "SELECT Precio1, Precio2, Precio3, Precio4, Precio5 FROM [Tabla]articulos WHERE Id =" + datosToReajust.Rows[0][6].ToString();
                                 DataTable dtCantidad = AccesoDatos.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
@@ -803,7 +819,7 @@ namespace DrasaLor.clsSelvenix
 
 
 
-                Instruccion += Funcion.DatoConfiguracion("CamposListadoDocumentos", "", "", "");
+                Instruccion = Funcion.DatoConfiguracion("CamposListadoDocumentos", "", "", "");
                 Instruccion = "SELECT Id, CodigoReceptor AS Codigo, EstadoDocumento, NombreEmpresaReceptor AS Contacto, Dato01, Dato02, Vendedor, Documento " + Instruccion + " FROM [Tabla]documento" + Documento + " ";
 
                 string EstadoDoc;
