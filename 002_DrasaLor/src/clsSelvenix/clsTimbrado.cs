@@ -538,6 +538,8 @@ using System;
                         TablaImpLoc = clsAccesoDatos.RegistroConsultado(out Error, "SELECT RetencionLocal,RetencionLocalTotal,NomImpLocal  FROM [Tabla]impuestoslocalesemitidos WHERE FolioDocumento='" + TextoSql(FolioDocumento) + "' AND RetencionLocalTotal>0",CodigoEmpresa);
                         for (int i = 0; i < TablaImpLoc.Rows.Count; i++)
                         {
+                            RetencionesLocales = CCXml.CreateNode(XmlNodeType.Element, "RetencionesLocales", xmlns_implocal);
+                            RetencionesLocales.Prefix = prefijo_implocal;
                             AgregaAtributo("S", "$", ref CCXml, ref RetencionesLocales, "TasadeRetencion", TablaImpLoc.Rows[i]["RetencionLocal"].ToString(), "");
                             AgregaAtributo("S", "$", ref CCXml, ref RetencionesLocales, "Importe", TablaImpLoc.Rows[i]["RetencionLocalTotal"].ToString(), "");
                             AgregaAtributo("S", "C", ref CCXml, ref RetencionesLocales, "ImpLocRetenido", TablaImpLoc.Rows[i]["NomImpLocal"].ToString(), "");
@@ -552,6 +554,8 @@ using System;
                         TablaTasTraslado = clsAccesoDatos.RegistroConsultado(out Error, "SELECT TrasladoLocal,TrasladoLocalTotal,NomImpLocal  FROM [Tabla]impuestoslocalesemitidos WHERE FolioDocumento='" + TextoSql(FolioDocumento) + "' AND TrasladoLocalTotal>0",CodigoEmpresa);
                         for (int i = 0; i < TablaTasTraslado.Rows.Count; i++)
                         {
+                            TrasladosLocales = CCXml.CreateNode(XmlNodeType.Element, "TrasladosLocales", xmlns_implocal);
+                            TrasladosLocales.Prefix = prefijo_implocal;
                             AgregaAtributo("S", "$", ref CCXml, ref TrasladosLocales, "TasadeTraslado", TablaTasTraslado.Rows[i]["TrasladoLocal"].ToString(), "");
                             AgregaAtributo("S", "$", ref CCXml, ref TrasladosLocales, "Importe", TablaTasTraslado.Rows[i]["TrasladoLocalTotal"].ToString(), "");
                             AgregaAtributo("S", "C", ref CCXml, ref TrasladosLocales, "ImpLocTraslado", TablaTasTraslado.Rows[i]["NomImpLocal"].ToString(), "");
@@ -736,12 +740,17 @@ using System;
 
                         }
                         catch (Exception)
-                        { }
+                        {
+                            throw;
+                        }
 
                     }
                 }
-                catch (Exception)
-                { }
+                catch (Exception ex)
+                {
+                    Error = "Error al generar el complemento: " + ex.Message;
+                    return;
+                }
             }
 
 
@@ -768,7 +777,14 @@ using System;
 
             if (Error != "") return;
 
-            ActualizarDocumento(FolioDocumento, XmlTimbrado, TipoTimbrado, NombreDocumento, CodigoEmpresa);
+            try
+            {
+                ActualizarDocumento(FolioDocumento, XmlTimbrado, TipoTimbrado, NombreDocumento, CodigoEmpresa);
+            }
+            catch (Exception ex)
+            {
+                Error = "No se pudo guardar el documento timbrado: " + ex.Message;
+            }
         
 
 
@@ -1010,8 +1026,9 @@ using System;
 
                     if (Complemento == "Educacion")
                     {
-                        DataRow TablaComplementoEducacion = ADatos.RegistroConsultado(out Error, "SELECT * FROM [Tabla]ComplementoEducacion WHERE IdDesglose=" + dtConceptos.Rows[i]["Id"].ToString(),CodigoEmpresa).Rows[0];
-                        if (TablaComplementoEducacion["IdDesglose"].ToString() != "")
+                        DataTable TablaEducacion = ADatos.RegistroConsultado(out Error, "SELECT * FROM [Tabla]ComplementoEducacion WHERE IdDesglose=" + dtConceptos.Rows[i]["Id"].ToString(),CodigoEmpresa);
+                        DataRow TablaComplementoEducacion = TablaEducacion.Rows.Count > 0 ? TablaEducacion.Rows[0] : null;
+                        if (TablaComplementoEducacion != null && TablaComplementoEducacion["IdDesglose"].ToString() != "")
                         {
                             AgregaDatoCO(ref CO, "S", "N", "Version", "1.0", "0");
                             AgregaDatoCO(ref CO, "S", "C", "NombreAlumno", TablaComplementoEducacion["NombreAlumno"].ToString(), "0");
@@ -1327,13 +1344,13 @@ using System;
                 switch (nuevo)
                 {
                     case "<":
-                        nuevo = "&lt;";
+                        nuevo = "<";
                         break;
                     case ">":
-                        nuevo = "&gt;";
+                        nuevo = ">";
                         break;
                     case "'":
-                        nuevo = "&apos;";
+                        nuevo = "'";
                         break;
                     default:
                         char caracter = Convert.ToChar(nuevo);
@@ -1529,6 +1546,7 @@ using System;
             }
             catch
             {
+                throw;
             }
         }
         public void CancelaCFDI(out string Error, string IdDocumento,string NombreDocumento ="",string Empresa="", string CodigoEmpresa="")
@@ -1823,23 +1841,25 @@ using System;
                 PfxFileStream.Dispose();
                 PfxFileStream.Close();
 
-                try
-                {
-                    File.Delete(CarpetaArchivoPFX + "prueba.pfx");
-                    File.Delete(CarpetaArchivoPFX + "pruebac.pem");
-                    File.Delete(CarpetaArchivoPFX + "pruebar.pem");
-                    File.Delete(CarpetaArchivoPFX + "pruebak.pem");
-                }
-                catch
-                {
-                }
-
             }
             catch (Exception ex)
             {
                 ArchivoPfx = null;
                 Contrasena = "";
                 Error = "No se encontro el cerficado, vuelva a cargar su Certificado de Sellos Digitales.  " + ex.Message;
+            }
+            finally
+            {
+                try
+                {
+                    File.Delete(CarpetaArchivoPFX + "pruebak.pem");
+                    File.Delete(CarpetaArchivoPFX + "pruebar.pem");
+                    File.Delete(CarpetaArchivoPFX + "pruebac.pem");
+                    File.Delete(CarpetaArchivoPFX + "prueba.pfx");
+                }
+                catch
+                {
+                }
             }
         }
 
