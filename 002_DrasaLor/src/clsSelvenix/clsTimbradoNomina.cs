@@ -167,7 +167,7 @@ namespace DrasaLor.clsSelvenix
             AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "xsi:schemaLocation", "http://www.sat.gob.mx/cfd/3 http://www.sat.gob.mx/sitio_internet/cfd/3/cfdv33.xsd http://www.sat.gob.mx/nomina12 http://www.sat.gob.mx/informacion_fiscal/factura_electronica/Documents/Complementoscfdi/nomina12.xsd", strNamespace);
             CFD.Prefix = strNamespaceNS;
 
-            string FolioAInsertar = dtsNomina.Tables["Cfdi"].Rows[0]["FolioNomina"].ToString().Replace(dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString(), "");
+            string FolioAInsertar = dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString() == "" ? dtsNomina.Tables["Cfdi"].Rows[0]["FolioNomina"].ToString() : dtsNomina.Tables["Cfdi"].Rows[0]["FolioNomina"].ToString().Replace(dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString(), "");
             AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "xmlns:cfdi", strNamespace, "");
             AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "xmlns:xs", "http://www.w3.org/2001/XMLSchema", "");
             AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "xmlns:xsi", "http://www.w3.org/2001/XMLSchema-instance", "");
@@ -372,20 +372,20 @@ namespace DrasaLor.clsSelvenix
 
                     Percepciones.AppendChild(Percepcion);
 
-                    if (dtsNomina.Tables["AccionesOTitulos"].Rows.Count > 0)
+                    if (dtsNomina.Tables["AccionesOTitulos"].Rows.Count > 0 && dtsNomina.Tables["Percepcion"].Rows[ConP]["TipoPercepcion"].ToString() == "045")
                     {
                         for (int AccTit = 0; AccTit <= dtsNomina.Tables["AccionesOTitulos"].Rows.Count - 1; AccTit++)
                         {
-                            AccionesOTitulos = miXmlTemporal.CreateNode(XmlNodeType.Element, "nAccionesOTitulos", strNamespaceNomina);
+                            AccionesOTitulos = miXmlTemporal.CreateNode(XmlNodeType.Element, "AccionesOTitulos", strNamespaceNomina);
                             AccionesOTitulos.Prefix = strNamespaceNS2;
 
                             AgregaAtributo("S", "$6", ref miXmlTemporal, ref AccionesOTitulos, "ValorMercado", dtsNomina.Tables["AccionesOTitulos"].Rows[AccTit]["ValorMercado"].ToString(), "");
-                            AgregaAtributo("S", "$6", ref miXmlTemporal, ref AccionesOTitulos, "PrecioAlOtorgarase", dtsNomina.Tables["AccionesOTitulos"].Rows[AccTit]["PrecioAlOtorgarse"].ToString(), "");
+                            AgregaAtributo("S", "$6", ref miXmlTemporal, ref AccionesOTitulos, "PrecioAlOtorgarse", dtsNomina.Tables["AccionesOTitulos"].Rows[AccTit]["PrecioAlOtorgarse"].ToString(), "");
                             Percepcion.AppendChild(AccionesOTitulos);
                         }
                     }
 
-                    if (dtsNomina.Tables["HorasExtra"].Rows.Count > 0)
+                    if (dtsNomina.Tables["HorasExtra"].Rows.Count > 0 && dtsNomina.Tables["Percepcion"].Rows[ConP]["TipoPercepcion"].ToString() == "019")
                     {
                         for (int HrsExt = 0; HrsExt <= dtsNomina.Tables["HorasExtra"].Rows.Count - 1; HrsExt++)
                         {
@@ -479,7 +479,7 @@ namespace DrasaLor.clsSelvenix
                     }
                     if (dtsNomina.Tables["CompensacionSaldosAFavor"].Rows.Count > 0)
                     {
-                        CompensacionSaldosAFavor = miXmlTemporal.CreateNode(XmlNodeType.Element, "CompensacioinSaldosAFavor", strNamespaceNomina);
+                        CompensacionSaldosAFavor = miXmlTemporal.CreateNode(XmlNodeType.Element, "CompensacionSaldosAFavor", strNamespaceNomina);
                         CompensacionSaldosAFavor.Prefix = strNamespaceNS2;
 
                         for (int CSAF = 0; CSAF <= dtsNomina.Tables["CompensacionSaldosAFavor"].Rows.Count - 1; CSAF++)
@@ -534,14 +534,21 @@ namespace DrasaLor.clsSelvenix
             else
             {
                 if (Error != "") return;
-                ActualizarDocumento(FolioDocumento, XmlTimbrado, TipoTimbrado, CodigoEmpresa);
+                try
+                {
+                    ActualizarDocumento(FolioDocumento, XmlTimbrado, TipoTimbrado, CodigoEmpresa);
+                }
+                catch (Exception ex)
+                {
+                    Error = "No se pudo guardar el documento timbrado: " + ex.Message;
+                }
             }
         }
         public string CadenaOriginal(DataSet dtsNomina, string NoCertificado)
         {
             DateTime dt = Convert.ToDateTime(dtsNomina.Tables["Documento"].Rows[0]["FechaDocumento"].ToString());
 
-            string FolioAInsertar = dtsNomina.Tables["Cfdi"].Rows[0]["FolioNomina"].ToString().Replace(dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString(), "");
+            string FolioAInsertar = dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString() == "" ? dtsNomina.Tables["Cfdi"].Rows[0]["FolioNomina"].ToString() : dtsNomina.Tables["Cfdi"].Rows[0]["FolioNomina"].ToString().Replace(dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString(), "");
 
             string ccTotalDeD = "||";
 
@@ -551,7 +558,6 @@ namespace DrasaLor.clsSelvenix
             AgregaDatoCO(ref ccTotalDeD, "S", "D", "Fecha", dt.ToString("yyyy-MM-ddTHH:mm:ss"), "0");
             AgregaDatoCO(ref ccTotalDeD, "S", "C", "FormaDePago", dtsNomina.Tables["Cfdi"].Rows[0]["FormaDePago"].ToString(), "0");
             AgregaDatoCO(ref ccTotalDeD, "S", "C", "NoCertificado", NoCertificado, "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "CondicionesDePago", dtsNomina.Tables["Documento"].Rows[0]["CondicionPago"].ToString(), "");
             AgregaDatoCO(ref ccTotalDeD, "S", "$", "SubTotal", dtsNomina.Tables["Documento"].Rows[0]["SubImporte"].ToString(), "0");
             AgregaDatoCO(ref ccTotalDeD, "S", "$", "Descuento", dtsNomina.Tables["Documento"].Rows[0]["Descuentoindividual"].ToString(), "0");
             AgregaDatoCO(ref ccTotalDeD, "N", "C", "Moneda", dtsNomina.Tables["Documento"].Rows[0]["CodigoMoneda"].ToString(), "0");
@@ -668,12 +674,12 @@ namespace DrasaLor.clsSelvenix
                 AgregaDatoCO(ref ccTotalDeD, "S", "C", "Concepto", dtsNomina.Tables["Percepcion"].Rows[i]["Concepto"].ToString(), "0");
                 AgregaDatoCO(ref ccTotalDeD, "S", "$", "ImporteGravado", dtsNomina.Tables["Percepcion"].Rows[i]["ImporteGravado"].ToString(), "0");
                 AgregaDatoCO(ref ccTotalDeD, "S", "$", "ImporteExento", dtsNomina.Tables["Percepcion"].Rows[i]["ImporteExento"].ToString(), "0");
-                for (int a = 0; a <= dtsNomina.Tables["AccionesOTitulos"].Rows.Count - 1; a++)
+                for (int a = 0; a <= dtsNomina.Tables["AccionesOTitulos"].Rows.Count - 1 && dtsNomina.Tables["Percepcion"].Rows[i]["TipoPercepcion"].ToString() == "045"; a++)
                 {
                     AgregaDatoCO(ref ccTotalDeD, "S", "$6", "ValorMercado", dtsNomina.Tables["AccionesOTitulos"].Rows[a]["ValorMercado"].ToString(), "0");
                     AgregaDatoCO(ref ccTotalDeD, "S", "$6", "PrecioAlOtorgarse", dtsNomina.Tables["AccionesOTitulos"].Rows[a]["PrecioAlOtorgarse"].ToString(), "0");
                 }
-                for (int a = 0; a <= dtsNomina.Tables["HorasExtra"].Rows.Count - 1; a++)
+                for (int a = 0; a <= dtsNomina.Tables["HorasExtra"].Rows.Count - 1 && dtsNomina.Tables["Percepcion"].Rows[i]["TipoPercepcion"].ToString() == "019"; a++)
                 {
                     AgregaDatoCO(ref ccTotalDeD, "S", "N", "Dias", dtsNomina.Tables["HorasExtra"].Rows[a]["Dias"].ToString().Replace(".0000", ""), "0");
                     AgregaDatoCO(ref ccTotalDeD, "S", "C", "TipoHoras", dtsNomina.Tables["HorasExtra"].Rows[a]["TipoHoras"].ToString(), "0");
@@ -908,19 +914,19 @@ namespace DrasaLor.clsSelvenix
                 {
                     case "<":
                         {
-                            charReemplazo = "&lt;";
+                            charReemplazo = "<";
                             break;
                         }
 
                     case ">":
                         {
-                            charReemplazo = "&gt;";
+                            charReemplazo = ">";
                             break;
                         }
 
                     case "'":
                         {
-                            charReemplazo = "&apos;";
+                            charReemplazo = "'";
                             break;
                         }
 
@@ -1122,6 +1128,7 @@ namespace DrasaLor.clsSelvenix
             }
             catch (Exception)
             {
+                throw;
             }
 
         }
@@ -1426,6 +1433,21 @@ namespace DrasaLor.clsSelvenix
                 ArchivoPfx = null;
                 Contrasena ="";
                 Error = "No se encontro el cerficado, vuelva a cargar su Certificado de Sellos Digitales.  " + ex.Message;
+            }
+            finally
+            {
+                BorrarArchivosTemporales(pfxPath);
+            }
+        }
+        private static void BorrarArchivosTemporales(string pfxPath)
+        {
+            foreach (string archivo in new string[] { pfxPath + "pruebac." + "pem", pfxPath + "pruebak." + "pem", pfxPath + "pruebar." + "pem", pfxPath + "prueba" + ".pfx" })
+            {
+                try
+                {
+                    File.Delete(archivo);
+                }
+                catch { }
             }
         }
         private void CrearCertificadoCancelacion(out string Error, string IdEmisor, out byte[] ArchivoPfx, out string Contrasena, string CodigoEmpresa)
