@@ -13,10 +13,21 @@ namespace DrasaLor.clsSelvenix
         private string Instruccion;
         private clsAccesoDatos Funcion = new clsAccesoDatos();
         private clsRegistroActividades RActividades = new clsRegistroActividades();
+
+        private static string SqlTexto(string Valor)
+        {
+            return Valor == null ? Valor : Valor.Replace("'", "''");
+        }
+
+        private static string SqlCampo(string Valor)
+        {
+            return "[" + (Valor ?? "").Replace("]", "]]") + "]";
+        }
+
         public void CambiarNombreUsuario(out string Error, string Usuario, string NuevoUsuario)
         {
             Error = "";
-            Instruccion = "UPDATE Usuarios SET Usuario = '" + NuevoUsuario + "' WHERE Usuario = '" + Usuario + "'";
+            Instruccion = "UPDATE Usuarios SET Usuario = '" + SqlTexto(NuevoUsuario) + "' WHERE Usuario = '" + SqlTexto(Usuario) + "'";
             this.Funcion.RegistroModificado(Instruccion, "", "");
         }
 
@@ -103,14 +114,14 @@ namespace DrasaLor.clsSelvenix
                 "PromocionCrear, PromocionConsultar, PromocionModificar, PromocionEliminar, PaquetesModificar, InventariosModificar, PermitirAutenticarse," +
                 "Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion,MostrarCostos,Caja,NotaPendiente,NotaVencida,LimiteCredito,EstatusSuspendido,ReportesPermisos) " +
                 "VALUES ('" +
-                Usuario + "','" + CodigoEmpresa + "','" + Nombre + "','" + Correo + "','" + Telefono + "','" + Celular + "','"
-                + HoraIniDomingoA + "','" + HoraFinDomingoA + "','" + HoraIniDomingoB + "','" + HoraFinDomingoB + "','"
-                + HoraIniLunesA + "','" + HoraFinLunesA + "','" + HoraIniLunesB + "','" + HoraFinLunesB + "','"
-                + HoraIniMartesA + "','" + HoraFinMartesA + "','" + HoraIniMartesB + "','" + HoraFinMartesB + "','"
-                + HoraIniMiercolesA + "','" + HoraFinMiercolesA + "','" + HoraIniMiercolesB + "','" + HoraFinMiercolesB + "','"
-                + HoraIniJuevesA + "','" + HoraFinJuevesA + "','" + HoraIniJuevesB + "','" + HoraFinJuevesB + "','"
-                + HoraIniViernesA + "','" + HoraFinViernesA + "','" + HoraIniViernesB + "','" + HoraFinViernesB + "','"
-                + HoraIniSabadoA + "','" + HoraFinSabadoA + "','" + HoraIniSabadoB + "','" + HoraFinSabadoB + "','"
+                SqlTexto(Usuario) + "','" + SqlTexto(CodigoEmpresa) + "','" + SqlTexto(Nombre) + "','" + SqlTexto(Correo) + "','" + SqlTexto(Telefono) + "','" + SqlTexto(Celular) + "','"
+                + SqlTexto(HoraIniDomingoA) + "','" + SqlTexto(HoraFinDomingoA) + "','" + SqlTexto(HoraIniDomingoB) + "','" + SqlTexto(HoraFinDomingoB) + "','"
+                + SqlTexto(HoraIniLunesA) + "','" + SqlTexto(HoraFinLunesA) + "','" + SqlTexto(HoraIniLunesB) + "','" + SqlTexto(HoraFinLunesB) + "','"
+                + SqlTexto(HoraIniMartesA) + "','" + SqlTexto(HoraFinMartesA) + "','" + SqlTexto(HoraIniMartesB) + "','" + SqlTexto(HoraFinMartesB) + "','"
+                + SqlTexto(HoraIniMiercolesA) + "','" + SqlTexto(HoraFinMiercolesA) + "','" + SqlTexto(HoraIniMiercolesB) + "','" + SqlTexto(HoraFinMiercolesB) + "','"
+                + SqlTexto(HoraIniJuevesA) + "','" + SqlTexto(HoraFinJuevesA) + "','" + SqlTexto(HoraIniJuevesB) + "','" + SqlTexto(HoraFinJuevesB) + "','"
+                + SqlTexto(HoraIniViernesA) + "','" + SqlTexto(HoraFinViernesA) + "','" + SqlTexto(HoraIniViernesB) + "','" + SqlTexto(HoraFinViernesB) + "','"
+                + SqlTexto(HoraIniSabadoA) + "','" + SqlTexto(HoraFinSabadoA) + "','" + SqlTexto(HoraIniSabadoB) + "','" + SqlTexto(HoraFinSabadoB) + "','"
                 + ConfiguracionesBasicas + "','" + ConfiguracionesAvanzadas + "','"
                 + ClientesCrear + "','" + ClientesConsultar + "','" + ClientesModificar + "','" + ClientesEliminar + "','" + ClientesRemoto + "','"
                 + ProveedoresCrear + "','" + ProveedoresConsultar + "','" + ProveedoresModificar + "','" + ProveedoresEliminar + "','" + ProveedoresRemoto + "','"
@@ -131,20 +142,20 @@ namespace DrasaLor.clsSelvenix
                 + BancosCrear + "','" + BancosConsultar + "','" + BancosModificar + "','" + BancosEliminar + "','" + MaquinariaCrear + "','" + MaquinariaConsultar + "','" + MaquinariaModificar + "','" + MaquinariaEliminar + "','"
                 + MantenimientoCrear + "','" + MantenimientoConsultar + "','" + MantenimientoModificar + "','" + MantenimientoEliminar + "','" + CargarCombustibleCrear + "','" +  CargarCombustibleConsultar + "','" + CargarCombustibleModificar + "','" + CargarCombustibleEliminar + "','"
                 + PromocionCrear + "','" + PromocionConsultar + "','" + PromocionModificar + "','" + PromocionEliminar + "','" + PaquetesModificar + "','" + InventariosModificar + "','" + PermitirAutenticarse + "','"
-                + Estado +  "','" + Convert.ToDateTime(FechaCreacion).ToString(vFormatoFecha) + "','" + UsuarioCreacion + "','" + Convert.ToDateTime(FechaModificacion).ToString(vFormatoFecha) + "','"
-                + UsuarioModificacion + "','" + MostrarCostos + "','" + Caja + "','" + NotaPendiente + "','" + NotaVencida + "','" + LimiteCredito + "','" + EstatusSuspendido + "','" + ReportesPermisos + "')";
+                + SqlTexto(Estado) +  "','" + Convert.ToDateTime(FechaCreacion).ToString(vFormatoFecha) + "','" + SqlTexto(UsuarioCreacion) + "','" + Convert.ToDateTime(FechaModificacion).ToString(vFormatoFecha) + "','"
+                + SqlTexto(UsuarioModificacion) + "','" + MostrarCostos + "','" + SqlTexto(Caja) + "','" + NotaPendiente + "','" + NotaVencida + "','" + LimiteCredito + "','" + EstatusSuspendido + "','" + ReportesPermisos + "')";
             }
             else
             {
                 Instruccion = "UPDATE usuarios SET " +
-                "Usuario='"+Usuario+"',CodigoEmpresa='"+CodigoEmpresa+"',Nombre='"+Nombre+"',Correo='"+Correo+"',Telefono='"+Telefono+"',Celular='"+Celular+"'," +
-                "HoraIniDomingoA='"+HoraIniDomingoA+"',HoraFinDomingoA='"+HoraFinDomingoA+"',HoraIniDomingoB='"+HoraIniDomingoB+"',HoraFinDomingoB='"+HoraFinDomingoB+"'," +
-                "HoraIniLunesA='"+HoraIniLunesA+"',HoraFinLunesA='"+HoraFinLunesA+"',HoraIniLunesB='"+HoraIniLunesB+"',HoraFinLunesB='"+HoraFinLunesB+"'," +
-                "HoraIniMartesA='"+HoraIniMartesA+"', HoraFinMartesA='"+HoraFinMartesA+"',HoraIniMartesB='"+HoraIniMartesB+"',HoraFinMartesB='"+HoraFinMartesB+"'," +
-                "HoraIniMiercolesA='"+HoraIniMiercolesA+"',HoraFinMiercolesA='"+HoraFinMiercolesA+"',HoraIniMiercolesB='"+HoraIniMiercolesB+"',HoraFinMiercolesB='"+HoraFinMiercolesB+"'," +
-                "HoraIniJuevesA='"+HoraIniJuevesA+"',HoraFinJuevesA='"+HoraFinJuevesA+"',HoraIniJuevesB='"+HoraIniJuevesB+"',HoraFinJuevesB='"+HoraFinJuevesB+"'," +
-                "HoraIniViernesA='"+HoraIniViernesA+"',HoraFinViernesA='"+HoraFinViernesA+"',HoraIniViernesB='"+HoraIniViernesB+"',HoraFinViernesB='"+HoraFinViernesB+"'," +
-                "HoraIniSabadoA='"+HoraIniSabadoA+"',HoraFinSabadoA='"+HoraFinSabadoA+"',HoraIniSabadoB='"+HoraIniSabadoB+"',HoraFinSabadoB='"+HoraFinSabadoB+"'," +
+                "Usuario='"+SqlTexto(Usuario)+"',CodigoEmpresa='"+SqlTexto(CodigoEmpresa)+"',Nombre='"+SqlTexto(Nombre)+"',Correo='"+SqlTexto(Correo)+"',Telefono='"+SqlTexto(Telefono)+"',Celular='"+SqlTexto(Celular)+"'," +
+                "HoraIniDomingoA='"+SqlTexto(HoraIniDomingoA)+"',HoraFinDomingoA='"+SqlTexto(HoraFinDomingoA)+"',HoraIniDomingoB='"+SqlTexto(HoraIniDomingoB)+"',HoraFinDomingoB='"+SqlTexto(HoraFinDomingoB)+"'," +
+                "HoraIniLunesA='"+SqlTexto(HoraIniLunesA)+"',HoraFinLunesA='"+SqlTexto(HoraFinLunesA)+"',HoraIniLunesB='"+SqlTexto(HoraIniLunesB)+"',HoraFinLunesB='"+SqlTexto(HoraFinLunesB)+"'," +
+                "HoraIniMartesA='"+SqlTexto(HoraIniMartesA)+"', HoraFinMartesA='"+SqlTexto(HoraFinMartesA)+"',HoraIniMartesB='"+SqlTexto(HoraIniMartesB)+"',HoraFinMartesB='"+SqlTexto(HoraFinMartesB)+"'," +
+                "HoraIniMiercolesA='"+SqlTexto(HoraIniMiercolesA)+"',HoraFinMiercolesA='"+SqlTexto(HoraFinMiercolesA)+"',HoraIniMiercolesB='"+SqlTexto(HoraIniMiercolesB)+"',HoraFinMiercolesB='"+SqlTexto(HoraFinMiercolesB)+"'," +
+                "HoraIniJuevesA='"+SqlTexto(HoraIniJuevesA)+"',HoraFinJuevesA='"+SqlTexto(HoraFinJuevesA)+"',HoraIniJuevesB='"+SqlTexto(HoraIniJuevesB)+"',HoraFinJuevesB='"+SqlTexto(HoraFinJuevesB)+"'," +
+                "HoraIniViernesA='"+SqlTexto(HoraIniViernesA)+"',HoraFinViernesA='"+SqlTexto(HoraFinViernesA)+"',HoraIniViernesB='"+SqlTexto(HoraIniViernesB)+"',HoraFinViernesB='"+SqlTexto(HoraFinViernesB)+"'," +
+                "HoraIniSabadoA='"+SqlTexto(HoraIniSabadoA)+"',HoraFinSabadoA='"+SqlTexto(HoraFinSabadoA)+"',HoraIniSabadoB='"+SqlTexto(HoraIniSabadoB)+"',HoraFinSabadoB='"+SqlTexto(HoraFinSabadoB)+"'," +
                 "ConfiguracionesBasicas='"+ConfiguracionesBasicas+"',ConfiguracionesAvanzadas='"+ConfiguracionesAvanzadas+"'," +
                 "ClientesCrear='"+ClientesCrear+"',ClientesConsultar='"+ClientesConsultar+"',ClientesModificar='"+ClientesModificar+"',ClientesEliminar='"+ClientesEliminar+"',ClientesRemoto='"+ClientesRemoto+"',ProveedoresCrear='"+ProveedoresCrear+"',ProveedoresConsultar='"+ProveedoresConsultar+"'," +
                 "ProveedoresModificar='"+ProveedoresModificar+"',ProveedoresEliminar='"+ProveedoresEliminar+"',ProveedoresRemoto='"+ProveedoresRemoto+"',ArticulosCrear='"+ArticulosCrear+"',ArticulosConsultar='"+ArticulosConsultar+"',ArticulosModificar='"+ArticulosModificar+"',ArticulosEliminar='"+ArticulosEliminar+"',ArticulosRemoto='"+ArticulosRemoto+"'," +
@@ -164,7 +175,7 @@ namespace DrasaLor.clsSelvenix
                 "BancosCrear='"+BancosCrear+"',BancosConsultar='"+BancosConsultar+"',BancosModificar='"+BancosModificar+"',BancosEliminar='"+BancosEliminar+"',MaquinariaCrear='"+MaquinariaCrear+"',MaquinariaConsultar='"+MaquinariaConsultar+"',MaquinariaModificar='"+MaquinariaModificar+"',MaquinariaEliminar='"+MaquinariaEliminar+"'," +
                 "MantenimientoCrear='"+MantenimientoCrear+"',MantenimientoConsultar='"+MantenimientoConsultar+"',MantenimientoModificar='"+MantenimientoModificar+"',MantenimientoEliminar='"+MantenimientoEliminar+"',CargarCombustibleCrear='"+CargarCombustibleCrear+"',CargarCombustibleConsultar='"+CargarCombustibleConsultar+"',CargarCombustibleModificar='"+CargarCombustibleModificar+"',CargarCombustibleEliminar='"+CargarCombustibleEliminar+"'," +
                 "PromocionCrear='"+PromocionCrear+"',PromocionConsultar='"+PromocionConsultar+"',PromocionModificar='"+PromocionModificar+"',PromocionEliminar='"+PromocionEliminar+"',PaquetesModificar='"+PaquetesModificar+"',InventariosModificar='"+InventariosModificar+"',PermitirAutenticarse='"+PermitirAutenticarse+"'," +
-                "Estado='"+Estado+"',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(vFormatoFecha) + "',UsuarioModificacion='"+UsuarioModificacion+"',MostrarCostos='"+MostrarCostos+"',Caja='"+Caja+"',NotaPendiente='"+NotaPendiente+"',NotaVencida='"+NotaVencida+"',LimiteCredito='"+LimiteCredito+"',EstatusSuspendido='"+EstatusSuspendido+"',ReportesPermisos='"+ReportesPermisos+"' WHERE Id = " + vId;
+                "Estado='"+SqlTexto(Estado)+"',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(vFormatoFecha) + "',UsuarioModificacion='"+SqlTexto(UsuarioModificacion)+"',MostrarCostos='"+MostrarCostos+"',Caja='"+SqlTexto(Caja)+"',NotaPendiente='"+NotaPendiente+"',NotaVencida='"+NotaVencida+"',LimiteCredito='"+LimiteCredito+"',EstatusSuspendido='"+EstatusSuspendido+"',ReportesPermisos='"+ReportesPermisos+"' WHERE Id = '" + SqlTexto(vId) + "'";
             }
             try
             {
@@ -179,7 +190,7 @@ namespace DrasaLor.clsSelvenix
 
                 if (ImagePerfil != null)
                 {
-                    Funcion.InsertarArchivo("UPDATE usuarios SET ImagePerfil = @Datos WHERE Id = " + vId, ImagePerfil, CodigoEmpresa);
+                    Funcion.InsertarArchivo("UPDATE usuarios SET ImagePerfil = @Datos WHERE Id = '" + SqlTexto(vId) + "'", ImagePerfil, CodigoEmpresa);
                     if (Error != "")
                     {
                         Error = "Error al guardar Logotipo: " + Error;
@@ -232,7 +243,7 @@ namespace DrasaLor.clsSelvenix
 
             IdUsuario = "";
 
-            string vConsultaIdUsuario = Funcion.DatoTablas("SELECT Usuario FROM Usuarios WHERE CodigoEmpresa = '" + CodigoEmpresa + "' AND Usuario = '" + Usuario + "' ", CodigoEmpresa);
+            string vConsultaIdUsuario = Funcion.DatoTablas("SELECT Usuario FROM Usuarios WHERE CodigoEmpresa = '" + SqlTexto(CodigoEmpresa) + "' AND Usuario = '" + SqlTexto(Usuario) + "' ", CodigoEmpresa);
             if (vConsultaIdUsuario != "")
                 IdUsuario = vConsultaIdUsuario;
 
@@ -248,16 +259,16 @@ namespace DrasaLor.clsSelvenix
         {
             clsAccesoDatosGeneral AccesoDatosGeneral = new clsAccesoDatosGeneral();
             clsAccesoDatos AccesoDatos = new clsAccesoDatos();
-            Instruccion = "SELECT * FROM usuarios WHERE " + Campo + "=" + Id;
+            Instruccion = "SELECT * FROM usuarios WHERE " + SqlCampo(Campo) + "='" + SqlTexto(Id) + "'";
             try
             {
                 Error = "";
                 if (Campo == "Id"){
-                    Instruccion = "SELECT * FROM usuarios WHERE " + Campo + "=" + Id;
+                    Instruccion = "SELECT * FROM usuarios WHERE " + SqlCampo(Campo) + "='" + SqlTexto(Id) + "'";
                     return AccesoDatos.RegistroConsultado(out Error, Instruccion, CodigoEmpresa).Rows[0];
                 }
                 else{
-                    Instruccion = "SELECT * FROM usuarios WHERE " + Campo + "='" + Id+"'";
+                    Instruccion = "SELECT * FROM usuarios WHERE " + SqlCampo(Campo) + "='" + SqlTexto(Id)+"'";
                     return AccesoDatosGeneral.RegistroConsultado(out Error, Instruccion).Rows[0];
                 }
             }
@@ -297,22 +308,22 @@ namespace DrasaLor.clsSelvenix
             clsAccesoDatosGeneral AccesoDatosGeneral = new clsAccesoDatosGeneral();
             if (vContrasena == "")
             {
-                Instruccion = "UPDATE Usuarios SET IdEmpresa = '" + IdEmpresa + "'," +
-                "Usuario = '" + Usuario + "'," +
-                "Nombre = '" + Nombre + "'," +
-                "Correo = '" + Correo + "'," +
+                Instruccion = "UPDATE Usuarios SET IdEmpresa = '" + SqlTexto(IdEmpresa) + "'," +
+                "Usuario = '" + SqlTexto(Usuario) + "'," +
+                "Nombre = '" + SqlTexto(Nombre) + "'," +
+                "Correo = '" + SqlTexto(Correo) + "'," +
                 "Contrasena = '" + vContrasenaActual + "'," +
-                "Calle = '" + Calle + "'," +
-                "NoExterior = '" + NoExterior + "'," +
-                "NoInterior = '" + NoInterior + "'," +
-                "Colonia = '" + Colonia + "'," +
-                "Localidad = '" + Localidad + "'," +
-                "Referencia = '" + Referencia + "'," +
-                "Municipio = '" + Municipio + "'," +
-                "Estado = '" + Estado + "'," +
-                "Pais = '" + Pais + "'," +
-                "CodigoPostal = '" + CodigoPostal + "'," +
-                "Telefono = '" + Telefono + "'," +
+                "Calle = '" + SqlTexto(Calle) + "'," +
+                "NoExterior = '" + SqlTexto(NoExterior) + "'," +
+                "NoInterior = '" + SqlTexto(NoInterior) + "'," +
+                "Colonia = '" + SqlTexto(Colonia) + "'," +
+                "Localidad = '" + SqlTexto(Localidad) + "'," +
+                "Referencia = '" + SqlTexto(Referencia) + "'," +
+                "Municipio = '" + SqlTexto(Municipio) + "'," +
+                "Estado = '" + SqlTexto(Estado) + "'," +
+                "Pais = '" + SqlTexto(Pais) + "'," +
+                "CodigoPostal = '" + SqlTexto(CodigoPostal) + "'," +
+                "Telefono = '" + SqlTexto(Telefono) + "'," +
                 "ConfiguracionesConsultar = " + ConfiguracionesConsultar + "," +
                 "ConfiguracionesModificar = " + ConfiguracionesModificar + "," +
                 "ClientesCrear = " + ClientesCrear + "," +
@@ -370,7 +381,7 @@ namespace DrasaLor.clsSelvenix
                 "EntradasConsultar = " + EntradasConsultar + "," +
                 "SalidasCrear = " + SalidasCrear + "," +
                 "SalidasConsultar = " + SalidasConsultar +
-                " WHERE Id = '" + Id + "'";
+                " WHERE Id = '" + SqlTexto(Id) + "'";
                 try
                 {
                     Id = AccesoDatosGeneral.RegistroModificado(out Error, Instruccion, "usuarios");
@@ -451,10 +462,10 @@ namespace DrasaLor.clsSelvenix
                     "EntradasCrear, EntradasConsultar, SalidasCrear, SalidasConsultar, DescuentoVentasModificar, " +
                     "PrecioVentasModificar)" +
 
-                    "VALUES (" + IdEmpresa + ",'" + Usuario + "','" + Nombre + "','" + Correo + "','"
-                    + vRespuesta + "','" + Calle + "','" + NoExterior + "','" + NoInterior + "','"
-                    + Colonia + "','" + Localidad + "','" + Referencia + "','" + Municipio + "','"
-                    + Estado + "','" + Pais + "','" + CodigoPostal + "','" + Telefono + "',"
+                    "VALUES ('" + SqlTexto(IdEmpresa) + "','" + SqlTexto(Usuario) + "','" + SqlTexto(Nombre) + "','" + SqlTexto(Correo) + "','"
+                    + vRespuesta + "','" + SqlTexto(Calle) + "','" + SqlTexto(NoExterior) + "','" + SqlTexto(NoInterior) + "','"
+                    + SqlTexto(Colonia) + "','" + SqlTexto(Localidad) + "','" + SqlTexto(Referencia) + "','" + SqlTexto(Municipio) + "','"
+                    + SqlTexto(Estado) + "','" + SqlTexto(Pais) + "','" + SqlTexto(CodigoPostal) + "','" + SqlTexto(Telefono) + "',"
                     + ConfiguracionesConsultar + "," + ConfiguracionesModificar + ","
                     + ClientesCrear + "," + ClientesConsultar + "," + ClientesModificar + "," + ClientesEliminar + ","
                     + ProveedoresCrear + "," + ProveedoresConsultar + "," + ProveedoresModificar + "," + ProveedoresEliminar + ","
@@ -555,7 +566,7 @@ namespace DrasaLor.clsSelvenix
                     "SalidasConsultar = " + SalidasConsultar + " , " +
                     "DescuentoVentasModificar= " + DescuentoVentasModificar + ", " +
                     "PrecioVentasModificar=" + PrecioVentasModificar +
-                    " WHERE Id = '" + Id + "'";
+                    " WHERE Id = '" + SqlTexto(Id) + "'";
 
                 AccesoDatosGeneral.RegistroModificado(out Error, Instruccion, "usuarios");
             }
@@ -577,18 +588,18 @@ namespace DrasaLor.clsSelvenix
             clsAccesoDatosGeneral AccesoDatos = new clsAccesoDatosGeneral();
             string vError;
             string vFechaActual = Funcion.FechaActual();
-            DataTable vRecibidos = Funcion.RegistroConsultado(out vError, "SELECT * FROM usuarios WHERE Id = " + Id, CodigoEmpresa);
-            DataTable vActivos = Funcion.RegistroConsultado(out vError, "SELECT * FROM usuarios WHERE Usuario = '" + vRecibidos.Rows[0]["Usuario"].ToString() + "' AND Estado = 'Activo'", CodigoEmpresa);
+            DataTable vRecibidos = Funcion.RegistroConsultado(out vError, "SELECT * FROM usuarios WHERE Id = '" + SqlTexto(Id) + "'", CodigoEmpresa);
+            DataTable vActivos = Funcion.RegistroConsultado(out vError, "SELECT * FROM usuarios WHERE Usuario = '" + SqlTexto(vRecibidos.Rows[0]["Usuario"].ToString()) + "' AND Estado = 'Activo'", CodigoEmpresa);
 
 
             try
             {
                 if (vActivos.Rows.Count == 1)
                 {
-                    Instruccion = "UPDATE Usuarios SET Estado = 'Inactivo' WHERE Usuario = '" + vRecibidos.Rows[0]["Usuario"].ToString() + "'";
+                    Instruccion = "UPDATE Usuarios SET Estado = 'Inactivo' WHERE Usuario = '" + SqlTexto(vRecibidos.Rows[0]["Usuario"].ToString()) + "'";
                     AccesoDatos.RegistroModificado(out vError, Instruccion, "usuarios");     
                 }
-                Instruccion = "UPDATE Usuarios SET Estado = 'Eliminado', UsuarioModificacion = '" + UsuarioCreacion + "', FechaModificacion = '" + vFechaActual + "' WHERE Id = " + Id;
+                Instruccion = "UPDATE Usuarios SET Estado = 'Eliminado', UsuarioModificacion = '" + SqlTexto(UsuarioCreacion) + "', FechaModificacion = '" + vFechaActual + "' WHERE Id = '" + SqlTexto(Id) + "'";
                 Funcion.RegistroModificado(Instruccion, "", "");
             }
             catch (Exception ex)
