@@ -13,6 +13,11 @@ namespace DrasaLor.clsSelvenix
         clsAccesoDatos Funcion = new clsAccesoDatos();
         private string Instruccion;
 
+        private string Escapar(string Texto)
+        {
+            return Texto == null ? null : Texto.Replace("'", "''");
+        }
+
         clsFolios Folio = new clsFolios();
         clsRegistroActividades RActividades = new clsRegistroActividades();
 
@@ -32,17 +37,17 @@ namespace DrasaLor.clsSelvenix
             {
                 if (Codigo == "" || Codigo == null)
                     Codigo = Folio.ConsecutivoFolio("proveedores", "Codigo");
-                string CodigoReg = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]clientes WHERE Codigo='" + Codigo + "'", CodigoEmpresa);
+                string CodigoReg = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]proveedores WHERE Codigo='" + Escapar(Codigo) + "'", CodigoEmpresa);
                 if (CodigoReg != "")
                     Codigo = Folio.Consecutivo("Proveedores", "Codigo", "Codigo", "", "", " Codigo NOT LIKE '%x_x%' ");
                 Valor = Codigo;
 
                 Instruccion = "INSERT INTO [Tabla]proveedores (Codigo,CodigoAleatorio,NombreEmpresa,Telefono,Celular,Correo,PrecioPreferente,ListaPreferente,MetodoDePago,DiasCredito,LimiteCredito,NotificarActividad,NotificarFinanzas,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,Estado,FechaCreacion,UsuarioCreacion,FechaModificacion,UsuarioModificacion)" +
-                "VALUES ('" + Codigo + "','" + CodigoAleatorio + "','" + NombreEmpresa + "','" + Telefono + "','" + Celular + "','" + Correo + "','" + PrecioPreferente + "','" + ListaPreferente + "','" + MetodoDePago + "','" + DiasCredito + "','" + LimiteCredito + "','" + NotificarActividad + "','" + NotificarFinanzas + "','" + Adicional1 + "','" + Adicional2 + "','" + Adicional3 + "','" + Adicional4 + "','" + Adicional5 + "','" + "Activo" + "','" + Convert.ToDateTime(FechaCreacion).ToString(formatoFecha) + "','" + UsuarioCreacion + "','" + Convert.ToDateTime(FechaModificacion).ToString(formatoFecha) + "','" + UsuarioCreacion + "')";
+                "VALUES ('" + Escapar(Codigo) + "','" + Escapar(CodigoAleatorio) + "','" + Escapar(NombreEmpresa) + "','" + Escapar(Telefono) + "','" + Escapar(Celular) + "','" + Escapar(Correo) + "','" + Escapar(PrecioPreferente) + "','" + Escapar(ListaPreferente) + "','" + Escapar(MetodoDePago) + "','" + DiasCredito + "','" + LimiteCredito + "','" + NotificarActividad + "','" + NotificarFinanzas + "','" + Escapar(Adicional1) + "','" + Escapar(Adicional2) + "','" + Escapar(Adicional3) + "','" + Escapar(Adicional4) + "','" + Escapar(Adicional5) + "','" + "Activo" + "','" + Convert.ToDateTime(FechaCreacion).ToString(formatoFecha) + "','" + Escapar(UsuarioCreacion) + "','" + Convert.ToDateTime(FechaModificacion).ToString(formatoFecha) + "','" + Escapar(UsuarioCreacion) + "')";
             }
             else
             {
-                Instruccion = " UPDATE [Tabla]proveedores SET Codigo='" + Codigo + "',CodigoAleatorio='" + CodigoAleatorio + "',NombreEmpresa='" + NombreEmpresa + "',Telefono='" + Telefono + "', Celular='" + Celular + "',Correo='" + Correo + "',PrecioPreferente='" + PrecioPreferente + "',ListaPreferente='" + ListaPreferente + "',MetodoDePago='" + MetodoDePago + "',DiasCredito='" + DiasCredito + "',LimiteCredito='" + LimiteCredito + "',NotificarActividad='" + NotificarActividad + "',NotificarFinanzas='" + NotificarFinanzas + "',Adicional1='" + Adicional1 + "',Adicional2='" + Adicional2 + "',Adicional3='" + Adicional3 + "',Adicional4='" + Adicional4 + "',Adicional5='" + Adicional5 + "',Estado='" + Estado + "',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(formatoFecha) + "',UsuarioModificacion='" + UsuarioCreacion + "' WHERE Codigo = '" + VarCodigo + "'";
+                Instruccion = " UPDATE [Tabla]proveedores SET Codigo='" + Escapar(Codigo) + "',CodigoAleatorio='" + Escapar(CodigoAleatorio) + "',NombreEmpresa='" + Escapar(NombreEmpresa) + "',Telefono='" + Escapar(Telefono) + "', Celular='" + Escapar(Celular) + "',Correo='" + Escapar(Correo) + "',PrecioPreferente='" + Escapar(PrecioPreferente) + "',ListaPreferente='" + Escapar(ListaPreferente) + "',MetodoDePago='" + Escapar(MetodoDePago) + "',DiasCredito='" + DiasCredito + "',LimiteCredito='" + LimiteCredito + "',NotificarActividad='" + NotificarActividad + "',NotificarFinanzas='" + NotificarFinanzas + "',Adicional1='" + Escapar(Adicional1) + "',Adicional2='" + Escapar(Adicional2) + "',Adicional3='" + Escapar(Adicional3) + "',Adicional4='" + Escapar(Adicional4) + "',Adicional5='" + Escapar(Adicional5) + "',Estado='" + Escapar(Estado) + "',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(formatoFecha) + "',UsuarioModificacion='" + Escapar(UsuarioCreacion) + "' WHERE Codigo = '" + Escapar(VarCodigo) + "'";
             }
 
             try
@@ -69,16 +74,16 @@ namespace DrasaLor.clsSelvenix
             Error = "";
             if (Id == 0)
                 Instruccion = "INSERT INTO [Tabla]proveedoresdireccion (Sucursal,CodigoProveedor,Rfc,RazonSocial,Calle,NoExterior,NoInterior,Colonia,Localidad, Referencia,Municipio,EntidadFederativa,Pais,CodigoPostal,Telefono,Celular,Correo,CodigoVendedor,CodigoRuta,DiaVisita,FormaPago,NumCtaPago,CodigoMoneda,CuentaContable,FechaCreacion,UsuarioCreacion,FechaModificacion,UsuarioModificacion, NumRegIdTrib, UsoCFDI, CodigoBanco )" +
-                    "VALUES('" + Sucursal + "','" + CodigoProveedor + "','" + Rfc + "','" + RazonSocial + "','" + Calle + "','" + NoExterior + "','" + NoInterior + "','" + Colonia + "','" + Localidad + "','" + Referencia + "','" + Municipio + "','" + EntidadFederativa + "','" + Pais + "','" + CodigoPostal + "','" + 
-                    Telefono + "','" + Celular + "','" + Correo + "','" + CodigoVendedor + "','" + CodigoRuta + "','" + DiaVisita + "','" + FormaPago + "','" + NumCtaPago + "','" + CodigoMoneda + "','" + CuentaContable + "','" + Convert.ToDateTime(FechaCreacion).ToString(formatoFecha) + "','" + UsuarioCreacion + "','" + Convert.ToDateTime(FechaModificacion).ToString(formatoFecha) + "','" + UsuarioCreacion + "','" + RegistroFiscal + "','" + UsoCfdi + "','" + CodigoBanco + "')";
+                    "VALUES('" + Escapar(Sucursal) + "','" + Escapar(CodigoProveedor) + "','" + Escapar(Rfc) + "','" + Escapar(RazonSocial) + "','" + Escapar(Calle) + "','" + Escapar(NoExterior) + "','" + Escapar(NoInterior) + "','" + Escapar(Colonia) + "','" + Escapar(Localidad) + "','" + Escapar(Referencia) + "','" + Escapar(Municipio) + "','" + Escapar(EntidadFederativa) + "','" + Escapar(Pais) + "','" + Escapar(CodigoPostal) + "','" + 
+                    Escapar(Telefono) + "','" + Escapar(Celular) + "','" + Escapar(Correo) + "','" + Escapar(CodigoVendedor) + "','" + Escapar(CodigoRuta) + "','" + Escapar(DiaVisita) + "','" + Escapar(FormaPago) + "','" + Escapar(NumCtaPago) + "','" + Escapar(CodigoMoneda) + "','" + Escapar(CuentaContable) + "','" + Convert.ToDateTime(FechaCreacion).ToString(formatoFecha) + "','" + Escapar(UsuarioCreacion) + "','" + Convert.ToDateTime(FechaModificacion).ToString(formatoFecha) + "','" + Escapar(UsuarioCreacion) + "','" + Escapar(RegistroFiscal) + "','" + Escapar(UsoCfdi) + "','" + Escapar(CodigoBanco) + "')";
             else
-            Instruccion = Instruccion = " UPDATE [Tabla]proveedoresdireccion SET Sucursal='" + Sucursal + "',CodigoProveedor='" + CodigoProveedor + "',Rfc='" + Rfc + "',RazonSocial='" + RazonSocial + "',Calle='" + Calle +
-                    "',NoExterior='" + NoExterior + "',NoInterior='" + NoInterior +
-                    "',Colonia='" + Colonia + "',Localidad='" + Localidad + "',Referencia='" + Referencia + "',Municipio='" + Municipio + "',EntidadFederativa='" + EntidadFederativa + "',Pais='" + Pais + "',CodigoPostal='" + CodigoPostal + 
-                    "',Telefono='" + Telefono + "',Celular='" + Celular + "',Correo='" + Correo + "',CodigoVendedor='" + CodigoVendedor + "',CodigoRuta='" + CodigoRuta + "',DiaVisita='" + DiaVisita + "',FormaPago='" + FormaPago + 
-                    "',NumCtaPago='" + NumCtaPago + "',CodigoMoneda='" + CodigoMoneda + "',CuentaContable='" + CuentaContable + 
-                    "',UsuarioModificacion='" + UsuarioCreacion + 
-                    "',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(formatoFecha) + "', NumRegIdTrib='" + RegistroFiscal + "', UsoCFDI='" + UsoCfdi + "', CodigoBanco='" + CodigoBanco + "' WHERE Id = " + Id;            
+            Instruccion = Instruccion = " UPDATE [Tabla]proveedoresdireccion SET Sucursal='" + Escapar(Sucursal) + "',CodigoProveedor='" + Escapar(CodigoProveedor) + "',Rfc='" + Escapar(Rfc) + "',RazonSocial='" + Escapar(RazonSocial) + "',Calle='" + Escapar(Calle) +
+                    "',NoExterior='" + Escapar(NoExterior) + "',NoInterior='" + Escapar(NoInterior) +
+                    "',Colonia='" + Escapar(Colonia) + "',Localidad='" + Escapar(Localidad) + "',Referencia='" + Escapar(Referencia) + "',Municipio='" + Escapar(Municipio) + "',EntidadFederativa='" + Escapar(EntidadFederativa) + "',Pais='" + Escapar(Pais) + "',CodigoPostal='" + Escapar(CodigoPostal) + 
+                    "',Telefono='" + Escapar(Telefono) + "',Celular='" + Escapar(Celular) + "',Correo='" + Escapar(Correo) + "',CodigoVendedor='" + Escapar(CodigoVendedor) + "',CodigoRuta='" + Escapar(CodigoRuta) + "',DiaVisita='" + Escapar(DiaVisita) + "',FormaPago='" + Escapar(FormaPago) + 
+                    "',NumCtaPago='" + Escapar(NumCtaPago) + "',CodigoMoneda='" + Escapar(CodigoMoneda) + "',CuentaContable='" + Escapar(CuentaContable) + 
+                    "',UsuarioModificacion='" + Escapar(UsuarioCreacion) + 
+                    "',FechaModificacion='" + Convert.ToDateTime(FechaModificacion).ToString(formatoFecha) + "', NumRegIdTrib='" + Escapar(RegistroFiscal) + "', UsoCFDI='" + Escapar(UsoCfdi) + "', CodigoBanco='" + Escapar(CodigoBanco) + "' WHERE Id = " + Id;            
 
             try
             {
@@ -146,7 +151,7 @@ namespace DrasaLor.clsSelvenix
             {
                 if (Accion == "Agregar")
                 {
-                    Resultados = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]proveedores WHERE ''<>'" + Codigo + "' AND Codigo='" + Codigo + "'", CodigoEmpresa);
+                    Resultados = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]proveedores WHERE ''<>'" + Escapar(Codigo) + "' AND Codigo='" + Escapar(Codigo) + "'", CodigoEmpresa);
                     Error = "Ya existe un proveedor registrado con ese Código.";
                     if (Resultados != "")
                     {
@@ -159,7 +164,7 @@ namespace DrasaLor.clsSelvenix
             {
                 if (Accion == "Modificar")
                 {
-                    Resultados = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]proveedores WHERE ''<>'" + Codigo + "' AND Codigo='" + Codigo + "' AND Id <> '" + Id + "'", CodigoEmpresa);
+                    Resultados = Funcion.DatoTablas("SELECT Codigo FROM [Tabla]proveedores WHERE ''<>'" + Escapar(Codigo) + "' AND Codigo='" + Escapar(Codigo) + "' AND Id <> '" + Escapar(Id) + "'", CodigoEmpresa);
                     Error = "Ya existe un proveedor registrado con ese Código.";
                     if (Resultados != "")
                     {
@@ -189,7 +194,7 @@ namespace DrasaLor.clsSelvenix
                 if (Condicion == "")
                     Condicion = CondicionOld;
                 else
-                    Condicion = CondicionOld + " AND (" + Condicion + ")";
+                    Condicion = (string.IsNullOrEmpty(CondicionOld) ? "" : CondicionOld + " AND ") + "(" + Condicion + ")";
 
                 Instruccion = Funcion.DatoConfiguracion("Campos", "", " Referencia = 'Proveedores' AND Usuario = '' ", "");
 
@@ -219,7 +224,7 @@ namespace DrasaLor.clsSelvenix
 
         public DataRow Seleccionar(out string Error, string Id, string CodigoEmpresa)
         {
-            Instruccion = "SELECT * FROM [Tabla]proveedores WHERE Codigo='" + Id + "'";
+            Instruccion = "SELECT * FROM [Tabla]proveedores WHERE Codigo='" + Escapar(Id) + "'";
 
             try
             {
@@ -236,7 +241,7 @@ namespace DrasaLor.clsSelvenix
         public DataRow SeleccionarProvDir(out string Error, string Id, string IdDir, string CodigoEmpresa)
         {
             Instruccion = "SELECT P.Codigo,D.Id, D.NumCtaPago, D.Correo, P.PrecioPreferente, CodigoAleatorio,D.RazonSocial, NombreEmpresa,Calle, NoExterior, NoInterior,MetodoDePago,DiasCredito, CodigoMoneda, M.TipoCambio, D.FormaPago FROM [Tabla]proveedores P LEFT JOIN [Tabla]proveedoresdireccion D ON P.Codigo = D.CodigoProveedor LEFT JOIN [Tabla]moneda M ON D.CodigoMoneda = M.Codigo" +
-                "  WHERE P.Codigo='" + Id + "' and P.Estado='Activo' " + IdDir;
+                "  WHERE P.Codigo='" + Escapar(Id) + "' and P.Estado='Activo' " + IdDir;
             try
             {
                 Error = "";
@@ -276,7 +281,7 @@ namespace DrasaLor.clsSelvenix
             DataTable TablaDatos = new DataTable();
             string Error;
             string IdProveedor;
-            ObtenerId(out Error, out IdProveedor, Buscar, TipoBusqueda);
+            ObtenerId(out Error, out IdProveedor, Buscar, TipoBusqueda, CodigoEmpresa);
 
             Instruccion = string.Format("SELECT * FROM [Tabla]proveedores WHERE Id={0}", IdProveedor);
             TablaDatos = Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
@@ -304,23 +309,23 @@ namespace DrasaLor.clsSelvenix
                     + "Municipio, Estado, Pais, CodigoPostal, Telefono, Celular, Correo, "
                     + "PrecioPreferente, CondicionPago, DiasCredito, LimiteCredito, Vendedor, Ruta, NumCtaPago," +
                     "Adicional1, Adicional2, Adicional3, Adicional4,  Adicional5, FechaModificacion, MetodoDePago)" +
-                    " VALUES ('" + Codigo + "','" + NombreEmpresa + "','" + Rfc + "','" + RazonSocial + "','" + Calle + "','" + NoExterior + "',"
-                    + "'" + NoInterior + "','" + Colonia + "','" + Localidad + "','" + Referencia + "',"
-                    + "'" + Municipio + "','" + Estado + "','" + Pais + "','" + CodigoPostal + "','" + Telefono + "','" + Celular + "',"
-                    + "'" + Correo + "','" + PrecioPreferente + "','" + CondicionPago + "','" + DiasCredito + "',"
-                    + "'" + LimiteCredito + "','" + Vendedor + "','" + Ruta + "','" + NumCtaPago + "'"
-                    + ",'" + Adicional1 + "','" + Adicional2 + "','" + Adicional3 + "','" + Adicional4 + "',"
-                    + "'" + Adicional5 + "','" + Funcion.FechaActual() + "','" + MetodoDePago + "')";
+                    " VALUES ('" + Escapar(Codigo) + "','" + Escapar(NombreEmpresa) + "','" + Escapar(Rfc) + "','" + Escapar(RazonSocial) + "','" + Escapar(Calle) + "','" + Escapar(NoExterior) + "',"
+                    + "'" + Escapar(NoInterior) + "','" + Escapar(Colonia) + "','" + Escapar(Localidad) + "','" + Escapar(Referencia) + "',"
+                    + "'" + Escapar(Municipio) + "','" + Escapar(Estado) + "','" + Escapar(Pais) + "','" + Escapar(CodigoPostal) + "','" + Escapar(Telefono) + "','" + Escapar(Celular) + "',"
+                    + "'" + Escapar(Correo) + "','" + Escapar(PrecioPreferente) + "','" + Escapar(CondicionPago) + "','" + Escapar(DiasCredito) + "',"
+                    + "'" + Escapar(LimiteCredito) + "','" + Escapar(Vendedor) + "','" + Escapar(Ruta) + "','" + Escapar(NumCtaPago) + "'"
+                    + ",'" + Escapar(Adicional1) + "','" + Escapar(Adicional2) + "','" + Escapar(Adicional3) + "','" + Escapar(Adicional4) + "',"
+                    + "'" + Escapar(Adicional5) + "','" + Funcion.FechaActual() + "','" + Escapar(MetodoDePago) + "')";
                 }
                 else
                 {
-                    Instruccion = "UPDATE [Tabla]proveedores SET Codigo='" + Codigo + "'"
-                         + ",NombreEmpresa='" + NombreEmpresa + "',Rfc='" + Rfc + "',RazonSocial='" + RazonSocial + "',Calle='" + Calle + "',NoExterior='" + NoExterior + "',"
-                         + "NoInterior='" + NoInterior + "',Colonia='" + Colonia + "',Localidad='" + Localidad + "',Referencia='" + Referencia + "',Municipio='" + Municipio + "',"
-                         + "Estado='" + Estado + "',Pais='" + Pais + "',CodigoPostal='" + CodigoPostal + "',Telefono='" + Telefono + "',Celular='" + Celular + "',Correo='" + Correo + "',"
-                         + "PrecioPreferente='" + PrecioPreferente + "',CondicionPago='" + CondicionPago + "',DiasCredito='" + DiasCredito + "',LimiteCredito='" + LimiteCredito + "',Vendedor='" + Vendedor + "',"
-                         + "Ruta='" + Ruta + "',NumCtaPago='" + NumCtaPago + "',Adicional1='" + Adicional1 + "',Adicional2='" + Adicional2 + "',Adicional3='" + Adicional3 + "',"
-                         + "Adicional4='" + Adicional4 + "',Adicional5='" + Adicional5 + "',FechaModificacion='" + Funcion.FechaActual() + "',MetodoDePago='" + MetodoDePago + "'"
+                    Instruccion = "UPDATE [Tabla]proveedores SET Codigo='" + Escapar(Codigo) + "'"
+                         + ",NombreEmpresa='" + Escapar(NombreEmpresa) + "',Rfc='" + Escapar(Rfc) + "',RazonSocial='" + Escapar(RazonSocial) + "',Calle='" + Escapar(Calle) + "',NoExterior='" + Escapar(NoExterior) + "',"
+                         + "NoInterior='" + Escapar(NoInterior) + "',Colonia='" + Escapar(Colonia) + "',Localidad='" + Escapar(Localidad) + "',Referencia='" + Escapar(Referencia) + "',Municipio='" + Escapar(Municipio) + "',"
+                         + "Estado='" + Escapar(Estado) + "',Pais='" + Escapar(Pais) + "',CodigoPostal='" + Escapar(CodigoPostal) + "',Telefono='" + Escapar(Telefono) + "',Celular='" + Escapar(Celular) + "',Correo='" + Escapar(Correo) + "',"
+                         + "PrecioPreferente='" + Escapar(PrecioPreferente) + "',CondicionPago='" + Escapar(CondicionPago) + "',DiasCredito='" + Escapar(DiasCredito) + "',LimiteCredito='" + Escapar(LimiteCredito) + "',Vendedor='" + Escapar(Vendedor) + "',"
+                         + "Ruta='" + Escapar(Ruta) + "',NumCtaPago='" + Escapar(NumCtaPago) + "',Adicional1='" + Escapar(Adicional1) + "',Adicional2='" + Escapar(Adicional2) + "',Adicional3='" + Escapar(Adicional3) + "',"
+                         + "Adicional4='" + Escapar(Adicional4) + "',Adicional5='" + Escapar(Adicional5) + "',FechaModificacion='" + Funcion.FechaActual() + "',MetodoDePago='" + Escapar(MetodoDePago) + "'"
                          + " WHERE Id=" + Id;
                 }
                 try
@@ -339,7 +344,7 @@ namespace DrasaLor.clsSelvenix
 
         public void Eliminar(string Id)
         {
-            Instruccion = "DELETE FROM [Tabla]proveedores WHERE Id = " + Id;
+            Instruccion = "DELETE FROM [Tabla]proveedores WHERE Id = '" + Escapar(Id) + "'";
 
             try
             {
@@ -376,14 +381,14 @@ namespace DrasaLor.clsSelvenix
                 if (Id == "" || Id == "0")
                 {
                     Instruccion = "INSERT INTO [Tabla]proveedores (Codigo, NombreEmpresa, Rfc, RazonSocial, Calle, NoExterior, NoInterior, Colonia, Municipio, Estado, Pais, CodigoPostal, Telefono, Celular, Correo, PrecioPreferente,NumCtaPago, FechaModificacion)" +
-                        " VALUES ('" + Codigo + "','" + NombreEmpresa + "','" + Rfc + "','" + RazonSocial + "','" + Calle + "','" + NoExterior + "','" + NoInterior + "','" + Colonia + "','" + Municipio + "','" + Estado + "'" +
-                        ",'" + Pais + "','" + CodigoPostal + "','" + Telefono + "','" + Celular + "','" + Correo + "','Precio1','" + NumCtaPago + "','" + Funcion.FechaActual() + "')";
+                        " VALUES ('" + Escapar(Codigo) + "','" + Escapar(NombreEmpresa) + "','" + Escapar(Rfc) + "','" + Escapar(RazonSocial) + "','" + Escapar(Calle) + "','" + Escapar(NoExterior) + "','" + Escapar(NoInterior) + "','" + Escapar(Colonia) + "','" + Escapar(Municipio) + "','" + Escapar(Estado) + "'" +
+                        ",'" + Escapar(Pais) + "','" + Escapar(CodigoPostal) + "','" + Escapar(Telefono) + "','" + Escapar(Celular) + "','" + Escapar(Correo) + "','Precio1','" + Escapar(NumCtaPago) + "','" + Funcion.FechaActual() + "')";
                 }
                 else
                 {
-                    Instruccion = "UPDATE [Tabla]proveedores SET Rfc='" + Rfc + "',RazonSocial='" + RazonSocial + "',Calle = '" + Calle + "',NoExterior = '" + NoExterior + "', NoInterior = '" + NoInterior + "',Colonia = '" + Colonia + "'" +
-                        ", Codigo = '" + Codigo + "',Celular = '" + Celular + "',Municipio = '" + Municipio + "',NombreEmpresa = '" + NombreEmpresa + "',Estado = '" + Estado + "'" +
-                        ", Pais = '" + Pais + "',CodigoPostal = '" + CodigoPostal + "',Telefono = '" + Telefono + "', Correo = '" + Correo + "',NumCtaPago = '" + NumCtaPago + "',FechaModificacion = '" + Funcion.FechaActual() + "' WHERE Id=" + Id;
+                    Instruccion = "UPDATE [Tabla]proveedores SET Rfc='" + Escapar(Rfc) + "',RazonSocial='" + Escapar(RazonSocial) + "',Calle = '" + Escapar(Calle) + "',NoExterior = '" + Escapar(NoExterior) + "', NoInterior = '" + Escapar(NoInterior) + "',Colonia = '" + Escapar(Colonia) + "'" +
+                        ", Codigo = '" + Escapar(Codigo) + "',Celular = '" + Escapar(Celular) + "',Municipio = '" + Escapar(Municipio) + "',NombreEmpresa = '" + Escapar(NombreEmpresa) + "',Estado = '" + Escapar(Estado) + "'" +
+                        ", Pais = '" + Escapar(Pais) + "',CodigoPostal = '" + Escapar(CodigoPostal) + "',Telefono = '" + Escapar(Telefono) + "', Correo = '" + Escapar(Correo) + "',NumCtaPago = '" + Escapar(NumCtaPago) + "',FechaModificacion = '" + Funcion.FechaActual() + "' WHERE Id=" + Id;
                 }
                 try
                 {
@@ -394,7 +399,7 @@ namespace DrasaLor.clsSelvenix
                     Error = e.Message;
                 }
 
-                if (Valor != "")
+                if (Valor != "" && Valor != "0")
                     Id = Valor;
                 return Id;
             }
@@ -415,7 +420,7 @@ namespace DrasaLor.clsSelvenix
                 }
                 else
                 {
-                    IdProveedor = Funcion.DatoTablas("SELECT Id FROM [Tabla]proveedores WHERE Codigo = '" + CadenaTexto + "' ", CodigoEmpresa);
+                    IdProveedor = Funcion.DatoTablas("SELECT Id FROM [Tabla]proveedores WHERE Codigo = '" + Escapar(CadenaTexto) + "' ", CodigoEmpresa);
                 }
             }
             catch (Exception e)
