@@ -70,7 +70,7 @@ namespace DrasaLor.pruebacancelacion {
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class CancelarResponse {
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://sufacturacion.com/", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="CancelarResponse", Namespace="http://sufacturacion.com/", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public CancelarResponseBody Body;
         
