@@ -405,7 +405,7 @@ namespace PelviVan.clsSelvenix
                 // first matching line wins.
                 if (!Campo.Contains("."))
                 {
-                    StreamReader ArchivoAuxi = new StreamReader(RutaArchivo, System.Text.Encoding.Default);
+                    using (StreamReader ArchivoAuxi = new StreamReader(RutaArchivo, System.Text.Encoding.Default))
                     while (!ArchivoAuxi.EndOfStream)
                     {
                         string[] AuxXML = ArchivoAuxi.ReadLine().Split(';');
@@ -666,7 +666,7 @@ namespace PelviVan.clsSelvenix
             //Verifica si es ruta fisica de imagen, si no es lo es procesa el caracter
             if (!RutaAuxiliarImg.Contains("."))
             {
-                StreamReader ArchivoAuxi = new StreamReader(RutaArchivo, System.Text.Encoding.Default);
+                using (StreamReader ArchivoAuxi = new StreamReader(RutaArchivo, System.Text.Encoding.Default))
                 while (!ArchivoAuxi.EndOfStream)
                 {
                     string[] AuxXML = ArchivoAuxi.ReadLine().Split(';');
