@@ -359,7 +359,7 @@ namespace DrasaLor.clsSelvenix
             int ZonaHoraria;
             string Error;
 
-            ZonaHoraria = Convert.ToInt16(DatoConfiguracion(out Error, "HorarioLocal"));
+            int.TryParse(DatoConfiguracion(out Error, "HorarioLocal"), out ZonaHoraria);
             return DateTime.UtcNow.AddHours(ZonaHoraria);
         }
 
