@@ -37,7 +37,7 @@ namespace DrasaLor.pruebaautenticacion {
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class AutenticarBasicoResponse {
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://sufacturacion.com/", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="AutenticarBasicoResponse", Namespace="http://sufacturacion.com/", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public AutenticarBasicoResponseBody Body;
         
@@ -99,7 +99,7 @@ namespace DrasaLor.pruebaautenticacion {
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class AutenticarBasicoBatchProcessResponse {
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://sufacturacion.com/", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="AutenticarBasicoBatchProcessResponse", Namespace="http://sufacturacion.com/", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public AutenticarBasicoBatchProcessResponseBody Body;
         
@@ -161,7 +161,7 @@ namespace DrasaLor.pruebaautenticacion {
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class TokenCambioContraseñaResponse {
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://sufacturacion.com/", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="TokenCambioContraseñaResponse", Namespace="http://sufacturacion.com/", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public TokenCambioContraseñaResponseBody Body;
         
@@ -223,7 +223,7 @@ namespace DrasaLor.pruebaautenticacion {
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class CambioContraseñaResponse {
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://sufacturacion.com/", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="CambioContraseñaResponse", Namespace="http://sufacturacion.com/", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public CambioContraseñaResponseBody Body;
         
