@@ -4,7 +4,7 @@ namespace DrasaLor.pruebatimbrado {
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class TimbrarCFDIRequest {
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://sufacturacion.com/", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="TimbrarCFDI", Namespace="http://sufacturacion.com/", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public TimbrarCFDIRequestBody Body;
         
@@ -37,7 +37,7 @@ namespace DrasaLor.pruebatimbrado {
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class TimbrarCFDIResponse {
         
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://sufacturacion.com/", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="TimbrarCFDIResponse", Namespace="http://sufacturacion.com/", Order=0)]
         [System.Xml.Serialization.XmlElementAttribute(IsNullable=true)]
         public TimbrarCFDIResponseBody Body;
         
