@@ -292,7 +292,7 @@ namespace PelviVan.clsSelvenix
             {
                 if (!Campo.Contains("."))
                 {
-                    StreamReader ArchivoAuxi = new StreamReader(RutaArchivo, System.Text.Encoding.Default);
+                    using (StreamReader ArchivoAuxi = new StreamReader(RutaArchivo, System.Text.Encoding.Default))
                     while (!ArchivoAuxi.EndOfStream)
                     {
                         string[] AuxXML = ArchivoAuxi.ReadLine().Split(';');
@@ -498,7 +498,7 @@ namespace PelviVan.clsSelvenix
             //Verifica si es ruta fisica de imagen, si no es lo es procesa el caracter
             if (!RutaAuxiliarImg.Contains("."))
             {
-                StreamReader ArchivoAuxi = new StreamReader(RutaArchivo, System.Text.Encoding.Default);
+                using (StreamReader ArchivoAuxi = new StreamReader(RutaArchivo, System.Text.Encoding.Default))
                     while(!ArchivoAuxi.EndOfStream)
                     {
                         string[] AuxXML = ArchivoAuxi.ReadLine().Split(';');
