@@ -490,7 +490,7 @@ namespace DrasaLor.clsSelvenix
                     {
                         if (rowsArticulo["PiezasPorCaja"].ToString() != "" && rowsArticulo["PiezasPorCaja"].ToString() != "0.0000")
                         {
-                            Instruccion = "UPDATE [Tabla]series SET ExistenciasCajas =FLOOR(ExistenciasCajas/" + rowsArticulo["PiezaPorCaja"].ToString() + "), WHERE CodigoArticulo = '" + rowsArticulo["Codigo"].ToString() + "' AND CodigoSerie = '" + rowsArticulo["CodigoSerie"].ToString() + "' ";
+                            Instruccion = "UPDATE [Tabla]series SET ExistenciasCajas =FLOOR(ExistenciasPiezas/" + rowsArticulo["PiezasPorCaja"].ToString() + ") WHERE CodigoArticulo = '" + rowsArticulo["Codigo"].ToString() + "' AND CodigoSerie = '" + rowsSeries.Rows[i]["CodigoSerie"].ToString() + "' ";
                             Funcion.RegistroModificado(Instruccion, "", "");
                         }
                     }
