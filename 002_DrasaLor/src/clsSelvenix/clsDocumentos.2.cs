@@ -367,7 +367,7 @@ public partial class clsDocumentos : Page
     {
             Error = "";
             dtArticulo = null;
-            Instruccion = "SELECT * FROM [Tabla]desglose" + Documento + " WHERE Id=" + Id + "";
+            Instruccion = "SELECT * FROM [Tabla]desglose" + Documento + " WHERE Id='" + Id?.Replace("'", "''") + "'";
             try
             {
                 dtArticulo =Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa).Rows[0];
