@@ -2,6 +2,7 @@ using DrasaLor.clsSelvenix;
 using System.Globalization;
 using System.Runtime.Serialization;
 using System.Threading;
+using System.Xml;
 using Xunit;
 
 namespace PelviVan.Tests
@@ -38,6 +39,27 @@ namespace PelviVan.Tests
             Assert.Equal("A0100", clsFolios.SiguienteNumero("A0099"));
             Assert.Equal("16", clsFolios.SiguienteNumero("TMP15"));
             Assert.Equal("A1", clsFolios.SiguienteNumero("A"));
+        }
+
+        [Fact]
+        public void CodigoDeEmpresaQueEmpiezaConDigitoSeRechazaAntesDeCrearTablas()
+        {
+            string Error;
+            new clsCrearEmpresa().CrearEmpresa(out Error, "0001", "admin", "1");
+
+            Assert.Equal("Codigo de empresa no valido", Error);
+        }
+
+        [Fact]
+        public void AtributoDelCfdiGuardaElTextoTalCual()
+        {
+            clsTimbrado Timbrado = (clsTimbrado)FormatterServices.GetUninitializedObject(typeof(clsTimbrado));
+            XmlDocument Xml = new XmlDocument();
+            XmlNode Concepto = Xml.AppendChild(Xml.CreateElement("Concepto"));
+
+            Timbrado.AgregaAtributo("S", "C", ref Xml, ref Concepto, "Descripcion", "Tornillo <M8> de O'Hara", "");
+
+            Assert.Equal("Tornillo <M8> de O'Hara", Concepto.Attributes["Descripcion"].Value);
         }
     }
 }
