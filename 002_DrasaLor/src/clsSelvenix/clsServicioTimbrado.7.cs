@@ -551,17 +551,6 @@ namespace DrasaLor.clsSelvenix
                 charnext = dato.Substring(l,1);
                 switch (charnext)
                 {
-                            case "<":
-                            charnext = "<";
-                        break;
-     
-                            case ">":
-                            charnext = ">";
-                        break;
-
-                            case "'":
-                            charnext = "'";
-                        break;
                         default:
                             char character = Convert.ToChar(charnext);
                             int asciicode = (int)character;

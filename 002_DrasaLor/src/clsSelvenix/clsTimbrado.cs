@@ -1343,15 +1343,6 @@ using System;
                 nuevo = dato.Substring(contador, 1);
                 switch (nuevo)
                 {
-                    case "<":
-                        nuevo = "<";
-                        break;
-                    case ">":
-                        nuevo = ">";
-                        break;
-                    case "'":
-                        nuevo = "'";
-                        break;
                     default:
                         char caracter = Convert.ToChar(nuevo);
                         int unicode = caracter;

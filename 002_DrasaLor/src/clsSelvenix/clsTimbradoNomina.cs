@@ -912,24 +912,6 @@ namespace DrasaLor.clsSelvenix
                 charReemplazo = dato.Substring(i, 1);
                 switch (charReemplazo)
                 {
-                    case "<":
-                        {
-                            charReemplazo = "<";
-                            break;
-                        }
-
-                    case ">":
-                        {
-                            charReemplazo = ">";
-                            break;
-                        }
-
-                    case "'":
-                        {
-                            charReemplazo = "'";
-                            break;
-                        }
-
                     default:
                         {
                             int charAscii = (int)(System.Convert.ToChar(charReemplazo));
