@@ -25,6 +25,7 @@ namespace PelviVan.clsSelvenix
 
             clsAccesoDatos Acceso = new clsAccesoDatos();
             Error = "";
+            string Errores = "";
             App.SessionCargandoDatos = "Sincronizando - descarga de datos ";
             string UltimaSincronizacion = Acceso.DatoTablas("SELECT Valor FROM [Tabla]Configuraciones WHERE Dato ='UltimaSincronizacion'", "");
 
@@ -90,17 +91,17 @@ namespace PelviVan.clsSelvenix
                     // or the fingerprint tables keeps the full time of day instead.
                     UltimaSincronizacion = Convert.ToDateTime(UltimaSincronizacion).ToString("yyyy-MM-dd 00:00:00");
                     ActualizarTabla(out Error, "Articulos", App.SessionCodigoEmpresa, FiltroEstado + "(FechaModificacion >'" + FechaModificacion + "' OR FechaCreacion>'" + FechaCreacion + "') ORDER BY Estado DESC, FechaModificacion ASC ", "*");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
 
                     // Second pass over Articulos for stock changes, limited to active rows and
                     // sent with ArtExis true.
                     ActualizarTabla(out Error, "Articulos", App.SessionCodigoEmpresa, "Estado = 'Activo' AND (FechaModificacionExistencias >'" + MExistencias + "') ORDER BY FechaModificacionExistencias ", "*", true, true);
-                    if (Error != "") { Error = Error + "Articulos.err "; }
+                    if (Error != "") { Errores = Errores + Error + "Articulos.err "; }
 
                     // Uses the dates read from the local Articulos table, not from
                     // ArticulosImpuestos itself.
                     ActualizarTabla(out Error, "ArticulosImpuestos", App.SessionCodigoEmpresa, FiltroEstado + " (FechaModificacion>'" + FechaModificacion + "' OR FechaCreacion>'" + FechaCreacion + "') ORDER BY FechaModificacion ", "*");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "ArticulosImpuestos")
                 {
@@ -112,14 +113,14 @@ namespace PelviVan.clsSelvenix
                     UltimaSincronizacion = Convert.ToDateTime(UltimaSincronizacion).ToString("yyyy-MM-dd 00:00:00");
                     // Empty condition, so the whole fingerprint table is requested on every run.
                     ActualizarTabla(out Error, Nombre, App.SessionCodigoEmpresa, "");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "usuarioshuellas")
                 {
                     UltimaSincronizacion = Convert.ToDateTime(UltimaSincronizacion).ToString("yyyy-MM-dd 00:00:00");
                     // Goes through ActualizarTablaGeneral, which sends no company code.
                     ActualizarTablaGeneral(out Error, Nombre, "");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "Clientes")
                 {
@@ -136,7 +137,7 @@ namespace PelviVan.clsSelvenix
                     // A client comes down when its data, its credit date or its creation date is
                     // newer than the local maximum.
                     ActualizarTabla(out Error, Nombre, App.SessionCodigoEmpresa, FiltroEstado + "(FechaModificacion > '" + FechaModificacion + "' OR FechaModificacionCredito > '" + MExistencias + "' OR FechaCreacion>'" + FechaCreacion + "') ORDER BY Estado DESC, FechaModificacion ASC ", "*");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "ClientesDireccion")
                 {
@@ -155,17 +156,17 @@ namespace PelviVan.clsSelvenix
                     // This condition carries its own WHERE, unlike the Articulos and Clientes
                     // ones. The string reaches SyncConfiguracion unchanged.
                     ActualizarTabla(out Error, Nombre, App.SessionCodigoEmpresa, " WHERE FechaModificacion >='" + FechaModificacion + "'");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "usuarios")
                 {
                     ActualizarTabla(out Error, Nombre, App.SessionCodigoEmpresa, " WHERE FechaModificacion >='" + UltimaSincronizacion + "' AND Estado<>'Eliminado'");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "Configuraciones")
                 {
                     ActualizarTabla(out Error, Nombre, App.SessionCodigoEmpresa, " WHERE FechaModificacion >='" + UltimaSincronizacion + "' AND Estado<>'Eliminado'");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "ConfiguracionesValidacion")
                 {
@@ -175,33 +176,34 @@ namespace PelviVan.clsSelvenix
                         FechaCreacion = Convert.ToDateTime(Tabla.Rows[0]["Creacion"]).ToString("yyyy-MM-dd HH:mm:ss");
                         FechaModificacion = Convert.ToDateTime(Tabla.Rows[0]["Modificacion"]).ToString("yyyy-MM-dd HH:mm:ss");
                         MExistencias = Convert.ToDateTime(Tabla.Rows[0]["MExistencias"]).ToString("yyyy-MM-dd HH:mm:ss");
+                        FiltroEstado = "";
                     }
                     catch { }
                     UltimaSincronizacion = Convert.ToDateTime(UltimaSincronizacion).ToString("yyyy-MM-dd 00:00:00");
                     ActualizarTabla(out Error, Nombre, App.SessionCodigoEmpresa, FiltroEstado + "(FechaModificacion >'" + FechaModificacion + "' OR FechaCreacion>'" + FechaCreacion + "') ORDER BY Estado DESC, FechaModificacion ASC ", "*");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "DocumentoVenta")
                 {
                     ActualizarTabla(out Error, Nombre, App.SessionCodigoEmpresa, " WHERE (FechaModificacion >='" + UltimaSincronizacion + "' OR FechaAbono >='" + UltimaSincronizacion + "') AND Estado<>'Cancelado'");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "VentaCancelada")
                 {
                     ActualizarTabla(out Error, "DocumentoVenta", App.SessionCodigoEmpresa, " WHERE (FechaModificacion >='" + UltimaSincronizacion + "' OR FechaAbono >='" + UltimaSincronizacion + "') AND Estado='Cancelado'", "*", false);
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "CobroCancelado")
                 {
                     ActualizarTabla(out Error, "Cobros", App.SessionCodigoEmpresa, " WHERE FechaModificacion >='" + UltimaSincronizacion + "' AND Estado='Cancelado'", "*", false);
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "CobroNuevo")
                 {
                     // Limited to the open register's FolioCaja, so payments from other registers
                     // are not fetched here.
                     ActualizarTabla(out Error, "Cobros", App.SessionCodigoEmpresa, " WHERE FechaCreacion >='" + UltimaSincronizacion + "' AND Estado<>'Cancelado' AND FolioCaja='" + App.SessionFolioCaja + "'");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "series")
                 {
@@ -219,7 +221,7 @@ namespace PelviVan.clsSelvenix
                     // a literal "x_x". This filter uses >= and the series table's own maxima, so
                     // the newest local rows come down again.
                     ActualizarTabla(out Error, "series", App.SessionCodigoEmpresa, " (FechaModificacion >='" + FechaModificacionSeries + "' OR FechaCreacion>='" + FechaCreacionSeries + "') AND Estado='Activo' AND CodigoArticulo NOT LIKE 'x_x%' ");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "promociones")
                 {
@@ -233,36 +235,36 @@ namespace PelviVan.clsSelvenix
                     }
                     catch { }
                     ActualizarTabla(out Error, "promociones", App.SessionCodigoEmpresa, FiltroEstado + "(FechaModificacion > '" + FechaModificacion + "' OR FechaCreacion > '" + FechaCreacion + "') ");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
 
                     // No date filter, so the whole set of rows outside the 'x_x%' pattern is
                     // requested on every run.
                     ActualizarTabla(out Error, "articulospromociones", App.SessionCodigoEmpresa, " CodigoArticulo NOT LIKE 'x_x%' AND CodigoPromocion NOT LIKE 'x_x%'");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "GastoCancelado")
                 {
                     ActualizarTabla(out Error, "Pagos", App.SessionCodigoEmpresa, " WHERE FechaModificacion >='" + UltimaSincronizacion + "' AND Estado='Cancelado' AND FolioCaja='" + App.SessionFolioCaja + "' AND (TipoAbono='Gasto' OR TipoAbono='Retiro')", "*", false);
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 else if (Nombre == "GastoNuevo")
                 {
                     ActualizarTabla(out Error, "Pagos", App.SessionCodigoEmpresa, " WHERE FechaCreacion >='" + UltimaSincronizacion + "' AND Estado<>'Cancelado' AND FolioCaja='" + App.SessionFolioCaja + "' AND (TipoAbono='Gasto' OR TipoAbono='Retiro')");
-                    if (Error != "") { Error = Error + Nombre + ".err "; }
+                    if (Error != "") { Errores = Errores + Error + Nombre + ".err "; }
                 }
                 }
                 catch (Exception ex)
                 {
                     // A failure in one table is recorded and the loop goes on with the next name.
-                    Error = Error + Nombre + ".err " + ex.Message;
+                    Errores = Errores + Nombre + ".err " + ex.Message;
                     App.SessionCargandoDatos = "";
                 }
                 App.SessionCargandoDatos = "";
             }
 
-            // Each ActualizarTabla and RegistroConsultado call resets Error through its out
-            // parameter, so this check reflects the last step that ran plus anything the catch
-            // appended. The marker only moves forward when it is empty.
+            // Error takes the entries gathered from every table and from the catch. The marker
+            // only moves forward when it is empty.
+            Error = Errores;
             if (Error == "")
             {
                 var XML = "";
@@ -523,6 +525,8 @@ namespace PelviVan.clsSelvenix
             }
             catch { }
 
+            try
+            {
             await Task.Run(() =>
             {
                 DateTime HorarioInicioSincronizacion = DateTime.Now;
@@ -534,7 +538,7 @@ namespace PelviVan.clsSelvenix
                 }
                 else
                 {
-                    ActualizarTabla(out Error, "Articulos", App.SessionCodigoEmpresa, FiltroEstado + "(FechaModificacionExistencias >'" + Modificacion + "') ORDER BY FechaModificacionExistencias ", "*", true, true);
+                    ActualizarTabla(out Error, "Articulos", App.SessionCodigoEmpresa, FiltroEstado + "(FechaModificacionExistencias >'" + MExistencias + "') ORDER BY FechaModificacionExistencias ", "*", true, true);
                     if (Error != "") { Error = Error + "Articulos.err "; }
 
                     ActualizarTabla(out Error, "Articulos", App.SessionCodigoEmpresa, " Estado = 'Activo' AND (FechaModificacion >'" + Modificacion + "' OR FechaCreacion>'" + Creacion + "') ORDER BY Estado DESC, FechaModificacion ASC ", "*");
@@ -561,6 +565,12 @@ namespace PelviVan.clsSelvenix
                 App.SessionCargandoDatos = "";
                 RevisarTiempoSincronizacion(HorarioInicioSincronizacion, "Articulos");
             });
+            }
+            catch (Exception ex)
+            {
+                logger.Error("Sincronizacion Articulos: " + ex.Message);
+                App.SessionCargandoDatos = "";
+            }
         }
 
         /// <summary>
