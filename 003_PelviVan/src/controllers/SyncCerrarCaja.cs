@@ -38,6 +38,7 @@ namespace PelviVan.controllers
             string serializado = "";
             string response = "";
             string folio ="";
+            int subidas = 0;
 
             for (int i = 0; i < dtbCorteCaja.Rows.Count; i++)
             {
@@ -79,6 +80,7 @@ namespace PelviVan.controllers
                         if (!response.Contains("Error") && !response.Contains("error"))
                         {
                             CorteModel.actuliazarCorteMontos(folio, response);
+                            subidas++;
                         }
                         else
                             mensajeError = response;
@@ -101,9 +103,9 @@ namespace PelviVan.controllers
                 }
             }
 
-            // BorrarDatos runs only when no box is active, whether or not the uploads above
+            // BorrarDatos runs only when no box is active and every upload above
             // succeeded.
-            if (!CajaModel.CajasActivas())
+            if (subidas == dtbCorteCaja.Rows.Count && !CajaModel.CajasActivas())
                 CorteModel.BorrarDatos();
 
             return mensajeError;
