@@ -74,11 +74,11 @@ namespace PelviVan.controllers
 
                 }
 
-                // Any answer without "Error" or "error" is taken whole as the new folio.
-                if (!Respuesta.Contains("Error") && !Respuesta.Contains("error"))
+                // Any non-empty answer without "Error" or "error" is taken whole as the new folio.
+                if (Respuesta != "" && !Respuesta.Contains("Error") && !Respuesta.Contains("error"))
                     CajaModel.actualizarFolio(folioAntiguo, Respuesta);
                 else
-                    errors = Respuesta;
+                    errors = Respuesta != "" ? Respuesta : "Error al sincronizar apertura de caja";
             }
 
             return errors;

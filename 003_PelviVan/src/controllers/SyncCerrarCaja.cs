@@ -75,15 +75,15 @@ namespace PelviVan.controllers
                             respuesta = wsSelvenixPro.SubirDatos(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, "cerrarcorte", serializado, "", app);
 
                         response = deserializarBase64(respuesta);
-                        // Any answer without "Error" or "error" counts as success and is passed
+                        // Any non-empty answer without "Error" or "error" counts as success and is passed
                         // whole to actuliazarCorteMontos.
-                        if (!response.Contains("Error") && !response.Contains("error"))
+                        if (response != "" && !response.Contains("Error") && !response.Contains("error"))
                         {
                             CorteModel.actuliazarCorteMontos(folio, response);
                             subidas++;
                         }
                         else
-                            mensajeError = response;
+                            mensajeError = response != "" ? response : "Error al sincronizar cierre de caja, intente de nuevo";
 
                     }
                     catch
@@ -156,12 +156,12 @@ namespace PelviVan.controllers
                             respuesta = wsSelvenixPro.SubirDatos(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, "cerrarcorte", serializado, "", app);
 
                         response = deserializarBase64(respuesta);
-                        if (!response.Contains("Error") && !response.Contains("error"))
+                        if (response != "" && !response.Contains("Error") && !response.Contains("error"))
                         {
                             CorteModel.actuliazarCorteMontos(folio, response);
                         }
                         else
-                            mensajeError = response;
+                            mensajeError = response != "" ? response : "Error al sincronizar cierre de caja, intente de nuevo";
 
                     }
                     catch

@@ -87,15 +87,15 @@ namespace PelviVan.controllers
 
                     }
                     #endregion
-                    // Any answer without "Error" or "error" is taken whole as the new folio.
-                    if (!Respuesta.Contains("Error") && !Respuesta.Contains("error"))
+                    // Any non-empty answer without "Error" or "error" is taken whole as the new folio.
+                    if (Respuesta != "" && !Respuesta.Contains("Error") && !Respuesta.Contains("error"))
                     {
                         logger.Info("Folio viejo {0}, folio nuevo {1}", folioAntiguo, Respuesta);
                         cobroModel.actualizarFolio(folioAntiguo, Respuesta);
                         cobroModel.actualizarFolioGrupo(folioAntiguo, Respuesta);
                     }
                     else
-                        _error = Respuesta;
+                        _error = Respuesta != "" ? Respuesta : "Error al sincronizar cobros, intente de nuevo";
                     
                 }
             }
@@ -176,12 +176,12 @@ namespace PelviVan.controllers
                     }
                     #endregion
 
-                    if (!Respuesta.Contains("Error") && !Respuesta.Contains("error"))
+                    if (Respuesta != "" && !Respuesta.Contains("Error") && !Respuesta.Contains("error"))
                     {
                         cobroModel.ActualizarFolioPago(folioAntiguo, Respuesta);
                     }
                     else
-                        _error = Respuesta;
+                        _error = Respuesta != "" ? Respuesta : "Error al sincronizar pagos, intente de nuevo";
                 }
             }
             catch (System.Exception ex)

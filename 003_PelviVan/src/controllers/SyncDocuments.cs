@@ -96,7 +96,7 @@ namespace PelviVan.controllers
             
             try
             {
-                for (int i = 0; i < huellas.Rows.Count; i++)
+                for (int i = 0; i < huellas.Rows.Count && resultado == ""; i++)
                 {
                     DataTable Tabla = new DataTable();
 
@@ -145,12 +145,15 @@ namespace PelviVan.controllers
                                 adG.RegistroModificado(out resultado, "UPDATE usuarioshuellas SET Id = " + idNuevo.ToString(CultureInfo.InvariantCulture) + ", Mascara = " + mascaraNueva.ToString(CultureInfo.InvariantCulture) + " WHERE Id = " + idActual.ToString(CultureInfo.InvariantCulture), "");
                             }
                         }
+                        else
+                            resultado = xml;
 
                     }
                     catch (Exception E)
                     {
                         string diagnostico = ad.VerificarDatosSubidaBajada(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, mensaje, this.app);
                         xml = "Error al sincronizar cobros, intente de nuevo " + diagnostico;
+                        resultado = xml;
                         App.SessionCargandoDatos = "";
                     }
 
@@ -238,7 +241,7 @@ namespace PelviVan.controllers
                     }
 
                     // Actualizar los datos del txn por el que regreso el servidor
-                    if (!(xml.Contains("Error") || xml.Contains("error")))
+                    if (xml != "" && !(xml.Contains("Error") || xml.Contains("error")))
                     {
                         logger.Info("Folio viejo {0}, folio nuevo {1}", folioViejo, xml);
                         DocVenta.actualizarDocumentoFolio(folioViejo,xml);
@@ -247,7 +250,7 @@ namespace PelviVan.controllers
                         Cobros.ActualizarFolioVentaCompra(folioViejo, xml);
                     }
                     else
-                        resultado = xml;
+                        resultado = xml != "" ? xml : "Error al sincronizar documentoventa, intente de nuevo";
 
                 } else {
                     resultado = "Este documento no tiene desglose folio " + row["folio"].ToString();
@@ -281,7 +284,7 @@ namespace PelviVan.controllers
             if (vendedores.Rows.Count == 0)
                 return "";
 
-            for (int i = 0; i < vendedores.Rows.Count; i++)
+            for (int i = 0; i < vendedores.Rows.Count && resultado == ""; i++)
             {
 
                 DataSet datSet = new DataSet();
@@ -322,6 +325,7 @@ namespace PelviVan.controllers
                 {
                     string diagnostico = ad.VerificarDatosSubidaBajada(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, mensaje, this.app);
                     xml = "Error al sincronizar documentoventa, intente de nuevo " + diagnostico;
+                    resultado = xml;
                     App.SessionCargandoDatos = "";
 
                 }

@@ -50,8 +50,8 @@ namespace PelviVan.controllers
                     App.SessionCargandoDatos = "";
                 }
 
-                // Cualquier respuesta sin "Error" es el folio nuevo de la entrada.
-                if (!(xml.Contains("Error") || xml.Contains("error")))
+                // Cualquier respuesta no vacia sin "Error" es el folio nuevo de la entrada.
+                if (xml != "" && !(xml.Contains("Error") || xml.Contains("error")))
                 {
                     logger.Info("Entrada folio viejo {0}, folio nuevo {1}", folioViejo, xml);
                     clsConsultasParametros.Modificar("UPDATE [Tabla]documentoentrada SET Folio = @Nuevo, FolioSalidaEntrada = @Nuevo WHERE Folio = @Viejo; " +
@@ -60,7 +60,7 @@ namespace PelviVan.controllers
                         new SqlParameter("@Nuevo", xml), new SqlParameter("@Viejo", folioViejo));
                 }
                 else
-                    resultado = xml;
+                    resultado = xml != "" ? xml : "Error al sincronizar documentoentrada, intente de nuevo";
             }
             return resultado;
         }

@@ -24,9 +24,8 @@ namespace PelviVan.controllers
 
         /// <summary>
         /// Sends each ClientesHuellas row whose Id is in huellas, one request per row. On success,
-        /// the local Id and Mascara are replaced by the server's values. Upload failures do not
-        /// change the returned text. It holds the last row query's error or an outer exception
-        /// message.
+        /// the local Id and Mascara are replaced by the server's values. The first failed query or
+        /// upload stops the loop, and its message is returned.
         /// </summary>
         public string SubirHuellas(DataTable huellas)
         {
@@ -35,7 +34,7 @@ namespace PelviVan.controllers
 
             try
             {
-                for (int i = 0; i < huellas.Rows.Count; i++)
+                for (int i = 0; i < huellas.Rows.Count && _error == ""; i++)
                 {
                     DataTable dtbHuella = new DataTable();
                     // The Id is inserted unquoted, so it must be numeric text.
@@ -85,12 +84,15 @@ namespace PelviVan.controllers
                                 ad.RegistroModificado("UPDATE [Tabla]ClientesHuellas SET Id = " + nuevoId.ToString(CultureInfo.InvariantCulture) + ", Mascara = " + mascara.ToString(CultureInfo.InvariantCulture) + " WHERE Id = " + dtbHuella.Rows[0][0].ToString(), "", "");
                             }
                         }
+                        else
+                            _error = Respuesta;
                     }
                     catch (Exception ex)
                     {
                         string _logError = ad.VerificarDatosSubidaBajada(App.SessionCurrentUser, App.SessionContrasenaUsuario, App.SessionCodigo, serializado, this.app);
 
                         Respuesta = "Error al sincronizar cobros, intente de nuevo " + _logError;
+                        _error = Respuesta;
                         App.SessionCargandoDatos = "";
 
                     }
