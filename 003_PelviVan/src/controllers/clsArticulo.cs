@@ -27,9 +27,13 @@ namespace PelviVan.controllers
         {
             DataTable dtDatosArticulosSeleccionado = new DataTable();
             dtDatosArticulosSeleccionado = Seleccionar(CodigoArticulo, " AND Codigo NOT LIKE '%x_x%'");
+            if (dtDatosArticulosSeleccionado == null)
+                return new DataTable();
             if (dtDatosArticulosSeleccionado.Rows.Count == 0)
             {
                 dtDatosArticulosSeleccionado = Seleccionar(CodigoArticulo, " AND Codigo NOT LIKE '%x_x%'", "*", "Codigo");
+                if (dtDatosArticulosSeleccionado == null)
+                    return new DataTable();
                 if (dtDatosArticulosSeleccionado.Rows.Count == 0)
                 {
                     ucSeleccionaArticulo seleccionarArticulos = new ucSeleccionaArticulo(CodigoArticulo);
@@ -213,7 +217,7 @@ namespace PelviVan.controllers
                 if (Condicion == "")
                     Condicion = condicionTemporal;
                 else
-                    Condicion = "(" + Condicion + ") AND " + condicionTemporal;
+                    Condicion = "(" + Condicion + ")" + (string.IsNullOrEmpty(condicionTemporal) ? "" : " AND " + condicionTemporal);
 
                 //Buscar los campos a mostrar
                 string CamposConfigurados = Funcion.DatoConfiguracion("Campos", "", " Referencia = 'Articulos' AND Usuario = '' ");
@@ -223,8 +227,7 @@ namespace PelviVan.controllers
                 {
                     //Acomoda los campos en una lista tipo json sacada de sql nombre del campo = alias
 
-                    if (i == aCampos.Length - 1)
-                        coma = "";
+                    coma = (i == aCampos.Length - 1) ? "" : ",";
                     if (aCampos[i].Contains("SELECT"))
                     {
                         Campo = aCampos[i].Substring(0, aCampos[i].IndexOf("AS"));
@@ -290,10 +293,6 @@ namespace PelviVan.controllers
                 {
                     throw new Exception(ex.Message);
 
-                }
-                finally
-                {
-                    Error = "";
                 }
             }
             else
