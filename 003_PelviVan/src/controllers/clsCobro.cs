@@ -50,12 +50,21 @@ namespace PelviVan.controllers
                 if(montoRecibido > 0 && saldoIndividual > 0)
                 { 
                     montoARestar = montoRecibido >= saldoIndividual ? saldoIndividual : montoRecibido;
-                    double cambio = montoRecibido >= saldoIndividual ? montoRecibido - saldoIndividual : 0;
+                    // The change goes on the last note only; rows without Folio are the lines of one note.
+                    bool esUltimaNota = !articulo.Row.Table.Columns.Contains("Folio") || selected.IndexOf(articulo) == selected.Count - 1;
+                    double cambio = esUltimaNota && montoRecibido >= saldoIndividual ? montoRecibido - saldoIndividual : 0;
 
                 Finanzas.RegistrarAbono(out Error, "Cobros", "", horaYFecha, horaYFecha
             , receptorFacturacion, cambio.ToString(), montoARestar.ToString(), tipoCobro, App.SessionTipoMoneda, App.SessionTipoCambio, observaciones,
                     "", "", App.SessionFolioCaja, "", "Abono", folioCobro, "Venta", "Activo", App.SessionValor02Dialogo,
                     "", App.SessionValor01Dialogo, "", "", App.SessionCurrentUser, "", App.SessionCurrentUser);
+
+                    if (!string.IsNullOrEmpty(Error))
+                    {
+                        Helper.logger.Debug("Error registrando el abono Folio {0}: {1}", folioCobro, Error);
+                        MessageBox.Show(Error);
+                        break;
+                    }
 
                         montoRecibido -= saldoIndividual;
                 }
