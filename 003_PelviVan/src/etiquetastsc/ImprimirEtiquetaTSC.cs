@@ -41,6 +41,8 @@ namespace PelviVan.etiquetastsc
             string instruccion = "";
 
             // Leer las columnas del txt y guardarlas en un strema reader 
+            try
+            {
             using (StreamReader strConfig = new StreamReader(Ruta, Encoding.Default))
             {
                 while (!strConfig.EndOfStream)
@@ -106,6 +108,7 @@ namespace PelviVan.etiquetastsc
                                 catch (Exception ex)
                                 {
                                     Error = "Error al buscar el documento" + ex;
+                                    Valor = "";
                                 }
                             }
                             else
@@ -164,7 +167,11 @@ namespace PelviVan.etiquetastsc
             }
 
             clsImpresionTSC.printlabel("1", CantidadEtiquetas);
-            clsImpresionTSC.closeport();
+            }
+            finally
+            {
+                clsImpresionTSC.closeport();
+            }
         }
     }
 }
