@@ -148,7 +148,7 @@ namespace PelviVan.models
         {
 
             string error = "";
-            string queryCobros = "SELECT c.* FROM [Tabla]Cobros c " +
+            string queryCobros = "SELECT DISTINCT c.* FROM [Tabla]Cobros c " +
                                  "INNER JOIN [Tabla]documentoventa v ON c.FolioVentaCompra=v.Folio " +
                                  "INNER JOIN [Tabla]desgloseventa d ON v.Folio=d.FolioDocumento " +
                           "WHERE c.Folio LIKE '%TMP%' AND v.Folio LIKE '%TMP%' AND v.FolioCaja NOT LIKE '%TMP%' ";
