@@ -151,6 +151,7 @@ namespace PelviVan.ucMDI
                 {
                     string NumeroSelecciondo = Combo.Content.ToString();
                     LimitePagina = Convert.ToInt16(NumeroSelecciondo);
+                    Pagina = 1;
                     LlenarListado();
                 }
                 catch
