@@ -325,6 +325,9 @@ namespace PelviVan.ucMDI
             if (inicio)
             {
 
+                short paginaNumero;
+                if (txtNumPag.Text != "" && (!short.TryParse(txtNumPag.Text, out paginaNumero) || paginaNumero < 1)) return;
+
                 Pagina = txtNumPag.Text;
 
                 if (Pagina != "") LlenarListado(txtBuscarElemento.Text);
