@@ -176,8 +176,8 @@ namespace PelviVan.ucMDI
             {
                 DataRowView drv = (DataRowView)gridBD.SelectedItems[cnt];
                 String ID = Convert.ToString(drv.Row.ItemArray[0]);
-                String Codigo = Convert.ToString(drv.Row.ItemArray[1]);
-                String Nombre = Convert.ToString(drv.Row.ItemArray[2]);
+                String Codigo = drv.Row.ItemArray.Length > 1 ? Convert.ToString(drv.Row.ItemArray[1]) : "";
+                String Nombre = drv.Row.ItemArray.Length > 2 ? Convert.ToString(drv.Row.ItemArray[2]) : "";
                 String Precio = Convert.ToString(drv.Row.ItemArray[hayPrecio?num_Precio:0]);
                 ElementosSeleccionados[cnt, 0] = ID;
                 ElementosSeleccionados[cnt, 1] = Codigo;
@@ -225,6 +225,9 @@ namespace PelviVan.ucMDI
         {
             if (inicio)
             {
+                short numPag;
+                if (txtNumPag.Text != "" && (!short.TryParse(txtNumPag.Text, out numPag) || numPag < 1))
+                    return;
                 Pagina = txtNumPag.Text;
                 if (Pagina != "")
                     LlenarListado(txtBuscarElemento.Text);
@@ -237,7 +240,7 @@ namespace PelviVan.ucMDI
 
         private void btn_Sig_Click(object sender, RoutedEventArgs e)
         {
-            if (Convert.ToInt16(Pagina) < Convert.ToInt16(LimitePagina))
+            if (Convert.ToInt16(Pagina) < Convert.ToInt16(lbDivPag.Content.ToString()))
             {
                 txtNumPag.Text = Convert.ToString(Convert.ToInt16(Pagina) + 1);
 
@@ -265,7 +268,7 @@ namespace PelviVan.ucMDI
         private void gridBD_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             txtBuscarElemento.Text = InstruccionTablaSeleccionada;
-            LlenarListado(InstruccionTablaSeleccionada);
+            LlenarListado(InstruccionTablaSeleccionada ?? "");
 
         }
     }
