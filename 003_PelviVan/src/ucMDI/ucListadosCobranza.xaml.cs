@@ -119,7 +119,7 @@ namespace PelviVan.ucMDI
             // With 60 rows and 25 per page, floor(2.4) + 1 = 3.
             lbDivPag.Content = Convert.ToString(Convert.ToInt16(Math.Floor(Convert.ToDouble(Registros) / Convert.ToDouble(LimitePagina))+1));
 
-            if (Pagina == "")
+            if (!short.TryParse(Pagina, out short numPagina) || numPagina < 1)
                 Pagina = "1";
 
             // Offset skips the earlier pages. Page 3 with 25 per page gives 50.
