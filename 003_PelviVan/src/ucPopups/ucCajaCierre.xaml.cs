@@ -126,9 +126,8 @@ namespace PelviVan.ucPopups
                     MonederoElectronico += Convert.ToDouble(drDatosMontos.Rows[i]["05"]);
                 }
 
-                // Sums the expected amounts just computed, including the adjusted cash, not the
-                // counted boxes.
-                totalContado = efectivo + targetaCredito + vales + chequeNominativo + transferencia + targetaDebito + MonederoElectronico;
+                // Sums the counted boxes, not the expected amounts just computed.
+                totalContado = controllers.Helper.stringToDouble(txtEfectivo.Text) + controllers.Helper.stringToDouble(txtTarjetaCredito.Text) + controllers.Helper.stringToDouble(txtVale.Text) + controllers.Helper.stringToDouble(txtCheque.Text) + controllers.Helper.stringToDouble(txtTransferencia.Text) + controllers.Helper.stringToDouble(txtTarjetaDebito.Text) + controllers.Helper.stringToDouble(txtMonederoElectronico.Text);
                 this.txtEfectivoRegistrado.Text = efectivo.ToString();
                 this.txtTarjetaCreditoRegistrado.Text = targetaCredito.ToString();
                 this.txtValeRegistrado.Text = vales.ToString();
@@ -180,8 +179,8 @@ namespace PelviVan.ucPopups
                                                         controllers.Helper.stringToDouble(txtTransferencia.Text),//TransferenciaElectronica
                                                         controllers.Helper.stringToDouble(txtTarjetaCreditoRegistrado.Text),//TarjetaCreditoTemporal
                                                         controllers.Helper.stringToDouble(txtTarjetaCredito.Text),//TarjetaCredito
-                                                        controllers.Helper.stringToDouble(txtMonederoElectronico.Text),
                                                         controllers.Helper.stringToDouble(txtMonederoElectronicoRegistrado.Text),
+                                                        controllers.Helper.stringToDouble(txtMonederoElectronico.Text),
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(controllers.Helper.stringToDouble(txtValeRegistrado.Text)),//ValesTemporal
@@ -255,25 +254,25 @@ namespace PelviVan.ucPopups
         }
         private double obtenerTotalRegistrado()
         {
-            return controllers.Helper.stringToDouble(txtEfectivoRegistrado.Text)                    + controllers.Helper.stringToDouble(txtTarjetaCredito.Text)
+            return controllers.Helper.stringToDouble(txtEfectivoRegistrado.Text)                    + controllers.Helper.stringToDouble(txtTarjetaCreditoRegistrado.Text)
                  + controllers.Helper.stringToDouble(txtValeRegistrado.Text)                    + controllers.Helper.stringToDouble(txtChequeRegistrado.Text)
-                 + controllers.Helper.stringToDouble(txtTransferenciaRegistrado.Text)   + controllers.Helper.stringToDouble(txtTarjetaDebito.Text)
-                 + controllers.Helper.stringToDouble(txtMonederoElectronico.Text);
+                 + controllers.Helper.stringToDouble(txtTransferenciaRegistrado.Text)   + controllers.Helper.stringToDouble(txtTarjetaDebitoRegistrado.Text)
+                 + controllers.Helper.stringToDouble(txtMonederoElectronicoRegistrado.Text);
         }
         private void contarEfectivo(object sender, RoutedEventArgs e)
         {
 
-            double c = txt1000.Text != "" ? Convert.ToDouble(txt1000.Text) * 1000 : 0;
-            double s = txt500.Text != "" ? Convert.ToDouble(txt500.Text) * 500 : 0;
-            double t = txt200.Text != "" ? Convert.ToDouble(txt200.Text) * 200 : 0;
-            double x = txt100.Text != "" ? Convert.ToDouble(txt100.Text) * 100 : 0;
-            double y = txt50.Text != "" ? Convert.ToDouble(txt50.Text) * 50 : 0;
-            double e1 = txt20.Text != "" ? Convert.ToDouble(txt20.Text) * 20 : 0;
-            double b = txt10.Text != "" ? Convert.ToDouble(txt10.Text) * 10 : 0;
-            double d = txt5.Text != "" ? Convert.ToDouble(txt5.Text) * 5 : 0;
-            double d1 = txt2.Text != "" ? Convert.ToDouble(txt2.Text) * 2 : 0;
-            double d2 = txt1.Text != "" ? Convert.ToDouble(txt1.Text) * 1 : 0;
-            double c50 = txtcen50.Text != "" ? Convert.ToDouble(txtcen50.Text) * 0.5 : 0;
+            double c = controllers.Helper.stringToDouble(txt1000.Text) * 1000;
+            double s = controllers.Helper.stringToDouble(txt500.Text) * 500;
+            double t = controllers.Helper.stringToDouble(txt200.Text) * 200;
+            double x = controllers.Helper.stringToDouble(txt100.Text) * 100;
+            double y = controllers.Helper.stringToDouble(txt50.Text) * 50;
+            double e1 = controllers.Helper.stringToDouble(txt20.Text) * 20;
+            double b = controllers.Helper.stringToDouble(txt10.Text) * 10;
+            double d = controllers.Helper.stringToDouble(txt5.Text) * 5;
+            double d1 = controllers.Helper.stringToDouble(txt2.Text) * 2;
+            double d2 = controllers.Helper.stringToDouble(txt1.Text) * 1;
+            double c50 = controllers.Helper.stringToDouble(txtcen50.Text) * 0.5;
 
             double total = c + s + t + x + y + e1 + b + d + d1 + d2 + c50;
 
