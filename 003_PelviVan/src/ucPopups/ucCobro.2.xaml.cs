@@ -191,7 +191,7 @@ namespace PelviVan.ucPopups {
                                         System.Windows.MessageBox.Show("El Cliente tiene:" + msgDialog);
                                     }
 
-                                    NuevoCreditoEjercido((CreditoEjercido + Convert.ToDouble(txtSaldo.Text)), CodigoCliente);
+                                    NuevoCreditoEjercido((CreditoEjercido + Math.Max(0d, Convert.ToDouble(txtSaldo.Text))), CodigoCliente);
                                 }
                             }
                         }
@@ -636,7 +636,8 @@ namespace PelviVan.ucPopups {
         {
             if (CodigoCliente != "cobranza")
             {
-                Init();
+                if (Capturer == null)
+                    Init();
                 Start();
                 System.Threading.Thread proceso = new System.Threading.Thread(procesoBoton);
                 if (cambioSaldo > 0 && tabla.Rows.Count > 0 && lectorConectado && verificarpermisosUsuarios())
