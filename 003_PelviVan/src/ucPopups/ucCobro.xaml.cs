@@ -210,6 +210,11 @@ namespace PelviVan.ucPopups
 
                 if (CodigoCliente != "cobranza" && _TipoMovimiento != "Pagos")
                 {
+                    if (Cliente == null)
+                    {
+                        MensajeAbajo("No se pudo leer el crédito del cliente.");
+                        return;
+                    }
                     string consultaNota = "SELECT TOP 1 Folio FROM [Tabla]documentoventa WHERE ReceptorFacturacion = '" + Sql(CodigoCliente) + "' AND Saldo > 0";
                     string notaRelacionada = ad.DatoTablas(consultaNota, "");
                     string permisoLimite = PermisoUsuario.Rows[0]["LimiteCredito"].ToString();
@@ -242,7 +247,7 @@ namespace PelviVan.ucPopups
                     if (avisos != "")
                         MensajeAbajo("El Cliente tiene:" + avisos);
 
-                    NuevoCreditoEjercido(CreditoEjercido + Convert.ToDouble(txtSaldo.Text), CodigoCliente);
+                    NuevoCreditoEjercido(CreditoEjercido + Math.Max(0d, Convert.ToDouble(txtSaldo.Text)), CodigoCliente);
                     if (Convert.ToDouble(txtSaldo.Text) > 0d)
                         SaldoSync = true;
                 }
@@ -620,14 +625,14 @@ namespace PelviVan.ucPopups
                     MensajeAbajo("No se pueden usar puntos con el cliente Predefinido");
                     UsarPuntos = false;
                     if (txtTotal != null)
-                        txtTotal.Text = Convert.ToString(recivedTotal - (Convert.ToDouble(txtTotal2.Text) + Convert.ToDouble(txtTotal3.Text)));
+                        txtTotal.Text = Convert.ToString(recivedTotal - (Helper.stringToDouble(txtTotal2.Text) + Helper.stringToDouble(txtTotal3.Text)));
                 }
                 else
                 {
                     UsarPuntos = true;
                     if (txtTotal3.Text != null && Convert.ToDecimal(txtTotal3.Text) > Convert.ToDecimal(recivedTotal))
                         txtTotal3.Text = Convert.ToString(recivedTotal);
-                    string restante = Convert.ToString(Convert.ToDecimal(recivedTotal) - (Convert.ToDecimal(txtTotal3.Text) + Convert.ToDecimal(txtTotal2.Text)));
+                    string restante = Convert.ToString(Convert.ToDecimal(recivedTotal) - (Convert.ToDecimal(txtTotal3.Text) + Helper.stringToDecimal(txtTotal2.Text)));
                     if (Convert.ToDecimal(restante) <= 0m)
                         restante = "0";
                     txtTotal.Text = restante;
@@ -639,7 +644,7 @@ namespace PelviVan.ucPopups
             {
                 UsarPuntos = false;
                 if (txtTotal != null)
-                    txtTotal.Text = Convert.ToString(recivedTotal - (Convert.ToDouble(txtTotal2.Text) + Convert.ToDouble(txtTotal3.Text)));
+                    txtTotal.Text = Convert.ToString(recivedTotal - (Helper.stringToDouble(txtTotal2.Text) + Helper.stringToDouble(txtTotal3.Text)));
             }
         }
 
@@ -732,6 +737,7 @@ namespace PelviVan.ucPopups
         {
             try
             {
+                End();
                 Capturer = new DPFP.Capture.Capture();
                 ver = new DPFP.Verification.Verification();
                 if (Capturer != null)
@@ -1052,10 +1058,10 @@ namespace PelviVan.ucPopups
                 else if (MontoSeleccionado == "txtTotal3") texto = txtTotal3.Text;
                 if (esNumero)
                 {
-                    int monto = 0;
+                    decimal monto = 0m;
                     if (MontoModificado && texto != "")
-                        monto = Convert.ToInt16(texto);
-                    monto += Convert.ToInt16(boton.Tag.ToString());
+                        monto = Helper.stringToDecimal(texto);
+                    monto += valor;
                     texto = monto.ToString();
                 }
                 if (MontoSeleccionado == "txtTotal") txtTotal.Text = texto;
