@@ -106,7 +106,11 @@ namespace PelviVan.ucPopups
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                MessageBox.Show("No se pudo validar el precio");
+                return;
+            }
 
             _data.Add(txtDescripcionAvanzada.Text);
             _data.Add(txtCantidad.Text);
