@@ -125,11 +125,12 @@ namespace PelviVan.ucPopups
                     }
                     j++;
 
-                    // Rows with zero or negative quantity are skipped. A non-numeric value or one
-                    // above 32767 throws, and the rows after it are not printed. Click runs before
+                    // A decimal quantity prints its whole part; rows below one or not numeric are
+                    // skipped, and the rows after them are still printed. Click runs before
                     // CloseDialogCommand, so the grid is still shown here.
-                    if (Convert.ToInt16(cantidad) > 0)
-                        impEtiq.ImprimirEtiquetaArticulos(codigo, codBarra, descripcion, precio, cantidad, _nombreImpresora, ucListadoArticulos.obtenerFormatoImpresion(), ucListadoArticulos.obtenerModoImpresion());
+                    decimal cantidadNum;
+                    if (decimal.TryParse(cantidad, out cantidadNum) && cantidadNum >= 1)
+                        impEtiq.ImprimirEtiquetaArticulos(codigo, codBarra, descripcion, precio, Math.Truncate(cantidadNum).ToString(), _nombreImpresora, ucListadoArticulos.obtenerFormatoImpresion(), ucListadoArticulos.obtenerModoImpresion());
                 }
 
         }
