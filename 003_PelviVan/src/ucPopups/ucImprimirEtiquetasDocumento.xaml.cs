@@ -58,7 +58,7 @@ namespace PelviVan.ucPopups
                 if (c != null && c.IsChecked == true)
                 {
                     DataGridRow dgr = (DataGridRow)GridDesglose.ItemContainerGenerator.ContainerFromItem(item);
-                    if (TablaSeries.Rows.Count > 0)
+                    if (TablaSeries.Rows.Count > 0 && TablaSeries.Rows.Cast<DataRow>().Any(r => r["CodigoArticulo"].ToString() == ((TextBlock)GridDesglose.Columns[1].GetCellContent(dgr)).Text))
                     {
                         Codigo = ((TextBlock)GridDesglose.Columns[1].GetCellContent(dgr)).Text;
                         for (int i = 0; i < TablaSeries.Rows.Count; i++)
@@ -228,7 +228,8 @@ namespace PelviVan.ucPopups
                         }
                     }
 
-                    if (ds.Tables[1].Rows.Count > 0)
+                    TablaSeries = new DataTable();
+                    if (ds.Tables.Count > 1 && ds.Tables[1].Rows.Count > 0)
                     {
                         DesgloseSeries = ds.Tables[1];
                         if (CantidadEtiquetas == "1")
@@ -256,13 +257,18 @@ namespace PelviVan.ucPopups
                         btnSeries.Visibility = Visibility.Visible;
                     }
                     else
+                    {
                         btnSeries.Visibility = Visibility.Collapsed;
+                        DesgloseSeries = null;
+                    }
 
                     GridDesglose.ItemsSource = ds.Tables[0].DefaultView;
                     TablaDesglose = ds.Tables[0];
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MessageBox.Show("Error al cargar el desglose del documento: " + ex.Message);
+                    return;
                     
                 }
 
@@ -376,6 +382,8 @@ namespace PelviVan.ucPopups
 
                 DataGridRow dgr = (DataGridRow)GridDesglose.ItemContainerGenerator.ContainerFromItem(item);
 
+                if (dgr == null)
+                    continue;
                 Codigo = ((TextBlock)GridDesglose.Columns[1].GetCellContent(dgr)).Text;
                 NumeroArticulo = ((TextBlock)GridDesglose.Columns[2].GetCellContent(dgr)).Text;
                 
@@ -414,7 +422,12 @@ namespace PelviVan.ucPopups
             {
                 TablaSeries = ((DataView)(GridSeries.ItemsSource)).ToTable();
 
-                int CantidadValor = Convert.ToInt32(((TextBox)e.EditingElement).Text);
+                int CantidadValor;
+                if (!int.TryParse(((TextBox)e.EditingElement).Text, out CantidadValor))
+                {
+                    ((TextBox)e.EditingElement).Text = TablaSeries.Rows[row][col].ToString();
+                    return;
+                }
                 TablaSeries.Rows[row][col] = CantidadValor.ToString();
                 for (int i = 0; i < DesgloseSeries.Rows.Count; i++)
                 {
