@@ -108,9 +108,10 @@ namespace PelviVan.ucPopups
 
             DateTime fechaActual = objDAl.Fecha();
 
-            // A promised date earlier than the date returned by objDAl.Fecha() is replaced by that
-            // value.
-            if (DateTime.Compare(Convert.ToDateTime(dpFechaPrometido.Text), fechaActual) < 0)
+            // A missing or unreadable promised date, or one earlier than the date returned by
+            // objDAl.Fecha(), is replaced by that value.
+            DateTime fechaPrometido;
+            if (!DateTime.TryParse(dpFechaPrometido.Text, out fechaPrometido) || DateTime.Compare(fechaPrometido, fechaActual) < 0)
             {
                 App.SessionValoresDocumento[17] = fechaActual.ToString();
             }
@@ -383,6 +384,7 @@ namespace PelviVan.ucPopups
 
             CapturarPreferido___Compra__Checkbox.IsChecked = Convert.ToBoolean(Capturar);
             Acumular__Venta__Checkbox.IsChecked = Convert.ToBoolean(AcumularVenta);
+            ValAcumularVenta = Convert.ToBoolean(AcumularVenta);
             // Slot 7 always takes the configured value, while slot 8 is filled only when the
             // document has none yet.
             App.SessionValoresDocumento[7] = AcumularVenta;
