@@ -91,6 +91,9 @@ namespace PelviVan.ucPopups
                     WM.ValoresSesionEmpresa(Codigo, Sucursal, NombreComercial);
 
                     WM.EmpresaSeleccionada(out Error, Codigo, App.SessionCurrentUser, App.SessionContrasenaUsuario);
+
+                    if (!string.IsNullOrEmpty(Error))
+                        throw new Exception("Error seleccionando la empresa: " + Error);
                 });
 
                 btnCancelar.Visibility = Visibility.Visible;
@@ -98,8 +101,11 @@ namespace PelviVan.ucPopups
             }
             catch (Exception ex)
             {
-                // On failure the list and Aceptar stay disabled and the dialog stays open.
+                // On failure the dialog closes with "Cancelar" as the result.
                 logger.Error(ex, "Error seleccionando la empresa.");
+                App.SessionBotonDialogo = "Cancelar";
+                btnCancelar.Visibility = Visibility.Visible;
+                btnCancelar.Command.Execute(null);
             }
         }
 
