@@ -733,10 +733,20 @@ namespace PelviVan
                     else
                     {
                         MessageBox.Show("No se encuentra conectado a internet, comprobar que se tenga conexión y vuelva a intenterlo");
+                        Dispatcher.Invoke(() =>
+                        {
+                            verBoton = true;
+                            verProgreso = false;
+                        });
                     }
                 });
             }
-            else MessageBox.Show(App.SessionCargandoDatos + "... espere unos segundos.");
+            else
+            {
+                MessageBox.Show(App.SessionCargandoDatos + "... espere unos segundos.");
+                verBoton = true;
+                verProgreso = false;
+            }
         }
 
         /// <summary>
