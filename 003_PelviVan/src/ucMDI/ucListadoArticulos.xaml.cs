@@ -325,8 +325,7 @@ namespace PelviVan.ucMDI
             if (inicio)
             {
 
-                short paginaNumero;
-                if (txtNumPag.Text != "" && (!short.TryParse(txtNumPag.Text, out paginaNumero) || paginaNumero < 1)) return;
+                if (txtNumPag.Text != "" && (!short.TryParse(txtNumPag.Text, out short paginaNumero) || paginaNumero < 1)) return;
 
                 Pagina = txtNumPag.Text;
 

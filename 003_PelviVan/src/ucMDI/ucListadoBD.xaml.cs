@@ -225,8 +225,7 @@ namespace PelviVan.ucMDI
         {
             if (inicio)
             {
-                short numPag;
-                if (txtNumPag.Text != "" && (!short.TryParse(txtNumPag.Text, out numPag) || numPag < 1))
+                if (txtNumPag.Text != "" && (!short.TryParse(txtNumPag.Text, out short numPag) || numPag < 1))
                     return;
                 Pagina = txtNumPag.Text;
                 if (Pagina != "")

@@ -58,7 +58,7 @@ namespace PelviVan.ucPopups
                 if (c != null && c.IsChecked == true)
                 {
                     DataGridRow dgr = (DataGridRow)GridDesglose.ItemContainerGenerator.ContainerFromItem(item);
-                    if (TablaSeries.Rows.Count > 0 && TablaSeries.Rows.Cast<DataRow>().Any(r => r["CodigoArticulo"].ToString() == ((TextBlock)GridDesglose.Columns[1].GetCellContent(dgr)).Text))
+                    if (TablaSeries.Rows.Cast<DataRow>().Any(r => r["CodigoArticulo"].ToString() == ((TextBlock)GridDesglose.Columns[1].GetCellContent(dgr)).Text))
                     {
                         Codigo = ((TextBlock)GridDesglose.Columns[1].GetCellContent(dgr)).Text;
                         for (int i = 0; i < TablaSeries.Rows.Count; i++)

@@ -95,18 +95,16 @@ namespace PelviVan.ucPopups
                     if (!string.IsNullOrEmpty(Error))
                         throw new Exception("Error seleccionando la empresa: " + Error);
                 });
-
-                btnCancelar.Visibility = Visibility.Visible;
-                btnCancelar.Command.Execute(null);
             }
             catch (Exception ex)
             {
                 // On failure the dialog closes with "Cancelar" as the result.
                 logger.Error(ex, "Error seleccionando la empresa.");
                 App.SessionBotonDialogo = "Cancelar";
-                btnCancelar.Visibility = Visibility.Visible;
-                btnCancelar.Command.Execute(null);
             }
+
+            btnCancelar.Visibility = Visibility.Visible;
+            btnCancelar.Command.Execute(null);
         }
 
         /// <summary>
