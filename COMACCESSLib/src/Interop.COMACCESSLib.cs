@@ -44,7 +44,7 @@ namespace COMACCESSLib
                         0x15, 0xa9,
                         0x14, 0xe5});
             m_ConnectionPointContainer.FindConnectionPoint(ref eventsGuid, out pCP);
-            m_ConnectionPoint = (IConnectionPoint)pCP;
+            m_ConnectionPoint = pCP;
             m_aEventSinkHelpers = new System.Collections.ArrayList();
         }
 
