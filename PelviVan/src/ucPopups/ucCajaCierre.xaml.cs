@@ -156,8 +156,8 @@ namespace PelviVan.ucPopups
                 //Modifica la caja
                 string result = CorteCaja.Modificar(App.SessionFolioCaja,//Folio Caja
                                                         Gastos,//GastosEfectuados
-                                                        null,//Observaciones
-                                                        App.SessionCurrentUser,//ObservacionesUsuario
+                                                        null,//FechaCierre
+                                                        App.SessionCurrentUser,//UsuarioCierre
                                                         controllers.Helper.stringToDouble(App.SessionTipoCambio),//TipoCambio
                                                         controllers.Helper.stringToDouble(txt1000.Text),//Denominaciones
                                                         controllers.Helper.stringToDouble(txt500.Text),
@@ -183,8 +183,8 @@ namespace PelviVan.ucPopups
                                                         controllers.Helper.stringToDouble(txtMonederoElectronico.Text),
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(0),
-                                                        Convert.ToDouble(controllers.Helper.stringToDouble(txtValeRegistrado.Text)),//ValesTemporal
-                                                        Convert.ToDouble(controllers.Helper.stringToDouble(txtVale.Text)),//Vales
+                                                        controllers.Helper.stringToDouble(txtValeRegistrado.Text),//ValesTemporal
+                                                        controllers.Helper.stringToDouble(txtVale.Text),//Vales
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(0),
@@ -205,14 +205,14 @@ namespace PelviVan.ucPopups
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(0),
-                                                        Convert.ToDouble(controllers.Helper.stringToDouble(txtTarjetaDebitoRegistrado.Text)),
-                                                        Convert.ToDouble(controllers.Helper.stringToDouble(txtTarjetaDebito.Text)),
+                                                        controllers.Helper.stringToDouble(txtTarjetaDebitoRegistrado.Text),
+                                                        controllers.Helper.stringToDouble(txtTarjetaDebito.Text),
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(0),
                                                         Convert.ToDouble(0),
-                                                        Convert.ToDouble(obtenerTotalRegistrado()),
-                                                        Convert.ToDouble(totalContado),
+                                                        obtenerTotalRegistrado(),
+                                                        totalContado,
                                                         App.SessionCurrentUser,
                                                         this.txtAdicional1.Text,
                                                         this.txtAdicional2.Text,
@@ -226,7 +226,7 @@ namespace PelviVan.ucPopups
                     ad.RegistroModificado("UPDATE [Tabla]configuraciones SET Valor='' WHERE Dato='FolioTMP'", "", "");
                     clsWpfModelo mC = new clsWpfModelo();
                     string adv;
-                    mC.ImpresionModoTexto(out adv, App.SessionFolioCaja, "CorteCaja", "1",true);
+                    mC.ImpresionModoTexto(out adv, App.SessionFolioCaja, "CorteCaja", _NumeroCopias,true);
 
                     string resultadoS = "";
                     // The two sync steps always run in turn. A message from either is shown but
@@ -262,19 +262,19 @@ namespace PelviVan.ucPopups
         private void contarEfectivo(object sender, RoutedEventArgs e)
         {
 
-            double c = controllers.Helper.stringToDouble(txt1000.Text) * 1000;
-            double s = controllers.Helper.stringToDouble(txt500.Text) * 500;
-            double t = controllers.Helper.stringToDouble(txt200.Text) * 200;
-            double x = controllers.Helper.stringToDouble(txt100.Text) * 100;
-            double y = controllers.Helper.stringToDouble(txt50.Text) * 50;
-            double e1 = controllers.Helper.stringToDouble(txt20.Text) * 20;
-            double b = controllers.Helper.stringToDouble(txt10.Text) * 10;
-            double d = controllers.Helper.stringToDouble(txt5.Text) * 5;
-            double d1 = controllers.Helper.stringToDouble(txt2.Text) * 2;
-            double d2 = controllers.Helper.stringToDouble(txt1.Text) * 1;
-            double c50 = controllers.Helper.stringToDouble(txtcen50.Text) * 0.5;
+            double importe1000 = controllers.Helper.stringToDouble(txt1000.Text) * 1000;
+            double importe500 = controllers.Helper.stringToDouble(txt500.Text) * 500;
+            double importe200 = controllers.Helper.stringToDouble(txt200.Text) * 200;
+            double importe100 = controllers.Helper.stringToDouble(txt100.Text) * 100;
+            double importe50 = controllers.Helper.stringToDouble(txt50.Text) * 50;
+            double importe20 = controllers.Helper.stringToDouble(txt20.Text) * 20;
+            double importe10 = controllers.Helper.stringToDouble(txt10.Text) * 10;
+            double importe5 = controllers.Helper.stringToDouble(txt5.Text) * 5;
+            double importe2 = controllers.Helper.stringToDouble(txt2.Text) * 2;
+            double importe1 = controllers.Helper.stringToDouble(txt1.Text) * 1;
+            double importeCen50 = controllers.Helper.stringToDouble(txtcen50.Text) * 0.5;
 
-            double total = c + s + t + x + y + e1 + b + d + d1 + d2 + c50;
+            double total = importe1000 + importe500 + importe200 + importe100 + importe50 + importe20 + importe10 + importe5 + importe2 + importe1 + importeCen50;
 
             // The difference is counted minus expected. A positive value means more cash was
             // counted than expected.

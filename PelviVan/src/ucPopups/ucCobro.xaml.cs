@@ -367,8 +367,7 @@ namespace PelviVan.ucPopups
                 user = App.SessionCurrentUser;
             string error = "";
             string consulta = "SELECT NotaPendiente, NotaVencida, LimiteCredito, EstatusSuspendido, AprobacionCreditos FROM usuarios WHERE Usuario  = '" + Sql(user) + "' AND CodigoEmpresa = '[Tabla]';";
-            DataTable permisos = ad.RegistroConsultado(out error, consulta);
-            return permisos;
+            return ad.RegistroConsultado(out error, consulta);
         }
 
         private bool verificarpermisosUsuarios()

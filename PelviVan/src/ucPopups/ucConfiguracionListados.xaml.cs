@@ -15,11 +15,11 @@ namespace PelviVan.ucPopups
         #region Variables
         //Clases
         clsConfiguracion Configuracion;
+        private String _nombreListado;
         /// <summary>
         /// Static, so shared by every instance. This field and the next hold what
         /// actualizarConfiguracionNoBoleana returned on the last Aceptar, not the raw text.
         /// </summary>
-        private String _nombreListado;
         static String _filtros;
         static String _campos;
         #endregion

@@ -50,13 +50,13 @@ namespace PelviVan.ucPopups
 
             try
             {
-                String reader;
+                String Error;
 
                 ad = new clsAccesoDatos();
 
-                Limites = ad.RegistroConsultado(out reader, "SELECT LimiteInferiorPrecio, LimiteSuperiorPrecio " +
+                Limites = ad.RegistroConsultado(out Error, "SELECT LimiteInferiorPrecio, LimiteSuperiorPrecio " +
                                                  "FROM usuarios " +
-                                                 "WHERE usuario = " + "'" + App.SessionCurrentUser.ToString().Replace("'", "''") + "'" + " " +
+                                                 "WHERE usuario = " + "'" + App.SessionCurrentUser.Replace("'", "''") + "'" + " " +
                                                  "AND CodigoEmpresa = " + "'[Tabla]'" + ";");
 
                 // If the user row is missing, this throws, FillComboBox is skipped and the price
@@ -136,7 +136,6 @@ namespace PelviVan.ucPopups
         /// <param name="e"></param>
         private void txt_GotFocus(object sender, RoutedEventArgs e)
         {
-            var textBox = sender as ComboBox;
 
         }
 
@@ -161,13 +160,13 @@ namespace PelviVan.ucPopups
             try
             {
                 string sqlSentence;
-                String reader;
+                String Error;
 
                 sqlSentence = "SELECT Precio1, Precio2, Precio3, Precio4, Precio5, PrecioVentaPieza " +
                                     " FROM [Tabla]articulos " +
                                     " WHERE codigo = " + "'" + codigo.Replace("'", "''") + "'" + ";";
 
-                Articulos = ad.RegistroConsultado(out reader, sqlSentence);
+                Articulos = ad.RegistroConsultado(out Error, sqlSentence);
                 // Adds each price that lies between the user's two limit columns and isn't "0".
                 // With Precio2..Precio4 as limits and prices 10,12,15,18,20,14, the list gets
                 // 12,15,18,14.
@@ -177,12 +176,12 @@ namespace PelviVan.ucPopups
                     // passes. The name is cleared again below.
                     if(LimiteInferior == "")
                     {
-                        LimiteInferior = Articulos.Columns[i].ColumnName.ToString();
+                        LimiteInferior = Articulos.Columns[i].ColumnName;
                         flagInferior = true;
                     }
                     if(LimiteSuperior == "")
                     {
-                        LimiteSuperior = Articulos.Columns[i].ColumnName.ToString();
+                        LimiteSuperior = Articulos.Columns[i].ColumnName;
                         flagSuperior = true;
                     }
                     if ((Convert.ToDecimal(Articulos.Rows[0][i].ToString()) >= Convert.ToDecimal(Articulos.Rows[0][LimiteInferior].ToString()) &&

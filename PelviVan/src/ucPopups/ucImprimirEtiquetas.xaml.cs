@@ -50,7 +50,7 @@ namespace PelviVan.ucPopups
 
                 // The label count is whatever expression obtenerCantidadEtiquetas returns,
                 // selected for this article code.
-                C = con.DatoTablas("SELECT " + ucListadoArticulos.obtenerCantidadEtiquetas() + " FROM [Tabla]articulos WHERE Codigo='" + ElementosSeleccionados[i, 0].ToString().Replace("'", "''") + "'", "");
+                C = con.DatoTablas("SELECT " + ucListadoArticulos.obtenerCantidadEtiquetas() + " FROM [Tabla]articulos WHERE Codigo='" + ElementosSeleccionados[i, 0].Replace("'", "''") + "'", "");
                 P = ElementosSeleccionados[i, 3];
                 // Parsing and currency format use the current culture. A non-numeric price throws
                 // and stops the constructor.

@@ -121,7 +121,7 @@ namespace PelviVan.ucPopups
             "LEFT JOIN [Tabla]clientesdireccion  O ON O.Codigocliente = P.Codigo  AND C.SucursalFacturacion = O.Sucursal " +
             "LEFT JOIN [Tabla]equipos E ON E.Codigo = C.CodigoEquipo";
 
-            where = "C.Folio LIKE '%" + txtBuscarElemento.Text.ToString().Replace("'", "''") + "%'";
+            where = "C.Folio LIKE '%" + txtBuscarElemento.Text.Replace("'", "''") + "%'";
 
             column = "C.Folio" + filtroDocumento + ", FORMAT(C.Total,'F2','es-MX') AS Total, C.Estado";
 
@@ -142,8 +142,8 @@ namespace PelviVan.ucPopups
                 DataSet ds = new DataSet();
 
                 var resultado = System.Convert.FromBase64String(Datos);
-                var encoder = System.Text.Encoding.GetEncoding("utf-8").GetString(resultado);
-                ds.ReadXml(new System.Xml.XmlTextReader(new System.IO.StringReader(encoder)));
+                var xml = System.Text.Encoding.GetEncoding("utf-8").GetString(resultado);
+                ds.ReadXml(new System.Xml.XmlTextReader(new System.IO.StringReader(xml)));
                 GridDocumento.ItemsSource = ds.Tables[0].DefaultView;
             }
             catch (Exception ex)
@@ -181,7 +181,7 @@ namespace PelviVan.ucPopups
                 string desgloseserie;
                 DataSet ds = new DataSet();
                 desglose = "desglose" + valorCombo + " AS des, [Tabla]articulos as art";
-                where = where = "des.FolioDocumento = '" + drv["Folio"].ToString().Replace("'", "''") + "' AND des.Estado = 'Activo' AND art.Codigo = des.CodigoArticulo";
+                where = "des.FolioDocumento = '" + drv["Folio"].ToString().Replace("'", "''") + "' AND des.Estado = 'Activo' AND art.Codigo = des.CodigoArticulo";
                 column = "des.CodigoArticulo AS Codigo, des.NumeroArticulo AS 'NumeroArticulo',art.CodigoBarras AS 'CodigoBarras', art.Descripcion AS 'Descripcion', des.Cantidad AS Cantidad, des.ValorUnitario AS Precio,des.subImporte AS 'Sub-Importe', des.Importe AS Importe";
                 desgloseserie = "series" + valorCombo;
                 where2 = "FolioDocumento = '" + drv["Folio"].ToString().Replace("'", "''") + "'";
@@ -207,11 +207,11 @@ namespace PelviVan.ucPopups
 
                     var resultado = System.Convert.FromBase64String(Datos1);
                     var resultado2 = System.Convert.FromBase64String(Datos2);
-                    var encoder = System.Text.Encoding.GetEncoding("utf-8").GetString(resultado);
-                    var encoder2 = System.Text.Encoding.GetEncoding("utf-8").GetString(resultado2);
+                    var xmlDesglose = System.Text.Encoding.GetEncoding("utf-8").GetString(resultado);
+                    var xmlSeries = System.Text.Encoding.GetEncoding("utf-8").GetString(resultado2);
 
-                    ds.ReadXml(new System.Xml.XmlTextReader(new System.IO.StringReader(encoder)));
-                    ds.ReadXml(new System.Xml.XmlTextReader(new System.IO.StringReader(encoder2)));
+                    ds.ReadXml(new System.Xml.XmlTextReader(new System.IO.StringReader(xmlDesglose)));
+                    ds.ReadXml(new System.Xml.XmlTextReader(new System.IO.StringReader(xmlSeries)));
 
                     ds.Tables[0].Columns["Codigo"].ReadOnly = true;
                     ds.Tables[0].Columns["CodigoBarras"].ReadOnly = true;

@@ -28,18 +28,18 @@ namespace PelviVan.ucPopups
 
         public bool Mostrando { get; set; }
 
-        public bool CompanyName
+        public bool Ocupado
         {
             // Bindings call GetValue and SetValue directly, so these wrappers must do nothing
             // else.
-            get => (bool)this.GetValue(CompanyNameProperty);
-            set => this.SetValue(CompanyNameProperty, value);
+            get => (bool)this.GetValue(OcupadoProperty);
+            set => this.SetValue(OcupadoProperty, value);
         }
         /// <summary>
         /// Registered under the same name as the wrapper property, with false as the default.
         /// </summary>
-        public static readonly DependencyProperty CompanyNameProperty =
-            DependencyProperty.Register("CompanyName", typeof(bool), typeof(ucPopupAviso), new UIPropertyMetadata(false));
+        public static readonly DependencyProperty OcupadoProperty =
+            DependencyProperty.Register("Ocupado", typeof(bool), typeof(ucPopupAviso), new UIPropertyMetadata(false));
 
 
 
@@ -54,7 +54,7 @@ namespace PelviVan.ucPopups
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            CompanyName = true;
+            Ocupado = true;
 
             // Progreso Bar
             this.Progreso = -1; // <- Inicia Indeterminado o asociar al binding a una varibale -1
@@ -67,7 +67,7 @@ namespace PelviVan.ucPopups
             MessageBox.Show("Espera...");
 
             this.Progreso = 100;
-            CompanyName = false;
+            Ocupado = false;
         }
 
         private void btnAceptar_Click(object sender, RoutedEventArgs e)
