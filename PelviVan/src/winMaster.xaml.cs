@@ -530,7 +530,7 @@ namespace PelviVan
         /// position, with column 2 as Saldo and column 3 as NombreEmpresa, so the SELECT list order
         /// must stay as it is.
         /// </summary>
-        private DataTable ClienteMostrador(string Codigo_Cliente)
+        private DataTable ClienteMostrador(string Folio)
         {
             clsAccesoDatos accesoDatos = new clsAccesoDatos();
             string Error = "";
@@ -539,7 +539,7 @@ namespace PelviVan
                               "[Tabla]clientes.NombreEmpresa " +
                               "FROM [Tabla]clientes " +
                               "INNER JOIN [Tabla]documentoventa ON [Tabla]clientes.Codigo = [Tabla]documentoventa.ReceptorFacturacion " +
-                              "WHERE [Tabla]documentoventa.Folio= '" + SqlTexto(Codigo_Cliente)  + "';";
+                              "WHERE [Tabla]documentoventa.Folio= '" + SqlTexto(Folio)  + "';";
             Lista = accesoDatos.RegistroConsultado(out Error, Consulta);
         
             return Lista;
@@ -898,7 +898,7 @@ namespace PelviVan
             {
                 MostrarSnackBar(ex.Message);
             }
-            cmbFontSize.SelectedItem = Convert.ToDouble(this.FontSize);
+            cmbFontSize.SelectedItem = this.FontSize;
         }
 
         public bool verBoton

@@ -201,7 +201,7 @@ namespace PelviVan.ucMDI
                 // An empty line id adds a new line. While the folio box is still empty, the folio
                 // returned in slot 1 becomes this document's folio. Slot 0 is "" on success,
                 // otherwise a message.
-                List<string> dt = await ClsArticulo.obtenerCantidad("",
+                data = await ClsArticulo.obtenerCantidad("",
                                                                     "Venta",
                                                                     varFolioDocumento.Text,
                                                                     "",
@@ -251,7 +251,6 @@ namespace PelviVan.ucMDI
                 // Slot 0 decides what happens. "" and the negative-inventory notice both keep the
                 // line and reload the grid. "No hay suficientes Existencias" leaves the document
                 // and the folio unchanged. Any other text leaves the screen as it was.
-                data = dt;
                 //Colocar en el texto de folio de documento
                 //¿Marca errores?, -> Muestra algun mensaje y resetea la caja del articulo, sino -> recalcula desglose
                 if (data[0] == "") //Sin errores.
@@ -323,13 +322,13 @@ namespace PelviVan.ucMDI
                 cmbTipoDescuento.Text = _SessionValoresDocumento[10];
             else
                 _SessionValoresDocumento[10] = cmbTipoDescuento.Text;
-            String _directorioBaseDatos;
+            String ErrorConfiguracion;
             clsAccesoDatosGeneral AccesoGeneral = new clsAccesoDatosGeneral();
             AccesoGeneral.DireccionBD = @"C:\Selvenix\PelviVan";
             AccesoGeneral.Aplicacion = "WPF";
             // The copy count comes from the local configuration, defaulting to "1".
             // UserControl_GotFocus reads it again on every focus change.
-            _NumeroCopias = AccesoGeneral.DatoConfiguracion(out _directorioBaseDatos, "CopiasDocumentos", "1");
+            _NumeroCopias = AccesoGeneral.DatoConfiguracion(out ErrorConfiguracion, "CopiasDocumentos", "1");
             cmbNumeroCopias.Text = _NumeroCopias;
         }
 
@@ -536,7 +535,7 @@ namespace PelviVan.ucMDI
 
                     if (varFolioDocumento.Text != "")
                     {
-                        clsDocumentoVenta Accceso = new clsDocumentoVenta();
+                        clsDocumentoVenta DocVenta = new clsDocumentoVenta();
 
                         //Devuelve los valores de las configuraciones.
                         ucSeleccionaCliente SeleccionCliente = new ucSeleccionaCliente(_SessionValoresDocumento);
@@ -545,7 +544,7 @@ namespace PelviVan.ucMDI
                         string Estado = "Capturando";
                         // Blank article fields together with the "Guardar" mode save the header
                         // only.
-                        Accceso.guardarDesglose(out Error,
+                        DocVenta.guardarDesglose(out Error,
                                                     "",
                                                     "Venta",
                                                     varFolioDocumento.Text,
@@ -955,8 +954,8 @@ namespace PelviVan.ucMDI
         {
             var model = new clsWpfModelo();
             // Only "True" or "true" turns the tabs on. Any other value leaves the panel empty.
-            string test = Acceso.DatoConfiguracion("MostrarClasificaciones");
-            if (test == "True" || test == "true")
+            string MostrarClasificaciones = Acceso.DatoConfiguracion("MostrarClasificaciones");
+            if (MostrarClasificaciones == "True" || MostrarClasificaciones == "true")
             {
                 string[] Data;
                 model.ListarClasificaciones(out Error, out Data);
@@ -1002,10 +1001,10 @@ namespace PelviVan.ucMDI
         private void chipBotonArticulo_MouseRightButtonDown(object sender, RoutedEventArgs e)
         {
             App.SessionNombreDialogo = "CalculadorachipBotonArticulo";
-            ucCalculadora BotonesArticulos = new ucCalculadora(App.SessionCodigoArticulo);
+            ucCalculadora Calculadora = new ucCalculadora(App.SessionCodigoArticulo);
             // Show is not awaited, so the next line runs at once, while the calculator is still
             // open.
-            DialogHost.Show(BotonesArticulos, "DocumentoDialog");
+            DialogHost.Show(Calculadora, "DocumentoDialog");
             // The panel closes after each use unless the toggle pins it open.
             if (tglMostrarBotonesArticulos.IsChecked == false) expBotonesArticulos.IsExpanded = false;
         }
@@ -1158,7 +1157,7 @@ namespace PelviVan.ucMDI
 
             List<string> data = new List<string>();
 
-            List<string> dt = await ClsArticulo.obtenerCantidad("",
+            data = await ClsArticulo.obtenerCantidad("",
                                                                 "Venta",
                                                                 varFolioDocumento.Text,
                                                                 "",
@@ -1206,7 +1205,6 @@ namespace PelviVan.ucMDI
                                                                 ); ;
 
             //Colocar en el texto de folio de documento
-            data = dt;
             //¿Marca errores?, -> Muestra algun mensaje y resetea la caja del articulo, sino -> recalcula desglose
             if (data[0] == "") //Sin errores.
             {
@@ -1584,14 +1582,14 @@ namespace PelviVan.ucMDI
             // gridDesglose.SelectedItems.
             if (App.SessionBotonDialogo == "Aceptar")
             {
-                clsDocumentoVenta Accceso = new clsDocumentoVenta();
+                clsDocumentoVenta DocVenta = new clsDocumentoVenta();
 
                 //Devuelve los valores de las configuraciones.
                 ucSeleccionaCliente SeleccionCliente = new ucSeleccionaCliente(_SessionValoresDocumento);
 
                 // The header is saved before the payments and the upload, so both work with the
                 // current client and totals.
-                Accceso.guardarDesglose(out Error,
+                DocVenta.guardarDesglose(out Error,
                                         "",
                                         "Venta",
                                         varFolioDocumento.Text,
@@ -1684,7 +1682,7 @@ namespace PelviVan.ucMDI
                         // The drawer opens after all payments are recorded.
                         WM.AbrirCajon(_AbrirCajon, _ImpresoraCajon);
 
-                        Accceso.CambiarEstadoDocumento("venta", varFolioDocumento.Text, "");
+                        DocVenta.CambiarEstadoDocumento("venta", varFolioDocumento.Text, "");
                     }
                     else
                     {
@@ -1693,16 +1691,16 @@ namespace PelviVan.ucMDI
                         var codigoAleatorio = Acceso.DatoTablas("SELECT FolioAleatorio FROM [Tabla]documentoventa WHERE Folio = '" + EscaparSql(varFolioDocumento.Text) + "'");
 
 
-                        clsSincronizar wm = new clsSincronizar();
+                        clsSincronizar Sincro = new clsSincronizar();
 
-                        wm.SubirDatos(out Error, false);
+                        Sincro.SubirDatos(out Error, false);
                         varFolioDocumento.Text = Acceso.DatoTablas("SELECT Folio From [Tabla]documentoventa WHERE FolioAleatorio = '" + EscaparSql(codigoAleatorio) + "'");
 
-                        Accceso.CambiarEstadoDocumento("venta", codigoAleatorio, "");
+                        DocVenta.CambiarEstadoDocumento("venta", codigoAleatorio, "");
 
                     }
                     // This runs in both paths, with whatever folio is now in the box.
-                    Accceso.CambiarEstadoDocumento("venta", varFolioDocumento.Text, "");
+                    DocVenta.CambiarEstadoDocumento("venta", varFolioDocumento.Text, "");
 
                     // This is false for Ctrl+G and F6.
                     if (Imprimir)
@@ -1753,16 +1751,16 @@ namespace PelviVan.ucMDI
                 {
                     Tablas = new string[] { "Articulos", "Clientes", "CobroCancelado", "CobroNuevo", "DocumentoVenta", "VentaCancelada" };
                 }
-                clsSincronizar wm = new clsSincronizar();
+                clsSincronizar Sincro = new clsSincronizar();
                 String Error = "";
                 // This runs on a worker thread. The local Error hides the field of the same name.
                 await Task.Run(() =>
                 {
 
 
-                    wm.SubirDatos(out Error, false);
+                    Sincro.SubirDatos(out Error, false);
                     if (Error != "") MessageBox.Show(Error);
-                    wm.SincronizarDatos(out Error, Tablas);
+                    Sincro.SincronizarDatos(out Error, Tablas);
 
                     if (Error == "")
                         Error = "Sincronizacion terminada correctamente.";
@@ -1868,17 +1866,17 @@ namespace PelviVan.ucMDI
         private void UserControl_GotFocus(object sender, RoutedEventArgs e)
         {
             //comprobar impresora existente
-            String _directorioBaseDatos;
+            String ErrorConfiguracion;
             // GotFocus bubbles, so the printer, copies and drawer settings are reloaded each time
             // any child gets focus.
             clsAccesoDatosGeneral AccesoGeneral = new clsAccesoDatosGeneral();
             AccesoGeneral.DireccionBD = @"C:\Selvenix\PelviVan";
             AccesoGeneral.Aplicacion = "WPF";
             App.SessionNombreVentana = "Documento";
-            _nombreImpresora = AccesoGeneral.DatoConfiguracion(out _directorioBaseDatos, "ImpresoraDocumentos", "Ticket");
-            _NumeroCopias = AccesoGeneral.DatoConfiguracion(out _directorioBaseDatos, "CopiasDocumentos", "1");
-            _AbrirCajon = AccesoGeneral.DatoConfiguracion(out _directorioBaseDatos, "AbrirCajon", "No");
-            _ImpresoraCajon = AccesoGeneral.DatoConfiguracion(out _directorioBaseDatos, "ImpresoraCajon");
+            _nombreImpresora = AccesoGeneral.DatoConfiguracion(out ErrorConfiguracion, "ImpresoraDocumentos", "Ticket");
+            _NumeroCopias = AccesoGeneral.DatoConfiguracion(out ErrorConfiguracion, "CopiasDocumentos", "1");
+            _AbrirCajon = AccesoGeneral.DatoConfiguracion(out ErrorConfiguracion, "AbrirCajon", "No");
+            _ImpresoraCajon = AccesoGeneral.DatoConfiguracion(out ErrorConfiguracion, "ImpresoraCajon");
             cmbNumeroCopias.Text = _NumeroCopias;
 
             // This assumes the first open window is winMaster. A different window, or a missing
@@ -1897,7 +1895,7 @@ namespace PelviVan.ucMDI
         private void cmbNumeroCopias_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
 
-            String _directorioBaseDatos;
+            String ErrorConfiguracion;
             clsAccesoDatosGeneral AccesoGeneral = new clsAccesoDatosGeneral();
             AccesoGeneral.DireccionBD = @"C:\Selvenix\PelviVan";
             AccesoGeneral.Aplicacion = "WPF";
@@ -1909,7 +1907,7 @@ namespace PelviVan.ucMDI
                 // catch and nothing is saved.
                 _NumeroCopias = item.Content as string;
                 if ( _NumeroCopias != "" && _NumeroCopias !=null)
-                    AccesoGeneral.RegistroModificado(out _directorioBaseDatos,"UPDATE configuraciones SET Valor='" + EscaparSql(_NumeroCopias) + "' WHERE Dato='CopiasDocumentos'");
+                    AccesoGeneral.RegistroModificado(out ErrorConfiguracion,"UPDATE configuraciones SET Valor='" + EscaparSql(_NumeroCopias) + "' WHERE Dato='CopiasDocumentos'");
             }
             catch { }
         }

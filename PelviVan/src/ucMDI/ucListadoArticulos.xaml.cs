@@ -176,18 +176,18 @@ namespace PelviVan.ucMDI
 
         private async void Button_Imprimir(object sender, RoutedEventArgs e)
         {
-            string Prueba = "code";
+            string PrimerCodigo = "code";
 
             try
             {
-                Prueba = ElementosSeleccionados[0, 1];
+                PrimerCodigo = ElementosSeleccionados[0, 1];
             }
             catch { }
 
-            // Prueba keeps "code" when nothing is selected, because indexing a null or zero-row
+            // PrimerCodigo keeps "code" when nothing is selected, because indexing a null or zero-row
             // array throws and the error is caught. Per-item labels therefore need at least one
             // selected row and a price column; otherwise the document dialog opens.
-            if (ElementosSeleccionados != null && Prueba != "code" && hayPrecio)
+            if (ElementosSeleccionados != null && PrimerCodigo != "code" && hayPrecio)
             {
                 ucImprimirEtiquetas Imprimir = new ucImprimirEtiquetas(ElementosSeleccionados, _nombreImpresora);
                 await DialogHost.Show(Imprimir, "RootDialog");

@@ -116,8 +116,8 @@ namespace PelviVan.ucMDI
                     }
                     else
                     {
-                        double Paginas = registros.Rows.Count;
-                        lbDivPag.Content = Convert.ToString((Convert.ToInt16(Math.Floor(Paginas / Convert.ToDouble(LimitePagina)))) + 1);
+                        double NumRegistros = registros.Rows.Count;
+                        lbDivPag.Content = Convert.ToString((Convert.ToInt16(Math.Floor(NumRegistros / Convert.ToDouble(LimitePagina)))) + 1);
                         registros = accesoDatos.RegistroConsultado(out Mensaje, TextoBusqueda + CondicionesPaginado);
                         if (Mensaje == "" && registros!=null)
                         {
@@ -162,27 +162,27 @@ namespace PelviVan.ucMDI
         private void gridListadoBD_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             ElementosSeleccionados = new String[gridBD.SelectedItems.Count, 4];
-            int num_Precio=-1;
+            int indiceTabla=-1;
             for (int cnt=0;cnt< bdAuxiliar.Columns.Count;cnt++)
             {
                 if (bdAuxiliar.Columns[cnt].ColumnName.Contains("table_name"))
                 {
-                    num_Precio = cnt;
+                    indiceTabla = cnt;
                     break;
                 }
             }
-            hayPrecio = num_Precio == -1 ? false : true;
+            hayPrecio = indiceTabla == -1 ? false : true;
             for (int cnt = 0; cnt < gridBD.SelectedItems.Count; cnt++)
             {
                 DataRowView drv = (DataRowView)gridBD.SelectedItems[cnt];
                 String ID = Convert.ToString(drv.Row.ItemArray[0]);
                 String Codigo = drv.Row.ItemArray.Length > 1 ? Convert.ToString(drv.Row.ItemArray[1]) : "";
                 String Nombre = drv.Row.ItemArray.Length > 2 ? Convert.ToString(drv.Row.ItemArray[2]) : "";
-                String Precio = Convert.ToString(drv.Row.ItemArray[hayPrecio?num_Precio:0]);
+                String NombreTabla = Convert.ToString(drv.Row.ItemArray[hayPrecio?indiceTabla:0]);
                 ElementosSeleccionados[cnt, 0] = ID;
                 ElementosSeleccionados[cnt, 1] = Codigo;
                 ElementosSeleccionados[cnt, 2] = Nombre;
-                ElementosSeleccionados[cnt, 3] = Precio;
+                ElementosSeleccionados[cnt, 3] = NombreTabla;
                 InstruccionTablaSeleccionada = "SELECT 0 Fila,* FROM " + Nombre.Replace("E0001","[Tabla]") + " ORDER BY Fila DESC";
             }
         }

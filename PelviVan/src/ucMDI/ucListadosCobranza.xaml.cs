@@ -273,7 +273,7 @@ namespace PelviVan.ucMDI
             string documentoClave = "";
             // Check if a  row is seleccionado
             ElementosSeleccionados = new string[gridCobros.SelectedItems.Count];
-            int covumnCount = gridCobros.Columns.Count;
+            int columnCount = gridCobros.Columns.Count;
 
             if (gridCobros.SelectedItems.Count > 0)
             {
@@ -282,8 +282,8 @@ namespace PelviVan.ucMDI
                     DataRowView fila = (DataRowView)gridCobros.SelectedItems[i];
                     string _folio = Convert.ToString(fila.Row.ItemArray[2]);
 
-                    costo += controllers.Helper.stringToDouble(fila.Row.ItemArray[covumnCount - 3].ToString());
-                    saldo += controllers.Helper.stringToDouble(fila.Row.ItemArray[covumnCount - 1].ToString());
+                    costo += controllers.Helper.stringToDouble(fila.Row.ItemArray[columnCount - 3].ToString());
+                    saldo += controllers.Helper.stringToDouble(fila.Row.ItemArray[columnCount - 1].ToString());
 
                     if (documentoClave == "")
                     {
@@ -501,8 +501,8 @@ namespace PelviVan.ucMDI
         {
             if (inicio == true)
             {
-                ComboBoxItem cmbTipoV = (ComboBoxItem)cmbLimitePag.SelectedItem;
-                LimitePagina = cmbTipoV.Content.ToString();
+                ComboBoxItem ItemLimite = (ComboBoxItem)cmbLimitePag.SelectedItem;
+                LimitePagina = ItemLimite.Content.ToString();
                 LlenarListado(txtBuscarElemento.Text, filtroNotas(Configuracion.obtenerConfiguracionNoBoleana("FiltrarPor", "Venta")));
                 // The page count may have shrunk with the larger page size. Rewriting txtNumPag
                 // reloads the list through its TextChanged handler.
