@@ -20,7 +20,7 @@ namespace PelviVan.clsSelvenix
         #region "Inicio de variables"
         public int EnrolledFingersMask = 0; // Bitmask for the already enrolled fingers
         public const int MaxFingers = 10; // Maximum fingers we can handle
-        public int MaxEnrollFingerCount = 10;
+        public int MaxEnrollFingerCount = MaxFingers;
         public bool IsEventHandlerSucceeds = true;
         public bool IsFeatureSetMatched = false;
         public int FalseAcceptRate = 0;

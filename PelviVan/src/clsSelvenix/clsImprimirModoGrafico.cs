@@ -46,7 +46,7 @@ namespace PelviVan.clsSelvenix
 
                 while (!Archivo.EndOfStream)
                 {
-                    Comando = Archivo.ReadLine().ToString();
+                    Comando = Archivo.ReadLine();
                     // Only the first CONFIGURA line is used: ";mode;font;size;char width". A mode
                     // containing "Texto" hands the job to the text class, which hands it back for
                     // "Grafico", so no mode value may contain both.
@@ -151,7 +151,7 @@ namespace PelviVan.clsSelvenix
 
             while (!Archivo.EndOfStream)
             {
-                Comando = Archivo.ReadLine().ToString();
+                Comando = Archivo.ReadLine();
 
                 //Verifica si la linea es el final del documento
                 if (Comando.Contains("***") && Comando.Contains("FIN"))
@@ -717,9 +717,9 @@ namespace PelviVan.clsSelvenix
         {
             try
             {
-                double AnchoImagen = 0.0125;
-                int PosYAuxiliar = Convert.ToInt16((Convert.ToDouble(top)) /AnchoImagen);
-                int PosXAuxiliar = Convert.ToInt16((Convert.ToDouble(left)) / AnchoImagen);  
+                double MedidaPunto = 0.0125;
+                int PosYAuxiliar = Convert.ToInt16((Convert.ToDouble(top)) /MedidaPunto);
+                int PosXAuxiliar = Convert.ToInt16((Convert.ToDouble(left)) / MedidaPunto);  
                 int IMGancho = Convert.ToInt16(Convert.ToDouble(ancho)); 
                 int IMGlargo = Convert.ToInt16(Convert.ToDouble(largo));
 

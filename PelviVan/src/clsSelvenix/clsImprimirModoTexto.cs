@@ -30,7 +30,7 @@ namespace PelviVan.clsSelvenix
 
                 while (!Archivo.EndOfStream)
                 {
-                    Comando = Archivo.ReadLine().ToString();
+                    Comando = Archivo.ReadLine();
                     if (Comando.Contains("***") && Comando.Contains("CONFIGURA"))
                     {
                         string[] Config = Comando.Split(';');
@@ -121,7 +121,7 @@ namespace PelviVan.clsSelvenix
 
             while (!Archivo.EndOfStream)
             {
-                Comando = Archivo.ReadLine().ToString();
+                Comando = Archivo.ReadLine();
                 //Verifica si la linea es el final del documento
                 if (Comando.Contains("***") && Comando.Contains("FIN"))
                     return;
@@ -144,7 +144,7 @@ namespace PelviVan.clsSelvenix
                         string[] ConfAux = Comando.Split('|');
                         Tabla = ConfAux[0].Replace("<<", "");
                         // A non-numeric N throws and stops the whole print.
-                        asignaRenglones = Convert.ToInt32(ConfAux[1].ToString());
+                        asignaRenglones = Convert.ToInt32(ConfAux[1]);
                     }
                     else
                         Tabla = Comando.Replace("<<", "");
@@ -562,9 +562,9 @@ namespace PelviVan.clsSelvenix
         {
             try
             {
-                double AnchoImagen = 0.0125;
-                int PosYAuxiliar = Convert.ToInt16((Convert.ToDouble(top)) / AnchoImagen);
-                int PosXAuxiliar = Convert.ToInt16((Convert.ToDouble(left)) / AnchoImagen);
+                double MedidaPunto = 0.0125;
+                int PosYAuxiliar = Convert.ToInt16((Convert.ToDouble(top)) / MedidaPunto);
+                int PosXAuxiliar = Convert.ToInt16((Convert.ToDouble(left)) / MedidaPunto);
                 
                 clsImpresora.SendImageToPrinter(_Impresora, PosYAuxiliar, PosXAuxiliar, RutaArchivo);
 

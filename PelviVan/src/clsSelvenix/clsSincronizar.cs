@@ -338,7 +338,7 @@ namespace PelviVan.clsSelvenix
             Error = "";
             string rCaja = "";
             string rVentaAbonada = "";
-            string rVentaAbo = "";
+            string rVentas = "";
             string rCobro = "";
             string rPago = "";
             string rCerrarCaja = "";
@@ -374,10 +374,10 @@ namespace PelviVan.clsSelvenix
                     }
                     else
                     {
-                        rVentaAbo = SyncVentas.init();
-                        if (rVentaAbo.Contains("Error"))
+                        rVentas = SyncVentas.init();
+                        if (rVentas.Contains("Error"))
                         {
-                            Error = "Subir Ventas-" + rVentaAbo;
+                            Error = "Subir Ventas-" + rVentas;
                             App.SessionCargandoDatos = "";
                             RevisarTiempoSincronizacion(HorarioInicioSincronizacion, "SubirDatos");
                         }
@@ -579,8 +579,8 @@ namespace PelviVan.clsSelvenix
         /// </summary>
         private void RevisarTiempoSincronizacion(DateTime HorarioInicioSincronizacion, string TablasSincronizadas)
         {
-            TimeSpan HorarioFinSincronizacion = DateTime.Now - HorarioInicioSincronizacion;
-            double TiempoSincronizandoSegundos = HorarioFinSincronizacion.TotalSeconds;
+            TimeSpan DuracionSincronizacion = DateTime.Now - HorarioInicioSincronizacion;
+            double TiempoSincronizandoSegundos = DuracionSincronizacion.TotalSeconds;
 
             if (TiempoSincronizandoSegundos > 60)
                 logger.Info("Sincronizacion: " + HorarioInicioSincronizacion.ToString() +

@@ -91,7 +91,7 @@ namespace PelviVan.clsSelvenix
             Tabla.TableName = "empresas";
             DataSet Datos = new DataSet();
             Datos.Tables.Add(Tabla);
-            LlenarBDSqlite(out Error, Datos, RutaBD, Codigo);
+            LlenarBDLocal(out Error, Datos, RutaBD, Codigo);
         }
 
         //Carga inicial: descarga del servidor los datos de la empresa a la base que creo EmpresaSeleccionada
@@ -102,7 +102,7 @@ namespace PelviVan.clsSelvenix
         }
 
         //Escribe las tablas descargadas en la base de datos local (archivo .mdf de RutaBD)
-        public void LlenarBDSqlite(out string Error, DataSet Datos, string RutaBD, string CodigoEmpresa)
+        public void LlenarBDLocal(out string Error, DataSet Datos, string RutaBD, string CodigoEmpresa)
         {
             Error = "";
             using (SqlConnection Con = new SqlConnection("Server = (LocalDB)\\Selvenix; Integrated Security = true; AttachDbFileName = " + RutaBD))

@@ -214,7 +214,7 @@ namespace PelviVan.controllers
 					string pathFile = App.SessionDireccionBD + "\\" + App.SessionNombreBD + ".mdf";
 
 					clsWpfModelo mod = new clsWpfModelo();
-					mod.LlenarBDSqlite(out Error, Datos, pathFile, App.SessionCodigo);
+					mod.LlenarBDLocal(out Error, Datos, pathFile, App.SessionCodigo);
 				}
 				else { App.SessionCargandoDatos = ""; }
 
@@ -622,7 +622,7 @@ namespace PelviVan.controllers
 				{
 					try
 					{
-						busqueda = Datos.Columns[i].ColumnName.ToString();
+						busqueda = Datos.Columns[i].ColumnName;
 						Verificacion = cad.RegistroConsultado(out Error, "SELECT TOP 1 " + busqueda + " FROM " + NombreTabla);
 						if (Verificacion == null)
 						{

@@ -70,7 +70,7 @@ namespace PelviVan.controllers
                 datSet.Tables.Add(Tabla);
             }
 
-            return "<?xml version='1.0' encoding='UTF-8'?>\r\n" + datSet.GetXml().ToString();
+            return "<?xml version='1.0' encoding='UTF-8'?>\r\n" + datSet.GetXml();
         }
     }
 
@@ -265,31 +265,31 @@ namespace PelviVan.controllers
         public String VentasAbonadas() {
             clsAccesoDatos ad = new clsAccesoDatos();
 
-            DataTable vendedores = new DataTable();
+            DataTable ventasAbonadas = new DataTable();
             string resultado = "";
             string xml = "";
             string resultadoServidor = "";
-            string fechaVendedor = "";
-            fechaVendedor = ad.DatoTablas(@"SELECT Valor FROM [Tabla]Configuraciones WHERE Dato ='UltimaSincronizacion'", "");
+            string fechaSincronizacion = "";
+            fechaSincronizacion = ad.DatoTablas(@"SELECT Valor FROM [Tabla]Configuraciones WHERE Dato ='UltimaSincronizacion'", "");
 
-            if (fechaVendedor == "")
+            if (fechaSincronizacion == "")
                 return "";
 
-            fechaVendedor = ad.FechaFormateada(fechaVendedor);
-            string[] Fechas = fechaVendedor.Split(' ');
+            fechaSincronizacion = ad.FechaFormateada(fechaSincronizacion);
+            string[] Fechas = fechaSincronizacion.Split(' ');
 
-            #region "1.-Vendedores"
-            vendedores = ad.RegistroConsultado(out resultado, @"SELECT Folio FROM [Tabla]documentoventa WHERE Folio NOT LIKE '%TMP%' AND FechaAbono >'" + Fechas[0] + " 00:00'");
+            #region "1.-Ventas abonadas"
+            ventasAbonadas = ad.RegistroConsultado(out resultado, @"SELECT Folio FROM [Tabla]documentoventa WHERE Folio NOT LIKE '%TMP%' AND FechaAbono >'" + Fechas[0] + " 00:00'");
 
-            if (vendedores.Rows.Count == 0)
+            if (ventasAbonadas.Rows.Count == 0)
                 return "";
 
-            for (int i = 0; i < vendedores.Rows.Count && resultado == ""; i++)
+            for (int i = 0; i < ventasAbonadas.Rows.Count && resultado == ""; i++)
             {
 
                 DataSet datSet = new DataSet();
                 DataTable Tabla = new DataTable();
-                Tabla = ad.RegistroConsultado(out resultado, "SELECT * FROM [Tabla]documentoventa WHERE Folio='" + vendedores.Rows[i]["Folio"].ToString() + "'");
+                Tabla = ad.RegistroConsultado(out resultado, "SELECT * FROM [Tabla]documentoventa WHERE Folio='" + ventasAbonadas.Rows[i]["Folio"].ToString() + "'");
 
 
                 datSet.Tables.Add(Tabla);

@@ -261,10 +261,10 @@ namespace PelviVan.controllers
 
                     for (int i = 0; i < AuxCostos.Length; i++)
                     {
-                        if (!AuxCostos[i].ToString().Contains("Costo")
-                        && AuxCostos[i].ToString() != "" && AuxCostos[i].ToString() != null)
+                        if (!AuxCostos[i].Contains("Costo")
+                        && AuxCostos[i] != "" && AuxCostos[i] != null)
                         {
-                            Campos += AuxCostos[i].ToString() + ",";
+                            Campos += AuxCostos[i] + ",";
                         }
                     }
                     Campos = Campos.Substring(0, Campos.Length - 1);

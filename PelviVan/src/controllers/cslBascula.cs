@@ -46,20 +46,20 @@ namespace PelviVan.controllers
                     // arrived by then.
                     _serialPort.WriteLine("P\r");
                     System.Threading.Thread.Sleep(400);
-                    peso = _serialPort.ReadExisting().ToString();
+                    peso = _serialPort.ReadExisting();
 
                     //A veces es necesario volver leer.
                     if ((!peso.Contains("=") && !peso.Contains("k")) || peso.Contains("?"))
                     {
                         System.Threading.Thread.Sleep(400);
-                        peso = _serialPort.ReadExisting().ToString();
+                        peso = _serialPort.ReadExisting();
                     }
 
                     //Por si acaso leer 3 veces el puerto.
                     if ((!peso.Contains("=") && !peso.Contains("k")) || peso.Contains("?"))
                     {
                         System.Threading.Thread.Sleep(400);
-                        peso = _serialPort.ReadExisting().ToString();
+                        peso = _serialPort.ReadExisting();
                     }
 
                     _serialPort.Close();

@@ -204,7 +204,7 @@ namespace PelviVan.models
             try
             {
                 if (!App.SessionFolioCaja.ToString().Contains("TMP") && App.SessionFolioCaja.ToString() != "")
-                    ad.RegistroModificado("UPDATE [Tabla]cobros SET FolioCaja='" + Escapar(App.SessionFolioCaja.ToString()) + "' WHERE FolioCaja LIKE '%TMP%'", "", "");
+                    ad.RegistroModificado("UPDATE [Tabla]cobros SET FolioCaja='" + Escapar(App.SessionFolioCaja) + "' WHERE FolioCaja LIKE '%TMP%'", "", "");
             }
             catch { }
             string query = "SELECT * FROM [Tabla]cobros WHERE Folio LIKE '%TMP%' AND FolioVentaCompra NOT LIKE '%TMP%' AND FolioCaja NOT LIKE '%TMP%'";

@@ -32,8 +32,7 @@ namespace PelviVan.models
         public DataTable obtenerCajaFolio(string Folio)
         {
             string query = "SELECT * FROM [Tabla]cortecaja WHERE Folio = '" + Escapar(Folio) + "'";
-            DataTable regUsuario = ad.RegistroConsultado(out error, query);
-            return regUsuario;
+            return ad.RegistroConsultado(out error, query);
         }
         /// <summary>
         /// Sessions still on a TMP folio.
@@ -65,7 +64,7 @@ namespace PelviVan.models
         /// </summary>
         public string obtenerCajaActiva()
         {
-            string queryCajaActivas = "SELECT Folio FROM [Tabla]cortecaja WHERE Folio='" + Escapar(System.Convert.ToString(App.SessionFolioCaja)) + "'";
+            string queryCajaActivas = "SELECT Folio FROM [Tabla]cortecaja WHERE Folio='" + Escapar(App.SessionFolioCaja) + "'";
             string Folio = ad.DatoTablas(queryCajaActivas, "");
             return Folio;
         }
