@@ -170,8 +170,8 @@ namespace DrasaLor.clsSelvenix
             }
             if (Total == 0)
             {
-                Total = Convert.ToDecimal(ValorUnitario);
-                TotalDocumento = Convert.ToDecimal(TotalD);
+                Total = ValorUnitario;
+                TotalDocumento = TotalD;
             }
         }
 
@@ -331,7 +331,7 @@ namespace DrasaLor.clsSelvenix
             DataTable dtArtculosCorrectos, DataTable dtArtculosIncorrectos)
         {
             clsAccesoDatos Funcion = new clsAccesoDatos();
-            String Kid = "";
+            String Encontrado = "";
             TablaExtra = "";
             String PermitirMas = Funcion.DatoConfiguracion("ModificarCantDesglose", "", "","");
             Total = 0;
@@ -354,10 +354,10 @@ namespace DrasaLor.clsSelvenix
                             dtArtculosCorrectos.Rows[cont]["Escaneados"] = Convert.ToDecimal(dtArtculosCorrectos.Rows[cont]["Escaneados"].ToString()) + Convert.ToDecimal(Escaneados);
                             dtArtculosCorrectos.Rows[cont]["Faltan"] = Convert.ToDecimal(dtArtculosCorrectos.Rows[cont]["Pedidos"].ToString()) - Convert.ToDecimal(dtArtculosCorrectos.Rows[cont]["Escaneados"].ToString()); 
                         }
-                        Kid = "1";
+                        Encontrado = "1";
                     }
                 }
-                if (Kid == "")
+                if (Encontrado == "")
                 {
                     dtArtculosCorrectos.Rows.Add(Id,Codigo,Serie,Codigo,Descripcion, ValorUnitario, Pedido, Escaneados,Convert.ToDecimal(Pedido) - Convert.ToDecimal(Escaneados));
                 }
@@ -454,7 +454,7 @@ namespace DrasaLor.clsSelvenix
                 {
                     String[] Array = CodigoEscaneado.Split('.');
                     Cantidad = Array[0].Substring(Array[0].Length-NoCaracteresCantidadEntero,NoCaracteresCantidadEntero);
-                    Cantidad = Cantidad + "." + Array[1].ToString();
+                    Cantidad = Cantidad + "." + Array[1];
                     Codigo = Array[0].Substring(0, Array[0].Length-NoCaracteresCantidadEntero);
                 }
                 else

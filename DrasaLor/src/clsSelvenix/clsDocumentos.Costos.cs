@@ -119,7 +119,6 @@ namespace DrasaLor.clsSelvenix
             decimal Costo = 0;
             decimal CambioDocumentos2 = 0;
             decimal CostoPagar = 0;
-            decimal CostoOperacion2 = 0;
             string IdAsociacion = "";
             string CostoAsociado = "0.00";
             Error = "";
@@ -155,12 +154,11 @@ namespace DrasaLor.clsSelvenix
             {
               
                 //Costo a repartir de un documento al otro entre la cantidad de piezas
-                CostoOperacion2 = Convert.ToDecimal(Documento.Rows[0]["Total"].ToString()) / Convert.ToDecimal(DocumentoAsociado["TotalCan"].ToString());
+                CambioDocumentos2 = Convert.ToDecimal(Documento.Rows[0]["Total"].ToString()) / Convert.ToDecimal(DocumentoAsociado["TotalCan"].ToString());
 
-                CambioDocumentos2 = CostoOperacion2;
                 Costo = Convert.ToDecimal(Documento.Rows[0]["Total"].ToString());
               
-                RevisarMoneda(out Error, out RCambioDocumentoAsociado, out Costo, det["CodigoMoneda"].ToString(), det["TipoCambio"].ToString(), Desglose.Rows[i]["CodigoMoneda"].ToString(), Convert.ToDecimal(CambioDocumentos2), Costo,CodigoEmpresa);
+                RevisarMoneda(out Error, out RCambioDocumentoAsociado, out Costo, det["CodigoMoneda"].ToString(), det["TipoCambio"].ToString(), Desglose.Rows[i]["CodigoMoneda"].ToString(), CambioDocumentos2, Costo,CodigoEmpresa);
                 CambioDocumentos2 = RCambioDocumentoAsociado;
                 CostoPagar = Costo;
                 try
@@ -437,7 +435,7 @@ namespace DrasaLor.clsSelvenix
                 Instruccion = "SELECT I.Monto,IA.CodigoImpuesto, I.TipoImpuesto, I.TipoAplicacion FROM [Tabla]Articulos A INNER JOIN [Tabla]ArticulosImpuestos IA ON A.Codigo=IA.CodigoArticulo INNER JOIN [Tabla]Impuestos I ON IA.CodigoImpuesto=I.Codigo WHERE IA.CodigoArticulo='" + CodigoArticulo + "'";
                 DataTable Impuestos = Funcion.RegistroConsultado(out Error, Instruccion,CodigoEmpresa);
                 DataRow Datos = funcion.Seleccionar(out Error, FolioDocumento, "desglose"+Documento, "FolioDocumento", "MAX(NumeroArticulo) AS NumeroArticulo");
-                string desgloseId = Datos["NumeroArticulo"].ToString();
+                string NumeroArticulo = Datos["NumeroArticulo"].ToString();
                 for (int i = 0; i < Impuestos.Rows.Count; i++)
                 {
 
@@ -447,13 +445,13 @@ namespace DrasaLor.clsSelvenix
                         {
                             decimal retenidos2 = (Convert.ToDecimal(Impuestos.Rows[i]["Monto"].ToString()) / 100) * Convert.ToDecimal(desglose.Rows[0]["Importe"].ToString());
                             retenidos = retenidos + retenidos2;
-                            GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, desgloseId, desglose.Rows[0]["Importe"].ToString(), retenidos2.ToString(),Documento,"");
+                            GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, NumeroArticulo, desglose.Rows[0]["Importe"].ToString(), retenidos2.ToString(),Documento,"");
                         }
                         if (Impuestos.Rows[i]["TipoAplicacion"].ToString() == "Dinero")
                         {
                             decimal retencion = (Convert.ToDecimal(Impuestos.Rows[i]["Monto"].ToString()));
                             retenidos = retenidos + retencion;
-                            GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, desgloseId, desglose.Rows[0]["Importe"].ToString(), retencion.ToString(),Documento,"");
+                            GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, NumeroArticulo, desglose.Rows[0]["Importe"].ToString(), retencion.ToString(),Documento,"");
                         }
                     }
                     if (Impuestos.Rows[i]["TipoImpuesto"].ToString() == "Trasladado")
@@ -462,13 +460,13 @@ namespace DrasaLor.clsSelvenix
                         {
                             decimal trasladados2 = (Convert.ToDecimal(Impuestos.Rows[i]["Monto"].ToString()) / 100) * Convert.ToDecimal(desglose.Rows[0]["Importe"].ToString());
                             trasladados = trasladados + trasladados2;
-                            GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, desgloseId, desglose.Rows[0]["Importe"].ToString(), trasladados2.ToString(),Documento,"");
+                            GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, NumeroArticulo, desglose.Rows[0]["Importe"].ToString(), trasladados2.ToString(),Documento,"");
                         }
                         if (Impuestos.Rows[i]["TipoAplicacion"].ToString() == "Dinero")
                         {
                             decimal trasladado = (Convert.ToDecimal(Impuestos.Rows[i]["Monto"].ToString()));
                             trasladados = trasladados + trasladado;
-                            GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, desgloseId, desglose.Rows[0]["Importe"].ToString(), trasladado.ToString(),Documento,"");
+                            GuardarImpuestoCompra(out Error, Impuestos.Rows[i]["CodigoImpuesto"].ToString(), CodigoArticulo, FolioDocumento, NumeroArticulo, desglose.Rows[0]["Importe"].ToString(), trasladado.ToString(),Documento,"");
                         }
                     }
                 }

@@ -18,7 +18,7 @@ namespace DrasaLor.clsSelvenix
             string SegundaUnidad = "";
             string Inventario = "";
             string IdEstado = "";
-            string Serie = "";
+            string Advertencia = "";
             decimal Exis = 0;
 
             DataRow rowsArticulo = ClsArticulos.Seleccionar(CodigoArticulo, "", "*", "Codigo", "", "");
@@ -69,12 +69,12 @@ namespace DrasaLor.clsSelvenix
             {
                 if (Verificar == "1")
                 {
-                    if (Exis < Convert.ToDecimal(Cantidad))
-                        Serie = "El inventario se afectó en negativo";
+                    if (Exis < Cantidad)
+                        Advertencia = "El inventario se afectó en negativo";
                 }
                 else if (Verificar == "2")
                 {
-                    if (Exis < Convert.ToDecimal(Cantidad))
+                    if (Exis < Cantidad)
                     {
                         Error = "No hay suficientes Existencias";
                         return Error;
@@ -89,14 +89,14 @@ namespace DrasaLor.clsSelvenix
                 else if (Estado.Contains("-"))
                 {
                     estado = Estado.Split('-');
-                    IdEstado = estado[0].ToString();
+                    IdEstado = estado[0];
                     IdEstado = IdEstado.Replace(" ", "");
                 }
                 else if (!Estado.Contains("-"))
                     IdEstado = Estado;
 
                 if (Error == "El inventario se afectó en negativo")
-                    Serie = Error;
+                    Advertencia = Error;
 
                 rowsEstado = ClsCatalogos.Seleccionar(out Error, IdEstado, "configuracionesValidacion", "Id", "*", "", "");
                 try
@@ -217,9 +217,9 @@ namespace DrasaLor.clsSelvenix
                 if (Documento != "cobrocfdi")
                 {
                     if (DesglosarDescuentos == "true")
-                        CalcularImportesDescuento(out Error, "desglose" + Documento, "FolioDocumento", FolioDocumento, DesglosarPrecio, Documento, Convert.ToString(NoArticulo), CodigoArticulo, TipoDescuento, "");
+                        CalcularImportesDescuento(out Error, "desglose" + Documento, "FolioDocumento", FolioDocumento, DesglosarPrecio, Documento, NoArticulo, CodigoArticulo, TipoDescuento, "");
                     else
-                        CalcularImportesVenta(out Error, "desglose" + Documento, "FolioDocumento", FolioDocumento, DesglosarPrecio, Documento, Convert.ToString(NoArticulo), CodigoArticulo, TipoDescuento, "");
+                        CalcularImportesVenta(out Error, "desglose" + Documento, "FolioDocumento", FolioDocumento, DesglosarPrecio, Documento, NoArticulo, CodigoArticulo, TipoDescuento, "");
 
                     if (Documento != "Traslado")
                         GuardarTotales(out Error, Documento, "Folio", FolioDocumento, MonedaDocumento);
@@ -235,7 +235,7 @@ namespace DrasaLor.clsSelvenix
                 Error = Ex.Message;
             }
 
-            Error = Serie + Error;
+            Error = Advertencia + Error;
             return IdRegistrado;
         }
 

@@ -101,7 +101,7 @@ public partial class clsDocumentos : Page
 
                 if (DesglosePrecio != "" && DesglosePrecio != " " && DesglosePrecio != "No" && DesglosePrecio != null)
                 {
-                    string Total = Funcion.DatoTablas("SELECT Importe FROM [Tabla]" + NombreTabla + " WHERE " + CampoReferencia + " = '" + Folio + "' AND CodigoArticulo = '" + dtArticulos.Rows[i]["CodigoArticulo"].ToString() + "' AND NumeroArticulo = '" + dtArticulos.Rows[i]["NumeroArticulo"].ToString() + "' ", CodigoEmpresa);
+                    string ImporteBase = Funcion.DatoTablas("SELECT Importe FROM [Tabla]" + NombreTabla + " WHERE " + CampoReferencia + " = '" + Folio + "' AND CodigoArticulo = '" + dtArticulos.Rows[i]["CodigoArticulo"].ToString() + "' AND NumeroArticulo = '" + dtArticulos.Rows[i]["NumeroArticulo"].ToString() + "' ", CodigoEmpresa);
                     Funcion.RegistroModificado("DELETE FROM [Tabla]impuestos" + Documento + " WHERE CodigoArticulo = '" + CodigoArticulo + "' AND NumeroArticulo = '" + NumeroArticulo + "' AND FolioDocumento = '" + Folio + "' ", "", "");
                     for (int j = 0; j < dtImpuestos.Rows.Count; j++)
                     {
@@ -129,8 +129,8 @@ public partial class clsDocumentos : Page
                                       "('" + Folio +
                                       "','" + dtArticulos.Rows[i]["NumeroArticulo"].ToString() +
                                       "','" + dtArticulos.Rows[i]["CodigoArticulo"].ToString() +
-                                      "','" + dtImpuestos.Rows[j]["Codigo"].ToString() + "',ROUND(" + Total + Acumulable + 
-                                      ",2), ROUND(((" + Total + Acumulable + ") * " + dtImpuestos.Rows[j]["Monto"].ToString() + ") / 100,2))", "", "");
+                                      "','" + dtImpuestos.Rows[j]["Codigo"].ToString() + "',ROUND(" + ImporteBase + Acumulable + 
+                                      ",2), ROUND(((" + ImporteBase + Acumulable + ") * " + dtImpuestos.Rows[j]["Monto"].ToString() + ") / 100,2))", "", "");
                     }
                 }
                 if (dtImpuestos.Rows.Count > 0)
@@ -199,7 +199,7 @@ public partial class clsDocumentos : Page
                 DataTable dtImpuestos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]articulosimpuestos A INNER JOIN [Tabla]impuestos I ON A.CodigoImpuesto = I.Codigo WHERE CodigoArticulo ='" + dtArticulos.Rows[i]["CodigoArticulo"].ToString() + "' ORDER BY OrdenCalculo ASC", CodigoEmpresa);
 
 
-                string Total;
+                string ImporteBase;
 
                 if (DesglosePrecio == "Desglosar")
                 {
@@ -250,7 +250,7 @@ public partial class clsDocumentos : Page
                 Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Importe=SubImporte-Descuentos WHERE " + CampoReferencia + " IN ('" + Folio + "') AND Id = '" + dtArticulos.Rows[i]["Id"].ToString() + "'";
                 Funcion.RegistroModificado(Instruccion, "", "");
 
-                Total = Funcion.DatoTablas("SELECT Importe FROM [Tabla]" + NombreTabla + " WHERE " + CampoReferencia + " IN ('" + Folio + "') AND Id = '" + dtArticulos.Rows[i]["Id"].ToString() + "'", CodigoEmpresa);
+                ImporteBase = Funcion.DatoTablas("SELECT Importe FROM [Tabla]" + NombreTabla + " WHERE " + CampoReferencia + " IN ('" + Folio + "') AND Id = '" + dtArticulos.Rows[i]["Id"].ToString() + "'", CodigoEmpresa);
 
                 if (DesglosePrecio != "" && DesglosePrecio != " " && DesglosePrecio != "No")
                 {
@@ -282,8 +282,8 @@ public partial class clsDocumentos : Page
                                       "('" + Folio +
                                       "','" + dtArticulos.Rows[i]["NumeroArticulo"].ToString() +
                                       "','" + dtArticulos.Rows[i]["CodigoArticulo"].ToString() +
-                                      "','" + dtImpuestos.Rows[j]["Codigo"].ToString() + "',ROUND(" + Total + Acumulable +
-                                      ",2), ROUND(((" + Total + Acumulable + ") * " + dtImpuestos.Rows[j]["Monto"].ToString() + ") / 100,2))", "", "");
+                                      "','" + dtImpuestos.Rows[j]["Codigo"].ToString() + "',ROUND(" + ImporteBase + Acumulable +
+                                      ",2), ROUND(((" + ImporteBase + Acumulable + ") * " + dtImpuestos.Rows[j]["Monto"].ToString() + ") / 100,2))", "", "");
                     }
                 }
                 Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Total=Importe + ImpuestosTrasladados - ImpuestosRetenidos WHERE " + CampoReferencia + " IN ('" + Folio + "') AND Id = '" + dtArticulos.Rows[i]["Id"].ToString() + "'";
@@ -303,7 +303,7 @@ public partial class clsDocumentos : Page
         }
         catch (Exception e)
         {
-            Error = e.Message.ToString();
+            Error = e.Message;
             return null;
         }
     }
@@ -358,7 +358,7 @@ public partial class clsDocumentos : Page
             }
             catch (Exception e)
             {
-                Error = e.Message.ToString();
+                Error = e.Message;
             }
         }
     }
@@ -374,7 +374,7 @@ public partial class clsDocumentos : Page
             }
             catch (Exception e)
             {
-                Error = e.Message.ToString();
+                Error = e.Message;
             }
     }
 }

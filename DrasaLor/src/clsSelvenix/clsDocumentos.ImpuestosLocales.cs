@@ -59,7 +59,7 @@ namespace DrasaLor.clsSelvenix
 
                 string TipoCambio = "";
                 string FormaPago = "";
-                int FacturasCon0 = 0;
+                int VentasConSaldo = 0;
 
                 //Si el desgloce no es global obtenemos datos del cliente
                 if (Global == "")
@@ -73,9 +73,9 @@ namespace DrasaLor.clsSelvenix
                         {
                             string Saldo2 = Funcion.DatoTablas("SELECT Saldo FROM [Tabla]documentoventa WHERE Folio='" + Folios[i2] + "'", CodigoEmpresa);
                             if (Convert.ToDouble(Saldo2) > 0)
-                                FacturasCon0++;
+                                VentasConSaldo++;
                         }
-                        if (FacturasCon0 == 0)
+                        if (VentasConSaldo == 0)
                             FormaPago = "01";
                     }
                     //Insertamos el encabezado de la factura
@@ -172,13 +172,13 @@ namespace DrasaLor.clsSelvenix
 
                     SqlIns = SqlIns + ",'" + FoliosIns + "'";
                     DataTable SeriesDesglose = new DataTable();
-                    string id = Funcion.DatoTablas("SELECT NumeroArticulo FROM [Tabla]desglosefacturacliente WHERE Id=" + FoliosIns, CodigoEmpresa);
+                    string NumeroArticuloFactura = Funcion.DatoTablas("SELECT NumeroArticulo FROM [Tabla]desglosefacturacliente WHERE Id=" + FoliosIns, CodigoEmpresa);
                     //Ahora insertamos la relación de cada desglose con la serie
                     SeriesDesglose = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]Seriesventa WHERE FolioDocumento ='" + dt2.Rows[i]["FolioDocumento"].ToString() + "' AND NumeroArticulo='" + dt2.Rows[i]["NumeroArticulo"].ToString() + "' AND Estado<> 'Eliminado'", CodigoEmpresa);
                     for (int j = 0; j < SeriesDesglose.Rows.Count; j++)
                     {
                         clsArticulos Art = new clsArticulos();
-                        Art.GuardarSerieDocumento(out Error, "", Serie + FolioFinalTmp, id, SeriesDesglose.Rows[j]["CodigoArticulo"].ToString(), SeriesDesglose.Rows[j]["CodigoSerie"].ToString(), SeriesDesglose.Rows[j]["Cantidad"].ToString()
+                        Art.GuardarSerieDocumento(out Error, "", Serie + FolioFinalTmp, NumeroArticuloFactura, SeriesDesglose.Rows[j]["CodigoArticulo"].ToString(), SeriesDesglose.Rows[j]["CodigoSerie"].ToString(), SeriesDesglose.Rows[j]["Cantidad"].ToString()
                             , "0.0000", SeriesDesglose.Rows[j]["Validados"].ToString(), SeriesDesglose.Rows[j]["ValorUnitario"].ToString(), SeriesDesglose.Rows[j]["Descuento"].ToString(), SeriesDesglose.Rows[j]["TipoDescuento"].ToString()
                             , SeriesDesglose.Rows[j]["SubImporte"].ToString(), SeriesDesglose.Rows[j]["Descuentos"].ToString(), SeriesDesglose.Rows[j]["Importe"].ToString(), SeriesDesglose.Rows[j]["ImpuestosTrasladados"].ToString()
                             , SeriesDesglose.Rows[j]["ImpuestosRetenidos"].ToString(), SeriesDesglose.Rows[j]["Total"].ToString(), SeriesDesglose.Rows[j]["Abonos"].ToString(), SeriesDesglose.Rows[j]["Devoluciones"].ToString(),

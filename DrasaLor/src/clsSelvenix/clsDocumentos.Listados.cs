@@ -33,7 +33,7 @@ namespace DrasaLor.clsSelvenix
                     && Documento != "Salida" && Documento != "Rechazo" && Documento != "Devolucion")
                 {
                     string[] nombre = NombreValidacion.Split('-');
-                    DataRow RowConfiguracion = ClsCatalogos.Seleccionar(out Error, nombre[0].ToString(), "configuracionesValidacion", "Id", "*", "", "");
+                    DataRow RowConfiguracion = ClsCatalogos.Seleccionar(out Error, nombre[0], "configuracionesValidacion", "Id", "*", "", "");
                     inventarioArticulos = RowConfiguracion["AfectaInventario"].ToString();
                 }
             }

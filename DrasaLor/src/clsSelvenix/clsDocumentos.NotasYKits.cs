@@ -296,7 +296,7 @@ namespace DrasaLor.clsSelvenix
 
             for (int i = 0; i < TablaPartidas.Rows.Count; i++)
             {
-                CalcularImportes(out Error, "desglose" + Documento, "FolioDocumento", FolioDocumento, "", Documento, Convert.ToString(TablaPartidas.Rows[i]["NumeroArticulo"].ToString()), TablaPartidas.Rows[i]["CodigoArticulo"].ToString(), TablaPartidas.Rows[i]["TipoDescuento"].ToString(), "");
+                CalcularImportes(out Error, "desglose" + Documento, "FolioDocumento", FolioDocumento, "", Documento, TablaPartidas.Rows[i]["NumeroArticulo"].ToString(), TablaPartidas.Rows[i]["CodigoArticulo"].ToString(), TablaPartidas.Rows[i]["TipoDescuento"].ToString(), "");
                 GuardarTotales(out Error, "" + Documento + "", "Folio", FolioDocumento, Datos.Rows[0]["CodigoMoneda"].ToString());
             }
             Instruccion = "Delete FROM [Tabla]impuestosventa WHERE FolioDocumento='" + FolioDocumentoSql + "'";
@@ -316,9 +316,9 @@ namespace DrasaLor.clsSelvenix
                 {
 
                     if (i < Correos.Length)
-                        CorreoF += Correos[i].ToString() + ";";
+                        CorreoF += Correos[i] + ";";
                     else
-                        CorreoF += Correos[i].ToString();
+                        CorreoF += Correos[i];
                 }
             }
             else

@@ -445,7 +445,7 @@ namespace DrasaLor.clsSelvenix
                     Dt6 = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]configuracionesvalidacion WHERE Documento = 'Venta' AND Predeterminado= 'Cobranza'", CodigoEmpresa);
                     string[] Data = NombreValidacion.Split('-');
                     Data[0] = Data[0].Replace(" ", "");
-                    string val = Data[0].ToString();
+                    string val = Data[0];
                     if (val != Dt6.Rows[0]["Id"].ToString())
                     {
                         string FolioServicioAuto = Folio2.Consecutivo("documento" + Documento, "FolioServicio", "FechaCreacion", "", "", " FolioServicio IS NOT NULL AND FolioServicio <> '' ");

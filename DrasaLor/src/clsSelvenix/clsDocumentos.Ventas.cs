@@ -121,11 +121,9 @@ namespace DrasaLor.clsSelvenix
 
                         DataRow drArticulos = ClsArticulos.Seleccionar(dtArticulo.Rows[i]["CodigoArticulo"].ToString(), "", "*", "Codigo", "", "");
 
-                        string Existencias = drArticulos["Existencias"].ToString();
-
                         ClsArticulos.GuardarInventarioMovimientos(out Error, "", Folio, "desglose" + Documento, EstadoFinal + " - " + drEstadoFinal["Validacion"].ToString()
                                   , drEstadoFinal["ValidacionRequerida"].ToString(), Funcion.FechaActual(), "Agregar", dtArticulo.Rows[i]["CodigoArticulo"].ToString(),
-                                  dtArticulo.Rows[i]["Existencias"].ToString(), Convert.ToString(dtArticulo.Rows[i]["Cantidad"].ToString()), drArticulos["Existencias"].ToString(),
+                                  dtArticulo.Rows[i]["Existencias"].ToString(), dtArticulo.Rows[i]["Cantidad"].ToString(), drArticulos["Existencias"].ToString(),
                                   "Activo", Funcion.FechaActual(), Usuario, Funcion.FechaActual(), Usuario, "", "", "", false);
 
                         ClsArticulos.VerificarInventarioInicial(dtArticulo.Rows[i]["CodigoArticulo"].ToString(), "");
