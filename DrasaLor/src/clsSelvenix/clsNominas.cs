@@ -263,7 +263,7 @@ namespace DrasaLor.clsSelvenix
             string FechaGuardar = Acceso.FechaActual();
 
             string MetodoPago = "PUE";
-            string TipoPago = "N";
+            string TipoDeComprobante = "N";
             string FormaPago = "99";
             string Moneda = "MXN";
             string UsoCfdi = "P01";
@@ -336,7 +336,7 @@ namespace DrasaLor.clsSelvenix
                 Acceso.RegistroModificado(Instruccion, "documentonomina");
 
                 Instruccion = "INSERT INTO [Tabla]cfdiemitidos (FolioNomina, Version, Serie, Folio, FormaDePago,MetodoDePago,TipoDeComprobante,UsoCFDI,LugarExpedicion,RegimenFiscal,Complemento)" +
-                            "VALUES ('" + FolioDocumento + "','3.3','" + Serie + "','" + FolioDocumento + "','" + FormaPago + "','" + MetodoPago + "','" + TipoPago + "','" + UsoCfdi + "','" + LugarExpedicion + "','" + Tabla.Rows[0]["RegimenFiscal"].ToString() + "','Nomina' )";
+                            "VALUES ('" + FolioDocumento + "','3.3','" + Serie + "','" + FolioDocumento + "','" + FormaPago + "','" + MetodoPago + "','" + TipoDeComprobante + "','" + UsoCfdi + "','" + LugarExpedicion + "','" + Tabla.Rows[0]["RegimenFiscal"].ToString() + "','Nomina' )";
                 Acceso.RegistroModificado(Instruccion, "cfdiemitidos");
 
                 Instruccion = "INSERT INTO [Tabla]nominacomplemento " +
@@ -374,7 +374,7 @@ namespace DrasaLor.clsSelvenix
             string NumDiasPagados = "0";
             int NumeroDias = 0;
             bool FactorQuincenal = false;
-            string UPEmpleado = "";
+            string FechaInicioEmpleado = "";
             Error = "";
 
             string DateFormat = Acceso.DatoConfiguracion("formatoFecha", "", "", "");
@@ -391,8 +391,8 @@ namespace DrasaLor.clsSelvenix
                     {
                         try
                         {
-                            UPEmpleado = Acceso.DatoTablas("SELECT FechaInicioRelLaboral FROM [Tabla]nominaempleados WHERE Codigo='" + tabla.Rows[i]["ReceptorFacturacion"] + "'", CodigoEmpresa);
-                            FechaInicioRelLaboral = Acceso.FechaFormateada(UPEmpleado);
+                            FechaInicioEmpleado = Acceso.DatoTablas("SELECT FechaInicioRelLaboral FROM [Tabla]nominaempleados WHERE Codigo='" + tabla.Rows[i]["ReceptorFacturacion"] + "'", CodigoEmpresa);
+                            FechaInicioRelLaboral = Acceso.FechaFormateada(FechaInicioEmpleado);
                             Antiguedad = CalcularAntiguedad(FechaInicioRelLaboral, FechaFinalPago);
 
                         }
@@ -435,8 +435,8 @@ namespace DrasaLor.clsSelvenix
 
                         try
                         {
-                            UPEmpleado = Acceso.DatoTablas("SELECT FechaInicioRelLaboral FROM [Tabla]nominaempleados WHERE Codigo='" + tabla.Rows[i]["ReceptorFacturacion"] + "'", CodigoEmpresa);
-                            FechaInicioRelLaboral = Acceso.FechaFormateada(UPEmpleado);
+                            FechaInicioEmpleado = Acceso.DatoTablas("SELECT FechaInicioRelLaboral FROM [Tabla]nominaempleados WHERE Codigo='" + tabla.Rows[i]["ReceptorFacturacion"] + "'", CodigoEmpresa);
+                            FechaInicioRelLaboral = Acceso.FechaFormateada(FechaInicioEmpleado);
                             Antiguedad = CalcularAntiguedad(FechaInicioRelLaboral, FechaFinalPago);
 
                         }
@@ -1025,7 +1025,7 @@ namespace DrasaLor.clsSelvenix
             }
             catch (Exception e)
             {
-                Error = e.Message.ToString();
+                Error = e.Message;
             }
 
         }
@@ -1110,7 +1110,6 @@ namespace DrasaLor.clsSelvenix
             try
             {
                 string Fecha = Acceso.FechaActual();
-                string Usuario = UsuarioCreacion;
                 string codigoUnico = "";
                 Folios.CodigoAleatorio(out codigoUnico, 2, CodigoEmpresa);
                 codigoUnico = "x_x" + codigoUnico + "_" + FolioDocumento;
@@ -1363,7 +1362,7 @@ namespace DrasaLor.clsSelvenix
             DataTable Tabla = new DataTable();
             DataTable Tabla2 = new DataTable();            
             DataTable Desgloses = new DataTable();
-            DataTable Tabla0tro = new DataTable();
+            DataTable TablaOtro = new DataTable();
             string Folio = "";
             Error = "";
             try
@@ -1400,7 +1399,7 @@ namespace DrasaLor.clsSelvenix
                 Tabla2 = Acceso.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
 
                 Instruccion = "SELECT * FROM [Tabla]nominaotropago WHERE FolioDocumento='" + Folio + "' AND Estado<>'Eliminado' ORDER BY Id ASC";
-                Tabla0tro = Acceso.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
+                TablaOtro = Acceso.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
 
                 for (int i = 0; i < Tabla.Rows.Count; i++)
                 {
@@ -1426,14 +1425,14 @@ namespace DrasaLor.clsSelvenix
                             Tabla2.Rows[i]["ImporteExento"].ToString(), UsuarioCreacion);
                 }
 
-                for (int i = 0; i < Tabla0tro.Rows.Count; i++)
+                for (int i = 0; i < TablaOtro.Rows.Count; i++)
                 {
-                    if (Tabla0tro.Rows[i]["Periodico"].ToString() == "1")
+                    if (TablaOtro.Rows[i]["Periodico"].ToString() == "1")
                     {
-                        AgregarOtrosPagos(out Error, FolioNuevo, "", Tabla0tro.Rows[i]["Periodico"].ToString(), Tabla0tro.Rows[i]["TipoOtroPago"].ToString(), 
-                            Tabla0tro.Rows[i]["Clave"].ToString(), Tabla0tro.Rows[i]["Concepto"].ToString(), Tabla0tro.Rows[i]["Importe"].ToString(), UsuarioCreacion);
+                        AgregarOtrosPagos(out Error, FolioNuevo, "", TablaOtro.Rows[i]["Periodico"].ToString(), TablaOtro.Rows[i]["TipoOtroPago"].ToString(), 
+                            TablaOtro.Rows[i]["Clave"].ToString(), TablaOtro.Rows[i]["Concepto"].ToString(), TablaOtro.Rows[i]["Importe"].ToString(), UsuarioCreacion);
 
-                        if (Tabla0tro.Rows[i]["TipoOtroPago"].ToString() == "002")
+                        if (TablaOtro.Rows[i]["TipoOtroPago"].ToString() == "002")
                         {
                             string Subsidio = Acceso.DatoTablas("SELECT SubsidioCausado FROM [Tabla]nominacomplemento WHERE FolioDocumento='" + Folio + "'", CodigoEmpresa);
                             Instruccion = "UPDATE [Tabla]nominacomplemento SET SubsidioCausado=" + Subsidio + " WHERE FolioDocumento='" + FolioNuevo + "'";
@@ -1525,9 +1524,7 @@ namespace DrasaLor.clsSelvenix
         public string EstadoDocumento(string Folio, string CodigoEmpresa)
         {
             clsAccesoDatos Acceso = new clsAccesoDatos();
-            string dtEstado = "";
-            dtEstado = Acceso.DatoTablas("SELECT Estado FROM [Tabla]documentonomina WHERE Folio='" + Folio + "'", CodigoEmpresa);
-            return dtEstado;
+            return Acceso.DatoTablas("SELECT Estado FROM [Tabla]documentonomina WHERE Folio='" + Folio + "'", CodigoEmpresa);
         }
 
         /// <summary>

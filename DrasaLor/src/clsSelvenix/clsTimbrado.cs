@@ -59,7 +59,7 @@ using System;
             DataTable TablaDesglose = null;
             DataTable TablaCFDIRelacionados = null;
             DataTable TablaImpuestos = null;
-            DataTable TablaArticulo = null;
+            DataTable TablaReceptor = null;
             DataTable TablaImpuestosLocales = null;
             DataTable TablaImpuestosLocalGeneral = null;
             string Campo = "FolioFactura";
@@ -91,7 +91,7 @@ using System;
             string Complemento = TablaCFDIEmitidos.Rows[0]["Complemento"].ToString();
 
             TablaEmpresa = clsEmpresas.Seleccionar(CodigoEmpresa, CodigoEmpresa);
-            TablaArticulo = clsAccesoDatos.RegistroConsultado(out Error, "SELECT * FROM [Tabla]documento" + NombreDocumento + " F INNER JOIN  [Tabla]clientes C ON F.ReceptorFacturacion = C.Codigo LEFT JOIN [Tabla]clientesdireccion D ON D.CodigoCliente = C.Codigo AND F.SucursalFacturacion = D.Sucursal WHERE Folio = '" + TextoSql(FolioDocumento) + "'",CodigoEmpresa);
+            TablaReceptor = clsAccesoDatos.RegistroConsultado(out Error, "SELECT * FROM [Tabla]documento" + NombreDocumento + " F INNER JOIN  [Tabla]clientes C ON F.ReceptorFacturacion = C.Codigo LEFT JOIN [Tabla]clientesdireccion D ON D.CodigoCliente = C.Codigo AND F.SucursalFacturacion = D.Sucursal WHERE Folio = '" + TextoSql(FolioDocumento) + "'",CodigoEmpresa);
 
             Error = "Este documento no tiene articulos.";
             //1 obtenemos los datos de articulo y desglose y ponemos condicion de pagos
@@ -111,7 +111,7 @@ using System;
             DateTime HoraActual = Convert.ToDateTime(clsAccesoDatos.FechaActual());
 
             //Generamos la cadena original
-            CadenaOrig = CadenaOriginal(TablaCFDIEmitidos, TablaFactura, TablaEmpresa, TablaArticulo, TablaDesglose, TablaCFDIRelacionados, Complemento, NoCertificado, FolioDocumento, NombreDocumento,CodigoEmpresa);
+            CadenaOrig = CadenaOriginal(TablaCFDIEmitidos, TablaFactura, TablaEmpresa, TablaReceptor, TablaDesglose, TablaCFDIRelacionados, Complemento, NoCertificado, FolioDocumento, NombreDocumento,CodigoEmpresa);
 
 
 
@@ -199,7 +199,7 @@ using System;
                 {
                     NodoCfdiRelacionado = CCXml.CreateNode(XmlNodeType.Element, "CfdiRelacionado", xmlns_cfdi);
                     NodoCfdiRelacionado.Prefix = prefijo1;
-                    AgregaAtributo("N", "C", ref CCXml, ref NodoCfdiRelacionado, "UUID", MatrizUUIDRelacionado[i].ToString(), "");
+                    AgregaAtributo("N", "C", ref CCXml, ref NodoCfdiRelacionado, "UUID", MatrizUUIDRelacionado[i], "");
                     NodoCfdiRelacionados.AppendChild(NodoCfdiRelacionado);
                 }
                 ComprobanteCfdi.AppendChild(NodoCfdiRelacionados);
@@ -217,10 +217,10 @@ using System;
 
             NodoReceptor = CCXml.CreateNode(XmlNodeType.Element, "Receptor", xmlns_cfdi);
             NodoReceptor.Prefix = prefijo1;
-            AgregaAtributo("S", "C", ref CCXml, ref NodoReceptor, "Rfc", TablaArticulo.Rows[0]["Rfc"].ToString(), "");
-            AgregaAtributo("N", "C", ref CCXml, ref NodoReceptor, "Nombre", TablaArticulo.Rows[0]["RazonSocial"].ToString(), "");
-            if (TablaArticulo.Rows[0]["Rfc"].ToString() == "XEXX010101000" || TablaArticulo.Rows[0]["Rfc"].ToString() == "xexx010101000") AgregaAtributo("N", "C", ref CCXml, ref NodoReceptor, "ResidenciaFiscal", TablaArticulo.Rows[0]["Pais"].ToString(), "");
-            if(Complemento == "ComercioExterior") AgregaAtributo("N", "C", ref CCXml, ref NodoReceptor, "NumRegIdTrib", TablaArticulo.Rows[0]["NumRegIdTrib"].ToString(), "");
+            AgregaAtributo("S", "C", ref CCXml, ref NodoReceptor, "Rfc", TablaReceptor.Rows[0]["Rfc"].ToString(), "");
+            AgregaAtributo("N", "C", ref CCXml, ref NodoReceptor, "Nombre", TablaReceptor.Rows[0]["RazonSocial"].ToString(), "");
+            if (TablaReceptor.Rows[0]["Rfc"].ToString() == "XEXX010101000" || TablaReceptor.Rows[0]["Rfc"].ToString() == "xexx010101000") AgregaAtributo("N", "C", ref CCXml, ref NodoReceptor, "ResidenciaFiscal", TablaReceptor.Rows[0]["Pais"].ToString(), "");
+            if(Complemento == "ComercioExterior") AgregaAtributo("N", "C", ref CCXml, ref NodoReceptor, "NumRegIdTrib", TablaReceptor.Rows[0]["NumRegIdTrib"].ToString(), "");
             AgregaAtributo("S", "C", ref CCXml, ref NodoReceptor, "UsoCFDI", TablaCFDIEmitidos.Rows[0]["UsoCFDI"].ToString(), "");
 
             ComprobanteCfdi.AppendChild(NodoReceptor);
@@ -656,16 +656,16 @@ using System;
 
                             Domicilio = CCXml.CreateNode(XmlNodeType.Element, "Domicilio", xmlns_cce11);
                             Domicilio.Prefix = prefijo_cce11;
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Calle", TablaArticulo.Rows[0]["Calle"].ToString(), "");
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "NumeroExterior", TablaArticulo.Rows[0]["NoExterior"].ToString(), "");
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "NumeroInterior", TablaArticulo.Rows[0]["NoInterior"].ToString(), "");
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Colonia", TablaArticulo.Rows[0]["Colonia"].ToString(), "");
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Localidad", TablaArticulo.Rows[0]["Localidad"].ToString(), "");
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Referencia", TablaArticulo.Rows[0]["Referencia"].ToString(), "");
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Municipio", TablaArticulo.Rows[0]["Municipio"].ToString(), "");
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Estado", TablaArticulo.Rows[0]["EntidadFederativa"].ToString(), "");
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Pais", TablaArticulo.Rows[0]["Pais"].ToString(), "");
-                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "CodigoPostal", TablaArticulo.Rows[0]["CodigoPostal"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Calle", TablaReceptor.Rows[0]["Calle"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "NumeroExterior", TablaReceptor.Rows[0]["NoExterior"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "NumeroInterior", TablaReceptor.Rows[0]["NoInterior"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Colonia", TablaReceptor.Rows[0]["Colonia"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Localidad", TablaReceptor.Rows[0]["Localidad"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Referencia", TablaReceptor.Rows[0]["Referencia"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Municipio", TablaReceptor.Rows[0]["Municipio"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Estado", TablaReceptor.Rows[0]["EntidadFederativa"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "Pais", TablaReceptor.Rows[0]["Pais"].ToString(), "");
+                            AgregaAtributo("N", "C", ref CCXml, ref Domicilio, "CodigoPostal", TablaReceptor.Rows[0]["CodigoPostal"].ToString(), "");
                             Receptor.AppendChild(Domicilio);
 
                             ComplementoGenerico.AppendChild(Receptor);
@@ -1564,7 +1564,6 @@ using System;
 
             byte[] ArchivoPfx, XmlCancelacion;
             string Contrasena, CerPEM, KeyPEM, Rfc;
-            string Usuario = CodigoEmpresa;
             string[] Matriz = new string[] { TDocumento.Rows[0]["UUID"].ToString() };
             string RfcEmisor = clsAccesoDatos.DatoTablas("SELECT Rfc FROM empresas WHERE Codigo='" + TextoSql(CodigoEmpresa) + "'",CodigoEmpresa);
 
@@ -1574,7 +1573,7 @@ using System;
 
             byte[] AcuseXml = null;
 
-            CrearCertificado(Usuario, RfcEmisor, out ArchivoPfx, out CerPEM, out KeyPEM, out Contrasena, out Error, IdDocumento, CodigoEmpresa);
+            CrearCertificado(CodigoEmpresa, RfcEmisor, out ArchivoPfx, out CerPEM, out KeyPEM, out Contrasena, out Error, IdDocumento, CodigoEmpresa);
 
             if (Error != "")
             {
@@ -1723,7 +1722,7 @@ using System;
             CerPEM = "";
             KeyPEM = "";
 
-            DataRow XmlEmpresa;
+            DataRow FilaEmpresa;
             clsAccesoDatos clsAccesoDatos = new clsAccesoDatos();
             clsEmpresas clsEmpresas = new clsEmpresas();
 
@@ -1734,12 +1733,12 @@ using System;
             try
             {
                 //** Leemos el certificado digital
-                XmlEmpresa = clsEmpresas.Seleccionar(IdEmisor, CodigoEmpresa).Rows[0];
-                Contrasena = XmlEmpresa["ContrasenaCertificado"].ToString();
+                FilaEmpresa = clsEmpresas.Seleccionar(IdEmisor, CodigoEmpresa).Rows[0];
+                Contrasena = FilaEmpresa["ContrasenaCertificado"].ToString();
                 Contrasena = clsAccesoDatos.DesEncriptar(Contrasena);
 
-                ArchivoCer = (byte[])XmlEmpresa["CertificadoDigital"];
-                ArchivoKey = (byte[])XmlEmpresa["ClavePrivada"];
+                ArchivoCer = (byte[])FilaEmpresa["CertificadoDigital"];
+                ArchivoKey = (byte[])FilaEmpresa["ClavePrivada"];
 
                 bool success;
 
@@ -1859,7 +1858,7 @@ using System;
         {
 
             Error = "";
-            DataRow XmlEmpresa;
+            DataRow FilaEmpresa;
 
             byte[] ArchivoCer, ArchivoKey;
 
@@ -1871,12 +1870,12 @@ using System;
                 clsEmpresas clsEmpresas = new clsEmpresas();
                 clsAccesoDatos clsAccesoDatos = new clsAccesoDatos();
 
-                XmlEmpresa = clsEmpresas.Seleccionar(IdEmisor,CodigoEmpresa).Rows[0];
-                Contrasena = XmlEmpresa["ContrasenaCertificado"].ToString();
+                FilaEmpresa = clsEmpresas.Seleccionar(IdEmisor,CodigoEmpresa).Rows[0];
+                Contrasena = FilaEmpresa["ContrasenaCertificado"].ToString();
                 Contrasena = clsAccesoDatos.DesEncriptar(Contrasena);
 
-                ArchivoCer = (byte[])XmlEmpresa["CertificadoDigital"];
-                ArchivoKey = (byte[])XmlEmpresa["ClavePrivada"];
+                ArchivoCer = (byte[])FilaEmpresa["CertificadoDigital"];
+                ArchivoKey = (byte[])FilaEmpresa["ClavePrivada"];
 
                 Chilkat.Cert cert = new Chilkat.Cert();
                 Chilkat.PrivateKey privKey = new Chilkat.PrivateKey();
@@ -1953,21 +1952,21 @@ using System;
         }
         private string crear_cabecera_XML_cancelacion(string strRFC, string uuid)
         {
-            string XmlDocString = "";
-            string XmlDocStringError = "";
+            string FoliosXml = "";
+            string CancelacionXml = "";
 
             //Validamos el tamaño del RFC
             if (!(strRFC.Length == 12 || strRFC.Length == 13))
             {
-                XmlDocStringError = "Error: El tamaño del RFC es incorrecto";
+                CancelacionXml = "Error: El tamaño del RFC es incorrecto";
             }
 
-            XmlDocString += "<Folios>";
-            XmlDocString += @"<UUID>" + uuid + "</UUID>";
-            XmlDocString += "</Folios>";
+            FoliosXml += "<Folios>";
+            FoliosXml += @"<UUID>" + uuid + "</UUID>";
+            FoliosXml += "</Folios>";
 
-            XmlDocStringError = @"<Cancelacion xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" Fecha=""" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + @""" RfcEmisor=""" + strRFC + @""" xmlns=""http://cancelacfd.sat.gob.mx"">" + XmlDocString + @"</Cancelacion>";
-            return XmlDocStringError;
+            CancelacionXml = @"<Cancelacion xmlns:xsd=""http://www.w3.org/2001/XMLSchema"" xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" Fecha=""" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + @""" RfcEmisor=""" + strRFC + @""" xmlns=""http://cancelacfd.sat.gob.mx"">" + FoliosXml + @"</Cancelacion>";
+            return CancelacionXml;
 
         }
 

@@ -36,11 +36,10 @@ namespace DrasaLor.clsSelvenix
         public void TimbrarDocumento(out string Error, string FolioDocumento, string TipoTimbrado, string CodigoEmpresa)
         {
             clsAccesoDatos clsConexion = new clsAccesoDatos();
-            clsNominas clsTimbrado = new clsNominas();
-            string StrSello = "";
-            string Serie = "";
-            string Certificado;
-            string CrearSello;
+            string NoCertificado = "";
+            string Certificado = "";
+            string Contrasena;
+            string SelloDigital;
             string ReceptorFacturacion = "";
             byte[] ArchivoCer;
             byte[] ArchivoKey;
@@ -110,13 +109,13 @@ namespace DrasaLor.clsSelvenix
 
             daConcepto.Fill(dtsNomina, "Concepto");
             
-            CrearCertificados(out Error, dtsNomina.Tables["Emisor"], out ArchivoCer, out ArchivoKey, out Certificado);
+            CrearCertificados(out Error, dtsNomina.Tables["Emisor"], out ArchivoCer, out ArchivoKey, out Contrasena);
             if (Error != "") return;
 
-            Sello(out Error, out StrSello, out Serie, Certificado, ArchivoCer, ArchivoKey);
-            string StrOriginal = CadenaOriginal(dtsNomina, StrSello);
+            Sello(out Error, out NoCertificado, out Certificado, Contrasena, ArchivoCer, ArchivoKey);
+            string StrOriginal = CadenaOriginal(dtsNomina, NoCertificado);
 
-            SelloDig(out CrearSello, StrOriginal, Certificado, ArchivoKey);
+            SelloDig(out SelloDigital, StrOriginal, Contrasena, ArchivoKey);
             if (Error != "") return;
 
             DateTime dt = Convert.ToDateTime(dtsNomina.Tables["Documento"].Rows[0]["FechaDocumento"].ToString());
@@ -185,9 +184,9 @@ namespace DrasaLor.clsSelvenix
             AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "TipoDeComprobante", dtsNomina.Tables["Cfdi"].Rows[0]["TipoDeComprobante"].ToString(), "");
             AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "MetodoPago", dtsNomina.Tables["Cfdi"].Rows[0]["MetodoDePago"].ToString(), "");
             AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "LugarExpedicion", dtsNomina.Tables["Cfdi"].Rows[0]["LugarExpedicion"].ToString(), "");
-            AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "Sello", CrearSello, "");
-            AgregaAtributo("S", "N", ref miXmlTemporal, ref CFD, "NoCertificado", StrSello, "");
-            AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "Certificado", Serie, "");
+            AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "Sello", SelloDigital, "");
+            AgregaAtributo("S", "N", ref miXmlTemporal, ref CFD, "NoCertificado", NoCertificado, "");
+            AgregaAtributo("S", "C", ref miXmlTemporal, ref CFD, "Certificado", Certificado, "");
             AgregaAtributo("N", "C", ref miXmlTemporal, ref CFD, "Confirmacion", dtsNomina.Tables["Cfdi"].Rows[0]["Confirmacion"].ToString(), "");
 
             if (dtsNomina.Tables["CFDIRelacionados"].Rows.Count > 0)
@@ -550,46 +549,46 @@ namespace DrasaLor.clsSelvenix
 
             string FolioAInsertar = dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString() == "" ? dtsNomina.Tables["Cfdi"].Rows[0]["FolioNomina"].ToString() : dtsNomina.Tables["Cfdi"].Rows[0]["FolioNomina"].ToString().Replace(dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString(), "");
 
-            string ccTotalDeD = "||";
+            string Cadena = "||";
 
-            AgregaDatoCO(ref ccTotalDeD, "S", "N", "Version", dtsNomina.Tables["Cfdi"].Rows[0]["Version"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "N", "Serie", dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "N", "Folio", FolioAInsertar, "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "D", "Fecha", dt.ToString("yyyy-MM-ddTHH:mm:ss"), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "FormaDePago", dtsNomina.Tables["Cfdi"].Rows[0]["FormaDePago"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "NoCertificado", NoCertificado, "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "$", "SubTotal", dtsNomina.Tables["Documento"].Rows[0]["SubImporte"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "$", "Descuento", dtsNomina.Tables["Documento"].Rows[0]["Descuentoindividual"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "Moneda", dtsNomina.Tables["Documento"].Rows[0]["CodigoMoneda"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "$", "Total", dtsNomina.Tables["Documento"].Rows[0]["Total"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "TipoDeComprobante", dtsNomina.Tables["Cfdi"].Rows[0]["TipoDeComprobante"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "MetodoDePago", dtsNomina.Tables["Cfdi"].Rows[0]["MetodoDePago"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "LugarExpedicion", dtsNomina.Tables["Cfdi"].Rows[0]["LugarExpedicion"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "Confirmacion", dtsNomina.Tables["Cfdi"].Rows[0]["Confirmacion"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "N", "Version", dtsNomina.Tables["Cfdi"].Rows[0]["Version"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "N", "Serie", dtsNomina.Tables["Cfdi"].Rows[0]["Serie"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "N", "Folio", FolioAInsertar, "0");
+            AgregaDatoCO(ref Cadena, "S", "D", "Fecha", dt.ToString("yyyy-MM-ddTHH:mm:ss"), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "FormaDePago", dtsNomina.Tables["Cfdi"].Rows[0]["FormaDePago"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "NoCertificado", NoCertificado, "0");
+            AgregaDatoCO(ref Cadena, "S", "$", "SubTotal", dtsNomina.Tables["Documento"].Rows[0]["SubImporte"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "$", "Descuento", dtsNomina.Tables["Documento"].Rows[0]["Descuentoindividual"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "Moneda", dtsNomina.Tables["Documento"].Rows[0]["CodigoMoneda"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "$", "Total", dtsNomina.Tables["Documento"].Rows[0]["Total"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "TipoDeComprobante", dtsNomina.Tables["Cfdi"].Rows[0]["TipoDeComprobante"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "MetodoDePago", dtsNomina.Tables["Cfdi"].Rows[0]["MetodoDePago"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "LugarExpedicion", dtsNomina.Tables["Cfdi"].Rows[0]["LugarExpedicion"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "Confirmacion", dtsNomina.Tables["Cfdi"].Rows[0]["Confirmacion"].ToString(), "0");
             if (dtsNomina.Tables["CFDIRelacionados"].Rows.Count > 0)
             {
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "TipoRelacion", dtsNomina.Tables["CFDIRelacionados"].Rows[0]["TipoDeRelacion"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "TipoRelacion", dtsNomina.Tables["CFDIRelacionados"].Rows[0]["TipoDeRelacion"].ToString(), "0");
                 for (int i = 0; i < dtsNomina.Tables["CFDIRelacionados"].Rows.Count; i++)
                 {
-                    AgregaDatoCO(ref ccTotalDeD, "S", "C", "UUID", dtsNomina.Tables["CFDIRelacionados"].Rows[i]["UUIDRelacionado"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "C", "UUID", dtsNomina.Tables["CFDIRelacionados"].Rows[i]["UUIDRelacionado"].ToString(), "0");
                 }
             }
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "rfc", dtsNomina.Tables["Emisor"].Rows[0]["Rfc"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "nombre", dtsNomina.Tables["Emisor"].Rows[0]["RazonSocial"].ToString(), "");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "Regimen", dtsNomina.Tables["Emisor"].Rows[0]["RegimenFiscal"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "Rfc", dtsNomina.Tables["Receptor"].Rows[0]["Rfc"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "Nombre", dtsNomina.Tables["Receptor"].Rows[0]["RazonSocial"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "UsoCFDI", dtsNomina.Tables["Cfdi"].Rows[0]["UsoCFDI"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "rfc", dtsNomina.Tables["Emisor"].Rows[0]["Rfc"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "nombre", dtsNomina.Tables["Emisor"].Rows[0]["RazonSocial"].ToString(), "");
+            AgregaDatoCO(ref Cadena, "S", "C", "Regimen", dtsNomina.Tables["Emisor"].Rows[0]["RegimenFiscal"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "Rfc", dtsNomina.Tables["Receptor"].Rows[0]["Rfc"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "Nombre", dtsNomina.Tables["Receptor"].Rows[0]["RazonSocial"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "UsoCFDI", dtsNomina.Tables["Cfdi"].Rows[0]["UsoCFDI"].ToString(), "0");
             for (int i = 0; i < dtsNomina.Tables["Concepto"].Rows.Count; i++)
             {
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "ClaveProdserv", dtsNomina.Tables["Concepto"].Rows[i]["ClaveProdServ"].ToString(), "");
+                AgregaDatoCO(ref Cadena, "S", "C", "ClaveProdserv", dtsNomina.Tables["Concepto"].Rows[i]["ClaveProdServ"].ToString(), "");
                 int entera = Convert.ToInt32(dtsNomina.Tables["Concepto"].Rows[i]["Cantidad"]);
-                AgregaDatoCO(ref ccTotalDeD, "S", "N", "Cantidad", entera.ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "ClaveUnidad", dtsNomina.Tables["Concepto"].Rows[i]["ClaveUnidad"].ToString(), "");
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "Descripcion", dtsNomina.Tables["Concepto"].Rows[i]["Descripcion"].ToString(), "");
-                AgregaDatoCO(ref ccTotalDeD, "S", "$", "ValorUnitario", dtsNomina.Tables["Concepto"].Rows[i]["ValorUnitario"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "$", "Importe", dtsNomina.Tables["Concepto"].Rows[i]["Importe"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "N", "$", "Descuento", dtsNomina.Tables["Complemento"].Rows[0]["TotalDeducciones"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "N", "Cantidad", entera.ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "ClaveUnidad", dtsNomina.Tables["Concepto"].Rows[i]["ClaveUnidad"].ToString(), "");
+                AgregaDatoCO(ref Cadena, "S", "C", "Descripcion", dtsNomina.Tables["Concepto"].Rows[i]["Descripcion"].ToString(), "");
+                AgregaDatoCO(ref Cadena, "S", "$", "ValorUnitario", dtsNomina.Tables["Concepto"].Rows[i]["ValorUnitario"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "$", "Importe", dtsNomina.Tables["Concepto"].Rows[i]["Importe"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "$", "Descuento", dtsNomina.Tables["Complemento"].Rows[0]["TotalDeducciones"].ToString(), "0");
             }
 
             DateTime FechaPago = Convert.ToDateTime(dtsNomina.Tables["Complemento"].Rows[0]["FechaPago"]);
@@ -597,21 +596,21 @@ namespace DrasaLor.clsSelvenix
             DateTime FechaFinalPago = Convert.ToDateTime(dtsNomina.Tables["Complemento"].Rows[0]["FechaFinalPago"]);
             DateTime FechaInicioRelLaboral = Convert.ToDateTime(dtsNomina.Tables["Complemento"].Rows[0]["FechaInicioRelLaboral"]);
 
-            AgregaDatoCO(ref ccTotalDeD, "S", "N", "Version", dtsNomina.Tables["Complemento"].Rows[0]["Version"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "TipoNomina", dtsNomina.Tables["Complemento"].Rows[0]["TipoNomina"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "D", "FechaPago", FechaPago.ToString("yyyy-MM-dd"), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "D", "FechaInicialPago", FechaInicialPago.ToString("yyyy-MM-dd"), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "D", "FechaFinalPago", FechaFinalPago.ToString("yyyy-MM-dd"), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "$3", "NumDiasPagados", dtsNomina.Tables["Complemento"].Rows[0]["NumDiasPagados"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "N", "Version", dtsNomina.Tables["Complemento"].Rows[0]["Version"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "TipoNomina", dtsNomina.Tables["Complemento"].Rows[0]["TipoNomina"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "D", "FechaPago", FechaPago.ToString("yyyy-MM-dd"), "0");
+            AgregaDatoCO(ref Cadena, "S", "D", "FechaInicialPago", FechaInicialPago.ToString("yyyy-MM-dd"), "0");
+            AgregaDatoCO(ref Cadena, "S", "D", "FechaFinalPago", FechaFinalPago.ToString("yyyy-MM-dd"), "0");
+            AgregaDatoCO(ref Cadena, "S", "$3", "NumDiasPagados", dtsNomina.Tables["Complemento"].Rows[0]["NumDiasPagados"].ToString(), "0");
             if (dtsNomina.Tables["Percepcion"].Rows.Count > 0) 
-                AgregaDatoCO(ref ccTotalDeD, "N", "$", "TotalPercepciones", dtsNomina.Tables["Complemento"].Rows[0]["TotalPercepciones"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "$", "TotalPercepciones", dtsNomina.Tables["Complemento"].Rows[0]["TotalPercepciones"].ToString(), "0");
             if (dtsNomina.Tables["Deduccion"].Rows.Count > 0) 
-                AgregaDatoCO(ref ccTotalDeD, "N", "$", "TotalDeducciones", dtsNomina.Tables["Complemento"].Rows[0]["TotalDeducciones"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "$", "TotalDeducciones", dtsNomina.Tables["Complemento"].Rows[0]["TotalDeducciones"].ToString(), "0");
             if (dtsNomina.Tables["OtroPago"].Rows.Count > 0) 
-                AgregaDatoCO(ref ccTotalDeD, "N", "$", "TotalOtrosPagos", dtsNomina.Tables["Complemento"].Rows[0]["TotalOtrosPagos"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "$", "TotalOtrosPagos", dtsNomina.Tables["Complemento"].Rows[0]["TotalOtrosPagos"].ToString(), "0");
 
             if (dtsNomina.Tables["Emisor"].Rows[0]["Rfc"].ToString().Length == 13)
-                AgregaDatoCO(ref ccTotalDeD, "N", "C", "Curp", dtsNomina.Tables["Emisor"].Rows[0]["Curp"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "C", "Curp", dtsNomina.Tables["Emisor"].Rows[0]["Curp"].ToString(), "0");
             if (dtsNomina.Tables["Complemento"].Rows[0]["TipoContrato"].ToString() == "01" || 
                 dtsNomina.Tables["Complemento"].Rows[0]["TipoContrato"].ToString() == "02" || 
                 dtsNomina.Tables["Complemento"].Rows[0]["TipoContrato"].ToString() == "03" || 
@@ -620,134 +619,134 @@ namespace DrasaLor.clsSelvenix
                 dtsNomina.Tables["Complemento"].Rows[0]["TipoContrato"].ToString() == "06" || 
                 dtsNomina.Tables["Complemento"].Rows[0]["TipoContrato"].ToString() == "07" || 
                 dtsNomina.Tables["Complemento"].Rows[0]["TipoContrato"].ToString() == "08")
-                AgregaDatoCO(ref ccTotalDeD, "N", "C", "RegistroPatronal", dtsNomina.Tables["Complemento"].Rows[0]["RegistroPatronal"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "RfcPatronOrigen", dtsNomina.Tables["Complemento"].Rows[0]["RfcPatronOrigen"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "C", "RegistroPatronal", dtsNomina.Tables["Complemento"].Rows[0]["RegistroPatronal"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "RfcPatronOrigen", dtsNomina.Tables["Complemento"].Rows[0]["RfcPatronOrigen"].ToString(), "0");
             if (dtsNomina.Tables["EntidadSNCF"].Rows.Count > 0)
             {
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "OrigenRecurso", dtsNomina.Tables["EntidadSNCF"].Rows[0]["OrigenRecurso"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "N", "$", "MontoRecursoPropio", dtsNomina.Tables["EntidadSNCF"].Rows[0]["MontoRecursoPropio"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "OrigenRecurso", dtsNomina.Tables["EntidadSNCF"].Rows[0]["OrigenRecurso"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "$", "MontoRecursoPropio", dtsNomina.Tables["EntidadSNCF"].Rows[0]["MontoRecursoPropio"].ToString(), "0");
             }
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "Curp", dtsNomina.Tables["Complemento"].Rows[0]["CURP"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "NumSeguridadSocial", dtsNomina.Tables["Complemento"].Rows[0]["NumSeguridadSocial"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "Curp", dtsNomina.Tables["Complemento"].Rows[0]["CURP"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "NumSeguridadSocial", dtsNomina.Tables["Complemento"].Rows[0]["NumSeguridadSocial"].ToString(), "0");
             if (FechaInicioRelLaboral.ToString("yyyy-MM-dd") != "1900-01-01")
-                AgregaDatoCO(ref ccTotalDeD, "N", "D", "FechaInicioRelLaboral", FechaInicioRelLaboral.ToString("yyyy-MM-dd"), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "Antigüedad", dtsNomina.Tables["Complemento"].Rows[0]["Antiguedad"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "TipoContrato", dtsNomina.Tables["Complemento"].Rows[0]["TipoContrato"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "D", "FechaInicioRelLaboral", FechaInicioRelLaboral.ToString("yyyy-MM-dd"), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "Antigüedad", dtsNomina.Tables["Complemento"].Rows[0]["Antiguedad"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "TipoContrato", dtsNomina.Tables["Complemento"].Rows[0]["TipoContrato"].ToString(), "0");
             if (dtsNomina.Tables["Complemento"].Rows[0]["Sindicalizado"].ToString() == "Si")
                 dtsNomina.Tables["Complemento"].Rows[0]["Sindicalizado"] = "Sí";
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "Sindicalizado", dtsNomina.Tables["Complemento"].Rows[0]["Sindicalizado"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "TipoJornada", dtsNomina.Tables["Complemento"].Rows[0]["TipoJornada"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "N", "TipoRegimen", dtsNomina.Tables["Complemento"].Rows[0]["TipoRegimen"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "NumEmpleado", dtsNomina.Tables["Complemento"].Rows[0]["NumEmpleado"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "Departamento", dtsNomina.Tables["Complemento"].Rows[0]["Departamento"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "Puesto", dtsNomina.Tables["Complemento"].Rows[0]["Puesto"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "N", "RiesgoPuesto", dtsNomina.Tables["Complemento"].Rows[0]["RiesgoPuesto"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "PeriodicidadPago", dtsNomina.Tables["Complemento"].Rows[0]["PeriodicidadPago"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "Sindicalizado", dtsNomina.Tables["Complemento"].Rows[0]["Sindicalizado"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "TipoJornada", dtsNomina.Tables["Complemento"].Rows[0]["TipoJornada"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "N", "TipoRegimen", dtsNomina.Tables["Complemento"].Rows[0]["TipoRegimen"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "NumEmpleado", dtsNomina.Tables["Complemento"].Rows[0]["NumEmpleado"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "Departamento", dtsNomina.Tables["Complemento"].Rows[0]["Departamento"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "Puesto", dtsNomina.Tables["Complemento"].Rows[0]["Puesto"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "N", "RiesgoPuesto", dtsNomina.Tables["Complemento"].Rows[0]["RiesgoPuesto"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "PeriodicidadPago", dtsNomina.Tables["Complemento"].Rows[0]["PeriodicidadPago"].ToString(), "0");
             if (dtsNomina.Tables["Complemento"].Rows[0]["CLABE"].ToString().Length != 18)
             {
-                AgregaDatoCO(ref ccTotalDeD, "N", "C", "Banco", dtsNomina.Tables["Complemento"].Rows[0]["Banco"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "C", "Banco", dtsNomina.Tables["Complemento"].Rows[0]["Banco"].ToString(), "0");
             }
-            AgregaDatoCO(ref ccTotalDeD, "N", "C", "CuentaBancaria", dtsNomina.Tables["Complemento"].Rows[0]["CLABE"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "$", "SalarioBaseCotApor", dtsNomina.Tables["Complemento"].Rows[0]["SalarioBaseCotApor"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "N", "$", "SalarioDiarioIntegrado", dtsNomina.Tables["Complemento"].Rows[0]["SalarioDiarioIntegrado"].ToString(), "0");
-            AgregaDatoCO(ref ccTotalDeD, "S", "C", "ClaveEntFed", dtsNomina.Tables["Complemento"].Rows[0]["ClaveEntidadFederativa"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "C", "CuentaBancaria", dtsNomina.Tables["Complemento"].Rows[0]["CLABE"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "$", "SalarioBaseCotApor", dtsNomina.Tables["Complemento"].Rows[0]["SalarioBaseCotApor"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "N", "$", "SalarioDiarioIntegrado", dtsNomina.Tables["Complemento"].Rows[0]["SalarioDiarioIntegrado"].ToString(), "0");
+            AgregaDatoCO(ref Cadena, "S", "C", "ClaveEntFed", dtsNomina.Tables["Complemento"].Rows[0]["ClaveEntidadFederativa"].ToString(), "0");
             if (dtsNomina.Tables["SubContratacion"].Rows.Count > 0)
             {
                 for (int i = 0; i < dtsNomina.Tables["SubContratacion"].Rows.Count; i++)
                 {
-                    AgregaDatoCO(ref ccTotalDeD, "S", "C", "RfcLabora", dtsNomina.Tables["SubContratacion"].Rows[i]["RfcLabora"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$3", "PorcentajeTiempo", dtsNomina.Tables["SubContratacion"].Rows[i]["PorcentajeTiempo"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "C", "RfcLabora", dtsNomina.Tables["SubContratacion"].Rows[i]["RfcLabora"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$3", "PorcentajeTiempo", dtsNomina.Tables["SubContratacion"].Rows[i]["PorcentajeTiempo"].ToString(), "0");
                 }
             }
             if (dtsNomina.Tables["Percepcion"].Rows.Count > 0)
             {
-                AgregaDatoCO(ref ccTotalDeD, "N", "$", "TotalSueldos", dtsNomina.Tables["Complemento"].Rows[0]["TotalSueldos"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "N", "$", "TotalSeparacionIndemnizacion", dtsNomina.Tables["Complemento"].Rows[0]["TotalSeparacionIndemnizacion"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "N", "$", "TotalJubilacionPensionRetiro", dtsNomina.Tables["Complemento"].Rows[0]["TotalJubilacionPensionRetiro"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "$", "TotalGravado", dtsNomina.Tables["Complemento"].Rows[0]["TotalGravado"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "$", "TotalExento", dtsNomina.Tables["Complemento"].Rows[0]["TotalExento"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "$", "TotalSueldos", dtsNomina.Tables["Complemento"].Rows[0]["TotalSueldos"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "$", "TotalSeparacionIndemnizacion", dtsNomina.Tables["Complemento"].Rows[0]["TotalSeparacionIndemnizacion"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N", "$", "TotalJubilacionPensionRetiro", dtsNomina.Tables["Complemento"].Rows[0]["TotalJubilacionPensionRetiro"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "$", "TotalGravado", dtsNomina.Tables["Complemento"].Rows[0]["TotalGravado"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "$", "TotalExento", dtsNomina.Tables["Complemento"].Rows[0]["TotalExento"].ToString(), "0");
             }
             for (int i = 0; i <= dtsNomina.Tables["Percepcion"].Rows.Count - 1; i++)
             {
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "TipoPercepcion", dtsNomina.Tables["Percepcion"].Rows[i]["TipoPercepcion"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "Clave", dtsNomina.Tables["Percepcion"].Rows[i]["Clave"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "Concepto", dtsNomina.Tables["Percepcion"].Rows[i]["Concepto"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "$", "ImporteGravado", dtsNomina.Tables["Percepcion"].Rows[i]["ImporteGravado"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "$", "ImporteExento", dtsNomina.Tables["Percepcion"].Rows[i]["ImporteExento"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "TipoPercepcion", dtsNomina.Tables["Percepcion"].Rows[i]["TipoPercepcion"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "Clave", dtsNomina.Tables["Percepcion"].Rows[i]["Clave"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "Concepto", dtsNomina.Tables["Percepcion"].Rows[i]["Concepto"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "$", "ImporteGravado", dtsNomina.Tables["Percepcion"].Rows[i]["ImporteGravado"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "$", "ImporteExento", dtsNomina.Tables["Percepcion"].Rows[i]["ImporteExento"].ToString(), "0");
                 for (int a = 0; a <= dtsNomina.Tables["AccionesOTitulos"].Rows.Count - 1 && dtsNomina.Tables["Percepcion"].Rows[i]["TipoPercepcion"].ToString() == "045"; a++)
                 {
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$6", "ValorMercado", dtsNomina.Tables["AccionesOTitulos"].Rows[a]["ValorMercado"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$6", "PrecioAlOtorgarse", dtsNomina.Tables["AccionesOTitulos"].Rows[a]["PrecioAlOtorgarse"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$6", "ValorMercado", dtsNomina.Tables["AccionesOTitulos"].Rows[a]["ValorMercado"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$6", "PrecioAlOtorgarse", dtsNomina.Tables["AccionesOTitulos"].Rows[a]["PrecioAlOtorgarse"].ToString(), "0");
                 }
                 for (int a = 0; a <= dtsNomina.Tables["HorasExtra"].Rows.Count - 1 && dtsNomina.Tables["Percepcion"].Rows[i]["TipoPercepcion"].ToString() == "019"; a++)
                 {
-                    AgregaDatoCO(ref ccTotalDeD, "S", "N", "Dias", dtsNomina.Tables["HorasExtra"].Rows[a]["Dias"].ToString().Replace(".0000", ""), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "C", "TipoHoras", dtsNomina.Tables["HorasExtra"].Rows[a]["TipoHoras"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "N", "HorasExtra", dtsNomina.Tables["HorasExtra"].Rows[a]["HorasExtras"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "ImportePagado", dtsNomina.Tables["HorasExtra"].Rows[a]["ImportePagado"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "N", "Dias", dtsNomina.Tables["HorasExtra"].Rows[a]["Dias"].ToString().Replace(".0000", ""), "0");
+                    AgregaDatoCO(ref Cadena, "S", "C", "TipoHoras", dtsNomina.Tables["HorasExtra"].Rows[a]["TipoHoras"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "N", "HorasExtra", dtsNomina.Tables["HorasExtra"].Rows[a]["HorasExtras"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "ImportePagado", dtsNomina.Tables["HorasExtra"].Rows[a]["ImportePagado"].ToString(), "0");
                 }
             }
             if ( dtsNomina.Tables["JubilacionPensionRetiro"].Rows.Count > 0)
             {
                 for (int a = 0; a <= dtsNomina.Tables["JubilacionPensionRetiro"].Rows.Count - 1; a++)
                 {
-                    AgregaDatoCO(ref ccTotalDeD, "N", "$", "TotalUnaExhibicion", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["TotalUnaExhibicion"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "N", "$", "TotalParcialidad", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["TotalParcialidad"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "N", "$", "MontoDiario", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["MontoDiario"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "IngresoAcumulable", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["IngresoAcumulable"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "IngresoNoAcumulable", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["IngresoNoAcumulable"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "N", "$", "TotalUnaExhibicion", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["TotalUnaExhibicion"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "N", "$", "TotalParcialidad", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["TotalParcialidad"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "N", "$", "MontoDiario", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["MontoDiario"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "IngresoAcumulable", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["IngresoAcumulable"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "IngresoNoAcumulable", dtsNomina.Tables["JubilacionPensionRetiro"].Rows[a]["IngresoNoAcumulable"].ToString(), "0");
                 }
             }
             if (dtsNomina.Tables["SeparacionIndemnizacion"].Rows.Count > 0)
             {
                 for (int a = 0; a <= dtsNomina.Tables["SeparacionIndemnizacion"].Rows.Count - 1; a++)
                 {
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "Total20Pagado", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["TotalPagado"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "N", "NumAñosServicio", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["NumAniosServicio"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "UltimoSueldoMensOrd", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["UltimoSueldoMensOrd"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "IngresoAcumulable", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["IngresoAcumulable"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "IngresoNoAcumulable", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["IngresoNoAcumulable"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "Total20Pagado", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["TotalPagado"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "N", "NumAñosServicio", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["NumAniosServicio"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "UltimoSueldoMensOrd", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["UltimoSueldoMensOrd"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "IngresoAcumulable", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["IngresoAcumulable"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "IngresoNoAcumulable", dtsNomina.Tables["SeparacionIndemnizacion"].Rows[a]["IngresoNoAcumulable"].ToString(), "0");
                 }
             }
             if (dtsNomina.Tables["Deduccion"].Rows.Count > 0)
             {
-                AgregaDatoCO(ref ccTotalDeD, "N","$","TotalOtrasDeducciones", dtsNomina.Tables["Complemento"].Rows[0]["TotalOtrasDeducciones"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "N","$","TotalImpuestosRetenidos", dtsNomina.Tables["Complemento"].Rows[0]["TotalImpuestosRetenidos"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N","$","TotalOtrasDeducciones", dtsNomina.Tables["Complemento"].Rows[0]["TotalOtrasDeducciones"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "N","$","TotalImpuestosRetenidos", dtsNomina.Tables["Complemento"].Rows[0]["TotalImpuestosRetenidos"].ToString(), "0");
             }
             for (int i = 0; i <= dtsNomina.Tables["Deduccion"].Rows.Count - 1; i++)
             {
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "TipoDeduccion", dtsNomina.Tables["Deduccion"].Rows[i]["TipoPercepcion"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "Clave", dtsNomina.Tables["Deduccion"].Rows[i]["Clave"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "Concepto", dtsNomina.Tables["Deduccion"].Rows[i]["Concepto"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "$", "Importe", dtsNomina.Tables["Deduccion"].Rows[i]["ImporteGravado"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "TipoDeduccion", dtsNomina.Tables["Deduccion"].Rows[i]["TipoPercepcion"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "Clave", dtsNomina.Tables["Deduccion"].Rows[i]["Clave"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "Concepto", dtsNomina.Tables["Deduccion"].Rows[i]["Concepto"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "$", "Importe", dtsNomina.Tables["Deduccion"].Rows[i]["ImporteGravado"].ToString(), "0");
             }
             for (int i = 0; i <= dtsNomina.Tables["OtroPago"].Rows.Count - 1; i++)
             {
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "TipoOtroPago", dtsNomina.Tables["OtroPago"].Rows[i]["TipoOtroPago"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "Clave", dtsNomina.Tables["OtroPago"].Rows[i]["Clave"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "C", "Concepto", dtsNomina.Tables["OtroPago"].Rows[i]["Concepto"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "$", "Importe", dtsNomina.Tables["OtroPago"].Rows[i]["Importe"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "TipoOtroPago", dtsNomina.Tables["OtroPago"].Rows[i]["TipoOtroPago"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "Clave", dtsNomina.Tables["OtroPago"].Rows[i]["Clave"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "C", "Concepto", dtsNomina.Tables["OtroPago"].Rows[i]["Concepto"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "$", "Importe", dtsNomina.Tables["OtroPago"].Rows[i]["Importe"].ToString(), "0");
 
                 if (Convert.ToDouble(dtsNomina.Tables["Complemento"].Rows[0]["SubsidioCausado"]) > 0)
                 {
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "SubsidioCausado", dtsNomina.Tables["Complemento"].Rows[0]["SubsidioCausado"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "SubsidioCausado", dtsNomina.Tables["Complemento"].Rows[0]["SubsidioCausado"].ToString(), "0");
                 }
                 for (int CSAF = 0; CSAF < dtsNomina.Tables["CompensacionSaldosAFavor"].Rows.Count; CSAF++)
                 {
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "SaldoAFavor", dtsNomina.Tables["CompensacionSaldosAFavor"].Rows[CSAF]["SaldoAFavor"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "N", "Año", dtsNomina.Tables["CompensacionSaldosAFavor"].Rows[CSAF]["Anio"].ToString(), "0");
-                    AgregaDatoCO(ref ccTotalDeD, "S", "$", "RemanenteSalFav", dtsNomina.Tables["CompensacionSaldosAFavor"].Rows[CSAF]["RemanenteSalFav"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "SaldoAFavor", dtsNomina.Tables["CompensacionSaldosAFavor"].Rows[CSAF]["SaldoAFavor"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "N", "Año", dtsNomina.Tables["CompensacionSaldosAFavor"].Rows[CSAF]["Anio"].ToString(), "0");
+                    AgregaDatoCO(ref Cadena, "S", "$", "RemanenteSalFav", dtsNomina.Tables["CompensacionSaldosAFavor"].Rows[CSAF]["RemanenteSalFav"].ToString(), "0");
                 }
             }
             for (int a = 0; a <= dtsNomina.Tables["Incapacidad"].Rows.Count - 1; a++)
             {
-                AgregaDatoCO(ref ccTotalDeD, "S", "N", "DiasIncapacidad", dtsNomina.Tables["Incapacidad"].Rows[a]["DiasIncapacidad"].ToString().Replace(".0000", ""), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "N", "TipoIncapacidad", dtsNomina.Tables["Incapacidad"].Rows[a]["TipoIncapacidad"].ToString(), "0");
-                AgregaDatoCO(ref ccTotalDeD, "S", "$", "Descuento", dtsNomina.Tables["Incapacidad"].Rows[a]["Descuento"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "N", "DiasIncapacidad", dtsNomina.Tables["Incapacidad"].Rows[a]["DiasIncapacidad"].ToString().Replace(".0000", ""), "0");
+                AgregaDatoCO(ref Cadena, "S", "N", "TipoIncapacidad", dtsNomina.Tables["Incapacidad"].Rows[a]["TipoIncapacidad"].ToString(), "0");
+                AgregaDatoCO(ref Cadena, "S", "$", "Descuento", dtsNomina.Tables["Incapacidad"].Rows[a]["Descuento"].ToString(), "0");
             }
 
-            ccTotalDeD += "|";
-            return ccTotalDeD;
+            Cadena += "|";
+            return Cadena;
         }
         public void SelloDig(out string SelloDigital, string strOriginal, string Contrasena, byte[] ArchivoKey)
         {
@@ -1570,24 +1569,24 @@ namespace DrasaLor.clsSelvenix
         }
         protected string TasaOCuota(string Monto, string TipoAplicacion)
         {
-            double StrMonto = 0;
-            double srtMonto;
-            srtMonto = Convert.ToDouble(Monto);
+            double Resultado = 0;
+            double MontoNumerico;
+            MontoNumerico = Convert.ToDouble(Monto);
 
             if (TipoAplicacion == "Cuota")
-                StrMonto = srtMonto;
+                Resultado = MontoNumerico;
             else
             {
-                if (srtMonto > 0 && srtMonto < 10)
-                    StrMonto = srtMonto / 10;
-                else if (srtMonto > 10 && srtMonto < 100)
-                    StrMonto = srtMonto / 100;
-                else if (srtMonto > 100 && srtMonto < 1000)
-                    StrMonto = srtMonto / 1000;
+                if (MontoNumerico > 0 && MontoNumerico < 10)
+                    Resultado = MontoNumerico / 10;
+                else if (MontoNumerico > 10 && MontoNumerico < 100)
+                    Resultado = MontoNumerico / 100;
+                else if (MontoNumerico > 100 && MontoNumerico < 1000)
+                    Resultado = MontoNumerico / 1000;
                 else
-                    StrMonto = srtMonto;
+                    Resultado = MontoNumerico;
             }
-            return StrMonto.ToString();
+            return Resultado.ToString();
         }
         protected string Base64(object Dato)
         {
