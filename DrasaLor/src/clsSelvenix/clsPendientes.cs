@@ -541,15 +541,15 @@ namespace DrasaLor.clsSelvenix
         public void VerificarValidados(String Folio,String Documento, String CodigoEmpresa)
         {
             clsDocumentos documentos = new clsDocumentos();
-            String Existe = "";
+            String ErrorInterno = "";
             DataTable dt = null;
             Instruccion = "SELECT SUM(Cantidad)- SUM(Validados) AS Cantidad FROM [Tabla]Desglose" + Documento + " WHERE FolioDocumento = '" + Texto(Folio) + "' AND Estado <> 'Eliminado' ";
-            try { dt = Funcion.RegistroConsultado(out Existe, Instruccion, CodigoEmpresa); }catch{}
+            try { dt = Funcion.RegistroConsultado(out ErrorInterno, Instruccion, CodigoEmpresa); }catch{}
             if (dt != null)
                 if (dt.Rows[0]["Cantidad"].ToString() == "0.0000")
-                    documentos.GuardarEstado(out Existe, Folio, Documento, "8", "", "", "");
+                    documentos.GuardarEstado(out ErrorInterno, Folio, Documento, "8", "", "", "");
                 else
-                    documentos.RevisarActualizarInventario(out Existe, "Compra", "9", Folio, null, " AND Validados > 0 AND Actualizados <> Validados ", "", "");
+                    documentos.RevisarActualizarInventario(out ErrorInterno, "Compra", "9", Folio, null, " AND Validados > 0 AND Actualizados <> Validados ", "", "");
         }
         public void ValidacionesDocumento(out String Error, String Documento, String FolioDocumento, String NombreValidacion, String Estado, String NoArticulo, String CodigoArticulo, String PersonaRecibe, string Cantidad, String UsuarioCreacion)
         {

@@ -167,12 +167,12 @@ namespace DrasaLor.clsSelvenix
         {
 
             clsAccesoDatosGeneral ConsultaGeneral = new clsAccesoDatosGeneral();
-            string ContrasenaContrasenaCertificado = "";
+            string FragmentoContrasena = "";
             if (Codigo == null || Codigo == "") Codigo = Consecutivo("empresas", "Codigo", "");
             if (ContrasenaCertificado != null)
             {
                 ContrasenaCertificado = Consulta.Encriptar(ContrasenaCertificado);
-                ContrasenaContrasenaCertificado = "',ContrasenaCertificado='" + Escapar(ContrasenaCertificado);
+                FragmentoContrasena = "',ContrasenaCertificado='" + Escapar(ContrasenaCertificado);
             }
             Error = "";
 
@@ -195,7 +195,7 @@ namespace DrasaLor.clsSelvenix
                     "Referencia='" + Escapar(Referencia) + "',Municipio='" + Escapar(Municipio) + "',EntidadFederativa='" + Escapar(EntidadFederativa) + "',Pais='" + Escapar(Pais) + "',CodigoPostal='" + Escapar(CodigoPostal) + "'," +
                     "CalleExpedidoEn='" + Escapar(CalleExpedidoEn) + "',NoExteriorExpedidoEn='" + Escapar(NoExteriorExpedidoEn) + "',NoInteriorExpedidoEn='" + Escapar(NoInteriorExpedidoEn) + "',ColoniaExpedidoEn='" + Escapar(ColoniaExpedidoEn) + "',LocalidadExpedidoEn='" + Escapar(LocalidadExpedidoEn) + "'," +
                     "ReferenciaExpedidoEn='" + Escapar(ReferenciaExpedidoEn) + "',MunicipioExpedidoEn='" + Escapar(MunicipioExpedidoEn) + "',EstadoExpedidoEn='" + Escapar(EstadoExpedidoEn) + "',PaisExpedidoEn='" + Escapar(PaisExpedidoEn) + "',CodigoPostalExpedidoEn='" + Escapar(CodigoPostalExpedidoEn) + "'," +
-                    "Estado='" + Escapar(Estado) + "',FechaCreacion='" + Escapar(FechaCreacion) + "',UsuarioCreacion='" + Escapar(UsuarioCreacion) + "',FechaModificacion='" + Escapar(FechaModificacion) + "',CodigoBanco='" + Escapar(CodigoBanco) + ContrasenaContrasenaCertificado +
+                    "Estado='" + Escapar(Estado) + "',FechaCreacion='" + Escapar(FechaCreacion) + "',UsuarioCreacion='" + Escapar(UsuarioCreacion) + "',FechaModificacion='" + Escapar(FechaModificacion) + "',CodigoBanco='" + Escapar(CodigoBanco) + FragmentoContrasena +
                     "' WHERE Codigo = '" + Escapar(Codigo) + "'";
             }
             try
@@ -354,31 +354,31 @@ namespace DrasaLor.clsSelvenix
 
         private string CalcularNumeracion(string Numeracion)
         {
-            byte WHILE = 0;
+            byte Fase = 0;
             string DATO = "";
             string CEROS = "";
             string NuevoDATO = "";
             for (int CONTADOR = 0; CONTADOR <= Numeracion.Length - 1; CONTADOR++)
             {
-                if (char.IsDigit(Numeracion, CONTADOR) && WHILE != 2)
+                if (char.IsDigit(Numeracion, CONTADOR) && Fase != 2)
                 {
-                    if (Numeracion.Substring(CONTADOR, 1) == "0" && WHILE == 0)
+                    if (Numeracion.Substring(CONTADOR, 1) == "0" && Fase == 0)
                     {
                         CEROS += Numeracion.Substring(CONTADOR, 1);
                     }
                     else
                     {
                         DATO += Numeracion.Substring(CONTADOR, 1);
-                        WHILE = 1;
+                        Fase = 1;
                     }
                 }
                 else
                 {
-                    if (WHILE == 1)
+                    if (Fase == 1)
                     {
-                        WHILE = 2;
+                        Fase = 2;
                     }
-                    else if (WHILE == 0)
+                    else if (Fase == 0)
                     {
                         CEROS += Numeracion.Substring(CONTADOR, 1);
                     }

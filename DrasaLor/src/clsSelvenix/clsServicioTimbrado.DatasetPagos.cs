@@ -295,7 +295,7 @@ public partial class clsServicioTimbrado : System.Web.UI.Page
                 for (int i1 = 0; i1 < campo1.Length; i1++)
                 {
                     DataRow row1 = FacturasAbonar.NewRow();
-                    row1["FolioRecibido"] = campo1[i1].ToString();
+                    row1["FolioRecibido"] = campo1[i1];
                     FacturasAbonar.Rows.Add(row1);
                 }
             }

@@ -40,7 +40,6 @@ namespace DrasaLor.clsSelvenix
         try
         {
             string CodigoCliente = dtsFactura.Tables["clientes"].Rows[0]["CodigoReceptor"].ToString().Replace("'", "''");
-            string Sucursal = dtsFactura.Tables["documentofacturacliente"].Rows[0]["Folio"].ToString();
             string RfcCliente = dtsFactura.Tables["clientesdireccion"].Rows[0]["RfcReceptor"].ToString();
             int NumeroPartidas = dtsFactura.Tables["desglosefacturacliente"].Rows.Count;
             string Estado = dtsFactura.Tables["documentofacturacliente"].Rows[0]["Estado"].ToString();

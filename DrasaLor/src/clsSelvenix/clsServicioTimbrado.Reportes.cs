@@ -538,7 +538,6 @@ namespace DrasaLor.clsSelvenix
         protected string DatoTablas(string InstruccionSQL)
         {
             string Registro = "";
-            string Error = "";
             InstruccionSQL = InstruccionSQL.Replace("[Tabla]", Empresa);
             SqlConnection ConexionBaseDatos = new SqlConnection(ConexionBD());
             SqlCommand Instruccion = new SqlCommand(InstruccionSQL, ConexionBaseDatos);
@@ -548,7 +547,7 @@ namespace DrasaLor.clsSelvenix
                 SqlDataAdapter TablaSQL = new SqlDataAdapter(Instruccion);
                 DataTable Resultado = new DataTable();
                 TablaSQL.Fill(Resultado);
-                Error = Resultado.Rows[0][0].ToString();
+                Registro = Resultado.Rows[0][0].ToString();
             }
             catch
             {
@@ -561,13 +560,12 @@ namespace DrasaLor.clsSelvenix
                 Instruccion.Dispose();
             }
 
-            return Error;
+            return Registro;
         }
 
         protected string DatoTablasGeneral(string InstruccionSQL)
         {
             string Registro = "";
-            string Error = "";
             InstruccionSQL = InstruccionSQL.Replace("[Tabla]", Empresa);
             SqlConnection ConexionBaseDatos = new SqlConnection(System.Configuration.ConfigurationManager.ConnectionStrings["connBDopravy01"].ConnectionString);
             SqlCommand Instruccion = new SqlCommand(InstruccionSQL, ConexionBaseDatos);
@@ -577,7 +575,7 @@ namespace DrasaLor.clsSelvenix
                 SqlDataAdapter TablaSQL = new SqlDataAdapter(Instruccion);
                 DataTable Resultado = new DataTable();
                 TablaSQL.Fill(Resultado);
-                Error = Resultado.Rows[0][0].ToString();
+                Registro = Resultado.Rows[0][0].ToString();
             }
             catch
             {
@@ -590,7 +588,7 @@ namespace DrasaLor.clsSelvenix
                 Instruccion.Dispose();
             }
 
-            return Error;
+            return Registro;
         }
 
         protected string DatoConfiguracion(string Campo, string ValorPredeterminado = "", string Condicion = "")
@@ -856,10 +854,10 @@ namespace DrasaLor.clsSelvenix
         public DateTime Fecha()
         {
             int HorarioLocal = 0;
-            string HorarioMagico = "";
-            HorarioMagico = DatoConfiguracion("HorarioLocal");
-            if (HorarioMagico != "")
-                HorarioLocal = Convert.ToInt16(HorarioMagico);
+            string HorarioConfigurado = "";
+            HorarioConfigurado = DatoConfiguracion("HorarioLocal");
+            if (HorarioConfigurado != "")
+                HorarioLocal = Convert.ToInt16(HorarioConfigurado);
             return DateTime.UtcNow.AddHours(HorarioLocal);
         }
 

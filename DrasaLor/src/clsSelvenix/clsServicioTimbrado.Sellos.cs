@@ -68,15 +68,14 @@ namespace DrasaLor.clsSelvenix
             byte[] ArchivoKey=null;
             byte[] ArchivoPfx;
             string CerPEM="", KeyPEM="", Contrasena;
-            string Emisores = CodigoEmpresa;
-            string[] UidoUUIDs = { dtCFDI.Rows[0]["UUID"].ToString() };
+            string[] UUIDs = { dtCFDI.Rows[0]["UUID"].ToString() };
             string RfcEmpresa = DatoTablas("SELECT Rfc FROM empresas WHERE Codigo='" + EscaparValorSql(CodigoEmpresa)  + "'");
 
             string strEstado = dtCFDI.Rows[0]["Estado"].ToString();
             Error = "";
             byte[] acuse= null;
 
-            CrearCertificado(Emisores,RfcEmpresa,out ArchivoPfx, out CerPEM, out KeyPEM, out Contrasena, out Error);
+            CrearCertificado(CodigoEmpresa,RfcEmpresa,out ArchivoPfx, out CerPEM, out KeyPEM, out Contrasena, out Error);
             if (Error != "")
             {
                 Error= Error + " CrearCertificadoCancelacion";
@@ -108,7 +107,7 @@ namespace DrasaLor.clsSelvenix
 
                         string ac;
                         //Archivo .cer y .key en formato PEM
-                        ac = svCancelacion.CancelarPEM(CerPEM, KeyPEM, RfcEmpresa, UidoUUIDs, token);
+                        ac = svCancelacion.CancelarPEM(CerPEM, KeyPEM, RfcEmpresa, UUIDs, token);
 
                         acuse = System.Text.Encoding.UTF8.GetBytes(ac);
                         if (NombreDocumento=="CobroCfdi")
@@ -166,7 +165,7 @@ namespace DrasaLor.clsSelvenix
 
                             // Cancelar
                             string ac;
-                            ac = svCancelacion.CancelarPEM(CerPEM, KeyPEM, RfcEmpresa, UidoUUIDs, token);
+                            ac = svCancelacion.CancelarPEM(CerPEM, KeyPEM, RfcEmpresa, UUIDs, token);
 
                             acuse = System.Text.Encoding.UTF8.GetBytes(ac);
                             if (NombreDocumento == "CobroCfdi")

@@ -61,7 +61,7 @@ namespace DrasaLor.clsSelvenix {
                 AgregaDatoCO(ref _cadena, "S", "C", "TipoRelacion", dtsFactura.Tables["CfdiRelacionados"].Rows[0]["TipoDeRelacion"].ToString(), "");
                 string[] s = dtsFactura.Tables["CfdiRelacionados"].Rows[0]["UUIDRelacionado"].ToString().Split('|');
                 for (int i = 0; i < s.Length; i++)
-                    AgregaDatoCO(ref _cadena, "N", "C", "UUID", s[i].ToString(), "");
+                    AgregaDatoCO(ref _cadena, "N", "C", "UUID", s[i], "");
             }
 
             // Emisor                        
@@ -310,9 +310,9 @@ namespace DrasaLor.clsSelvenix {
         #region ActualizarDocumento
         public void ActualizarDocumento(string IdDocumento, MemoryStream ArchivoXml, string TipoTimbrado, string NombreDocumento) {
             string _Error = "";
-            string _Remisiona ="";
+            string _SufijoTabla ="";
             string _Tipo = "FolioFactura";
-            if (NombreDocumento == "CobroCfdi" || NombreDocumento == "cobrocfdi") _Remisiona = "Cobros";
+            if (NombreDocumento == "CobroCfdi" || NombreDocumento == "cobrocfdi") _SufijoTabla = "Cobros";
             if (NombreDocumento == "CreditoCliente" || NombreDocumento == "creditocliente") _Tipo = "FolioCredito";
             try {
 
@@ -330,7 +330,7 @@ namespace DrasaLor.clsSelvenix {
                 string _Certificado = dtsArchivo.Tables["Comprobante"].Rows[0]["certificado"].ToString().Trim();               
                 string _UUID = dtsArchivo.Tables["TimbreFiscalDigital"].Rows[0]["UUID"].ToString().Trim();               
                 string _fecha = dtsArchivo.Tables["TimbreFiscalDigital"].Rows[0]["FechaTimbrado"].ToString().Trim();
-                RegistroModificado(out _Error, "UPDATE [Tabla]cfdiemitidos" + _Remisiona + " SET " +
+                RegistroModificado(out _Error, "UPDATE [Tabla]cfdiemitidos" + _SufijoTabla + " SET " +
                    "Sello='" + EscaparSql(_Sello) + "'," +
                    "SelloSAT='" + EscaparSql(_SelloSAT) + "'," +
                    "NoCertificado='" + EscaparSql(_NoCertificado) + "'," +
@@ -339,7 +339,7 @@ namespace DrasaLor.clsSelvenix {
                    "UUID='" + EscaparSql(_UUID) + "', " +
                    "FechaTimbrado='" + EscaparSql(_fecha) + "' " +
                    "WHERE " + _Tipo + "='" + EscaparSql(IdDocumento) + "'", "");
-                InsertarArchivo(out _Error, "UPDATE [Tabla]cfdiemitidos" + _Remisiona + " SET CfdiXml=@Datos WHERE " + _Tipo + "='" + EscaparSql(IdDocumento) + "'", _ArchivoDB);
+                InsertarArchivo(out _Error, "UPDATE [Tabla]cfdiemitidos" + _SufijoTabla + " SET CfdiXml=@Datos WHERE " + _Tipo + "='" + EscaparSql(IdDocumento) + "'", _ArchivoDB);
         
                 RegistroModificado(out _Error, "UPDATE [Tabla]documento" + NombreDocumento + " SET Estado='" + EscaparSql(TipoTimbrado) + "' WHERE Folio='" + EscaparSql(IdDocumento) + "'", "");
             } catch {

@@ -247,7 +247,7 @@ namespace DrasaLor.clsSelvenix
                 {
                     XmlNode CfdiRelacionado = n.CreateNode(XmlNodeType.Element, "CfdiRelacionado", noNameSpaceVersion33);
                     CfdiRelacionado.Prefix = prefijo;
-                    AgregaAtributo("N", "C", ref n, ref CfdiRelacionado, "UUID", valores[i].ToString(), "");
+                    AgregaAtributo("N", "C", ref n, ref CfdiRelacionado, "UUID", valores[i], "");
                     CfdiRelacionados.AppendChild(CfdiRelacionado);
                 }
                 Comprobante.AppendChild(CfdiRelacionados);

@@ -263,7 +263,7 @@ namespace DrasaLor.clsSelvenix
                     #region articulos
                     // CodigoArticulo is remembered so the tax rows of this item can point to it. A
                     // tax field that comes before CodigoArticulo in the record is tagged with the
-                    // previous value, or "" for the first one.
+                    // empty value "": CodigoArticulo is reset for every record, so nothing carries over.
                     if (item[0].Replace(" ", "") == "CodigoArticulo")
                         CodigoArticulo = item[1];
                     if (item[0].Replace(" ", "") == "CodigoArticulo" || item[0].Replace(" ", "") == "ClaveProdServ" || item[0].Replace(" ", "") == "ClaveUnidad" || item[0].Replace(" ", "") == "NoIdentificacion" || item[0].Replace(" ", "") == "Descripcion" || item[0].Replace(" ", "") == "ValorUnitario" || item[0].Replace(" ", "") == "Cantidad")

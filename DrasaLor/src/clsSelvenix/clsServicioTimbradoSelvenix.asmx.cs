@@ -62,9 +62,9 @@ namespace DrasaLor.clsSelvenix
             string[] InstruccionEnTerminos = Instruccion.Split(' ');
             for (int i = 0; i < InstruccionEnTerminos.Length; i++)
             {
-                if (InstruccionEnTerminos[i].ToString().Contains("[Tabla]"))
+                if (InstruccionEnTerminos[i].Contains("[Tabla]"))
                 {
-                    Tabla1 = InstruccionEnTerminos[i].ToString().Replace("[Tabla]", "");
+                    Tabla1 = InstruccionEnTerminos[i].Replace("[Tabla]", "");
                     break;
                 }
             }
@@ -258,8 +258,8 @@ namespace DrasaLor.clsSelvenix
         /// <param name="Error">Devuelve en caso de existir el error generado. Sí existe mensaje de error no se espera ningún otro dato.</param>
         /// <param name="Usuario">Nombre de usuario que renueva el ticket de sesión.</param>
         /// <param name="Contrasena">Contraseña del Usuario autorizado.</param>
-        /// <param name="DocumentoFactura">DataTable formato XML de los datos generales de la factura.</param>
-        /// <param name="DesgloseFactura">DataTable formato XML del desglose de los articulos de la factura.</param>
+        /// <param name="DocumentoFactura">Texto Campo:Valor separado por ';' de los datos generales de la factura.</param>
+        /// <param name="DesgloseFactura">Texto Campo:Valor separado por ';' (articulos separados por '|') del desglose de los articulos de la factura.</param>
         /// <param name="CodigoEmpresa">Código de la empresa que genera la factura.</param>
         /// <returns>Devuelve un ByteArray formato zip con dos documentos PDF y XML del CFDI Timbrado</returns>
         public byte[] TimbrarFactura(out string Error, string Usuario, string Contrasena, string DocumentoFactura, string DesgloseFactura, string CodigoEmpresa)
@@ -269,7 +269,7 @@ namespace DrasaLor.clsSelvenix
             Error = "";
             DatosEmpresa(out Error, Usuario, Contrasena, CodigoEmpresa, true);
             if (Error != "") return Resultado;
-            //CREA EL DATASET EN BASE AL XML QUE SE RECIBIO
+            //CREA EL DATASET EN BASE AL TEXTO QUE SE RECIBIO
             Factura = CrearDataset(out Error, DocumentoFactura, DesgloseFactura);
             if (Error != "")
             {
@@ -513,7 +513,7 @@ namespace DrasaLor.clsSelvenix
         /// <param name="Error">Devuelve en caso de existir el error generado. Sí existe mensaje de error no se espera ningún otro dato.</param>
         /// <param name="Usuario">Nombre de usuario que renueva el ticket de sesión.</param>
         /// <param name="Contrasena">Contraseña del Usuario autorizado.</param>
-        /// <param name="Pago">DataSet formato XML de los datos del pago.</param>
+        /// <param name="Pago">Texto Campo:Valor separado por ';' de los datos del pago.</param>
         /// <param name="CodigoEmpresa">Código de la empresa que genera la factura.</param>
         /// <returns>Devuelve un ByteArray formato zip con dos documentos PDF y XML del CFDI Timbrado</returns>
         public byte[] TimbrarFacturaPagos(out string Error, string Usuario, string Contrasena, string Pago, string CodigoEmpresa)
@@ -523,7 +523,7 @@ namespace DrasaLor.clsSelvenix
             Error = "";
             DatosEmpresa(out Error, Usuario, Contrasena, CodigoEmpresa, true);
             if (Error != "") return Resultado;
-            //CREA EL DATASET EN BASE AL XML QUE SE RECIBIO
+            //CREA EL DATASET EN BASE AL TEXTO QUE SE RECIBIO
             Factura = CrearDatasetPagos(out Error, Pago);
             if (Error != "") return Resultado;
             string Folio;
@@ -581,7 +581,6 @@ namespace DrasaLor.clsSelvenix
             if (Error != "") return;
             string RemiteEmail = DatoConfiguracion("CorreoRemitente");
             if (RemiteEmail == "" || RemiteEmail == null) RemiteEmail = "Empresa";
-            string UsuarioEmpresa = CodigoEmpresa;
             string Origen = "";
             if (RemiteEmail == "Empresa")
                 Origen = DatoTablas("SELECT Correo FROM empresas WHERE Codigo='" + ValorSql(CodigoEmpresa) + "'");
@@ -592,9 +591,9 @@ namespace DrasaLor.clsSelvenix
             try
             {
                 
-                string Distinatario1 = "";
+                string Remitente = "";
                 string[] correos = MailCliente.Split(';');
-                Distinatario1 = Origen;
+                Remitente = Origen;
                 foreach (string CadaCorreo in correos)
                 {
                     if (CadaCorreo != "" && CadaCorreo != null)
@@ -607,7 +606,7 @@ namespace DrasaLor.clsSelvenix
                             Error = "";
                         }
                         if (CadaCorreo == Origen && Origen.Contains("hotmail"))
-                            Distinatario1 = Distinatario1.Replace("hotmail", "hotmaill");
+                            Remitente = Remitente.Replace("hotmail", "hotmaill");
 
                         Error = "Error al llenar informacion. El correo NO fue enviado.";
                         if (Host == "" || Servidor == "" || Cuenta == "" || Password == "" || Puerto == "")
@@ -624,7 +623,7 @@ namespace DrasaLor.clsSelvenix
                         string[] correos1 = MailCliente.Split(';');
                         Correo.To.Add(CadaCorreo);
                         Error = "Error al agregar datos al correo. El correo NO fue enviado.";
-                        Correo.From = new System.Net.Mail.MailAddress(Distinatario1, NombreEmpresa, System.Text.Encoding.UTF8);
+                        Correo.From = new System.Net.Mail.MailAddress(Remitente, NombreEmpresa, System.Text.Encoding.UTF8);
                         Correo.Subject = Asunto;
                         Correo.SubjectEncoding = System.Text.Encoding.UTF8;
                         Correo.Body = Cuerpo;

@@ -447,7 +447,7 @@ namespace DrasaLor.clsSelvenix
                 {
                     Instruccion = "SELECT IdArticulo, SUM(Actualizados) AS Actualizados FROM [Tabla]desglosecompra WHERE IdDocumento =" + Id + " GROUP BY IdArticulo";
                     DataTable dtCompras = Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
-                    int DocCount = Convert.ToInt32(dtCompras.Rows.Count);
+                    int DocCount = dtCompras.Rows.Count;
 
                     if (DocCount != 0)
                     {
@@ -612,22 +612,22 @@ namespace DrasaLor.clsSelvenix
                     if (AccesoDatos.DatoConfiguracion("ActualizarPrecios", "", "", "") == "true" && (Convert.ToDouble(costosArticulo.Rows[0]["CostoCompraPieza"].ToString()) != Convert.ToDouble(ValorUnitario)))
                     {
                         Instruccion = "SELECT Precio1, Precio2, Precio3, Precio4, Precio5 FROM [Tabla]articulos WHERE Codigo ='" + CodigoArticulo + "'";
-                        DataTable dtCantidad = AccesoDatos.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
+                        DataTable dtPrecios = AccesoDatos.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
                         //NUEVO PRECIO
                         for (int j = 0; j < 5; j++)
                         {
 
                             try
                             {
-                                if (Convert.ToDouble(dtCantidad.Rows[0][j]) > 0)
-                                    dtCantidad.Rows[0][j] = calcularNuevoPrecio(Convert.ToDouble(dtCantidad.Rows[0][j]), Convert.ToDouble(costosArticulo.Rows[0]["CostoCompraPieza"].ToString()), Convert.ToDouble(ValorUnitario));
+                                if (Convert.ToDouble(dtPrecios.Rows[0][j]) > 0)
+                                    dtPrecios.Rows[0][j] = calcularNuevoPrecio(Convert.ToDouble(dtPrecios.Rows[0][j]), Convert.ToDouble(costosArticulo.Rows[0]["CostoCompraPieza"].ToString()), Convert.ToDouble(ValorUnitario));
 
                             }
-                            catch { dtCantidad.Rows[0][j] = "0"; }
+                            catch { dtPrecios.Rows[0][j] = "0"; }
                         }
 
-                        query2 = "Precio1=" + dtCantidad.Rows[0][0].ToString() + ",Precio2=" + dtCantidad.Rows[0][1].ToString() + ",Precio3=" + dtCantidad.Rows[0][2].ToString() +
-                                                ",Precio4=" + dtCantidad.Rows[0][3].ToString() + ",Precio5=" + dtCantidad.Rows[0][4].ToString() + ",";
+                        query2 = "Precio1=" + dtPrecios.Rows[0][0].ToString() + ",Precio2=" + dtPrecios.Rows[0][1].ToString() + ",Precio3=" + dtPrecios.Rows[0][2].ToString() +
+                                                ",Precio4=" + dtPrecios.Rows[0][3].ToString() + ",Precio5=" + dtPrecios.Rows[0][4].ToString() + ",";
                     }
 
                     clsFolios Folios = new clsFolios();
@@ -696,24 +696,24 @@ namespace DrasaLor.clsSelvenix
                             {
 
                                 Instruccion = "SELECT Precio1, Precio2, Precio3, Precio4, Precio5 FROM [Tabla]articulos WHERE Id =" + datosToReajust.Rows[0][6].ToString();
-                                DataTable dtCantidad = AccesoDatos.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
+                                DataTable dtPrecios = AccesoDatos.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
                                 //NUEVO PRECIO
                                 for (int j = 0; j < 5; j++)
                                 {
 
                                     try
                                     {
-                                        if (Convert.ToDouble(dtCantidad.Rows[0][j]) > 0)
-                                            dtCantidad.Rows[0][j] = CalcularUltimoPrecio(Convert.ToDouble(dtCantidad.Rows[0][j]), Convert.ToDouble(datosToReajust.Rows[0][7]), Convert.ToDouble(ValorCompraCostNuevo));
+                                        if (Convert.ToDouble(dtPrecios.Rows[0][j]) > 0)
+                                            dtPrecios.Rows[0][j] = CalcularUltimoPrecio(Convert.ToDouble(dtPrecios.Rows[0][j]), Convert.ToDouble(datosToReajust.Rows[0][7]), Convert.ToDouble(ValorCompraCostNuevo));
 
 
 
                                     }
-                                    catch { dtCantidad.Rows[0][j] = "0"; }
+                                    catch { dtPrecios.Rows[0][j] = "0"; }
                                 }
 
-                                query2 = "Precio1=" + dtCantidad.Rows[0][0].ToString() + ",Precio2=" + dtCantidad.Rows[0][1].ToString() + ",Precio3=" + dtCantidad.Rows[0][2].ToString() +
-                                                        ",Precio4=" + dtCantidad.Rows[0][3].ToString() + ",Precio5=" + dtCantidad.Rows[0][4].ToString() + ",";
+                                query2 = "Precio1=" + dtPrecios.Rows[0][0].ToString() + ",Precio2=" + dtPrecios.Rows[0][1].ToString() + ",Precio3=" + dtPrecios.Rows[0][2].ToString() +
+                                                        ",Precio4=" + dtPrecios.Rows[0][3].ToString() + ",Precio5=" + dtPrecios.Rows[0][4].ToString() + ",";
 
                             }
 
@@ -925,7 +925,7 @@ namespace DrasaLor.clsSelvenix
             DataTable Totales = CalcularTotales(out Error, "desglose" + Documento, CampoReferencia, Id, CodigoEmpresa);
             if (Totales.Rows[0]["Total"].ToString() == "")
             {
-                string TotalLetra = Funcion.CantidadEnLetra(Convert.ToDouble(0), "");
+                string TotalLetra = Funcion.CantidadEnLetra(0, "");
                 Instruccion = "UPDATE [Tabla]documento" + Documento + " SET SubImporte=0, Descuentos=0, Importe=0, IepsTotal=0, IvaTotal=0, RetencionTotal=0, IsrTotal=0, Total=0, Saldo= 0 - Abonos - Devoluciones + Intereses, TotalLetra='" + TotalLetra + "' WHERE Id=" + Id;
                 Funcion.RegistroModificado(Instruccion, CodigoEmpresa);
             }
@@ -1073,7 +1073,7 @@ namespace DrasaLor.clsSelvenix
                 string[] x = cadena.Split(';');
                 string valorC = "";
                 int valores = 0;
-                bool eaid = false;
+                bool Encontrado = false;
 
                 for (int w = 6; w >= 0; w--)
                 {
@@ -1089,7 +1089,7 @@ namespace DrasaLor.clsSelvenix
 
                                 valor = y[1];
                                 x[w] = "";
-                                eaid = true;
+                                Encontrado = true;
                             }
 
                             valorC = ";" + x[w] + ";" + valorC;
@@ -1110,7 +1110,7 @@ namespace DrasaLor.clsSelvenix
                     nuevaCadena = valorC.Replace(";;", ";");
 
                 nuevaCadena = nuevaCadena.Replace(";;", ";");
-                return eaid;
+                return Encontrado;
 
 
 

@@ -426,7 +426,7 @@ namespace DrasaLor.clsSelvenix
             int SalidasCrear, int SalidasConsultar,
             int DescuentoVentasModificar, int PrecioVentasModificar, string UsuarioCreacion)
         {
-            string vRespuesta = "";
+            string vContrasena = "";
             string Accion = "Modificar";
             if (Id == "0")
                 Accion = "Agregar";
@@ -463,7 +463,7 @@ namespace DrasaLor.clsSelvenix
                     "PrecioVentasModificar)" +
 
                     "VALUES ('" + SqlTexto(IdEmpresa) + "','" + SqlTexto(Usuario) + "','" + SqlTexto(Nombre) + "','" + SqlTexto(Correo) + "','"
-                    + vRespuesta + "','" + SqlTexto(Calle) + "','" + SqlTexto(NoExterior) + "','" + SqlTexto(NoInterior) + "','"
+                    + vContrasena + "','" + SqlTexto(Calle) + "','" + SqlTexto(NoExterior) + "','" + SqlTexto(NoInterior) + "','"
                     + SqlTexto(Colonia) + "','" + SqlTexto(Localidad) + "','" + SqlTexto(Referencia) + "','" + SqlTexto(Municipio) + "','"
                     + SqlTexto(Estado) + "','" + SqlTexto(Pais) + "','" + SqlTexto(CodigoPostal) + "','" + SqlTexto(Telefono) + "',"
                     + ConfiguracionesConsultar + "," + ConfiguracionesModificar + ","
@@ -493,7 +493,7 @@ namespace DrasaLor.clsSelvenix
                     "Usuario = '" + Usuario + "'," +
                     "Nombre = '" + Nombre + "'," +
                     "Correo = '" + Correo + "'," +
-                    "Contrasena = '" + vRespuesta + "'," +
+                    "Contrasena = '" + vContrasena + "'," +
                     "Calle = '" + Calle + "'," +
                     "NoExterior = '" + NoExterior + "'," +
                     "NoInterior = '" + NoInterior + "'," +
