@@ -452,7 +452,6 @@ namespace DrasaLor.clsSelvenix
         //Metodo que regresa si es o no valido un correo electronico
         public Boolean CorreoValido(string Direccion)
         {
-            string correo = Direccion;
             return Regex.IsMatch(Direccion, @"^(?("")("".+?""@)|(([0-9a-zA-Z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-zA-Z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-zA-Z][-\w]*[0-9a-zA-Z]\.)+[a-zA-Z]{2,6}))$");
         }
 
@@ -651,14 +650,12 @@ namespace DrasaLor.clsSelvenix
 
         public string LlenarSession(string Credencial = "")
         {
-            string CadenaDatos = "";
             if (Credencial == "") Credencial = Usuario;
 
-            CadenaDatos = Credencial;
             DataTable tablaSesion = new DataTable();
             DataTable tablaUsuario = new DataTable();
 
-            tablaSesion = DatosEmpresa(CadenaDatos);
+            tablaSesion = DatosEmpresa(Credencial);
             return tablaSesion.Rows[0]["Contrasena"].ToString();
         }
 

@@ -25,7 +25,7 @@ namespace DrasaLor.clsSelvenix
                 using (connSys)
                 {
                     connSys.Open();
-                    string _comand = string.Format("CREATE DATABASE pelvivan_ ON PRIMARY (NAME=pelvivan_, FILENAME = 'C:\\Selvenix\\Selvenix GARROBEX\\pelvivan_.mdf')");
+                    string _comand = "CREATE DATABASE pelvivan_ ON PRIMARY (NAME=pelvivan_, FILENAME = 'C:\\Selvenix\\Selvenix GARROBEX\\pelvivan_.mdf')";
                     SqlCommand _cmd = new SqlCommand(_comand, connSys);
                     _cmd.ExecuteNonQuery();
                     connSys.Close();

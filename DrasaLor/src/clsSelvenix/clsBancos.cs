@@ -98,10 +98,9 @@ namespace DrasaLor.clsSelvenix
         {
             string Error = "";
             this.Instruccion = "SELECT  bo.Id, IdCobroPago AS Cobro, bo.IdCaja AS Caja,  NombreCuenta AS Banco, bo.Importe AS Total, Estado, bo.FechaAplicacion AS Fecha,  OperacionAplicada AS Aplicada, TipoOperacion AS Tipo, Descripcion, FolioFactura   FROM [Tabla]bancos b INNER JOIN [Tabla]bancosoperaciones bo ON bo.IdBanco = b.Id  LEFT JOIN [Tabla]cobros co ON co.Folio = bo.IdCobroPago LEFT JOIN [Tabla]documentoservicio ds ON ds.Id = co.IdCuenta  WHERE TipoOperacion= '" + TextoSql(Tipo) + "'";
-            string str2 = "";
             if (Condicion != "")
             {
-                this.Instruccion = this.Instruccion + " AND " + Condicion + str2;
+                this.Instruccion = this.Instruccion + " AND " + Condicion;
             }
             this.Instruccion = this.Instruccion + " ORDER BY " + OrdenarPor + " " + TipoOrden + " ";
             if (Limite > 0)
@@ -235,8 +234,7 @@ namespace DrasaLor.clsSelvenix
                 }
                 if (TipoOperacion == "Cargo")
                 {
-                    string str5 = "-" + Total;
-                    Total = str5;
+                    Total = "-" + Total;
                 }
                 if (Bancos == "")
                 {

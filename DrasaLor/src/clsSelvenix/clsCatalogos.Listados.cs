@@ -41,8 +41,8 @@ namespace DrasaLor.clsSelvenix
                 {
                     if (Campo.Contains("UnidadMedidaPieza"))
                     {
-                        string[] SplitScanner = Valor.Split('-');
-                        Instruccion = "UPDATE [Tabla]" + Tabla + " SET " + Campo + "='" + SplitScanner[0] + "', " + Campo + "Descripcion='" + SplitScanner[1] + "', UsuarioModificacion='" + UsuarioModificacion + "', FechaModificacion='" + FechaModificacion + "'  WHERE " + CampoReferencia + " IN('" + Codigos + "')";
+                        string[] Partes = Valor.Split('-');
+                        Instruccion = "UPDATE [Tabla]" + Tabla + " SET " + Campo + "='" + Partes[0] + "', " + Campo + "Descripcion='" + Partes[1] + "', UsuarioModificacion='" + UsuarioModificacion + "', FechaModificacion='" + FechaModificacion + "'  WHERE " + CampoReferencia + " IN('" + Codigos + "')";
                     }
                     else if (Campo == "ClaveProdServ")
                     {

@@ -105,7 +105,7 @@ namespace DrasaLor.clsSelvenix
             }
             // Modificar la direccion.
             else
-                Instruccion = Instruccion = " UPDATE [Tabla]clientesdireccion SET Sucursal='" + EscaparSql(Sucursal) + "',CodigoCliente='" + EscaparSql(CodigoCliente)
+                Instruccion = " UPDATE [Tabla]clientesdireccion SET Sucursal='" + EscaparSql(Sucursal) + "',CodigoCliente='" + EscaparSql(CodigoCliente)
                         + "',Rfc='" + EscaparSql(Rfc) + "',RazonSocial='" + EscaparSql(RazonSocial) + "',Calle='" + EscaparSql(Calle) + "',NoExterior='" + EscaparSql(NoExterior) + "',NoInterior='" + EscaparSql(NoInterior)
                         + "',Colonia='" + EscaparSql(Colonia) + "',Localidad='" + EscaparSql(Localidad) + "',Referencia='" + EscaparSql(Referencia) + "',Municipio='" + EscaparSql(Municipio)
                         + "',EntidadFederativa='" + EscaparSql(EntidadFederativa) + "',Pais='" + EscaparSql(Pais) + "',CodigoPostal='" + EscaparSql(CodigoPostal) + "',Telefono='" + EscaparSql(Telefono) + "',Celular='" + EscaparSql(Celular)

@@ -386,7 +386,7 @@ namespace DrasaLor.clsSelvenix
             Usuario = Escapar(Usuario);
 
             Instruccion = @"INSERT INTO [Tabla]cortecaja (Folio,FechaApertura, UsuarioApertura, FechaCierre, UsuarioCierre, SaldoInicial, CajaChica, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion, Estado ) " +
-                    " VALUES " + "('" + FolioTMP + "','" + FechaOperacion + "','" + Usuario + "','" + Convert.ToDateTime("1900-01-01 00:00:00").ToString("yyyy-MM-dd HH:mm:ss") + "','" + "" + "'" +
+                    " VALUES " + "('" + FolioTMP + "','" + FechaOperacion + "','" + Usuario + "','" + "1900-01-01 00:00:00" + "','" + "" + "'" +
                 " ," + SaldoInicial + "," + CajaChica + ",'" + FechaOperacion + "','" + Usuario + "','" + FechaOperacion + "','" + Usuario + "','" + "" + "')";
             try
             {

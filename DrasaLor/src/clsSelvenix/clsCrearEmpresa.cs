@@ -8,10 +8,11 @@ namespace DrasaLor.clsSelvenix
     {
         /// <summary>
         /// Builds one company's whole table set in a single pass. When EmpresaUsuario is "0" it
-        /// first creates the shared empresas and usuarios tables. It then creates 145 tables, each
+        /// first creates the shared empresas and usuarios tables. It then creates 146 tables, each
         /// named CodigoEmpresa plus a fixed suffix, with a primary-key constraint name ending in
-        /// the code. Last, it fills the default rows of the company's configuraciones table. Error
-        /// is the only result the caller gets back.
+        /// the code. It fills the default rows of the company's configuraciones table right after
+        /// creating that table and lenguajes, the first two of them. Last, it adds columns to some
+        /// of the tables with ALTER TABLE. Error is the only result the caller gets back.
         /// </summary>
         public void CrearEmpresa(out string Error, string CodigoEmpresa, string Usuario, string EmpresaUsuario)
         {

@@ -343,9 +343,9 @@ namespace DrasaLor.clsSelvenix
             clsAccesoDatos SQL = new clsAccesoDatos();
             SDI = "";
             int Antiguedad = 0;
-            double Primero = 0;
-            double Segundo = 0;
-            double Resultado = 0;
+            double SalarioIntegrado = 0;
+            double FactorIntegracion = 0;
+            double Salario = 0;
             DateTime FechaInicio = SQL.Fecha();
             
             if(FechaInicioRel == "" || SalarioBase == "")
@@ -358,7 +358,7 @@ namespace DrasaLor.clsSelvenix
 
             if (SalarioBase != "")
             {
-                Resultado = Convert.ToDouble(SalarioBase);
+                Salario = Convert.ToDouble(SalarioBase);
             }
             if(FechaInicioRel != "")
             {
@@ -373,59 +373,59 @@ namespace DrasaLor.clsSelvenix
 
             if(FactorNomina == "15")
             {
-                if (Antiguedad == 1) { Segundo = 1.0452; }
-                else if (Antiguedad == 2) { Segundo = 1.0465; }
-                else if (Antiguedad == 3) { Segundo = 1.0479; }
-                else if (Antiguedad == 4) { Segundo = 1.0493; }
-                else if (Antiguedad >= 5 && Antiguedad <= 9) { Segundo = 1.0506; }
-                else if (Antiguedad >= 10 && Antiguedad <= 14) { Segundo = 1.0520; }
-                else if (Antiguedad >= 15 && Antiguedad <= 19) { Segundo = 1.0534; }
-                else if (Antiguedad >= 20 && Antiguedad <= 24) { Segundo = 1.0547; }
-                else if (Antiguedad >= 25 && Antiguedad <= 29) { Segundo = 1.0561; }
-                else if (Antiguedad >= 30 && Antiguedad <= 34) { Segundo = 1.0575; }
+                if (Antiguedad == 1) { FactorIntegracion = 1.0452; }
+                else if (Antiguedad == 2) { FactorIntegracion = 1.0465; }
+                else if (Antiguedad == 3) { FactorIntegracion = 1.0479; }
+                else if (Antiguedad == 4) { FactorIntegracion = 1.0493; }
+                else if (Antiguedad >= 5 && Antiguedad <= 9) { FactorIntegracion = 1.0506; }
+                else if (Antiguedad >= 10 && Antiguedad <= 14) { FactorIntegracion = 1.0520; }
+                else if (Antiguedad >= 15 && Antiguedad <= 19) { FactorIntegracion = 1.0534; }
+                else if (Antiguedad >= 20 && Antiguedad <= 24) { FactorIntegracion = 1.0547; }
+                else if (Antiguedad >= 25 && Antiguedad <= 29) { FactorIntegracion = 1.0561; }
+                else if (Antiguedad >= 30 && Antiguedad <= 34) { FactorIntegracion = 1.0575; }
             }
             if (FactorNomina == "20")
             {
-                if (Antiguedad == 1) { Segundo = 1.0589; }
-                else if (Antiguedad == 2) { Segundo = 1.0602; }
-                else if (Antiguedad == 3) { Segundo = 1.0616; }
-                else if (Antiguedad == 4) { Segundo = 1.0630; }
-                else if (Antiguedad >= 5 && Antiguedad <= 9) { Segundo = 1.0643; }
-                else if (Antiguedad >= 10 && Antiguedad <= 14) { Segundo = 1.0657; }
-                else if (Antiguedad >= 15 && Antiguedad <= 19) { Segundo = 1.0671; }
-                else if (Antiguedad >= 20 && Antiguedad <= 24) { Segundo = 1.0684; }
-                else if (Antiguedad >= 25 && Antiguedad <= 29) { Segundo = 1.0698; }
-                else if (Antiguedad >= 30 && Antiguedad <= 34) { Segundo = 1.0712; }
+                if (Antiguedad == 1) { FactorIntegracion = 1.0589; }
+                else if (Antiguedad == 2) { FactorIntegracion = 1.0602; }
+                else if (Antiguedad == 3) { FactorIntegracion = 1.0616; }
+                else if (Antiguedad == 4) { FactorIntegracion = 1.0630; }
+                else if (Antiguedad >= 5 && Antiguedad <= 9) { FactorIntegracion = 1.0643; }
+                else if (Antiguedad >= 10 && Antiguedad <= 14) { FactorIntegracion = 1.0657; }
+                else if (Antiguedad >= 15 && Antiguedad <= 19) { FactorIntegracion = 1.0671; }
+                else if (Antiguedad >= 20 && Antiguedad <= 24) { FactorIntegracion = 1.0684; }
+                else if (Antiguedad >= 25 && Antiguedad <= 29) { FactorIntegracion = 1.0698; }
+                else if (Antiguedad >= 30 && Antiguedad <= 34) { FactorIntegracion = 1.0712; }
             }
             if (FactorNomina == "25")
             {
-                if (Antiguedad == 1) { Segundo = 1.0726; }
-                else if (Antiguedad == 2) { Segundo = 1.0739; }
-                else if (Antiguedad == 3) { Segundo = 1.0753; }
-                else if (Antiguedad == 4) { Segundo = 1.0767; }
-                else if (Antiguedad >= 5 && Antiguedad <= 9) { Segundo = 1.0780; }
-                else if (Antiguedad >= 10 && Antiguedad <= 14) { Segundo = 1.0794; }
-                else if (Antiguedad >= 15 && Antiguedad <= 19) { Segundo = 1.0808; }
-                else if (Antiguedad >= 20 && Antiguedad <= 24) { Segundo = 1.0821; }
-                else if (Antiguedad >= 25 && Antiguedad <= 29) { Segundo = 1.0835; }
-                else if (Antiguedad >= 30 && Antiguedad <= 34) { Segundo = 1.0849; }
+                if (Antiguedad == 1) { FactorIntegracion = 1.0726; }
+                else if (Antiguedad == 2) { FactorIntegracion = 1.0739; }
+                else if (Antiguedad == 3) { FactorIntegracion = 1.0753; }
+                else if (Antiguedad == 4) { FactorIntegracion = 1.0767; }
+                else if (Antiguedad >= 5 && Antiguedad <= 9) { FactorIntegracion = 1.0780; }
+                else if (Antiguedad >= 10 && Antiguedad <= 14) { FactorIntegracion = 1.0794; }
+                else if (Antiguedad >= 15 && Antiguedad <= 19) { FactorIntegracion = 1.0808; }
+                else if (Antiguedad >= 20 && Antiguedad <= 24) { FactorIntegracion = 1.0821; }
+                else if (Antiguedad >= 25 && Antiguedad <= 29) { FactorIntegracion = 1.0835; }
+                else if (Antiguedad >= 30 && Antiguedad <= 34) { FactorIntegracion = 1.0849; }
             }
             if (FactorNomina == "30")
             {
-                if (Antiguedad == 1) { Segundo = 1.0863; }
-                else if (Antiguedad == 2) { Segundo = 1.0876; }
-                else if (Antiguedad == 3) { Segundo = 1.0890; }
-                else if (Antiguedad == 4) { Segundo = 1.0904; }
-                else if (Antiguedad >= 5 && Antiguedad <= 9) { Segundo = 1.0917; }
-                else if (Antiguedad >= 10 && Antiguedad <= 14) { Segundo = 1.0931; }
-                else if (Antiguedad >= 15 && Antiguedad <= 19) { Segundo = 1.0945; }
-                else if (Antiguedad >= 20 && Antiguedad <= 24) { Segundo = 1.0958; }
-                else if (Antiguedad >= 25 && Antiguedad <= 29) { Segundo = 1.0972; }
-                else if (Antiguedad >= 30 && Antiguedad <= 34) { Segundo = 1.0986; }
+                if (Antiguedad == 1) { FactorIntegracion = 1.0863; }
+                else if (Antiguedad == 2) { FactorIntegracion = 1.0876; }
+                else if (Antiguedad == 3) { FactorIntegracion = 1.0890; }
+                else if (Antiguedad == 4) { FactorIntegracion = 1.0904; }
+                else if (Antiguedad >= 5 && Antiguedad <= 9) { FactorIntegracion = 1.0917; }
+                else if (Antiguedad >= 10 && Antiguedad <= 14) { FactorIntegracion = 1.0931; }
+                else if (Antiguedad >= 15 && Antiguedad <= 19) { FactorIntegracion = 1.0945; }
+                else if (Antiguedad >= 20 && Antiguedad <= 24) { FactorIntegracion = 1.0958; }
+                else if (Antiguedad >= 25 && Antiguedad <= 29) { FactorIntegracion = 1.0972; }
+                else if (Antiguedad >= 30 && Antiguedad <= 34) { FactorIntegracion = 1.0986; }
             }
 
-            Primero = Resultado * Segundo;
-            SDI = Truncate(Convert.ToDecimal(Primero), 2).ToString();
+            SalarioIntegrado = Salario * FactorIntegracion;
+            SDI = Truncate(Convert.ToDecimal(SalarioIntegrado), 2).ToString();
         }
         private decimal Truncate(decimal value, int length)
         {

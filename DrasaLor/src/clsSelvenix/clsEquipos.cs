@@ -238,12 +238,12 @@ namespace DrasaLor.clsSelvenix{
 
 		public Boolean Modificar(string Valores, string Condiciones)
 		{
-			string InsertSql;
+			string Sentencia;
 			clsAccesoDatos conexion = new clsAccesoDatos();
 
-			InsertSql = "UPDATE equipos SET " + Valores + " WHERE " + Condiciones;
+			Sentencia = "UPDATE equipos SET " + Valores + " WHERE " + Condiciones;
 
-			conexion.RegistroModificado(InsertSql, "", "");
+			conexion.RegistroModificado(Sentencia, "", "");
 
 			return true;
 		}
@@ -252,13 +252,13 @@ namespace DrasaLor.clsSelvenix{
 		public Boolean Eliminar(string Id)
 		{
 
-			string InsertSql;
+			string Sentencia;
 			clsAccesoDatos conexion = new clsAccesoDatos();
 
-			InsertSql = "DELETE FROM equipos WHERE id='" + Escapar(Id) + "'";
+			Sentencia = "DELETE FROM equipos WHERE id='" + Escapar(Id) + "'";
 			try
 			{
-				conexion.RegistroModificado(InsertSql, "", "");
+				conexion.RegistroModificado(Sentencia, "", "");
 				return true;
 			}
 			catch (Exception exc)

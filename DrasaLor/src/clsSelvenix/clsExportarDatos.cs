@@ -202,14 +202,14 @@ namespace DrasaLor.clsSelvenix
             clsAccesoDatos acceso = new clsAccesoDatos();
             clsAccesoDatosGeneral accesoGeneral = new clsAccesoDatosGeneral();
             string sql = "";
-            string sqlU = "", sqlD = "", Num = "", Branch = "", Tabla = "";
+            string sqlU = "", sqlD = "", CasePais = "", CaseFormaPago = "", NombreDocumento = "", Tabla = "";
             string Campos, CamposE;
             string SqlD = "", SqlI = "";
             Error = "";
             DataSet dtsExpo = new DataSet();
             DataTable dttTabla = new DataTable();
             HttpContext context = HttpContext.Current;
-            Byte[] marryBytes = null;
+            Byte[] ArchivoBytes = null;
 
             #region Generar Dataset
             #region Catalogo(s)
@@ -243,8 +243,8 @@ namespace DrasaLor.clsSelvenix
             dttTabla.TableName = "clientes";
             dtsExpo.Tables.Add(dttTabla);
 
-            Num = "(CASE UPPER(Pais) WHEN '%ESP%' THEN 'ESP' WHEN '%CAN%' THEN 'CAN' WHEN '%USA%' THEN 'USA' WHEN '%EST%' THEN 'USA' ELSE 'MEX' END)";
-            sql = "SELECT '' AS Id,'MATRIZ' AS Sucursal,Id AS CodigoCliente,Rfc,RazonSocial,Calle,NoExterior,NoInterior,Colonia,'' AS Localidad,Referencia,Municipio,Estado AS EntidadFederativa," + Num + " AS Pais,CodigoPostal,Telefono,'' AS Celular,Correo,Vendedor AS CodigoVendedor,Ruta AS CodigoRuta,'' AS DiaVisita,'99' AS FormaPago,NumCtaPago,'MXN' AS CodigoMoneda,Codigo AS CuentaContable,'' AS Estado,FechaModificacion AS FechaCreacion,'' AS UsuarioCreacion,FechaModificacion,'' AS UsuarioModificacion,'' AS NumRegIdTrib,'P01' AS UsoCFDI,'1' AS CodigoBanco FROM [Tabla]clientes";
+            CasePais = "(CASE UPPER(Pais) WHEN '%ESP%' THEN 'ESP' WHEN '%CAN%' THEN 'CAN' WHEN '%USA%' THEN 'USA' WHEN '%EST%' THEN 'USA' ELSE 'MEX' END)";
+            sql = "SELECT '' AS Id,'MATRIZ' AS Sucursal,Id AS CodigoCliente,Rfc,RazonSocial,Calle,NoExterior,NoInterior,Colonia,'' AS Localidad,Referencia,Municipio,Estado AS EntidadFederativa," + CasePais + " AS Pais,CodigoPostal,Telefono,'' AS Celular,Correo,Vendedor AS CodigoVendedor,Ruta AS CodigoRuta,'' AS DiaVisita,'99' AS FormaPago,NumCtaPago,'MXN' AS CodigoMoneda,Codigo AS CuentaContable,'' AS Estado,FechaModificacion AS FechaCreacion,'' AS UsuarioCreacion,FechaModificacion,'' AS UsuarioModificacion,'' AS NumRegIdTrib,'P01' AS UsoCFDI,'1' AS CodigoBanco FROM [Tabla]clientes";
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
             dttTabla.TableName = "clientesdireccion";
             dtsExpo.Tables.Add(dttTabla);
@@ -255,8 +255,8 @@ namespace DrasaLor.clsSelvenix
             dttTabla.TableName = "proveedores";
             dtsExpo.Tables.Add(dttTabla);
 
-            Num = "(CASE UPPER(Pais) WHEN '%ESP%' THEN 'ESP' WHEN '%CAN%' THEN 'CAN' WHEN '%USA%' THEN 'USA' WHEN '%EST%' THEN 'USA' ELSE 'MEX' END)";
-            sql = "SELECT '' AS Id,'MATRIZ' AS Sucursal,Id AS CodigoProveedor,Rfc,RazonSocial,Calle,NoExterior,NoInterior,Colonia,'' AS Localidad,Referencia,Municipio,Estado AS EntidadFederativa," + Num + " AS Pais,CodigoPostal,Telefono,'' AS Celular,Correo,Vendedor AS CodigoVendedor,Ruta AS CodigoRuta,'' AS DiaVisita,'99' AS FormaPago,'' AS NumCtaPago,'MXN' AS CodigoMoneda,Codigo AS CuentaContable,'' AS Estado,FechaModificacion AS FechaCreacion,'' AS UsuarioCreacion,FechaModificacion,'' AS UsuarioModificacion,'' AS NumRegIdTrib,'P01' AS UsoCFDI,'1' AS CodigoBanco FROM [Tabla]proveedores";
+            CasePais = "(CASE UPPER(Pais) WHEN '%ESP%' THEN 'ESP' WHEN '%CAN%' THEN 'CAN' WHEN '%USA%' THEN 'USA' WHEN '%EST%' THEN 'USA' ELSE 'MEX' END)";
+            sql = "SELECT '' AS Id,'MATRIZ' AS Sucursal,Id AS CodigoProveedor,Rfc,RazonSocial,Calle,NoExterior,NoInterior,Colonia,'' AS Localidad,Referencia,Municipio,Estado AS EntidadFederativa," + CasePais + " AS Pais,CodigoPostal,Telefono,'' AS Celular,Correo,Vendedor AS CodigoVendedor,Ruta AS CodigoRuta,'' AS DiaVisita,'99' AS FormaPago,'' AS NumCtaPago,'MXN' AS CodigoMoneda,Codigo AS CuentaContable,'' AS Estado,FechaModificacion AS FechaCreacion,'' AS UsuarioCreacion,FechaModificacion,'' AS UsuarioModificacion,'' AS NumRegIdTrib,'P01' AS UsoCFDI,'1' AS CodigoBanco FROM [Tabla]proveedores";
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
             dttTabla.TableName = "proveedoresdireccion";
             dtsExpo.Tables.Add(dttTabla);
@@ -350,14 +350,14 @@ namespace DrasaLor.clsSelvenix
             dtsExpo.Tables.Add(dttTabla);
 
             //Cobros
-            Num = "(CASE WHEN Efectivo>0 THEN '01' WHEN Tarjeta>0 THEN '04' WHEN Cheque>0 THEN '02' WHEN Deposito>0 THEN '03' ELSE '99' END)";
-            sql = "SELECT Folio,Fecha,Fecha AS FechaAplicacion,Observaciones AS Referencia,Cambio,AbonoTotal," + Num + " AS FormatoPago,'MXN' AS CodigoMoneda,1 AS TipoCambio,Observaciones,AbonoTotalLetra,IdCredito AS FolioCredito,IdCaja AS FolioCaja,'' AS FolioOperacionBanco,'Ingreso' AS TipoAbono,IdCuenta AS FolioVentaCompra,'Activo' AS Estado,Fecha AS FechaCreacion,Usuario AS UsuarioCreacion,Fecha AS FechaModificacion,Usuario AS UsuarioModificacion FROM [Tabla]cobros";
+            CaseFormaPago = "(CASE WHEN Efectivo>0 THEN '01' WHEN Tarjeta>0 THEN '04' WHEN Cheque>0 THEN '02' WHEN Deposito>0 THEN '03' ELSE '99' END)";
+            sql = "SELECT Folio,Fecha,Fecha AS FechaAplicacion,Observaciones AS Referencia,Cambio,AbonoTotal," + CaseFormaPago + " AS FormatoPago,'MXN' AS CodigoMoneda,1 AS TipoCambio,Observaciones,AbonoTotalLetra,IdCredito AS FolioCredito,IdCaja AS FolioCaja,'' AS FolioOperacionBanco,'Ingreso' AS TipoAbono,IdCuenta AS FolioVentaCompra,'Activo' AS Estado,Fecha AS FechaCreacion,Usuario AS UsuarioCreacion,Fecha AS FechaModificacion,Usuario AS UsuarioModificacion FROM [Tabla]cobros";
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
             dttTabla.TableName = "cobros";
             dtsExpo.Tables.Add(dttTabla);
 
             //Pagos
-            sql = "SELECT Folio,Fecha,Fecha AS FechaAplicacion,Observaciones AS Referencia,Cambio,AbonoTotal,"+Num+ " AS FormatoPago,'MXN' AS CodigoMoneda,1 AS TipoCambio,Observaciones,AbonoTotalLetra,IdCredito AS FolioCredito,IdCaja AS FolioCaja,'' AS FolioOperacionBanco,'Egreso' AS TipoAbono,IdCuenta AS FolioVentaCompra,'Activo' AS Estado,Fecha AS FechaCreacion,Usuario AS UsuarioCreacion,Fecha AS FechaModificacion,Usuario AS UsuarioModificacion FROM [Tabla]pagos";
+            sql = "SELECT Folio,Fecha,Fecha AS FechaAplicacion,Observaciones AS Referencia,Cambio,AbonoTotal,"+CaseFormaPago+ " AS FormatoPago,'MXN' AS CodigoMoneda,1 AS TipoCambio,Observaciones,AbonoTotalLetra,IdCredito AS FolioCredito,IdCaja AS FolioCaja,'' AS FolioOperacionBanco,'Egreso' AS TipoAbono,IdCuenta AS FolioVentaCompra,'Activo' AS Estado,Fecha AS FechaCreacion,Usuario AS UsuarioCreacion,Fecha AS FechaModificacion,Usuario AS UsuarioModificacion FROM [Tabla]pagos";
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
             dttTabla.TableName = "pagos";
             dtsExpo.Tables.Add(dttTabla);
@@ -442,40 +442,40 @@ namespace DrasaLor.clsSelvenix
             #endregion Complementos de Nomina
 
             #region Catalogo de Desglose
-            Branch = "compra";
-            SelectDesglose(out SqlD, out SqlI, Branch, "Actualizados", "0", "Costo", "''");    
+            NombreDocumento = "compra";
+            SelectDesglose(out SqlD, out SqlI, NombreDocumento, "Actualizados", "0", "Costo", "''");    
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose"+Branch;
+            dttTabla.TableName = "desglose"+NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch;
+            dttTabla.TableName = "impuestos" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
-            Branch = "cotizacion";
-            SelectDesglose(out SqlD, out SqlI, Branch, "Actualizados", "0", "Costo", "''");
+            NombreDocumento = "cotizacion";
+            SelectDesglose(out SqlD, out SqlI, NombreDocumento, "Actualizados", "0", "Costo", "''");
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose" + Branch;
+            dttTabla.TableName = "desglose" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch;
+            dttTabla.TableName = "impuestos" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
-            Branch = "credito";
-            SelectDesglose(out SqlD, out SqlI, Branch, "0", "0", "0", "''");
+            NombreDocumento = "credito";
+            SelectDesglose(out SqlD, out SqlI, NombreDocumento, "0", "0", "0", "''");
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose" + Branch+"cliente";
+            dttTabla.TableName = "desglose" + NombreDocumento+"cliente";
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch+"cliente";
+            dttTabla.TableName = "impuestos" + NombreDocumento+"cliente";
             dtsExpo.Tables.Add(dttTabla);
 
             //NominaDeduccion|Finalizado
@@ -488,40 +488,40 @@ namespace DrasaLor.clsSelvenix
             dttTabla.TableName = "nominadeduccion";
             dtsExpo.Tables.Add(dttTabla);
 
-            Branch = "devolucion";
-            SelectDesglose(out SqlD, out SqlI, Branch, "Actualizados", "0", "Costo", "''");
+            NombreDocumento = "devolucion";
+            SelectDesglose(out SqlD, out SqlI, NombreDocumento, "Actualizados", "0", "Costo", "''");
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose" + Branch;
+            dttTabla.TableName = "desglose" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch;
+            dttTabla.TableName = "impuestos" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
-            Branch = "entrada";
-            SelectDesglose(out SqlD, out SqlI, Branch, "Actualizados", "0", "Costo", "''");
+            NombreDocumento = "entrada";
+            SelectDesglose(out SqlD, out SqlI, NombreDocumento, "Actualizados", "0", "Costo", "''");
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose" + Branch;
+            dttTabla.TableName = "desglose" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch;
+            dttTabla.TableName = "impuestos" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
-            Branch = "factura";
-            SelectDesglose(out SqlD, out SqlI, Branch, "0", "0", "0", "''");
+            NombreDocumento = "factura";
+            SelectDesglose(out SqlD, out SqlI, NombreDocumento, "0", "0", "0", "''");
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose" + Branch + "cliente";
+            dttTabla.TableName = "desglose" + NombreDocumento + "cliente";
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch + "cliente";
+            dttTabla.TableName = "impuestos" + NombreDocumento + "cliente";
             dtsExpo.Tables.Add(dttTabla);
 
             //NominaHorasExtra|Finalizado
@@ -554,16 +554,16 @@ namespace DrasaLor.clsSelvenix
             dttTabla.TableName = "nominaotropago";
             dtsExpo.Tables.Add(dttTabla);
 
-            Branch = "pedido";
-            SelectDesglose(out SqlD, out SqlI, Branch, "Actualizados", "0", "Costo", "'Servicio'");
+            NombreDocumento = "pedido";
+            SelectDesglose(out SqlD, out SqlI, NombreDocumento, "Actualizados", "0", "Costo", "'Servicio'");
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose" + Branch;
+            dttTabla.TableName = "desglose" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch;
+            dttTabla.TableName = "impuestos" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             //NominaPercepcion|Finalizado 
@@ -576,28 +576,28 @@ namespace DrasaLor.clsSelvenix
             dttTabla.TableName = "nominapercepcion";
             dtsExpo.Tables.Add(dttTabla);
 
-            Branch = "rechazo";
-            SelectDesglose(out SqlD, out SqlI, Branch, "Actualizados", "0", "Costo", "''");
+            NombreDocumento = "rechazo";
+            SelectDesglose(out SqlD, out SqlI, NombreDocumento, "Actualizados", "0", "Costo", "''");
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose" + Branch;
+            dttTabla.TableName = "desglose" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch;
+            dttTabla.TableName = "impuestos" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
-            Branch = "salida";
-            SelectDesglose(out SqlD, out SqlI, Branch, "Actualizados", "0", "Costo", "''");
+            NombreDocumento = "salida";
+            SelectDesglose(out SqlD, out SqlI, NombreDocumento, "Actualizados", "0", "Costo", "''");
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose" + Branch;
+            dttTabla.TableName = "desglose" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch;
+            dttTabla.TableName = "impuestos" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             //NominaSubcontratacion|Finalizado
@@ -610,16 +610,16 @@ namespace DrasaLor.clsSelvenix
             dttTabla.TableName = "nominasubcontratacion";
             dtsExpo.Tables.Add(dttTabla);
 
-            Branch = "venta";
-            SelectDesglose(out SqlD, out SqlI , Branch, "Actualizados","Id","Costo","''");
+            NombreDocumento = "venta";
+            SelectDesglose(out SqlD, out SqlI , NombreDocumento, "Actualizados","Id","Costo","''");
             sql = SqlD;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "desglose" + Branch;
+            dttTabla.TableName = "desglose" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             sql = SqlI;
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
-            dttTabla.TableName = "impuestos" + Branch;
+            dttTabla.TableName = "impuestos" + NombreDocumento;
             dtsExpo.Tables.Add(dttTabla);
 
             //NominaJubilacionPensionRetiro|Finalizado
@@ -671,15 +671,15 @@ namespace DrasaLor.clsSelvenix
             dtsExpo.ExtendedProperties.Add("FechaCreacion", TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Ticks);
 
             //crea memory stream a partir del dataset
-            MemoryStream umemStream = new MemoryStream();
-            dtsExpo.WriteXml(umemStream, XmlWriteMode.WriteSchema);
-            umemStream.Capacity++; //dummy value to force array grow and extend sentinel
+            MemoryStream memStream = new MemoryStream();
+            dtsExpo.WriteXml(memStream, XmlWriteMode.WriteSchema);
+            memStream.Capacity++; //dummy value to force array grow and extend sentinel
 
             Encoding miCodificacion = Encoding.GetEncoding("utf-8");
-            string stringJSON = miCodificacion.GetString(umemStream.ToArray());
+            string TextoXml = miCodificacion.GetString(memStream.ToArray());
 
-            marryBytes  = System.Text.Encoding.UTF8.GetBytes(stringJSON); //get generated array of bytes
-            umemStream.Close();
+            ArchivoBytes  = System.Text.Encoding.UTF8.GetBytes(TextoXml); //get generated array of bytes
+            memStream.Close();
 
             string pn = CodigoEmpresa + "_" + DateTime.Now.ToString("d") + ".zip";
 
@@ -694,7 +694,7 @@ namespace DrasaLor.clsSelvenix
             {
                 zip.Password = accesoGeneral.DatoTablas(out Error, "SELECT ContrasenaCertificado FROM Empresas WHERE Id='" + SqlTexto(IdEmpresa) + "'");
 
-                zip.AddEntry("respaldo.xml", marryBytes);
+                zip.AddEntry("respaldo.xml", ArchivoBytes);
                 context.Response.Cache.SetCacheability(HttpCacheability.Private);
                 zip.Save(context.Response.OutputStream);
             }
@@ -726,8 +726,8 @@ namespace DrasaLor.clsSelvenix
         {
             clsAccesoDatos acceso = new clsAccesoDatos();
             DataTable dtbPT;
-            string CamposTemporales = "", Column;
-            dtbPT = acceso.RegistroConsultado(out CamposTemporales, "SELECT * FROM [Tabla]" + NombreTabla, CodigoEmpresa);
+            string ErrorConsulta = "", Column;
+            dtbPT = acceso.RegistroConsultado(out ErrorConsulta, "SELECT * FROM [Tabla]" + NombreTabla, CodigoEmpresa);
 
             string[] Excluidos = CamposExcluidos.Split(new char[] { ',' });
             string[] Reemplazo = CamposReemplazo.Split(new char[] { ',' });

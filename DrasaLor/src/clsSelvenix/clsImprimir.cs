@@ -1296,8 +1296,8 @@ namespace DrasaLor.clsSelvenix
             if (Error != "")
                 return;
 
-            MemoryStream Simulacion_Stream = new MemoryStream();
-            Simulacion_Stream = CrearPDF(out Error, Reporte);
+            MemoryStream PdfStream = new MemoryStream();
+            PdfStream = CrearPDF(out Error, Reporte);
             if (Error != "")
                 return;
             try
@@ -1308,7 +1308,7 @@ namespace DrasaLor.clsSelvenix
                 HTTPContext.Response.ClearHeaders();
                 HTTPContext.Response.ContentType = "Application/pdf";
                 HTTPContext.Response.AppendHeader("content-disposition", "inline; filename=Documento.pdf");
-                HTTPContext.Response.BinaryWrite(Simulacion_Stream.ToArray());
+                HTTPContext.Response.BinaryWrite(PdfStream.ToArray());
                 HTTPContext.Response.Flush();
                 HTTPContext.Response.End();
             }
@@ -1320,8 +1320,8 @@ namespace DrasaLor.clsSelvenix
 
         public void DescargarPDF(out string Error, Microsoft.Reporting.WebForms.LocalReport rptDocumento, string NombreDocumento = "")
         {
-            MemoryStream Simulacion_Stream = new MemoryStream();
-            Simulacion_Stream = CrearPDF(out Error, rptDocumento);
+            MemoryStream PdfStream = new MemoryStream();
+            PdfStream = CrearPDF(out Error, rptDocumento);
             if (Error != "")
                 return;
             try
@@ -1334,7 +1334,7 @@ namespace DrasaLor.clsSelvenix
                 HTTPContext.Response.ClearHeaders();
                 HTTPContext.Response.ContentType = "Application/pdf";
                 HTTPContext.Response.AppendHeader("content-disposition", "attachment; filename=" + NombreDocumento + ".pdf");
-                HTTPContext.Response.BinaryWrite(Simulacion_Stream.ToArray());
+                HTTPContext.Response.BinaryWrite(PdfStream.ToArray());
                 HTTPContext.Response.Flush();
                 HTTPContext.Response.End();
             }
@@ -1498,18 +1498,17 @@ namespace DrasaLor.clsSelvenix
 
             System.Net.Mail.MailMessage EmailEnviar = new System.Net.Mail.MailMessage();
             System.Net.Mail.SmtpClient ServidorCorreo = new System.Net.Mail.SmtpClient();
-            MemoryStream Simulacion_Stream = new MemoryStream();
+            MemoryStream PdfStream = new MemoryStream();
             MemoryStream Xml_Stream = new MemoryStream();
 
             DataTable dtEnviar = new DataTable();
 
-            string userCreacion = Funcion.DatoConfiguracion("CorreoRemitente", "", "", "");
-            if (userCreacion == "" || userCreacion == null)
-                userCreacion = "Empresa";
-            string psCreacion = CodigoEmpresa;
+            string OrigenCorreo = Funcion.DatoConfiguracion("CorreoRemitente", "", "", "");
+            if (OrigenCorreo == "" || OrigenCorreo == null)
+                OrigenCorreo = "Empresa";
             string CorreoEnvia = "";
-            if (userCreacion == "Empresa")
-                CorreoEnvia = Funcion.DatoTablas("SELECT Correo FROM empresas WHERE Codigo='" + psCreacion + "'", CodigoEmpresa);
+            if (OrigenCorreo == "Empresa")
+                CorreoEnvia = Funcion.DatoTablas("SELECT Correo FROM empresas WHERE Codigo='" + CodigoEmpresa + "'", CodigoEmpresa);
             else
                 CorreoEnvia = Funcion.DatoTablas("SELECT Correo FROM usuarios WHERE Usuario='" + UsuarioCreacion + "' AND Id = '" + IdUsuario + "'", CodigoEmpresa);
 
@@ -1524,7 +1523,7 @@ namespace DrasaLor.clsSelvenix
                 {
                     if (direccionesPara[i] != "" && direccionesPara[i] != null)
                     {
-                        Simulacion_Stream = CrearPDF(out Error, Reporte);
+                        PdfStream = CrearPDF(out Error, Reporte);
                         if (Error != "")
                             return;
 
@@ -1557,7 +1556,7 @@ namespace DrasaLor.clsSelvenix
                         EmailEnviar.BodyEncoding = System.Text.Encoding.UTF8;
                         EmailEnviar.IsBodyHtml = false;
                         Error = "Error al agregar archivo adjunto. El correo NO fue enviado.";
-                        System.Net.Mail.Attachment AdjuntarArchivo = new System.Net.Mail.Attachment(Simulacion_Stream, NombrePDF.Trim());
+                        System.Net.Mail.Attachment AdjuntarArchivo = new System.Net.Mail.Attachment(PdfStream, NombrePDF.Trim());
                         EmailEnviar.Attachments.Add(AdjuntarArchivo);
                         if (Documento == "FacturaCliente" || Documento == "CreditoCliente" || Documento == "Nominas" || Documento == "CobroCfdi")
                         {
@@ -1628,12 +1627,12 @@ namespace DrasaLor.clsSelvenix
                 clsDocumentos Func = new clsDocumentos();
                 DataRow drDocumento;
                 Func.SeleccionarDocumento(out Error, Registro, NombreDocumento, out drDocumento, CodigoEmpresa);
-                MemoryStream Simulacion_Stream = new MemoryStream();
+                MemoryStream XmlStream = new MemoryStream();
                 if (TipoXml == "Cfdi")
-                    Simulacion_Stream = new MemoryStream((System.Byte[])drDocumento["CfdiXml"]);
+                    XmlStream = new MemoryStream((System.Byte[])drDocumento["CfdiXml"]);
                 else if (TipoXml == "Acuse")
-                    Simulacion_Stream = new MemoryStream((System.Byte[])drDocumento["AcuseXml"]);
-                return Simulacion_Stream;
+                    XmlStream = new MemoryStream((System.Byte[])drDocumento["AcuseXml"]);
+                return XmlStream;
             }
             catch
             {

@@ -333,16 +333,15 @@ namespace DrasaLor.clsSelvenix
                 string CorreoEmisor = "";
                 string[] Contactos = emailPara.Split(';');               
 
-                string CorreoSucursal = CorreoContacto;
-                CorreoEmisor = CorreoSucursal;
+                CorreoEmisor = CorreoContacto;
 
                 for (int i = 0; i < Contactos.Length; i++)
                 {
-                    if (Contactos[i] == CorreoSucursal && CorreoSucursal.Contains("hotmail"))
+                    if (Contactos[i] == CorreoContacto && CorreoContacto.Contains("hotmail"))
                         CorreoEmisor = CorreoEmisor.Replace("hotmail", "hotmaill");
-                    else if (Contactos[i] == CorreoSucursal && CorreoSucursal.Contains("live"))
+                    else if (Contactos[i] == CorreoContacto && CorreoContacto.Contains("live"))
                         CorreoEmisor = CorreoEmisor.Replace("live", "llive");
-                    else if (Contactos[i] == CorreoSucursal && CorreoSucursal.Contains("Outlook"))
+                    else if (Contactos[i] == CorreoContacto && CorreoContacto.Contains("Outlook"))
                         CorreoEmisor = CorreoEmisor.Replace("Outlook", "Outllook");
 
                     // DATOS DE SMTP
@@ -350,9 +349,9 @@ namespace DrasaLor.clsSelvenix
 
                     string Servidor = Funcion.SeleccionarServidorCorrero();
                     string emailSmtpHost = "";
-                    string Emisor = "";
-                    string Acceso = "";
-                    Funcion.ServidorCorreo2(Servidor, out emailSmtpHost, out Emisor, out Acceso);
+                    string emailSmtpUsername = "";
+                    string emailSmtpPassword = "";
+                    Funcion.ServidorCorreo2(Servidor, out emailSmtpHost, out emailSmtpUsername, out emailSmtpPassword);
 
                     //Modificado 10Oct2019 para enviar varios a multiples destinatarios email1;email2;email3
                     Error = "Una direccion de correo electronico esta mal escrita, verifiquela.";
@@ -369,7 +368,7 @@ namespace DrasaLor.clsSelvenix
 
                     Error = "Error en las propiedades de conexion. El correo NO fue enviado.";
 
-                    SmtpMail.Credentials = new System.Net.NetworkCredential(Emisor, Acceso);
+                    SmtpMail.Credentials = new System.Net.NetworkCredential(emailSmtpUsername, emailSmtpPassword);
                     SmtpMail.Port = 587;
                     SmtpMail.Host = emailSmtpHost;
                     SmtpMail.EnableSsl = false;
@@ -400,8 +399,8 @@ namespace DrasaLor.clsSelvenix
             MailMessage MMensaje = new MailMessage();
             SmtpClient SmtpMail = new SmtpClient();
 
-            MemoryStream xmlmen = new MemoryStream();
-            xmlmen = CrearPDF(out Error, LocalReport1);
+            MemoryStream PdfStream = new MemoryStream();
+            PdfStream = CrearPDF(out Error, LocalReport1);
             if (Error != "")
                 return;
 
@@ -415,11 +414,11 @@ namespace DrasaLor.clsSelvenix
             // DATOS DE SMTP
             string Servidor = Funcion.SeleccionarServidorCorrero();
             string emailSmtpHost = "";
-            string Emisor = "";
-            string Acceso = "";
+            string emailSmtpUsername = "";
+            string emailSmtpPassword = "";
             string emailSmtpCorreo = "";
             string emailSmtpPuerto = "";
-            Funcion.ServidorCorreo2(Servidor, out emailSmtpHost, out Emisor, out Acceso);
+            Funcion.ServidorCorreo2(Servidor, out emailSmtpHost, out emailSmtpUsername, out emailSmtpPassword);
 
             try
             {
@@ -430,7 +429,7 @@ namespace DrasaLor.clsSelvenix
 
                 for (int i = 0; i < Contactos.Length; i++)
                 {
-                    xmlmen = CrearPDF(out Error, LocalReport1);
+                    PdfStream = CrearPDF(out Error, LocalReport1);
                     if (Error != "")
                         return;
 
@@ -440,9 +439,9 @@ namespace DrasaLor.clsSelvenix
                     // DATOS DE SMTP
                     Error = "Error al llenar informacion. El correo NO fue enviado.";
 
-                    if (emailSmtpHost == "" || emailSmtpCorreo == "" || Emisor == "" || Acceso == "" || emailSmtpPuerto == "")
+                    if (emailSmtpHost == "" || emailSmtpCorreo == "" || emailSmtpUsername == "" || emailSmtpPassword == "" || emailSmtpPuerto == "")
                     {
-                        Funcion.ServidorCorreo2(Servidor, out emailSmtpHost, out Emisor, out Acceso);
+                        Funcion.ServidorCorreo2(Servidor, out emailSmtpHost, out emailSmtpUsername, out emailSmtpPassword);
                         emailSmtpPuerto = "587";
                     }
 
@@ -474,13 +473,13 @@ namespace DrasaLor.clsSelvenix
                     Error = "Error al agregar archivo adjunto. El correo NO fue enviado.";
 
                     //Se agrega pdf Factura
-                    Attachment xml = new Attachment(xmlmen, NombrePDF.Trim());
+                    Attachment xml = new Attachment(PdfStream, NombrePDF.Trim());
                     MMensaje.Attachments.Add(xml);
                     //fin del se agrega
 
                     Error = "Error en las propiedades de conexion. El correo NO fue enviado.";
 
-                    SmtpMail.Credentials = new System.Net.NetworkCredential(Emisor, Acceso);
+                    SmtpMail.Credentials = new System.Net.NetworkCredential(emailSmtpUsername, emailSmtpPassword);
                     SmtpMail.Port = Convert.ToInt16(emailSmtpPuerto);
                     SmtpMail.Host = emailSmtpHost;
                     SmtpMail.EnableSsl = false;
@@ -506,15 +505,15 @@ namespace DrasaLor.clsSelvenix
             MailMessage MMensaje = new MailMessage();
             SmtpClient SmtpMail = new SmtpClient();
 
-            MemoryStream xmlmen = new MemoryStream();
-            MemoryStream xmlmen2 = new MemoryStream();
+            MemoryStream PdfStream = new MemoryStream();
+            MemoryStream XmlStream = new MemoryStream();
 
-            xmlmen = CrearPDF(out Error, LocalReport1);
+            PdfStream = CrearPDF(out Error, LocalReport1);
             if (Error != "")
                 return;
 
             if (EstadoDocumento == "")
-                xmlmen2 = CrearXml(out Error, Registro, Documento, "Cfdi", CodigoEmpresa);
+                XmlStream = CrearXml(out Error, Registro, Documento, "Cfdi", CodigoEmpresa);
 
             // DATOS DE SMTP
             string emailSmtpCorreo = Funcion.DatoConfiguracion("emailSmtpCorreo." + Usuario, "", "", "");
@@ -536,12 +535,12 @@ namespace DrasaLor.clsSelvenix
 
                 for (int i = 0; i < Contactos.Length; i++)
                 {
-                    xmlmen = CrearPDF(out Error, LocalReport1);
+                    PdfStream = CrearPDF(out Error, LocalReport1);
                     if (Error != "")
                         return;
 
                     if (EstadoDocumento == "")
-                        xmlmen2 = CrearXml(out Error, Registro, Documento, "Cfdi", CodigoEmpresa);
+                        XmlStream = CrearXml(out Error, Registro, Documento, "Cfdi", CodigoEmpresa);
 
                     if (Contactos[i] == CorreoEmisor && CorreoEmisor.Contains("hotmail"))
                         CorreoEmisor2 = CorreoEmisor2.Replace("hotmail", "hotmaill");
@@ -609,12 +608,12 @@ namespace DrasaLor.clsSelvenix
 
                     Error = "Error al agregar archivo adjunto. El correo NO fue enviado.";
 
-                    Attachment pdf = new Attachment(xmlmen, NombreArchivos.Trim() + ".pdf");
+                    Attachment pdf = new Attachment(PdfStream, NombreArchivos.Trim() + ".pdf");
                     MMensaje.Attachments.Add(pdf);
 
-                    if (EstadoDocumento == "" && xmlmen2 != null)
+                    if (EstadoDocumento == "" && XmlStream != null)
                     {
-                        Attachment xml = new Attachment(xmlmen2, NombreArchivos.Trim() + ".xml");
+                        Attachment xml = new Attachment(XmlStream, NombreArchivos.Trim() + ".xml");
                         MMensaje.Attachments.Add(xml);
                     }
 
@@ -648,17 +647,17 @@ namespace DrasaLor.clsSelvenix
             MailMessage MMensaje = new MailMessage();
             SmtpClient SmtpMail = new SmtpClient();
 
-            MemoryStream xmlmen = new MemoryStream();
-            MemoryStream xmlmen2 = new MemoryStream();
+            MemoryStream PdfStream = new MemoryStream();
+            MemoryStream XmlStream = new MemoryStream();
             string IdEmisor = Funcion.DatoTablas("SELECT IdEmisor FROM [Tabla]documento" + Documento + " WHERE Folio='" + TextoSql(Registro) + "'", CodigoEmpresa);
             string CorreoEmisor = FuncionGeneral.DatoTablas(out Error, "SELECT CorreoContacto FROM empresas WHERE Id=" + IdEmisor);
 
-            xmlmen = CrearPDF(out Error, LocalReport1);
+            PdfStream = CrearPDF(out Error, LocalReport1);
             if (Error != "")
                 return;
 
             if (EstadoDocumento == "")
-                xmlmen2 = CrearXml(out Error, Registro, Documento, "Acuse", CodigoEmpresa);
+                XmlStream = CrearXml(out Error, Registro, Documento, "Acuse", CodigoEmpresa);
 
             try
             {
@@ -669,12 +668,12 @@ namespace DrasaLor.clsSelvenix
 
                 for (int i = 0; i < Contactos.Length; i++)
                 {
-                    xmlmen = CrearPDF(out Error, LocalReport1);
+                    PdfStream = CrearPDF(out Error, LocalReport1);
                     if (Error != "")
                         return;
 
                     if (EstadoDocumento == "")
-                        xmlmen2 = CrearXml(out Error, Registro, Documento, "Acuse", CodigoEmpresa);
+                        XmlStream = CrearXml(out Error, Registro, Documento, "Acuse", CodigoEmpresa);
 
                     if (Contactos[i] == CorreoEmisor && CorreoEmisor.Contains("hotmail"))
                         CorreoEmisor2 = CorreoEmisor2.Replace("hotmail", "hotmaill");
@@ -739,12 +738,12 @@ namespace DrasaLor.clsSelvenix
 
                     Error = "Error al agregar archivo adjunto. El correo NO fue enviado.";
 
-                    Attachment pdf = new Attachment(xmlmen, NombreArchivos.Trim() + ".pdf");
+                    Attachment pdf = new Attachment(PdfStream, NombreArchivos.Trim() + ".pdf");
                     MMensaje.Attachments.Add(pdf);
 
-                    if (EstadoDocumento == "" && xmlmen2 != null)
+                    if (EstadoDocumento == "" && XmlStream != null)
                     {
-                        Attachment xml = new Attachment(xmlmen2, NombreArchivos.Trim() + ".xml");
+                        Attachment xml = new Attachment(XmlStream, NombreArchivos.Trim() + ".xml");
                         MMensaje.Attachments.Add(xml);
                     }
 
@@ -823,7 +822,7 @@ namespace DrasaLor.clsSelvenix
                 string[] Stream;
                 MemoryStream MemoryStream1 = new MemoryStream();
 
-                byte[] Bytes = rptDocumento.Render(reportType, (string)null, out FilenameExtension, out Encoding, out FilenameExtension, out Stream, out Warnings);
+                byte[] Bytes = rptDocumento.Render(reportType, null, out FilenameExtension, out Encoding, out FilenameExtension, out Stream, out Warnings);
                 MemoryStream1 = new MemoryStream(Bytes);
 
                 return MemoryStream1;
@@ -1003,7 +1002,7 @@ namespace DrasaLor.clsSelvenix
             Error = "";
             string RutaRDLC = HttpContext.Current.Server.MapPath("impresiones\\" + Formato);
 
-            byte[] rutaArchivoImpresos = CargarRDLC(RutaRDLC);
+            byte[] DefinicionRDLC = CargarRDLC(RutaRDLC);
 
             dts = DatosReporte(out Error, IdDocumento, Documento, "", "", CodigoEmpresa);
 
@@ -1011,7 +1010,7 @@ namespace DrasaLor.clsSelvenix
             {
                 try
                 {
-                    MemoryStream stream = new MemoryStream(rutaArchivoImpresos);
+                    MemoryStream stream = new MemoryStream(DefinicionRDLC);
                     Imprimir.LocalReport.LoadReportDefinition(stream);
                     Imprimir.LocalReport.DataSources.Clear();
 

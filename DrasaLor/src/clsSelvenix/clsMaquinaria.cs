@@ -175,7 +175,7 @@ namespace DrasaLor.clsSelvenix
         public String SeleccionarId(String Codigo, String CodigoEmpresa)
         {
 
-            //ESTABLECER LOS CAMPOS QUE DESEA MOSTRAR EN LA CONSULTA
+            //Id de la maquinaria por su Código
             Instruccion = "SELECT Id FROM [Tabla]maquinaria WHERE Codigo = '" + Comillas(Codigo) + "'";
 
             String Resultado;
@@ -476,9 +476,9 @@ namespace DrasaLor.clsSelvenix
                 {
 
                     Instruccion = "SELECT CostoPromedio FROM [Tabla]articulos WHERE Id = " + IdArticulo;
-                    string TheCosto = Funcion.DatoTablas(Instruccion, CodigoEmpresa);
+                    string CostoPromedio = Funcion.DatoTablas(Instruccion, CodigoEmpresa);
 
-                    Instruccion = "INSERT INTO [Tabla]desglose" + Documento + " (IdMantenimiento, IdArticulo, Cantidad, UnidadMedida, NoIdentificacion, Descripcion, ValorUnitario, Descuento, Ieps, Iva, Retencion, Isr, FechaReferencia, Costo, Tecnico, Categoria, Marca, Linea) VALUES ('" + Comillas(IdMaquinaria) + "', '" + Comillas(IdArticulo) + "', '" + Comillas(Cantidad) + "', '" + Comillas(UnidadMedida) + "', '" + Comillas(NoIdentificacion) + "', '" + Comillas(Descripcion) + "', '" + Comillas(ValorUnitario) + "', '" + Comillas(Descuento) + "', '" + Comillas(Ieps) + "', '" + Comillas(Iva) + "', '" + Comillas(Retencion) + "', '" + Comillas(Isr) + "', '" + Funcion.FechaActual() + "', '" + TheCosto + "', '" + Comillas(Tecnico) + "', '" + Comillas(Categoria) + "', '" + Comillas(Marca) + "', '" + Comillas(Linea) + "')";
+                    Instruccion = "INSERT INTO [Tabla]desglose" + Documento + " (IdMantenimiento, IdArticulo, Cantidad, UnidadMedida, NoIdentificacion, Descripcion, ValorUnitario, Descuento, Ieps, Iva, Retencion, Isr, FechaReferencia, Costo, Tecnico, Categoria, Marca, Linea) VALUES ('" + Comillas(IdMaquinaria) + "', '" + Comillas(IdArticulo) + "', '" + Comillas(Cantidad) + "', '" + Comillas(UnidadMedida) + "', '" + Comillas(NoIdentificacion) + "', '" + Comillas(Descripcion) + "', '" + Comillas(ValorUnitario) + "', '" + Comillas(Descuento) + "', '" + Comillas(Ieps) + "', '" + Comillas(Iva) + "', '" + Comillas(Retencion) + "', '" + Comillas(Isr) + "', '" + Funcion.FechaActual() + "', '" + CostoPromedio + "', '" + Comillas(Tecnico) + "', '" + Comillas(Categoria) + "', '" + Comillas(Marca) + "', '" + Comillas(Linea) + "')";
                     Id = Funcion.RegistroModificado(Instruccion, "desglose" + Documento, "");
 
                     //PARA REALIZAR CALCULOS
