@@ -4,7 +4,7 @@ using System.Web;
 namespace DrasaLor.clsSelvenix
 {
     /// <summary>
-    /// Page subclass with no members of its own, so all behaviour comes from System.Web.UI.Page.
+    /// The System.Web.UI.Page base of clsCrearEmpresa; its members are in clsCrearEmpresa.cs.
     /// </summary>
     public partial class clsCrearEmpresa: System.Web.UI.Page
     {
