@@ -57,7 +57,7 @@ namespace DrasaLor.clsSelvenix
         }
 
         //Metodo que puede retornar una tabla
-        public DataTable RegistroConsultado(out string Error, string InstruccionSQL, string CodigoEmpresa = "")
+        public DataTable RegistroConsultado(out string Error, string InstruccionSQL, string CodigoEmpresa = "", params SqlParameter[] Parametros)
         {
             DataTable tabla = new DataTable();
             Error = "";
@@ -81,6 +81,7 @@ namespace DrasaLor.clsSelvenix
                 String Cadena = ConexionBD();
                 SqlConnection con = new SqlConnection(Cadena);
                 SqlCommand cmd = new SqlCommand(InstruccionSQL, con);
+                cmd.Parameters.AddRange(Parametros);
                 cmd.CommandType = CommandType.Text;
                 
                 try
@@ -98,6 +99,8 @@ namespace DrasaLor.clsSelvenix
                         {
                             InstruccionSQL = InstruccionSQL.Replace(Codigo, Sucursal);
                             SqlCommand cmd2 = new SqlCommand(InstruccionSQL, con);
+                            cmd.Parameters.Clear();
+                            cmd2.Parameters.AddRange(Parametros);
                             cmd2.CommandType = CommandType.Text;
                             SqlDataAdapter ada = new SqlDataAdapter(cmd2);
                             ada.Fill(tabla);
@@ -128,6 +131,7 @@ namespace DrasaLor.clsSelvenix
                 String Cadena = ConexionBD();
                 SqlConnection con = new SqlConnection(Cadena);
                 SqlCommand cmd = new SqlCommand(InstruccionSQL, con);
+                cmd.Parameters.AddRange(Parametros);
                 try
                 {
                     SqlDataAdapter ada = new SqlDataAdapter(cmd);
@@ -149,7 +153,7 @@ namespace DrasaLor.clsSelvenix
         //que no este incluido en nombre de la tabla
 
         //Recibe el ID del insert hecho
-        public string RegistroModificado(string InstruccionSQL, string Tabla = "", string CodigoEmpresa = "")
+        public string RegistroModificado(string InstruccionSQL, string Tabla = "", string CodigoEmpresa = "", params SqlParameter[] Parametros)
         {
             string Mensaje = "";
             DataTable tabla = new DataTable();
@@ -173,6 +177,7 @@ namespace DrasaLor.clsSelvenix
                 String Cadena = ConexionBD();
                 SqlConnection con = new SqlConnection(Cadena);
                 SqlCommand cmd = new SqlCommand(InstruccionSQL, con);
+                cmd.Parameters.AddRange(Parametros);
                 cmd.CommandType = CommandType.Text;
                 cmd.CommandTimeout = 120;
                 try
@@ -202,6 +207,7 @@ namespace DrasaLor.clsSelvenix
                 String Cadena = ConexionBD();
                 SqlConnection con = new SqlConnection(Cadena);
                 SqlCommand cmd = new SqlCommand(InstruccionSQL, con);
+                cmd.Parameters.AddRange(Parametros);
                 try
                 {
                     con.Open();
@@ -345,7 +351,7 @@ namespace DrasaLor.clsSelvenix
             }
         }
         //Metodo que regresa DatosTablas
-        public string DatoTablas(string InstruccionSQL, string CodigoEmpresa = "")
+        public string DatoTablas(string InstruccionSQL, string CodigoEmpresa = "", params SqlParameter[] Parametros)
         {
             string Mensaje = "";
             DataTable tabla = new DataTable();
@@ -369,6 +375,7 @@ namespace DrasaLor.clsSelvenix
                 String Cadena = ConexionBD();
                 SqlConnection con = new SqlConnection(Cadena);
                 SqlCommand cmd = new SqlCommand(InstruccionSQL, con);
+                cmd.Parameters.AddRange(Parametros);
                 cmd.CommandType = CommandType.Text;
 
                 try
@@ -385,6 +392,8 @@ namespace DrasaLor.clsSelvenix
                         {
                             InstruccionSQL = InstruccionSQL.Replace(Codigo, "");
                             SqlCommand cmd2 = new SqlCommand(InstruccionSQL, con);
+                            cmd.Parameters.Clear();
+                            cmd2.Parameters.AddRange(Parametros);
                             cmd2.CommandType = CommandType.Text;
                             SqlDataAdapter ada2 = new SqlDataAdapter(cmd2);
                             ada2.Fill(tabla);
@@ -409,6 +418,7 @@ namespace DrasaLor.clsSelvenix
                 String Cadena = ConexionBD();
                 SqlConnection con = new SqlConnection(Cadena);
                 SqlCommand cmd = new SqlCommand(InstruccionSQL, con);
+                cmd.Parameters.AddRange(Parametros);
                 try
                 {
                     SqlDataAdapter ada = new SqlDataAdapter(cmd);

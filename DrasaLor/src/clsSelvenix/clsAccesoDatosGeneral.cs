@@ -283,12 +283,13 @@ namespace DrasaLor.clsSelvenix
             }
         }
 
-        public string DatoTablas(out string Error, string InstruccionSQL)
+        public string DatoTablas(out string Error, string InstruccionSQL, params SqlParameter[] Parametros)
         {   // Función que devuelve un valor especificado.
             if (this.Aplicacion == "WPF")
             {
                 SqlConnection Con = new SqlConnection("Server = (LocalDB)\\Selvenix; Integrated Security = true; AttachDbFileName = C:\\Selvenix\\Selvenix GARROBEX\\pelvivan_.mdf");
                 SqlCommand Cmd = new SqlCommand(InstruccionSQL, Con);
+                Cmd.Parameters.AddRange(Parametros);
                 Error = "";
                 try
                 {
@@ -307,6 +308,7 @@ namespace DrasaLor.clsSelvenix
             {
                 SqlConnection Con = new SqlConnection("Server = (LocalDB)\\Selvenix; Integrated Security = true; AttachDbFileName = C:\\Selvenix\\Selvenix GARROBEX\\pelvivan_.mdf");
                 SqlCommand Cmd = new SqlCommand(InstruccionSQL, Con);
+                Cmd.Parameters.AddRange(Parametros);
                 Cmd.CommandType = CommandType.Text;
                 Error = "";
                 try

@@ -80,6 +80,18 @@ namespace DrasaLor.clsSelvenix
                 return Modificar("UPDATE [Tabla]" + Tabla + " SET " + string.Join(",", Asignaciones) + " WHERE Id=@Id", Parametros);
         }
 
+        //Parámetros en pares nombre, valor; un valor nulo va como texto vacío, igual que al concatenarlo
+        public static SqlParameter[] Parametros(params object[] NombresValores)
+        {
+            SqlParameter[] Lista = new SqlParameter[NombresValores.Length / 2];
+            for (int i = 0; i < Lista.Length; i++)
+            {
+                object Valor = NombresValores[2 * i + 1];
+                Lista[i] = new SqlParameter((string)NombresValores[2 * i], Valor == null || Valor is DBNull ? "" : Valor);
+            }
+            return Lista;
+        }
+
         //Cantidad o importe escrito como texto para un parámetro; vacío cuenta como cero
         public static decimal Numero(string Valor)
         {

@@ -1539,7 +1539,7 @@ namespace PelviVan.ucMDI
             clsWpfModelo WM = new clsWpfModelo();
             // "1" means this user takes payments here: the payment dialog is shown and the wider
             // set of tables is synced.
-            var configCobro = Acceso.DatoTablas("SELECT CobrosCrear FROM usuarios WHERE usuario = '" + App.SessionCurrentUser + "' AND CodigoEmpresa = '[Tabla]'");
+            var configCobro = Acceso.DatoTablas("SELECT CobrosCrear FROM usuarios WHERE usuario = @Usuario AND CodigoEmpresa = '[Tabla]'", "", clsConsultasParametros.Parametros("@Usuario", App.SessionCurrentUser));
             // A cash-register error blocks charging only for users who take payments.
             Helper.revisarCaja(out Error);
 
