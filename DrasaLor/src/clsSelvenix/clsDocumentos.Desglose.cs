@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SqlClient;
 using System.Linq;
 
 namespace DrasaLor.clsSelvenix
@@ -134,19 +135,19 @@ namespace DrasaLor.clsSelvenix
                 {
                     //CALCULO NUMERO DE ARTICULO
                     NoArticulo = Folio.Consecutivo("Desglose" + Documento, "NumeroArticulo", "NumeroArticulo", "", "", "FolioDocumento='" + FolioDocumento + "'", "", "");
-                    Instruccion = "INSERT INTO [Tabla]desglose" + Documento + " (FolioDocumento, NumeroArticulo, CodigoArticulo, Cantidad, UnidadMedida, VentaPorCaja, DescripcionComplementaria, ValorUnitario, Descuento,TipoDescuento, SubImporte, Descuentos, Importe, ImpuestosTrasladados, ImpuestosRetenidos, Total, FechaReferencia, Actualizados, Validados, Costo, Tecnico, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion, ClaveProdServ, ClaveUnidad, NoIdentificacion " + PrecioVentaSiva + ") VALUES('" + FolioDocumento + "', " + NoArticulo + ", '" + CodigoArticulo + "', " + Cantidad + ", '" + UnidadMedida + "', " + VentaPorCaja + ", '" + DescripcionComplementaria + "', " + ValorUnitario + ", " + Descuento + ", '" + TipoDescuento + "', " + SubImporte + ", " + Descuentos + ", " + Importe + ", " + ImpuestosTrasladados + ", " + ImpuestosRetenidos + ", " + Total + ", '" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', " + Actualizados + ", " + Validados + ", " + Costo + ", '" + Tecnico + "', 'Activo', '" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', '" + UsuarioCreacion + "', '" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', '" + UsuarioCreacion + "', '" + ClaveProdServ + "','" + ClaveUnidad + "','" + NoIdentificacion + "" + SegundaUnidad + "')";
+                    Instruccion = "INSERT INTO [Tabla]desglose" + Documento + " (FolioDocumento, NumeroArticulo, CodigoArticulo, Cantidad, UnidadMedida, VentaPorCaja, DescripcionComplementaria, ValorUnitario, Descuento,TipoDescuento, SubImporte, Descuentos, Importe, ImpuestosTrasladados, ImpuestosRetenidos, Total, FechaReferencia, Actualizados, Validados, Costo, Tecnico, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion, ClaveProdServ, ClaveUnidad, NoIdentificacion " + PrecioVentaSiva + ") VALUES(@FolioDocumento, " + NoArticulo + ", @CodigoArticulo, " + Cantidad + ", @UnidadMedida, " + VentaPorCaja + ", @DescripcionComplementaria, " + ValorUnitario + ", " + Descuento + ", @TipoDescuento, " + SubImporte + ", " + Descuentos + ", " + Importe + ", " + ImpuestosTrasladados + ", " + ImpuestosRetenidos + ", " + Total + ", '" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', " + Actualizados + ", " + Validados + ", " + Costo + ", @Tecnico, 'Activo', '" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', @Usuario, '" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', @Usuario, @ClaveProdServ, @ClaveUnidad, @NoIdentificacion" + SegundaUnidad + ")";
                 }
                 else
                 {
                     NoArticulo = Funcion.DatoTablas("SELECT NumeroArticulo FROM [Tabla]desglose" + Documento + " WHERE Id = " + DesgloceNumeroId, CodigoEmpresa);
-                    Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET Cantidad= Cantidad +" + Cantidad + ", ValorUnitario=" + ValorUnitario + ", Costo=" + Costo + ",FechaModificacion='" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', UsuarioModificacion='" + UsuarioCreacion + PrecioVentaCiva + "' WHERE Id = '" + DesgloceNumeroId + "'";
+                    Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET Cantidad= Cantidad +" + Cantidad + ", ValorUnitario=" + ValorUnitario + ", Costo=" + Costo + ",FechaModificacion='" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', UsuarioModificacion=@Usuario" + PrecioVentaCiva + " WHERE Id = '" + DesgloceNumeroId + "'";
                 }
             }
             else
             {
                 IdRegistrado = Id;
-                Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET  DescripcionComplementaria='" + DescripcionComplementaria + "', ValorUnitario=" + ValorUnitario + ", Descuento='" + Descuento + "', TipoDescuento='" + TipoDescuento + "', NoIdentificacion='" + NoIdentificacion + "', ClaveProdServ = '" + ClaveProdServ + "', FechaModificacion='" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', UsuarioModificacion='" + UsuarioCreacion + PrecioVentaCiva + "' WHERE Id = '" + Id + "'";
-                DataTable TablaDatos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]desglose" + Documento + "  WHERE Id = " + Id, CodigoEmpresa);
+                Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET  DescripcionComplementaria=@DescripcionComplementaria, ValorUnitario=" + ValorUnitario + ", Descuento='" + Descuento + "', TipoDescuento=@TipoDescuento, NoIdentificacion=@NoIdentificacion, ClaveProdServ = @ClaveProdServ, FechaModificacion='" + Convert.ToDateTime(Fecha).ToString(FormatoFecha) + "', UsuarioModificacion=@Usuario" + PrecioVentaCiva + " WHERE Id = @Id";
+                DataTable TablaDatos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]desglose" + Documento + "  WHERE Id = @Id", CodigoEmpresa, clsConsultasParametros.Parametros("@Id", Id));
                 NoArticulo = TablaDatos.Rows[0]["NumeroArticulo"].ToString();
             }
 
@@ -159,10 +160,13 @@ namespace DrasaLor.clsSelvenix
                 //INICIO
 
                 //CREAR REGISTRO
+                SqlParameter[] Parametros = clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento, "@CodigoArticulo", CodigoArticulo, "@UnidadMedida", UnidadMedida,
+                    "@DescripcionComplementaria", DescripcionComplementaria, "@TipoDescuento", TipoDescuento, "@Tecnico", Tecnico, "@Usuario", UsuarioCreacion,
+                    "@ClaveProdServ", ClaveProdServ, "@ClaveUnidad", ClaveUnidad, "@NoIdentificacion", NoIdentificacion, "@Id", Id);
                 if (IdRegistrado == "")
-                    IdRegistrado = Funcion.RegistroModificado(Instruccion, "desglose" + Documento, "");
+                    IdRegistrado = Funcion.RegistroModificado(Instruccion, "desglose" + Documento, "", Parametros);
                 else
-                    Funcion.RegistroModificado(Instruccion, "desglose" + Documento, "");
+                    Funcion.RegistroModificado(Instruccion, "desglose" + Documento, "", Parametros);
 
                 try
                 {
@@ -180,14 +184,16 @@ namespace DrasaLor.clsSelvenix
                     {
                         if (Id == null || Id == "")
                         {
-                            Instruccion = "INSERT INTO [Tabla]exteriormercancias (FolioDocumento, NoIdentificacion, FraccionArancelaria,CantidadAduana,UnidadAduana,ValorUnitarioAduana,ValorDolares, UsuarioCreacion,FechaCreacion) VALUES ('" + FolioDocumento + "','" + NoIdentificacion + "','" + FraccionArencelaria + "','" + CantidadAduana + "','" + UnidadAduana + "','" + ValorUnitarioAduana + "','" + ValorDolares + "','" + UsuarioCreacion + "','" + Funcion.FechaActual() + "')";
-                            Funcion.RegistroModificado(Instruccion, "", "");
+                            Instruccion = "INSERT INTO [Tabla]exteriormercancias (FolioDocumento, NoIdentificacion, FraccionArancelaria,CantidadAduana,UnidadAduana,ValorUnitarioAduana,ValorDolares, UsuarioCreacion,FechaCreacion) VALUES (@FolioDocumento,@NoIdentificacion,@FraccionArancelaria,@CantidadAduana,@UnidadAduana,@ValorUnitarioAduana,@ValorDolares,@Usuario,'" + Funcion.FechaActual() + "')";
+                            Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento, "@NoIdentificacion", NoIdentificacion,
+                                "@FraccionArancelaria", FraccionArencelaria, "@CantidadAduana", CantidadAduana, "@UnidadAduana", UnidadAduana,
+                                "@ValorUnitarioAduana", ValorUnitarioAduana, "@ValorDolares", ValorDolares, "@Usuario", UsuarioCreacion));
 
                             if (ValorDolares != "")
                             {
-                                string SumUsd = Funcion.DatoTablas("SELECT SUM(ValorDolares) FROM [Tabla]exteriormercancias WHERE FolioDocumento='" + FolioDocumento + "'", CodigoEmpresa);
-                                Instruccion = "UPDATE [Tabla]exteriorcomplemento SET TotalUSD = " + SumUsd + " WHERE FolioDocumento='" + FolioDocumento + "'";
-                                Funcion.RegistroModificado(Instruccion, "", "");
+                                string SumUsd = Funcion.DatoTablas("SELECT SUM(ValorDolares) FROM [Tabla]exteriormercancias WHERE FolioDocumento=@FolioDocumento", CodigoEmpresa, clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento));
+                                Instruccion = "UPDATE [Tabla]exteriorcomplemento SET TotalUSD = " + SumUsd + " WHERE FolioDocumento=@FolioDocumento";
+                                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento));
                             }
                         }
                     }
@@ -207,11 +213,11 @@ namespace DrasaLor.clsSelvenix
                         Sig = "+=";
 
                     Sig = Sig.Replace("=", "");
-                    Instruccion = "UPDATE [Tabla]articulos SET Existencias = (SELECT Existencias FROM [Tabla]articulos WHERE Codigo = '" + CodigoArticulo + "') " + Sig + "(SELECT(Cantidad - Actualizados) FROM [Tabla]desglose" + Documento + " WHERE CodigoArticulo = '" + CodigoArticulo + "' AND NumeroArticulo = '" + NoArticulo + "' AND FolioDocumento = '" + FolioDocumento + "')" + "WHERE Codigo = '" + CodigoArticulo + "'";
-                    Funcion.RegistroModificado(Instruccion, "", "");
+                    Instruccion = "UPDATE [Tabla]articulos SET Existencias = (SELECT Existencias FROM [Tabla]articulos WHERE Codigo = @CodigoArticulo) " + Sig + "(SELECT(Cantidad - Actualizados) FROM [Tabla]desglose" + Documento + " WHERE CodigoArticulo = @CodigoArticulo AND NumeroArticulo = '" + NoArticulo + "' AND FolioDocumento = @FolioDocumento)" + "WHERE Codigo = @CodigoArticulo";
+                    Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@CodigoArticulo", CodigoArticulo, "@FolioDocumento", FolioDocumento));
 
-                    Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET Actualizados = Cantidad WHERE CodigoArticulo = '" + CodigoArticulo + "' AND NumeroArticulo = '" + NoArticulo + "' AND FolioDocumento = '" + FolioDocumento + "'";
-                    Funcion.RegistroModificado(Instruccion, "", "");
+                    Instruccion = "UPDATE [Tabla]desglose" + Documento + " SET Actualizados = Cantidad WHERE CodigoArticulo = @CodigoArticulo AND NumeroArticulo = '" + NoArticulo + "' AND FolioDocumento = @FolioDocumento";
+                    Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@CodigoArticulo", CodigoArticulo, "@FolioDocumento", FolioDocumento));
                 }
 
                 if (Documento != "cobrocfdi")
@@ -263,14 +269,14 @@ namespace DrasaLor.clsSelvenix
             else
             {
                 //reviso que clave unidad exista en la base de datos de catalogo
-                string consulta = Funciones.DatoTablas(out Error, "SELECT Codigo FROM CatalogosSAT WHERE NombreCatalogo='c_ClaveUnidad' AND Codigo='" + ClaveUnidad + "'");
+                string consulta = Funciones.DatoTablas(out Error, "SELECT Codigo FROM CatalogosSAT WHERE NombreCatalogo='c_ClaveUnidad' AND Codigo=@Codigo", clsConsultasParametros.Parametros("@Codigo", ClaveUnidad));
                 if (ClaveUnidad != consulta)
                     ErrorGuardar += "Verifique la clave de unidad de medida.";
             }
 
             if (ClaveProdServ != "")
             {
-                string consulta = Funciones.DatoTablas(out Error, "SELECT Codigo FROM CatalogosSAT WHERE NombreCatalogo='claveprodserv' AND Codigo='" + ClaveProdServ + "'");
+                string consulta = Funciones.DatoTablas(out Error, "SELECT Codigo FROM CatalogosSAT WHERE NombreCatalogo='claveprodserv' AND Codigo=@Codigo", clsConsultasParametros.Parametros("@Codigo", ClaveProdServ));
                 if (ClaveProdServ != consulta)
                     ErrorGuardar += "Verifique la clave de productos y servicios.";
             }
@@ -396,8 +402,9 @@ namespace DrasaLor.clsSelvenix
             try
 
             {
-                Instruccion = "INSERT INTO [Tabla]exteriordescripciones (FolioDocumento,CodigoArticulo,NumeroArticulo,NoIdentificacion,Marca,Modelo,SubModelo,NumeroSerie) VALUES ('" + FolioDocumento + "','" + CodigoArticulo + "','" + NumeroArticulo + "','" + NoIdentificacion + "','" + Marca + "','" + Modelo + "','" + SubModelo + "','" + NoSerie + "')";
-                Funcion.RegistroModificado(Instruccion, "", "");
+                Instruccion = "INSERT INTO [Tabla]exteriordescripciones (FolioDocumento,CodigoArticulo,NumeroArticulo,NoIdentificacion,Marca,Modelo,SubModelo,NumeroSerie) VALUES (@FolioDocumento,@CodigoArticulo,@NumeroArticulo,@NoIdentificacion,@Marca,@Modelo,@SubModelo,@NumeroSerie)";
+                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento, "@CodigoArticulo", CodigoArticulo, "@NumeroArticulo", NumeroArticulo,
+                    "@NoIdentificacion", NoIdentificacion, "@Marca", Marca, "@Modelo", Modelo, "@SubModelo", SubModelo, "@NumeroSerie", NoSerie));
             }
             catch (Exception Ex)
             {
@@ -411,19 +418,19 @@ namespace DrasaLor.clsSelvenix
         public DataRow DatosDocumento(out string Error, string Campos, string Folio, string Doc = "", string CodigoEmpresa = "")
         {
             if (Doc == "Compra" || Doc == "Entrada" || Doc == "Rechazo" || Doc == "Requisicion")
-                Instruccion = "SELECT " + Campos + " FROM [Tabla]documento" + Doc + " c LEFT JOIN [Tabla]proveedores p on ReceptorFacturacion=Codigo LEFT JOIN [Tabla]proveedoresdireccion d on p.Codigo=d.CodigoProveedor AND c.SucursalFacturacion=d.Sucursal WHERE c.Folio='" + Folio + "'";
+                Instruccion = "SELECT " + Campos + " FROM [Tabla]documento" + Doc + " c LEFT JOIN [Tabla]proveedores p on ReceptorFacturacion=Codigo LEFT JOIN [Tabla]proveedoresdireccion d on p.Codigo=d.CodigoProveedor AND c.SucursalFacturacion=d.Sucursal WHERE c.Folio=@Folio";
 
             else if (Doc == "Venta" || Doc == "Cotizacion" || Doc == "Devolucion" || Doc == "CobroCfdi" || Doc == "Salida")
-                Instruccion = "SELECT " + Campos + " FROM [Tabla]documento" + Doc + " c LEFT JOIN [Tabla]clientes p on ReceptorFacturacion=Codigo LEFT JOIN [Tabla]clientesdireccion d on p.Codigo=d.Codigocliente AND c.SucursalFacturacion=d.Sucursal WHERE c.Folio='" + Folio + "'";
+                Instruccion = "SELECT " + Campos + " FROM [Tabla]documento" + Doc + " c LEFT JOIN [Tabla]clientes p on ReceptorFacturacion=Codigo LEFT JOIN [Tabla]clientesdireccion d on p.Codigo=d.Codigocliente AND c.SucursalFacturacion=d.Sucursal WHERE c.Folio=@Folio";
             else if (Doc == "FacturaCliente")
-                Instruccion = "SELECT  " + Campos + ", F.* , F.MetodoDePago AS MetPago  FROM [Tabla]documentoFacturaCliente c LEFT JOIN [Tabla]clientes p on ReceptorFacturacion=Codigo LEFT JOIN [Tabla]clientesdireccion d on p.Codigo=d.Codigocliente AND c.SucursalFacturacion=d.Sucursal LEFT JOIN [Tabla]cfdiemitidos F ON F.FolioFactura =  C.Folio WHERE c.Folio='" + Folio + "'";
+                Instruccion = "SELECT  " + Campos + ", F.* , F.MetodoDePago AS MetPago  FROM [Tabla]documentoFacturaCliente c LEFT JOIN [Tabla]clientes p on ReceptorFacturacion=Codigo LEFT JOIN [Tabla]clientesdireccion d on p.Codigo=d.Codigocliente AND c.SucursalFacturacion=d.Sucursal LEFT JOIN [Tabla]cfdiemitidos F ON F.FolioFactura =  C.Folio WHERE c.Folio=@Folio";
             else if (Doc == "CreditoCliente")
-                Instruccion = "SELECT  " + Campos + ", F.* , F.MetodoDePago AS MetPago  FROM [Tabla]documentoCreditoCliente c LEFT JOIN [Tabla]clientes p on ReceptorFacturacion=Codigo LEFT JOIN [Tabla]clientesdireccion d on p.Codigo=d.Codigocliente AND c.SucursalFacturacion=d.Sucursal LEFT JOIN [Tabla]cfdiemitidos F ON F.FolioCredito =  C.Folio WHERE c.Folio='" + Folio + "'";
+                Instruccion = "SELECT  " + Campos + ", F.* , F.MetodoDePago AS MetPago  FROM [Tabla]documentoCreditoCliente c LEFT JOIN [Tabla]clientes p on ReceptorFacturacion=Codigo LEFT JOIN [Tabla]clientesdireccion d on p.Codigo=d.Codigocliente AND c.SucursalFacturacion=d.Sucursal LEFT JOIN [Tabla]cfdiemitidos F ON F.FolioCredito =  C.Folio WHERE c.Folio=@Folio";
             try
             {
                 Error = "";
                 //A traves de este traemos los datos que procesamos anteriormente y accedemos a la base de datos y los presentamos mediante este "DataRow"
-                return Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa).Rows[0];
+                return Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa, clsConsultasParametros.Parametros("@Folio", Folio)).Rows[0];
             }
             catch (Exception Ex)
             {
@@ -434,12 +441,12 @@ namespace DrasaLor.clsSelvenix
 
         public DataRow DatosRemDes(out string Error, string Campos, string Folio, string Doc = "", string Tabla = "remitente", string CodigoEmpresa = "")
         {
-            Instruccion = "SELECT " + Campos + " FROM [Tabla]documento" + Doc + " c INNER JOIN [Tabla]clientes p on Codigo" + Tabla + "=p.Codigo LEFT JOIN [Tabla]clientesdireccion d on p.Codigo=d.Codigocliente WHERE c.Folio='" + Folio + "'";
+            Instruccion = "SELECT " + Campos + " FROM [Tabla]documento" + Doc + " c INNER JOIN [Tabla]clientes p on Codigo" + Tabla + "=p.Codigo LEFT JOIN [Tabla]clientesdireccion d on p.Codigo=d.Codigocliente WHERE c.Folio=@Folio";
 
             try
             {
                 Error = "";
-                return Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa).Rows[0];
+                return Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa, clsConsultasParametros.Parametros("@Folio", Folio)).Rows[0];
             }
             catch (Exception Ex)
             {

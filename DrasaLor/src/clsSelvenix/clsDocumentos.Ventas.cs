@@ -35,25 +35,25 @@ namespace DrasaLor.clsSelvenix
 
             if (DocumentosFinal == "Devolucion")
                 Instruccion = "INSERT INTO [Tabla]documento" + DocumentosFinal + " (Folio,FolioAleatorio,FolioRecurrente,FolioUnicoDocumentos,FolioCotizacion,FolioVentaCompra,FolioDevolucion,FolioFactura,FolioCredito,FolioSalidaEntrada,FolioNomina,NombreValidacion,FechaDocumento,FechaPrometido,FechaEntregado,FechaVencimiento,FechaNotificacion,CondicionPago,DiasCredito,CodigoPromocion,CodigoMoneda,TipoCambio,DesglosarPrecio,ReceptorFacturacion,SucursalFacturacion,CodigoRemitente,SucursalRemitente,CodigoDestinatario,SucursalDestinatario,Observaciones,CorreoEnvio,CodigoEquipo,DescripcionFallo,SubImporte,DescuentoGeneral,TipoDescuento,DescuentoIndividual,Importe,ImpuestosTrasladados,ImpuestosRetenidos,Total,Abonos,Devoluciones,Intereses,Saldo,TotalLetra,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,Estado,FechaCreacion,UsuarioCreacion,FechaModificacion,UsuarioModificacion)" +
-                "SELECT '" + FolioActual + "',FolioAleatorio,FolioRecurrente,FolioUnicoDocumentos,FolioCotizacion,FolioVentaCompra,'" + FolioActual + "',FolioFactura,FolioCredito,FolioSalidaEntrada,FolioNomina,'" + validacion + "','" + Funcion.FechaActual() + "',FechaPrometido,FechaEntregado,FechaVencimiento,FechaNotificacion,CondicionPago,DiasCredito,CodigoPromocion,CodigoMoneda,TipoCambio,DesglosarPrecio,ReceptorFacturacion,SucursalFacturacion,CodigoRemitente,SucursalRemitente,CodigoDestinatario,SucursalDestinatario,Observaciones,CorreoEnvio,CodigoEquipo,DescripcionFallo,SubImporte,DescuentoGeneral,TipoDescuento,DescuentoIndividual,Importe,ImpuestosTrasladados,ImpuestosRetenidos,Total,Abonos,Devoluciones,Intereses,Saldo,TotalLetra,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,'','" + Funcion.FechaActual() + "','" + Usuario + "','" + Funcion.FechaActual() + "','" + Usuario + "'" +
-                "FROM [Tabla]documento" + Documento + " WHERE Folio='" + FolioDocumentoInicial + "' ";
+                "SELECT @FolioActual,FolioAleatorio,FolioRecurrente,FolioUnicoDocumentos,FolioCotizacion,FolioVentaCompra,@FolioActual,FolioFactura,FolioCredito,FolioSalidaEntrada,FolioNomina,@Validacion,'" + Funcion.FechaActual() + "',FechaPrometido,FechaEntregado,FechaVencimiento,FechaNotificacion,CondicionPago,DiasCredito,CodigoPromocion,CodigoMoneda,TipoCambio,DesglosarPrecio,ReceptorFacturacion,SucursalFacturacion,CodigoRemitente,SucursalRemitente,CodigoDestinatario,SucursalDestinatario,Observaciones,CorreoEnvio,CodigoEquipo,DescripcionFallo,SubImporte,DescuentoGeneral,TipoDescuento,DescuentoIndividual,Importe,ImpuestosTrasladados,ImpuestosRetenidos,Total,Abonos,Devoluciones,Intereses,Saldo,TotalLetra,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,'','" + Funcion.FechaActual() + "',@Usuario,'" + Funcion.FechaActual() + "',@Usuario" +
+                "FROM [Tabla]documento" + Documento + " WHERE Folio=@FolioDocumentoInicial ";
             else
                 Instruccion = "INSERT INTO [Tabla]documento" + DocumentosFinal + " (Folio,FolioAleatorio,FolioRecurrente,FolioUnicoDocumentos,FolioCotizacion,FolioVentaCompra,FolioDevolucion,FolioFactura,FolioCredito,FolioSalidaEntrada,FolioNomina,NombreValidacion,FechaDocumento,FechaPrometido,FechaEntregado,FechaVencimiento,FechaNotificacion,CondicionPago,DiasCredito,CodigoPromocion,CodigoMoneda,TipoCambio,DesglosarPrecio,ReceptorFacturacion,SucursalFacturacion,CodigoRemitente,SucursalRemitente,CodigoDestinatario,SucursalDestinatario,Observaciones,CorreoEnvio,CodigoEquipo,DescripcionFallo,SubImporte,DescuentoGeneral,TipoDescuento,DescuentoIndividual,Importe,ImpuestosTrasladados,ImpuestosRetenidos,Total,Abonos,Devoluciones,Intereses,Saldo,TotalLetra,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,Estado,FechaCreacion,UsuarioCreacion,FechaModificacion,UsuarioModificacion, FolioServicio)" +
-                "SELECT '" + FolioActual + "',FolioAleatorio,FolioRecurrente,FolioUnicoDocumentos,FolioCotizacion,'" + FolioActual + "',FolioDevolucion,FolioFactura,FolioCredito,FolioSalidaEntrada,FolioNomina,'" + validacion + "','" + Funcion.FechaActual() + "',FechaPrometido,'" + Convert.ToDateTime(FechaEntregado).ToString(dateFormat) + "',FechaVencimiento,FechaNotificacion,CondicionPago,DiasCredito,CodigoPromocion,CodigoMoneda,TipoCambio,DesglosarPrecio,ReceptorFacturacion,SucursalFacturacion,CodigoRemitente,SucursalRemitente,CodigoDestinatario,SucursalDestinatario,Observaciones,CorreoEnvio,CodigoEquipo,DescripcionFallo,SubImporte,DescuentoGeneral,TipoDescuento,DescuentoIndividual,Importe,ImpuestosTrasladados,ImpuestosRetenidos,Total,Abonos,Devoluciones,Intereses,Saldo,TotalLetra,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,'','" + Funcion.FechaActual() + "','" + Usuario + "','" + Funcion.FechaActual() + "','" + Usuario + "','" + Servicio + "'" +
-                "FROM [Tabla]documento" + Documento + " WHERE Folio='" + FolioDocumentoInicial + "' ";
-            Funcion.RegistroModificado(Instruccion, "documento" + DocumentosFinal , "");
+                "SELECT @FolioActual,FolioAleatorio,FolioRecurrente,FolioUnicoDocumentos,FolioCotizacion,@FolioActual,FolioDevolucion,FolioFactura,FolioCredito,FolioSalidaEntrada,FolioNomina,@Validacion,'" + Funcion.FechaActual() + "',FechaPrometido,'" + Convert.ToDateTime(FechaEntregado).ToString(dateFormat) + "',FechaVencimiento,FechaNotificacion,CondicionPago,DiasCredito,CodigoPromocion,CodigoMoneda,TipoCambio,DesglosarPrecio,ReceptorFacturacion,SucursalFacturacion,CodigoRemitente,SucursalRemitente,CodigoDestinatario,SucursalDestinatario,Observaciones,CorreoEnvio,CodigoEquipo,DescripcionFallo,SubImporte,DescuentoGeneral,TipoDescuento,DescuentoIndividual,Importe,ImpuestosTrasladados,ImpuestosRetenidos,Total,Abonos,Devoluciones,Intereses,Saldo,TotalLetra,Adicional1,Adicional2,Adicional3,Adicional4,Adicional5,'','" + Funcion.FechaActual() + "',@Usuario,'" + Funcion.FechaActual() + "',@Usuario,@Servicio" +
+                "FROM [Tabla]documento" + Documento + " WHERE Folio=@FolioDocumentoInicial ";
+            Funcion.RegistroModificado(Instruccion, "documento" + DocumentosFinal , "", clsConsultasParametros.Parametros("@FolioActual", FolioActual, "@Validacion", validacion, "@Usuario", Usuario, "@Servicio", Servicio, "@FolioDocumentoInicial", FolioDocumentoInicial));
 
 
             Instruccion = "INSERT INTO [Tabla]desglose" + DocumentosFinal + "  (FolioDocumento, NumeroArticulo, CodigoArticulo, Cantidad, UnidadMedida, VentaPorCaja, DescripcionComplementaria, ValorUnitario, Descuento,TipoDescuento, SubImporte, Descuentos, Importe, ImpuestosTrasladados, ImpuestosRetenidos, Total, FechaReferencia, Actualizados, Validados, Costo, Tecnico, Estado, FechaCreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion, ClaveProdServ, ClaveUnidad, NoIdentificacion) " +
-            "SELECT  '" + FolioActual + "', NumeroArticulo, CodigoArticulo, Cantidad, UnidadMedida, VentaPorCaja, DescripcionComplementaria, ValorUnitario, Descuento,TipoDescuento, SubImporte, Descuentos, Importe, ImpuestosTrasladados, ImpuestosRetenidos, Total,'" + Funcion.FechaActual() + "', Actualizados, Validados, Costo, Tecnico, Estado, '" + Funcion.FechaActual() + "', '" + Usuario + "', '" + Funcion.FechaActual() + "', '" + Usuario + "', ClaveProdServ, ClaveUnidad, NoIdentificacion FROM [Tabla]desglose" + Documento + " WHERE FolioDocumento='" + FolioDocumentoInicial + "' AND Estado = 'Activo' ";
-            Funcion.RegistroModificado(Instruccion, "", "");
+            "SELECT  @FolioActual, NumeroArticulo, CodigoArticulo, Cantidad, UnidadMedida, VentaPorCaja, DescripcionComplementaria, ValorUnitario, Descuento,TipoDescuento, SubImporte, Descuentos, Importe, ImpuestosTrasladados, ImpuestosRetenidos, Total,'" + Funcion.FechaActual() + "', Actualizados, Validados, Costo, Tecnico, Estado, '" + Funcion.FechaActual() + "', @Usuario, '" + Funcion.FechaActual() + "', @Usuario, ClaveProdServ, ClaveUnidad, NoIdentificacion FROM [Tabla]desglose" + Documento + " WHERE FolioDocumento=@FolioDocumentoInicial AND Estado = 'Activo' ";
+            Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@FolioActual", FolioActual, "@Usuario", Usuario, "@FolioDocumentoInicial", FolioDocumentoInicial));
 
             Instruccion = "INSERT INTO [Tabla]series" + DocumentosFinal + "  (FolioDocumento,NumeroArticulo,CodigoArticulo,CodigoSerie,Cantidad,Actualizados,Validados,ValorUnitario,Descuento,TipoDescuento,SubImporte,Descuentos,Importe, ImpuestosTrasladados,ImpuestosRetenidos,Total,Abonos,Devoluciones,Intereses,Saldo,TotalLetra,Estado,FechaCreacion,UsuarioCreacion,FechaModificacion,UsuarioModificacion) " +
-            "SELECT  '" + FolioActual + "', NumeroArticulo,CodigoArticulo,CodigoSerie,Cantidad,Actualizados,Validados,ValorUnitario,Descuento,TipoDescuento,SubImporte,Descuentos,Importe, ImpuestosTrasladados, ImpuestosRetenidos,Total,Abonos,Devoluciones,Intereses,Saldo,TotalLetra,Estado,'" + Funcion.FechaActual() + "',UsuarioCreacion,'" + Funcion.FechaActual() + "',UsuarioModificacion  FROM [Tabla]series" + Documento + " WHERE FolioDocumento = '" + FolioDocumentoInicial + "' AND Estado = 'Activo' ";
-            Funcion.RegistroModificado(Instruccion, "", "");
+            "SELECT  @FolioActual, NumeroArticulo,CodigoArticulo,CodigoSerie,Cantidad,Actualizados,Validados,ValorUnitario,Descuento,TipoDescuento,SubImporte,Descuentos,Importe, ImpuestosTrasladados, ImpuestosRetenidos,Total,Abonos,Devoluciones,Intereses,Saldo,TotalLetra,Estado,'" + Funcion.FechaActual() + "',UsuarioCreacion,'" + Funcion.FechaActual() + "',UsuarioModificacion  FROM [Tabla]series" + Documento + " WHERE FolioDocumento = @FolioDocumentoInicial AND Estado = 'Activo' ";
+            Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@FolioActual", FolioActual, "@FolioDocumentoInicial", FolioDocumentoInicial));
 
-            Instruccion = "INSERT INTO [Tabla]impuestos" + DocumentosFinal + " (FolioDocumento,NumeroArticulo,CodigoArticulo,CodigoImpuesto,Base,Importe ) SELECT  '" + FolioActual + "',NumeroArticulo,CodigoArticulo,CodigoImpuesto,Base,Importe FROM [Tabla]impuestos" + Documento + " WHERE FolioDocumento = '" + FolioDocumentoInicial + "'";
-            Funcion.RegistroModificado(Instruccion, "", "");
+            Instruccion = "INSERT INTO [Tabla]impuestos" + DocumentosFinal + " (FolioDocumento,NumeroArticulo,CodigoArticulo,CodigoImpuesto,Base,Importe ) SELECT  @FolioActual,NumeroArticulo,CodigoArticulo,CodigoImpuesto,Base,Importe FROM [Tabla]impuestos" + Documento + " WHERE FolioDocumento = @FolioDocumentoInicial";
+            Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@FolioActual", FolioActual, "@FolioDocumentoInicial", FolioDocumentoInicial));
         }
 
         public string CrearVenta(out string Error, string Documento, string Folio, string DocumentoAnterior, string Estado, string ValidacionFinal, string FolioRegistrado, string FolioRelacionado, string DocumentoRelacionado,
@@ -68,15 +68,15 @@ namespace DrasaLor.clsSelvenix
                 out Tabla, out FolioDocumento, out FolioMostrado, out FolioEntradaSalida, out ValidacionFinal, out FolioServicio, Folio, Documento, FolioAleatorio, FolioCotizacion,
                 FolioVentaCompra, FolioDevolucion, FolioFactura, FolioCredito, FolioUnicoDocumento, FolioEntradaSalida, ValidacionFinal, FolioServicio, "", "");
 
-            DatosVenta = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]documento" + Tabla + " WHERE " + FolioRelacionado + " = '" + FolioRegistrado + "' ", CodigoEmpresa);
+            DatosVenta = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]documento" + Tabla + " WHERE " + FolioRelacionado + " = @FolioRegistrado ", CodigoEmpresa, clsConsultasParametros.Parametros("@FolioRegistrado", FolioRegistrado));
             if (DatosVenta.Rows.Count == 0)
                 InsertarDatos(out Error, Documento, DocumentoAnterior, FolioDocumento, Estado, Usuario, ValidacionFinal, FolioRegistrado, FolioDocumento, CodigoEmpresa);
             else
             {
                 FolioDocumento = DatosVenta.Rows[0]["Folio"].ToString();
             }
-            Instruccion = "UPDATE [Tabla]documento" + DocumentoAnterior + " SET " + DocumentoRelacionado + "='" + FolioDocumento + "' WHERE Folio='" + FolioRegistrado + "' ";
-            Funcion.RegistroModificado(Instruccion, "", "");
+            Instruccion = "UPDATE [Tabla]documento" + DocumentoAnterior + " SET " + DocumentoRelacionado + "=@FolioDocumento WHERE Folio=@FolioRegistrado ";
+            Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@FolioRegistrado", FolioRegistrado, "@FolioDocumento", FolioDocumento));
 
             return FolioDocumento;
         }
@@ -89,8 +89,8 @@ namespace DrasaLor.clsSelvenix
 
 
             Error = "";
-            Instruccion = "SELECT SUM(Cantidad)- SUM(Actualizados) AS Actualizar   FROM [Tabla]desglose" + Documento + " WHERE FolioDocumento = '" + Folio + "' AND Estado  <> 'Eliminado' ";
-            string Actualizar = Funcion.DatoTablas(Instruccion, CodigoEmpresa);
+            Instruccion = "SELECT SUM(Cantidad)- SUM(Actualizados) AS Actualizar   FROM [Tabla]desglose" + Documento + " WHERE FolioDocumento = @Folio AND Estado  <> 'Eliminado' ";
+            string Actualizar = Funcion.DatoTablas(Instruccion, CodigoEmpresa, clsConsultasParametros.Parametros("@Folio", Folio));
             try
             {
                 
@@ -101,7 +101,7 @@ namespace DrasaLor.clsSelvenix
                     string signo = "-=";
                     if (Documento == "Devolucion" || Documento == "entrada" || Documento == "facturaproveedor" || Documento == "Compra") signo = "+=";
 
-                    DataTable dtArticulo = Funcion.RegistroConsultado(out Error, "SELECT  D.*, A.Existencias,A.Categoria FROM [Tabla]desglose" + Documento + " D INNER JOIN [Tabla]articulos A ON A.Codigo = D.CodigoArticulo WHERE FolioDocumento = '" + Folio + "' AND D.Estado = 'Activo'  AND A.Categoria <> 'Servicio' " + CondicionExtra, CodigoEmpresa);
+                    DataTable dtArticulo = Funcion.RegistroConsultado(out Error, "SELECT  D.*, A.Existencias,A.Categoria FROM [Tabla]desglose" + Documento + " D INNER JOIN [Tabla]articulos A ON A.Codigo = D.CodigoArticulo WHERE FolioDocumento = @Folio AND D.Estado = 'Activo'  AND A.Categoria <> 'Servicio' " + CondicionExtra, CodigoEmpresa, clsConsultasParametros.Parametros("@Folio", Folio));
 
                     for (int i = 0; i < dtArticulo.Rows.Count; i++)
                     {
@@ -129,22 +129,22 @@ namespace DrasaLor.clsSelvenix
                         ClsArticulos.VerificarInventarioInicial(dtArticulo.Rows[i]["CodigoArticulo"].ToString(), "");
                     }
 
-                    dtSeries = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]series" + Documento + " S INNER JOIN [Tabla]articulos A ON A.Codigo = S.CodigoArticulo WHERE FolioDocumento = '" + Folio + "' AND S.Estado = 'Activo'", CodigoEmpresa);
+                    dtSeries = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]series" + Documento + " S INNER JOIN [Tabla]articulos A ON A.Codigo = S.CodigoArticulo WHERE FolioDocumento = @Folio AND S.Estado = 'Activo'", CodigoEmpresa, clsConsultasParametros.Parametros("@Folio", Folio));
                     for (int i = 0; i < dtSeries.Rows.Count; i++)
                     {
                         string Categoria = "Pieza";
                         if (dtSeries.Rows[i]["VentaPorCaja"].ToString() == "1") Categoria = "Caja";
 
                         Instruccion = "UPDATE S SET S.ExistenciasPiezas " + signo + " C.Cantidad - C.Actualizados FROM [Tabla]series" + Documento + " C INNER JOIN [Tabla]Series S ON S.CodigoArticulo = c.CodigoArticulo AND S.CodigoSerie = C.CodigoSerie "
-                        + " WHERE S.CodigoArticulo = '" + dtSeries.Rows[i]["CodigoArticulo"].ToString() + "' AND S.CodigoSerie = '" + dtSeries.Rows[i]["CodigoSerie"].ToString() + "' AND C.FolioDocumento = '" + Folio + "' ";
-                        Funcion.RegistroModificado(Instruccion, "", "");
+                        + " WHERE S.CodigoArticulo = '" + dtSeries.Rows[i]["CodigoArticulo"].ToString() + "' AND S.CodigoSerie = '" + dtSeries.Rows[i]["CodigoSerie"].ToString() + "' AND C.FolioDocumento = @Folio ";
+                        Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio));
 
                         if (Documento != "InventarioSeries")
                         {
                             Instruccion = "UPDATE C SET C.Actualizados = C.Cantidad "
                                + " FROM [Tabla]series" + Documento + " C INNER JOIN [Tabla]Series S ON S.CodigoArticulo = c.CodigoArticulo AND S.CodigoSerie = C.CodigoSerie "
-                               + " WHERE S.CodigoArticulo = '" + dtSeries.Rows[i]["CodigoArticulo"].ToString() + "' AND S.CodigoSerie = '" + dtSeries.Rows[i]["CodigoSerie"].ToString() + "' AND C.FolioDocumento = '" + Folio + "' ";
-                            Funcion.RegistroModificado(Instruccion, "", "");
+                               + " WHERE S.CodigoArticulo = '" + dtSeries.Rows[i]["CodigoArticulo"].ToString() + "' AND S.CodigoSerie = '" + dtSeries.Rows[i]["CodigoSerie"].ToString() + "' AND C.FolioDocumento = @Folio ";
+                            Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio));
                         }
                         if (Categoria == "Caja")
                         {
@@ -163,8 +163,8 @@ namespace DrasaLor.clsSelvenix
         public bool RestringirCobranza(string FolioDocumento, string CodigoEmpresa)
         {
             clsAccesoDatos Funcion = new clsAccesoDatos();
-            Instruccion = "SELECT CASE WHEN COUNT(Id) = '' THEN 0 ELSE COUNT(Id) END FROM [Tabla]desgloseventa D INNER JOIN [Tabla]Articulos A ON A.Codigo = D.CodigoArticulo WHERE D.Estado  <> 'Eliminado' AND cantidad>actualizados AND Categoria = 'Producto' AND FolioDocumento ='" + FolioDocumento + "' ";
-            if (Funcion.DatoTablas(Instruccion, CodigoEmpresa) == "0")
+            Instruccion = "SELECT CASE WHEN COUNT(Id) = '' THEN 0 ELSE COUNT(Id) END FROM [Tabla]desgloseventa D INNER JOIN [Tabla]Articulos A ON A.Codigo = D.CodigoArticulo WHERE D.Estado  <> 'Eliminado' AND cantidad>actualizados AND Categoria = 'Producto' AND FolioDocumento =@FolioDocumento ";
+            if (Funcion.DatoTablas(Instruccion, CodigoEmpresa, clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento)) == "0")
                 return false;
             else
                 return true;
@@ -194,7 +194,7 @@ namespace DrasaLor.clsSelvenix
                         return;
                     }
 
-                    DataTable Dtcobros = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]Cobros WHERE FolioVentaCompra = '" + FolioDocumento + "' AND Estado <> 'Cancelado'", CodigoEmpresa);
+                    DataTable Dtcobros = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]Cobros WHERE FolioVentaCompra = @FolioDocumento AND Estado <> 'Cancelado'", CodigoEmpresa, clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento));
 
                     if (Dtcobros.Rows.Count > 0)
                     {
@@ -220,7 +220,7 @@ namespace DrasaLor.clsSelvenix
                 }
                 else if (Documento == "Compra")
                 {
-                    DataTable Dtpagos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]Pagos WHERE FolioVentaCompra = '" + FolioDocumento + "' AND Estado <> 'Cancelado'", CodigoEmpresa);
+                    DataTable Dtpagos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]Pagos WHERE FolioVentaCompra = @FolioDocumento AND Estado <> 'Cancelado'", CodigoEmpresa, clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento));
 
                     if (Dtpagos.Rows.Count > 0)
                     {
@@ -253,7 +253,7 @@ namespace DrasaLor.clsSelvenix
                 {
                     Timbrado.CancelaCFDI(out Error, FolioDocumento, Documento, "", "");
                     if (Error == "")
-                        Funcion.RegistroModificado("UPDATE [Tabla]documento" + Documento + " SET Estado = 'Cancelado' WHERE Folio = '" + FolioDocumento + "'", "", "");
+                        Funcion.RegistroModificado("UPDATE [Tabla]documento" + Documento + " SET Estado = 'Cancelado' WHERE Folio = @FolioDocumento", "", "", clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento));
                     if (Error == "" && drDocumento["Estado"].ToString() == "Timbrado")
                     {
                         clsImprimirCFDI clsImprimirCFDI = new clsImprimirCFDI();
@@ -264,7 +264,7 @@ namespace DrasaLor.clsSelvenix
             }
             else
             {
-                DataTable dtfacturapago = Funcion.RegistroConsultado(out Error, @"SELECT F.FolioCobrocfdi FROM [Tabla]cobroscfdi F INNER JOIN [Tabla]cobros C ON C.FOLIO = F.FolioCobro  INNER JOIN [Tabla]documentoventa V ON V.Folio = c.FolioVentaCompra  LEFT JOIN [Tabla]documentofacturacliente I ON I.Folio = V.FolioFactura  LEFT JOIN [Tabla]cfdiemitidos O ON O.FolioFactura = I.Folio INNER JOIN [Tabla]documentocobrocfdi D ON D.Folio = f.FolioCobrocfdi AND D.Estado <> 'Cancelado'  WHERE I.Folio = '" + FolioDocumento + "' AND C.Estado <> 'Cancelado'", CodigoEmpresa);
+                DataTable dtfacturapago = Funcion.RegistroConsultado(out Error, @"SELECT F.FolioCobrocfdi FROM [Tabla]cobroscfdi F INNER JOIN [Tabla]cobros C ON C.FOLIO = F.FolioCobro  INNER JOIN [Tabla]documentoventa V ON V.Folio = c.FolioVentaCompra  LEFT JOIN [Tabla]documentofacturacliente I ON I.Folio = V.FolioFactura  LEFT JOIN [Tabla]cfdiemitidos O ON O.FolioFactura = I.Folio INNER JOIN [Tabla]documentocobrocfdi D ON D.Folio = f.FolioCobrocfdi AND D.Estado <> 'Cancelado'  WHERE I.Folio = @FolioDocumento AND C.Estado <> 'Cancelado'", CodigoEmpresa, clsConsultasParametros.Parametros("@FolioDocumento", FolioDocumento));
                 if (dtfacturapago.Rows.Count == 0)
                 {
                     if (drDocumento["Estado"].ToString() == "Timbrado" || drDocumento["Estado"].ToString() == "Prueba")

@@ -1,6 +1,7 @@
 using System;
 using System.Web;
 using System.Data;
+using System.Data.SqlClient;
 
 namespace DrasaLor.clsSelvenix
 {
@@ -206,6 +207,24 @@ namespace DrasaLor.clsSelvenix
             try
             {
                 Fecha = Funcion.FechaFormateada(Fecha);
+                SqlParameter[] Parametros = clsConsultasParametros.Parametros("@TipoDescuento", TipoDescuento, "@PrecioPreferente", PrecioPreferente, "@CorreoEnvio", CorreoEnvio, "@CampoAdicional1", CampoAdicional1,
+                        "@CampoAdicional2", CampoAdicional2, "@CampoAdicional3", CampoAdicional3, "@CampoAdicional4", CampoAdicional4, "@CampoAdicional5", CampoAdicional5,
+                        "@Serie", Serie, "@Folio", Folio, "@Fecha", Fecha, "@FormaDePago", FormaDePago,
+                        "@CondicionesDePago", CondicionesDePago, "@MotivoDescuento", MotivoDescuento, "@TipoCambio", TipoCambio, "@Moneda", Moneda,
+                        "@MetodoDePago", MetodoDePago, "@TipoDeComprobante", TipoDeComprobante, "@IdEmisor", IdEmisor, "@RfcEmisor", DR["Rfc"],
+                        "@RazonSocialEmisor", DR["RazonSocial"], "@CalleEmisor", DR["Calle"], "@NoExteriorEmisor", DR["NoExterior"], "@NoInteriorEmisor", DR["NoInterior"],
+                        "@ColoniaEmisor", DR["Colonia"], "@LocalidadEmisor", DR["Localidad"], "@ReferenciaEmisor", DR["Referencia"], "@MunicipioEmisor", DR["Municipio"],
+                        "@EstadoEmisor", DR["Estado"], "@PaisEmisor", DR["Pais"], "@CodigoPostalEmisor", DR["CodigoPostal"], "@TelefonoEmisor", DR["Telefono"],
+                        "@PaisExpedidoEn", DR["Pais"], "@TipoReceptor", TipoReceptor, "@IdReceptor", IdReceptor, "@RfcReceptor", RfcReceptor,
+                        "@CodigoReceptor", CodigoReceptor, "@NombreEmpresaReceptor", NombreEmpresaReceptor, "@RazonSocialReceptor", RazonSocialReceptor, "@CalleReceptor", CalleReceptor,
+                        "@NoExteriorReceptor", NoExteriorReceptor, "@NoInteriorReceptor", NoInteriorReceptor, "@ColoniaReceptor", ColoniaReceptor, "@LocalidadReceptor", LocalidadReceptor,
+                        "@ReferenciaReceptor", ReferenciaReceptor, "@MunicipioReceptor", MunicipioReceptor, "@EstadoReceptor", EstadoReceptor, "@PaisReceptor", PaisReceptor,
+                        "@CodigoPostalReceptor", CodigoPostalReceptor, "@TelefonoReceptor", TelefonoReceptor, "@TipoDestinatario", TipoDestinatario, "@RfcDestinatario", RfcDestinatario,
+                        "@NombreEmpresaDestinatario", NombreEmpresaDestinatario, "@RazonSocialDestinatario", RazonSocialDestinatario, "@CalleDestinatario", CalleDestinatario, "@NoExteriorDestinatario", NoExteriorDestinatario,
+                        "@NoInteriorDestinatario", NoInteriorDestinatario, "@ColoniaDestinatario", ColoniaDestinatario, "@CodigoDestinatario", CodigoDestinatario, "@LocalidadDestinatario", LocalidadDestinatario,
+                        "@ReferenciaDestinatario", ReferenciaDestinatario, "@MunicipioDestinatario", MunicipioDestinatario, "@EstadoDestinatario", EstadoDestinatario, "@PaisDestinatario", PaisDestinatario,
+                        "@CodigoPostalDestinatario", CodigoPostalDestinatario, "@TelefonoDestinatario", TelefonoDestinatario, "@LugarExpedicion", LugarExpedicion, "@NumCtaPago", NumCtaPago,
+                        "@RegimenFiscal", DR["RegimenFiscal"], "@DesglosarPrecio", DesglosarPrecio, "@Id", Id);
                 if (Id == "")
                 {
                     Error = "Error al crear el documento.";
@@ -213,116 +232,116 @@ namespace DrasaLor.clsSelvenix
                     "Version,Serie,Folio,Fecha,FormaDePago,CondicionesDePago,MotivoDescuento,TipoCambio,Moneda,MetodoDePago,TipoDeComprobante,IdEmisor," +
                     "RfcEmisor,RazonSocialEmisor,CalleEmisor,NoExteriorEmisor,NoInteriorEmisor,ColoniaEmisor,LocalidadEmisor,ReferenciaEmisor,MunicipioEmisor,EstadoEmisor,PaisEmisor,CodigoPostalEmisor,TelefonoEmisor,PaisExpedidoEn,TipoReceptor,IdReceptor," +
                    "RfcReceptor,CodigoReceptor,NombreEmpresaReceptor,RazonSocialReceptor,CalleReceptor,NoExteriorReceptor,NoInteriorReceptor,ColoniaReceptor,LocalidadReceptor,ReferenciaReceptor,MunicipioReceptor,EstadoReceptor,PaisReceptor,CodigoPostalReceptor,TelefonoReceptor," +
-                   "TipoDestinatario,RfcDestinatario,NombreEmpresaDestinatario,RazonSocialDestinatario,CalleDestinatario,NoExteriorDestinatario,NoInteriorDestinatario,ColoniaDestinatario,CodigoDestinatario,LocalidadDestinatario,ReferenciaDestinatario,MunicipioDestinatario,EstadoDestinatario,PaisDestinatario,CodigoPostalDestinatario,TelefonoDestinatario,LugarExpedicion,NumCtaPago,RegimenFiscal,DesglosarPrecio) VALUES ('" +
-                   TipoDescuento + "'," +
-                   "'" + PrecioPreferente + "'," +
-                   "'" + CorreoEnvio + "'," +
-                   "'" + CampoAdicional1 + "'," +
-                   "'" + CampoAdicional2 + "'," +
-                   "'" + CampoAdicional3 + "'," +
-                   "'" + CampoAdicional4 + "'," +
-                   "'" + CampoAdicional5 + "'," +
+                   "TipoDestinatario,RfcDestinatario,NombreEmpresaDestinatario,RazonSocialDestinatario,CalleDestinatario,NoExteriorDestinatario,NoInteriorDestinatario,ColoniaDestinatario,CodigoDestinatario,LocalidadDestinatario,ReferenciaDestinatario,MunicipioDestinatario,EstadoDestinatario,PaisDestinatario,CodigoPostalDestinatario,TelefonoDestinatario,LugarExpedicion,NumCtaPago,RegimenFiscal,DesglosarPrecio) VALUES (" +
+                   "@TipoDescuento," +
+                   "@PrecioPreferente," +
+                   "@CorreoEnvio," +
+                   "@CampoAdicional1," +
+                   "@CampoAdicional2," +
+                   "@CampoAdicional3," +
+                   "@CampoAdicional4," +
+                   "@CampoAdicional5," +
                    "'3.2'," +
-                   "'" + Serie + "'," +
-                   "'" + Folio + "'," +
-                   "'" + Fecha + "'," +
-                   "'" + FormaDePago + "'," +
-                   "'" + CondicionesDePago + "'," +
-                   "'" + MotivoDescuento + "'," +
-                   "" + TipoCambio + "," +
-                   "'" + Moneda + "'," +
-                   "'" + MetodoDePago + "'," +
-                   "'" + TipoDeComprobante + "'," +
-                   "'" + IdEmisor + "'," +
-                   "'" + DR["Rfc"] + "'," +
-                   "'" + DR["RazonSocial"] + "'," +
-                   "'" + DR["Calle"] + "'," +
-                   "'" + DR["NoExterior"] + "'," +
-                   "'" + DR["NoInterior"] + "'," +
-                   "'" + DR["Colonia"] + "'," +
-                   "'" + DR["Localidad"] + "'," +
-                   "'" + DR["Referencia"] + "'," +
-                   "'" + DR["Municipio"] + "'," +
-                   "'" + DR["Estado"] + "'," +
-                   "'" + DR["Pais"] + "'," +
-                   "'" + DR["CodigoPostal"] + "'," +
-                   "'" + DR["Telefono"] + "'," +
-                   "'" + DR["Pais"] + "'," +
-                   "'" + TipoReceptor + "'," +
-                   "'" + IdReceptor + "'," +
-                   "'" + RfcReceptor + "'," +
-                   "'" + CodigoReceptor + "'," +
-                   "'" + NombreEmpresaReceptor + "'," +
-                   "'" + RazonSocialReceptor + "'," +
-                   "'" + CalleReceptor + "'," +
-                   "'" + NoExteriorReceptor + "'," +
-                   "'" + NoInteriorReceptor + "'," +
-                   "'" + ColoniaReceptor + "'," +
-                   "'" + LocalidadReceptor + "'," +
-                   "'" + ReferenciaReceptor + "'," +
-                   "'" + MunicipioReceptor + "'," +
-                   "'" + EstadoReceptor + "'," +
-                   "'" + PaisReceptor + "'," +
-                   "'" + CodigoPostalReceptor + "'," +
-                   "'" + TelefonoReceptor + "'," +
-                   "'" + TipoDestinatario + "'," +
-                   "'" + RfcDestinatario + "'," +
-                   "'" + NombreEmpresaDestinatario + "'," +
-                   "'" + RazonSocialDestinatario + "'," +
-                   "'" + CalleDestinatario + "'," +
-                   "'" + NoExteriorDestinatario + "'," +
-                   "'" + NoInteriorDestinatario + "'," +
-                   "'" + ColoniaDestinatario + "'," +
-                   "'" + CodigoDestinatario + "'," +
-                   "'" + LocalidadDestinatario + "'," +
-                   "'" + ReferenciaDestinatario + "'," +
-                   "'" + MunicipioDestinatario + "'," +
-                   "'" + EstadoDestinatario + "'," +
-                   "'" + PaisDestinatario + "'," +
-                   "'" + CodigoPostalDestinatario + "'," +
-                   "'" + TelefonoDestinatario + "'," +
-                   "'" + LugarExpedicion + "'," +
-                   "'" + NumCtaPago + "'," +
-                   "'" + DR["RegimenFiscal"] + "'," +
-                   "'" + DesglosarPrecio + "')";
-                    IdRegistrado = Funcion.RegistroModificado(Instruccion, "documento" + Documento, "");
+                   "@Serie," +
+                   "@Folio," +
+                   "@Fecha," +
+                   "@FormaDePago," +
+                   "@CondicionesDePago," +
+                   "@MotivoDescuento," +
+                   "@TipoCambio," +
+                   "@Moneda," +
+                   "@MetodoDePago," +
+                   "@TipoDeComprobante," +
+                   "@IdEmisor," +
+                   "@RfcEmisor," +
+                   "@RazonSocialEmisor," +
+                   "@CalleEmisor," +
+                   "@NoExteriorEmisor," +
+                   "@NoInteriorEmisor," +
+                   "@ColoniaEmisor," +
+                   "@LocalidadEmisor," +
+                   "@ReferenciaEmisor," +
+                   "@MunicipioEmisor," +
+                   "@EstadoEmisor," +
+                   "@PaisEmisor," +
+                   "@CodigoPostalEmisor," +
+                   "@TelefonoEmisor," +
+                   "@PaisExpedidoEn," +
+                   "@TipoReceptor," +
+                   "@IdReceptor," +
+                   "@RfcReceptor," +
+                   "@CodigoReceptor," +
+                   "@NombreEmpresaReceptor," +
+                   "@RazonSocialReceptor," +
+                   "@CalleReceptor," +
+                   "@NoExteriorReceptor," +
+                   "@NoInteriorReceptor," +
+                   "@ColoniaReceptor," +
+                   "@LocalidadReceptor," +
+                   "@ReferenciaReceptor," +
+                   "@MunicipioReceptor," +
+                   "@EstadoReceptor," +
+                   "@PaisReceptor," +
+                   "@CodigoPostalReceptor," +
+                   "@TelefonoReceptor," +
+                   "@TipoDestinatario," +
+                   "@RfcDestinatario," +
+                   "@NombreEmpresaDestinatario," +
+                   "@RazonSocialDestinatario," +
+                   "@CalleDestinatario," +
+                   "@NoExteriorDestinatario," +
+                   "@NoInteriorDestinatario," +
+                   "@ColoniaDestinatario," +
+                   "@CodigoDestinatario," +
+                   "@LocalidadDestinatario," +
+                   "@ReferenciaDestinatario," +
+                   "@MunicipioDestinatario," +
+                   "@EstadoDestinatario," +
+                   "@PaisDestinatario," +
+                   "@CodigoPostalDestinatario," +
+                   "@TelefonoDestinatario," +
+                   "@LugarExpedicion," +
+                   "@NumCtaPago," +
+                   "@RegimenFiscal," +
+                   "@DesglosarPrecio)";
+                    IdRegistrado = Funcion.RegistroModificado(Instruccion, "documento" + Documento, "", Parametros);
                     FolioRegistrado = Folio;
                     Error = "";
                 }
                 else
                 {
                     Error = "Error al actualizar el documento.";
-                    Instruccion = "UPDATE [Tabla]documento" + Documento + " SET TipoDescuento='" + TipoDescuento + "',PrecioPreferente='" + PrecioPreferente + "',CorreoEnvio='" + CorreoEnvio + "',CampoAdicional1='" + CampoAdicional1 + "',CampoAdicional2='" + CampoAdicional2 + "',CampoAdicional3='" + CampoAdicional3 + "',CampoAdicional4='" + CampoAdicional4 + "',CampoAdicional5='" + CampoAdicional5 + "',"
-                    + "Version='3.2',Serie='" + Serie + "',Folio='" + Folio + "',Fecha='" + Fecha + "',FormaDePago='" + FormaDePago + "',"
-                    + "CondicionesDePago='" + CondicionesDePago + "',MotivoDescuento='" + MotivoDescuento + "',TipoCambio=" + TipoCambio + ",Moneda='" + Moneda + "',"
-                    + "MetodoDePago='" + MetodoDePago + "',TipoDeComprobante='" + TipoDeComprobante + "',IdEmisor='" + IdEmisor + "',RfcEmisor='" + DR["Rfc"] + "',"
-                    + "RazonSocialEmisor='" + DR["RazonSocial"] + "',CalleEmisor='" + DR["Calle"] + "',NoExteriorEmisor='" + DR["NoExterior"] + "',"
-                    + "NoInteriorEmisor='" + DR["NoInterior"] + "',ColoniaEmisor='" + DR["Colonia"] + "',LocalidadEmisor='" + DR["Localidad"] + "',"
-                    + "ReferenciaEmisor='" + DR["Referencia"] + "',MunicipioEmisor='" + DR["Municipio"] + "',"
-                    + "EstadoEmisor='" + DR["Estado"] + "',PaisEmisor='" + DR["Pais"] + "',CodigoPostalEmisor='" + DR["CodigoPostal"] + "',"
-                    + "TelefonoEmisor='" + DR["Telefono"] + "',PaisExpedidoEn='" + DR["Pais"] + "',"
-                    + "TipoReceptor='" + TipoReceptor + "',IdReceptor='" + IdReceptor + "',RfcReceptor='" + RfcReceptor + "',CodigoReceptor='" + CodigoReceptor + "',"
-                    + "NombreEmpresaReceptor='" + NombreEmpresaReceptor + "',RazonSocialReceptor='" + RazonSocialReceptor + "',CalleReceptor='" + CalleReceptor + "',"
-                    + "NoExteriorReceptor='" + NoExteriorReceptor + "',NoInteriorReceptor='" + NoInteriorReceptor + "',"
-                    + "ColoniaReceptor='" + ColoniaReceptor + "',LocalidadReceptor='" + LocalidadReceptor + "',"
-                    + "ReferenciaReceptor='" + ReferenciaReceptor + "',MunicipioReceptor='" + MunicipioReceptor + "',EstadoReceptor='" + EstadoReceptor + "',"
-                    + "PaisReceptor='" + PaisReceptor + "',CodigoPostalReceptor='" + CodigoPostalReceptor + "',TelefonoReceptor='" + TelefonoReceptor + "',"
-                    + "TipoDestinatario='" + TipoDestinatario + "',RfcDestinatario='" + RfcDestinatario + "',"
-                    + "NombreEmpresaDestinatario='" + NombreEmpresaDestinatario + "',RazonSocialDestinatario='" + RazonSocialDestinatario + "',CalleDestinatario='" + CalleDestinatario + "',"
-                    + "NoExteriorDestinatario='" + NoExteriorDestinatario + "',NoInteriorDestinatario='" + NoInteriorDestinatario + "',"
-                    + "ColoniaDestinatario='" + ColoniaDestinatario + "',CodigoDestinatario='" + CodigoDestinatario + "',LocalidadDestinatario='" + LocalidadDestinatario + "',"
-                    + " ReferenciaDestinatario='" + ReferenciaDestinatario + "',"
-                    + " MunicipioDestinatario='" + MunicipioDestinatario + "',EstadoDestinatario='" + EstadoDestinatario + "',"
-                    + "PaisDestinatario='" + PaisDestinatario + "',CodigoPostalDestinatario='" + CodigoPostalDestinatario + "',TelefonoDestinatario='" + TelefonoDestinatario + "', LugarExpedicion='" + LugarExpedicion + "',"
-                    + "NumCtaPago='" + NumCtaPago + "',RegimenFiscal='" + DR["RegimenFiscal"] + "',DesglosarPrecio='" + DesglosarPrecio + "' WHERE Id=" + Id;
-                    Funcion.RegistroModificado(Instruccion, "", "");
+                    Instruccion = "UPDATE [Tabla]documento" + Documento + " SET TipoDescuento=@TipoDescuento,PrecioPreferente=@PrecioPreferente,CorreoEnvio=@CorreoEnvio,CampoAdicional1=@CampoAdicional1,CampoAdicional2=@CampoAdicional2,CampoAdicional3=@CampoAdicional3,CampoAdicional4=@CampoAdicional4,CampoAdicional5=@CampoAdicional5,"
+                    + "Version='3.2',Serie=@Serie,Folio=@Folio,Fecha=@Fecha,FormaDePago=@FormaDePago,"
+                    + "CondicionesDePago=@CondicionesDePago,MotivoDescuento=@MotivoDescuento,TipoCambio=@TipoCambio,Moneda=@Moneda,"
+                    + "MetodoDePago=@MetodoDePago,TipoDeComprobante=@TipoDeComprobante,IdEmisor=@IdEmisor,RfcEmisor=@RfcEmisor,"
+                    + "RazonSocialEmisor=@RazonSocialEmisor,CalleEmisor=@CalleEmisor,NoExteriorEmisor=@NoExteriorEmisor,"
+                    + "NoInteriorEmisor=@NoInteriorEmisor,ColoniaEmisor=@ColoniaEmisor,LocalidadEmisor=@LocalidadEmisor,"
+                    + "ReferenciaEmisor=@ReferenciaEmisor,MunicipioEmisor=@MunicipioEmisor,"
+                    + "EstadoEmisor=@EstadoEmisor,PaisEmisor=@PaisEmisor,CodigoPostalEmisor=@CodigoPostalEmisor,"
+                    + "TelefonoEmisor=@TelefonoEmisor,PaisExpedidoEn=@PaisExpedidoEn,"
+                    + "TipoReceptor=@TipoReceptor,IdReceptor=@IdReceptor,RfcReceptor=@RfcReceptor,CodigoReceptor=@CodigoReceptor,"
+                    + "NombreEmpresaReceptor=@NombreEmpresaReceptor,RazonSocialReceptor=@RazonSocialReceptor,CalleReceptor=@CalleReceptor,"
+                    + "NoExteriorReceptor=@NoExteriorReceptor,NoInteriorReceptor=@NoInteriorReceptor,"
+                    + "ColoniaReceptor=@ColoniaReceptor,LocalidadReceptor=@LocalidadReceptor,"
+                    + "ReferenciaReceptor=@ReferenciaReceptor,MunicipioReceptor=@MunicipioReceptor,EstadoReceptor=@EstadoReceptor,"
+                    + "PaisReceptor=@PaisReceptor,CodigoPostalReceptor=@CodigoPostalReceptor,TelefonoReceptor=@TelefonoReceptor,"
+                    + "TipoDestinatario=@TipoDestinatario,RfcDestinatario=@RfcDestinatario,"
+                    + "NombreEmpresaDestinatario=@NombreEmpresaDestinatario,RazonSocialDestinatario=@RazonSocialDestinatario,CalleDestinatario=@CalleDestinatario,"
+                    + "NoExteriorDestinatario=@NoExteriorDestinatario,NoInteriorDestinatario=@NoInteriorDestinatario,"
+                    + "ColoniaDestinatario=@ColoniaDestinatario,CodigoDestinatario=@CodigoDestinatario,LocalidadDestinatario=@LocalidadDestinatario,"
+                    + " ReferenciaDestinatario=@ReferenciaDestinatario,"
+                    + " MunicipioDestinatario=@MunicipioDestinatario,EstadoDestinatario=@EstadoDestinatario,"
+                    + "PaisDestinatario=@PaisDestinatario,CodigoPostalDestinatario=@CodigoPostalDestinatario,TelefonoDestinatario=@TelefonoDestinatario, LugarExpedicion=@LugarExpedicion,"
+                    + "NumCtaPago=@NumCtaPago,RegimenFiscal=@RegimenFiscal,DesglosarPrecio=@DesglosarPrecio WHERE Id=@Id";
+                    Funcion.RegistroModificado(Instruccion, "", "", Parametros);
                     Error = "";
                 }
 
                 if (Id != "")
-                    Funcion.RegistroModificado("UPDATE [Tabla]documentoservicio SET FolioFactura = '" + Serie + Folio + "' WHERE Grupo = " + Id, "", "");
+                    Funcion.RegistroModificado("UPDATE [Tabla]documentoservicio SET FolioFactura = @SerieFolio WHERE Grupo = @Id", "", "", clsConsultasParametros.Parametros("@SerieFolio", Serie + Folio, "@Id", Id));
                 else
-                    Funcion.RegistroModificado("UPDATE [Tabla]documentoservicio SET FolioFactura = '" + Serie + Folio + "' WHERE Grupo = " + IdRegistrado, "", "");
+                    Funcion.RegistroModificado("UPDATE [Tabla]documentoservicio SET FolioFactura = @SerieFolio WHERE Grupo = " + IdRegistrado, "", "", clsConsultasParametros.Parametros("@SerieFolio", Serie + Folio));
             }
             catch (Exception ex)
             {
@@ -360,8 +379,10 @@ namespace DrasaLor.clsSelvenix
             try
             {
                 Instruccion = "INSERT INTO [Tabla]desglose" + Documento + " (IdArticulo,IdDocumento,Cantidad,UnidadMedida,NoIdentificacion,Descripcion,ValorUnitario,PrecioPublico,Descuento,Ieps,Iva,Retencion,Isr) VALUES " +
-                    "('" + IdArticulo + "','" + IdDocumento + "','" + Cantidad + "','" + UnidadMedida + "','" + NoIdentificacion + "','" + Descripcion + "','" + ValorUnitario + "','" + PrecioPublico + "','" + Descuento + "','" + Ieps + "','" + Iva + "','" + Retencion + "','" + Isr + "')";
-                Id = Funcion.RegistroModificado(Instruccion, "desglose" + Documento, "");
+                    "(@IdArticulo,@IdDocumento,@Cantidad,@UnidadMedida,@NoIdentificacion,@Descripcion,@ValorUnitario,@PrecioPublico,@Descuento,@Ieps,@Iva,@Retencion,@Isr)";
+                Id = Funcion.RegistroModificado(Instruccion, "desglose" + Documento, "", clsConsultasParametros.Parametros("@IdArticulo", IdArticulo, "@IdDocumento", IdDocumento, "@Cantidad", Cantidad,
+                    "@UnidadMedida", UnidadMedida, "@NoIdentificacion", NoIdentificacion, "@Descripcion", Descripcion, "@ValorUnitario", ValorUnitario, "@PrecioPublico", PrecioPublico,
+                    "@Descuento", Descuento, "@Ieps", Ieps, "@Iva", Iva, "@Retencion", Retencion, "@Isr", Isr));
 
                 if (ActualizarInventario == "true")
                 {
@@ -397,7 +418,8 @@ namespace DrasaLor.clsSelvenix
                 SubImporte = SubImporte - ((SubImporte * Descuento) / 100);
             else
                 SubImporte = SubImporte - Descuento;
-            DataTable Impuestos = Funcion.RegistroConsultado(out Error, "SELECT *,0 AS Calculado FROM [Tabla]articulosimpuestos A INNER JOIN [Tabla]impuestos I ON A.CodigoImpuesto = I.Codigo WHERE CodigoArticulo ='" + CodigoArticulo + "' ORDER BY OrdenCalculo ASC",CodigoEmpresa);
+            DataTable Impuestos = Funcion.RegistroConsultado(out Error, "SELECT *,0 AS Calculado FROM [Tabla]articulosimpuestos A INNER JOIN [Tabla]impuestos I ON A.CodigoImpuesto = I.Codigo WHERE CodigoArticulo =@CodigoArticulo ORDER BY OrdenCalculo ASC",CodigoEmpresa, clsConsultasParametros.Parametros("@CodigoArticulo", CodigoArticulo));
+            if (Error != "") return;
             //Aumentar desglose
             if (DesglosePrecios == "Aumentar")
             {
@@ -434,25 +456,26 @@ namespace DrasaLor.clsSelvenix
             string PostDecimalRedondear = ",2)";
             try
             {
-                DataTable Datos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]" + NombreTabla + " WHERE " + CampoReferencia + " = '" + Folio + "' AND NumeroArticulo = '" + NumeroArticulo + "' AND CodigoArticulo =  '" + CodigoArticulo + "' AND Estado != 'Eliminado'", CodigoEmpresa);
+                DataTable Datos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]" + NombreTabla + " WHERE " + CampoReferencia + " = @Folio AND NumeroArticulo = @NumeroArticulo AND CodigoArticulo =  @CodigoArticulo AND Estado != 'Eliminado'", CodigoEmpresa,
+                    clsConsultasParametros.Parametros("@Folio", Folio, "@NumeroArticulo", NumeroArticulo, "@CodigoArticulo", CodigoArticulo));
                 Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET SubImporte=" + PreDecimalRedondear + "Cantidad*ValorUnitario" + PostDecimalRedondear +
-                    " WHERE " + CampoReferencia + " = '" + Folio + "' AND CodigoArticulo = '" + Datos.Rows[0]["CodigoArticulo"].ToString() + "' AND NumeroArticulo = '" + Datos.Rows[0]["NumeroArticulo"].ToString() + "' ";
-                Funcion.RegistroModificado(Instruccion, "", "");
+                    " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
+                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
                 //Calculos
                 if (TipoDescuento == "Porcentaje")
                     Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Descuentos=" + PreDecimalRedondear + "((SubImporte*Descuento)/100)" + PostDecimalRedondear +
-                    " WHERE " + CampoReferencia + " = '" + Folio + "' AND CodigoArticulo = '" + Datos.Rows[0]["CodigoArticulo"].ToString() + "' AND NumeroArticulo = '" + Datos.Rows[0]["NumeroArticulo"].ToString() + "' ";
+                    " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
                 else
                     Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Descuentos=Descuento" +
-                    " WHERE " + CampoReferencia + " = '" + Folio + "' AND CodigoArticulo = '" + Datos.Rows[0]["CodigoArticulo"].ToString() + "' AND NumeroArticulo = '" + Datos.Rows[0]["NumeroArticulo"].ToString() + "' ";
-                Funcion.RegistroModificado(Instruccion, "", "");
-                Funcion.RegistroModificado(Instruccion, "", "");
+                    " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
+                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
+                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
                 Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Importe=SubImporte-Descuentos" +
-                    " WHERE " + CampoReferencia + " = '" + Folio + "' AND CodigoArticulo = '" + Datos.Rows[0]["CodigoArticulo"].ToString() + "' AND NumeroArticulo = '" + Datos.Rows[0]["NumeroArticulo"].ToString() + "' ";
-                Funcion.RegistroModificado(Instruccion, "", "");
+                    " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
+                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
                 Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Total=Importe" +
-                    " WHERE " + CampoReferencia + " = '" + Folio + "' AND CodigoArticulo = '" + Datos.Rows[0]["CodigoArticulo"].ToString() + "' AND NumeroArticulo = '" + Datos.Rows[0]["NumeroArticulo"].ToString() + "' ";
-                Funcion.RegistroModificado(Instruccion, "", "");
+                    " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
+                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
             }
             catch { }
         }
