@@ -121,19 +121,19 @@ namespace DrasaLor.clsSelvenix
                     Folio.CodigoAleatorio(out Folios, 2, CodigoEmpresa); //Folios Aleatorios 
                     Folios = "x_x" + Folios + "_" + FolioDocumento;
 
-                    Instruccion = "UPDATE [Tabla]documentofacturacliente SET Folio = '" + Folios + "', FolioFactura = '" + Folios + "' WHERE FOLIO ='" + FolioDocumento + "'";
+                    Instruccion = "UPDATE [Tabla]documentocreditocliente SET Folio = '" + Folios + "', FolioCredito = '" + Folios + "' WHERE FOLIO ='" + FolioDocumento + "'";
                     Funcion.RegistroModificado(Instruccion);
-                    Instruccion = "UPDATE [Tabla]cfdiemitidos SET Folio = '" + Folios + "', FolioFactura = '" + Folios + "' WHERE FOLIO ='" + FolioDocumento + "'";
+                    Instruccion = "UPDATE [Tabla]cfdiemitidos SET Folio = '" + Folios + "', FolioCredito = '" + Folios + "' WHERE FOLIO ='" + FolioDocumento + "'";
                     Funcion.RegistroModificado(Instruccion);
-                    Instruccion = "UPDATE [Tabla]desglosefacturacliente SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
+                    Instruccion = "UPDATE [Tabla]desglosecreditocliente SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
                     Funcion.RegistroModificado(Instruccion);
-                    Instruccion = "UPDATE [Tabla]impuestosfacturacliente SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
+                    Instruccion = "UPDATE [Tabla]impuestoscreditocliente SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
                     Funcion.RegistroModificado(Instruccion);
                     Instruccion = "UPDATE [Tabla]inventariomovimientos SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
                     Funcion.RegistroModificado(Instruccion);
-                    Instruccion = "UPDATE [Tabla]seriesfacturacliente SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
+                    Instruccion = "UPDATE [Tabla]seriescreditocliente SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
                     Funcion.RegistroModificado(Instruccion);
-                    Instruccion = "UPDATE [Tabla]maquinariafacturacliente SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
+                    Instruccion = "UPDATE [Tabla]maquinariacreditocliente SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
                     Funcion.RegistroModificado(Instruccion);
                     Instruccion = "UPDATE [Tabla]impuestoslocalesemitidos SET  FolioDocumento = '" + Folios + "' WHERE FolioDocumento ='" + FolioDocumento + "'";
                     Funcion.RegistroModificado(Instruccion);
