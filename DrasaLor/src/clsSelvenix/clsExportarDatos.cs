@@ -58,7 +58,7 @@ namespace DrasaLor.clsSelvenix
             }
 
             if (Condicion != "")
-                sql = sql + " WHERE " + Condicion;
+                sql = sql + (Folio == "" ? " WHERE " : " AND ") + Condicion;
 
             //**Tablas Independientes
             Condicion = "";
@@ -155,6 +155,12 @@ namespace DrasaLor.clsSelvenix
                 sql = "SELECT * FROM " + pp + "series s  INNER JOIN " + pp + "series" + Tabla + " des ON s.CodigoArticulo=des.CodigoArticulo AND s.CodigoSerie=des.CodigoSerie " + Condicion;
                 dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
                 dttTabla.TableName = "series";
+                dts.Tables.Add(dttTabla);
+            }
+            else
+            {
+                dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
+                dttTabla.TableName = Tabla;
                 dts.Tables.Add(dttTabla);
             }
 
