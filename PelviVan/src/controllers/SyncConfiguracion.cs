@@ -417,8 +417,8 @@ namespace PelviVan.controllers
 					"'" + Datos.Tables["FormatosImpresion"].Rows[fila]["Id"].ToString() + "','" + Datos.Tables["FormatosImpresion"].Rows[fila]["NombreFormato"].ToString() +
 					"','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Sector"].ToString() + "','" + Datos.Tables["FormatosImpresion"].Rows[fila]["TipoCampo"].ToString() +
 					"','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Activo"].ToString() + "','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Campos"].ToString() +
-					"','" + Datos.Tables["FormatosImpresion"].Rows[fila]["TamañoLetra"].ToString() + "','" + Datos.Tables["FormatosImpresion"].Rows[fila]["LimiteCaracteres"].ToString() +
-					"','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Id"].ToString() + "','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Remarcado"].ToString() +
+					"','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Alineacion"].ToString() + "','" + Datos.Tables["FormatosImpresion"].Rows[fila]["LimiteCaracteres"].ToString() +
+					"','" + Datos.Tables["FormatosImpresion"].Rows[fila]["TamañoLetra"].ToString() + "','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Remarcado"].ToString() +
 					"','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Columna"].ToString() + "','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Fila"].ToString() +
 					"','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Ancho"].ToString() + "','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Alto"].ToString() +
 					"','" + Datos.Tables["FormatosImpresion"].Rows[fila]["Comentarios"].ToString() + "')";
@@ -497,7 +497,7 @@ namespace PelviVan.controllers
 
 				if (Datos.Tables["articulos"].Rows[fila]["CodigoModificacion"].ToString() != "") cad.RegistroModificado("DELETE FROM [Tabla]" + Tabla + " WHERE codigo ='" + Datos.Tables[0].Rows[fila]["CodigoModificacion"].ToString() + "'");
 			}
-			else if (Tabla.Contains("Articulos Impuestos"))
+			else if (Tabla.Contains("ArticulosImpuestos"))
 			{
 				string actualizar = "UPDATE [Tabla]ArticulosImpuestos SET Id = '" + Datos.Tables["ArticulosImpuestos  INNER JOIN [Tabla]Articulos ON [Tabla]ArticulosImpuestos.CodigoArticulo = [Tabla]Articulos.Codigo"].Rows[fila]["Id"].ToString() +
 					"',CodigoArticulo = '" + Datos.Tables["ArticulosImpuestos  INNER JOIN [Tabla]Articulos ON [Tabla]ArticulosImpuestos.CodigoArticulo = [Tabla]Articulos.Codigo"].Rows[fila]["CodigoArticulo"].ToString() +
@@ -577,13 +577,13 @@ namespace PelviVan.controllers
 					"', UsuarioModificacion = '" + Datos.Tables["ConfiguracionesValidacion"].Rows[fila]["UsuarioModificacion"].ToString() + "' WHERE Id= '" + Codigo + "'";
 				cad.RegistroModificado(actualizar);
 			}
-			else if (Tabla == "FormatoImpresion")
+			else if (Tabla == "FormatosImpresion")
 			{
 				string actualizar = "UPDATE [Tabla]FormatosImpresion SET Id = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Id"].ToString() +
 					"', NombreFormato = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["NombreFormato"].ToString() + "',Sector = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Sector"].ToString() +
 					"', TipoCampo = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["TipoCampo"].ToString() + "',Activo = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Activo"].ToString() +
-					"', Campos = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Campos"].ToString() + "',Alineacion = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["TamañoLetra"].ToString() +
-					"', LimiteCaracteres = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["LimiteCaracteres"].ToString() + "',TamañoLetra = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Id"].ToString() +
+					"', Campos = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Campos"].ToString() + "',Alineacion = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Alineacion"].ToString() +
+					"', LimiteCaracteres = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["LimiteCaracteres"].ToString() + "',TamañoLetra = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["TamañoLetra"].ToString() +
 					"', Remarcado = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Remarcado"].ToString() + "',Columna = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Columna"].ToString() +
 					"', Fila = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Fila"].ToString() + "',Ancho = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Ancho"].ToString() +
 					"', Alto = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Alto"].ToString() + "',Comentarios = '" + Datos.Tables["FormatosImpresion"].Rows[fila]["Comentarios"].ToString() +
