@@ -212,7 +212,9 @@ namespace DrasaLor.clsSelvenix
             DataTable dtEscaneado = null;
             TablaCorrectos = null;
             String TablaExtra = "";
-            TablaIncorrectos = null;
+            TablaIncorrectos = new DataTable();
+            TablaIncorrectos.Columns.Add(new DataColumn("Codigo"));
+            TablaIncorrectos.Columns.Add(new DataColumn("Escaneados"));
             Decimal Total = 0;
             String Escaneados;
             String CodigoArticulo,CodigoBarras;
