@@ -3,6 +3,7 @@ using System.Data;
 using System.Web;
 using System.Web.UI;
 using System.Data.SqlClient;
+using System.Transactions;
 
 
 namespace DrasaLor.clsSelvenix
@@ -22,73 +23,79 @@ namespace DrasaLor.clsSelvenix
         /// <summary>
         /// Gives the tax codigo the calculation order orden and shifts every tax that already sat
         /// at that order or later. It reads the affected rows, deletes them, writes the target tax,
-        /// then re-inserts the others. The steps are not wrapped in a transaction, so a failure
-        /// partway through leaves the deleted rows missing.
+        /// then re-inserts the others. The steps run in one transaction, so when a statement or a
+        /// sequence call fails partway through, the deleted rows come back.
         /// </summary>
         public void ReOrdenarImpuestos(string orden, string codigo, string Nombre ,string TipoImpuesto ,string Monto ,string TipoAplicacion ,string Estado, string CodigoEmpresa, string UsuarioCreacion)
         {
             string Mensaje = "";
             clsFolios folios = new clsFolios();
             int actual =-1;
-            // Consultamos la tabla de impuestos en busca de codigos con ordenes mayores o igual al requerido
-            Instruccion = "SELECT * FROM [Tabla]Impuestos WHERE OrdenCalculo >='" + Texto(orden) + "' order by OrdenCalculo";
-            // This snapshot must be taken before the DELETE. It is the only copy of the shifted
-            // rows that the re-insert loop uses afterwards.
-            DataTable Respuesta = Funcion.RegistroConsultado(out Mensaje, Instruccion, CodigoEmpresa);
-            int num = Respuesta.Rows.Count;
-            // When no tax sits at or after orden, nothing is deleted and the re-insert loop does
-            // nothing. Only the target tax is written.
-            if (num > 0)
+            // The reorder runs in one transaction: if any step after the DELETE fails, the
+            // deleted taxes come back.
+            using (TransactionScope Transaccion = new TransactionScope())
             {
-                // The DELETE uses the same condition as the SELECT above, so it removes exactly
-                // the rows held in Respuesta.
-                Instruccion = "DELETE FROM [Tabla]Impuestos WHERE OrdenCalculo >='" + Texto(orden) + "'";
-                Funcion.RegistroModificado(Instruccion,"","");
-            }
-            // Finds where the edited tax sits inside the snapshot. actual stays -1 when the tax
-            // was not among the shifted rows, for example a new code or one whose current order is
-            // lower than orden.
-            for (int i = 0; i < num; i++)
-            {
-                if(Respuesta.Rows[i]["Codigo"].ToString()==codigo)
+                // Consultamos la tabla de impuestos en busca de codigos con ordenes mayores o igual al requerido
+                Instruccion = "SELECT * FROM [Tabla]Impuestos WHERE OrdenCalculo >='" + Texto(orden) + "' order by OrdenCalculo";
+                // This snapshot must be taken before the DELETE. It is the only copy of the shifted
+                // rows that the re-insert loop uses afterwards.
+                DataTable Respuesta = Funcion.RegistroConsultado(out Mensaje, Instruccion, CodigoEmpresa);
+                int num = Respuesta.Rows.Count;
+                // When no tax sits at or after orden, nothing is deleted and the re-insert loop does
+                // nothing. Only the target tax is written.
+                if (num > 0)
                 {
-                    actual = i;
+                    // The DELETE uses the same condition as the SELECT above, so it removes exactly
+                    // the rows held in Respuesta.
+                    Instruccion = "DELETE FROM [Tabla]Impuestos WHERE OrdenCalculo >='" + Texto(orden) + "'";
+                    if (Funcion.RegistroModificado(Instruccion,"","") == null) return;
                 }
-            }
-
-            // This lookup runs after the DELETE. If the tax was among the deleted rows it is no
-            // longer found, so it takes the INSERT path with a new creation date and
-            // UsuarioCreacion. Only a tax outside the deleted range is UPDATEd in place.
-            Instruccion = "SELECT Codigo FROM [Tabla]impuestos WHERE Codigo='" + Texto(codigo) + "'";
-            DataTable Consulta = Funcion.RegistroConsultado(out Mensaje, Instruccion, CodigoEmpresa);
-            // Monto and orden are written as quoted text in both the INSERT and the UPDATE. Their
-            // conversion to the column types happens on the database side.
-            if (Consulta.Rows.Count == 0)
-                Instruccion = "INSERT INTO [Tabla]Impuestos (Codigo, NombreImpuesto, TipoImpuesto, Monto, TipoAplicacion, OrdenCalculo, Estado, Fechacreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion) Values('" + Texto(codigo) + "','" + Texto(Nombre) + "','" + Texto(TipoImpuesto) + "','" + Texto(Monto) + "','" + Texto(TipoAplicacion) + "','" + Texto(orden) + "','" + Texto(Estado) + "', '" + Funcion.FechaActual() + "','" + Texto(UsuarioCreacion) + "','" + Funcion.FechaActual() + "','" + Texto(UsuarioCreacion) + "')";
-            else
-                Instruccion = "UPDATE [Tabla]impuestos SET NombreImpuesto='" + Texto(Nombre) + "', TipoImpuesto='" + Texto(TipoImpuesto) + "', Monto='" + Texto(Monto) + "', TipoAplicacion='" + Texto(TipoAplicacion) + "', OrdenCalculo='" + Texto(orden) + "', Estado='" + Texto(Estado) + "', FechaModificacion='" + Funcion.FechaActual() + "', UsuarioModificacion='" + Texto(UsuarioCreacion) + "' WHERE Codigo='" + Texto(codigo) + "'";
-            // The target tax is written before any shifted row goes back. Its OrdenCalculo is
-            // therefore already taken when the consecutive numbers for the others are requested.
-            Funcion.RegistroModificado(Instruccion, "", "");
-            if(num > 0)
-            {
-                for(int i=0;i<num;i++)
+                // Finds where the edited tax sits inside the snapshot. actual stays -1 when the tax
+                // was not among the shifted rows, for example a new code or one whose current order is
+                // lower than orden.
+                for (int i = 0; i < num; i++)
                 {
-                    // Skips the edited tax's old row. It was already written with its new values
-                    // above, and re-inserting the snapshot copy would create a duplicate code.
-                    if (i != actual)
+                    if(Respuesta.Rows[i]["Codigo"].ToString()==codigo)
                     {
-                        // Each shifted tax gets a new OrdenCalculo from folios.Consecutivo. The
-                        // old order value in the snapshot is discarded, so the final numbers
-                        // depend only on what that call returns at this point in the loop.
-                        string Orden = folios.Consecutivo("Impuestos", "OrdenCalculo", "OrdenCalculo", "", "", "", "","");
-                        // The re-inserted row keeps its original creator, type, amount and state.
-                        // FechaCreacion is reset to the current date, and UsuarioModificacion
-                        // becomes the user doing this reorder.
-                        Instruccion = "INSERT INTO [Tabla]Impuestos (Codigo, NombreImpuesto, TipoImpuesto, Monto, TipoAplicacion, OrdenCalculo, Estado, Fechacreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion) Values('" + Texto(Respuesta.Rows[i]["Codigo"].ToString()) + "','" + Texto(Respuesta.Rows[i]["NombreImpuesto"].ToString()) + "','" + Texto(Respuesta.Rows[i]["TipoImpuesto"].ToString()) + "','" + Texto(Respuesta.Rows[i]["Monto"].ToString()) + "','" + Texto(Respuesta.Rows[i]["TipoAplicacion"].ToString()) + "','" + Texto(Orden) + "','" + Texto(Respuesta.Rows[i]["Estado"].ToString()) + "', '" + Funcion.FechaActual() + "','" + Texto(Respuesta.Rows[i]["UsuarioCreacion"].ToString()) + "','" + Funcion.FechaActual() + "','" + Texto(UsuarioCreacion) + "')";
-                        Funcion.RegistroModificado(Instruccion, "", "");
+                        actual = i;
                     }
                 }
+
+                // This lookup runs after the DELETE. If the tax was among the deleted rows it is no
+                // longer found, so it takes the INSERT path with a new creation date and
+                // UsuarioCreacion. Only a tax outside the deleted range is UPDATEd in place.
+                Instruccion = "SELECT Codigo FROM [Tabla]impuestos WHERE Codigo='" + Texto(codigo) + "'";
+                DataTable Consulta = Funcion.RegistroConsultado(out Mensaje, Instruccion, CodigoEmpresa);
+                // Monto and orden are written as quoted text in both the INSERT and the UPDATE. Their
+                // conversion to the column types happens on the database side.
+                if (Consulta.Rows.Count == 0)
+                    Instruccion = "INSERT INTO [Tabla]Impuestos (Codigo, NombreImpuesto, TipoImpuesto, Monto, TipoAplicacion, OrdenCalculo, Estado, Fechacreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion) Values('" + Texto(codigo) + "','" + Texto(Nombre) + "','" + Texto(TipoImpuesto) + "','" + Texto(Monto) + "','" + Texto(TipoAplicacion) + "','" + Texto(orden) + "','" + Texto(Estado) + "', '" + Funcion.FechaActual() + "','" + Texto(UsuarioCreacion) + "','" + Funcion.FechaActual() + "','" + Texto(UsuarioCreacion) + "')";
+                else
+                    Instruccion = "UPDATE [Tabla]impuestos SET NombreImpuesto='" + Texto(Nombre) + "', TipoImpuesto='" + Texto(TipoImpuesto) + "', Monto='" + Texto(Monto) + "', TipoAplicacion='" + Texto(TipoAplicacion) + "', OrdenCalculo='" + Texto(orden) + "', Estado='" + Texto(Estado) + "', FechaModificacion='" + Funcion.FechaActual() + "', UsuarioModificacion='" + Texto(UsuarioCreacion) + "' WHERE Codigo='" + Texto(codigo) + "'";
+                // The target tax is written before any shifted row goes back. Its OrdenCalculo is
+                // therefore already taken when the consecutive numbers for the others are requested.
+                if (Funcion.RegistroModificado(Instruccion, "", "") == null) return;
+                if(num > 0)
+                {
+                    for(int i=0;i<num;i++)
+                    {
+                        // Skips the edited tax's old row. It was already written with its new values
+                        // above, and re-inserting the snapshot copy would create a duplicate code.
+                        if (i != actual)
+                        {
+                            // Each shifted tax gets a new OrdenCalculo from folios.Consecutivo. The
+                            // old order value in the snapshot is discarded, so the final numbers
+                            // depend only on what that call returns at this point in the loop.
+                            string Orden = folios.Consecutivo("Impuestos", "OrdenCalculo", "OrdenCalculo", "", "", "", "","");
+                            // The re-inserted row keeps its original creator, type, amount and state.
+                            // FechaCreacion is reset to the current date, and UsuarioModificacion
+                            // becomes the user doing this reorder.
+                            Instruccion = "INSERT INTO [Tabla]Impuestos (Codigo, NombreImpuesto, TipoImpuesto, Monto, TipoAplicacion, OrdenCalculo, Estado, Fechacreacion, UsuarioCreacion, FechaModificacion, UsuarioModificacion) Values('" + Texto(Respuesta.Rows[i]["Codigo"].ToString()) + "','" + Texto(Respuesta.Rows[i]["NombreImpuesto"].ToString()) + "','" + Texto(Respuesta.Rows[i]["TipoImpuesto"].ToString()) + "','" + Texto(Respuesta.Rows[i]["Monto"].ToString()) + "','" + Texto(Respuesta.Rows[i]["TipoAplicacion"].ToString()) + "','" + Texto(Orden) + "','" + Texto(Respuesta.Rows[i]["Estado"].ToString()) + "', '" + Funcion.FechaActual() + "','" + Texto(Respuesta.Rows[i]["UsuarioCreacion"].ToString()) + "','" + Funcion.FechaActual() + "','" + Texto(UsuarioCreacion) + "')";
+                            if (Funcion.RegistroModificado(Instruccion, "", "") == null) return;
+                        }
+                    }
+                }
+                Transaccion.Complete();
             }
         }
 
