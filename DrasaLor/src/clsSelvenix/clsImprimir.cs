@@ -1467,7 +1467,7 @@ namespace DrasaLor.clsSelvenix
                             emailSmtpPassword);
                         ServidorCorreo.Port = 587;
                         ServidorCorreo.Host = servidorSMTP;
-                        ServidorCorreo.EnableSsl = false;
+                        ServidorCorreo.EnableSsl = true;
                         Error = "Error al enviar el correo. El correo NO fue enviado.";
                         ServidorCorreo.Send(EmailEnviar);
                         Error = "";
@@ -1540,7 +1540,7 @@ namespace DrasaLor.clsSelvenix
                         {
                             Funcion.ServidorCorreo2(strSMTP, out emailSmtpHost, out emailSmtpUsername, out emailSmtpPassword);
                             emailSmtpPuerto = "587";
-                            emailSmtpSsl = "false";
+                            emailSmtpSsl = "true";
                         }
                         emailCuerpo += "\r\n\r\n Cualquier aclaración o comentario, a la direccion de correo: " + CorreoEnvia + "\r\n\r\n Se anexan archivo PDF con la información del documento. \r\n\r\n";
                         String[] varCorreo = CorreoEnvia.Split(Convert.ToChar(";"));

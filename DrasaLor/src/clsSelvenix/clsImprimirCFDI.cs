@@ -371,7 +371,7 @@ namespace DrasaLor.clsSelvenix
                     SmtpMail.Credentials = new System.Net.NetworkCredential(emailSmtpUsername, emailSmtpPassword);
                     SmtpMail.Port = 587;
                     SmtpMail.Host = emailSmtpHost;
-                    SmtpMail.EnableSsl = false;
+                    SmtpMail.EnableSsl = true;
 
                     Error = "Error al enviar el correo. El correo NO fue enviado.";
 
@@ -482,7 +482,7 @@ namespace DrasaLor.clsSelvenix
                     SmtpMail.Credentials = new System.Net.NetworkCredential(emailSmtpUsername, emailSmtpPassword);
                     SmtpMail.Port = Convert.ToInt16(emailSmtpPuerto);
                     SmtpMail.Host = emailSmtpHost;
-                    SmtpMail.EnableSsl = false;
+                    SmtpMail.EnableSsl = true;
 
                     Error = "Error al enviar el correo. El correo NO fue enviado.";
 
@@ -622,7 +622,7 @@ namespace DrasaLor.clsSelvenix
                     SmtpMail.Credentials = new System.Net.NetworkCredential(emailSmtpUsername, UserPassword);
                     SmtpMail.Port = Convert.ToInt16(emailSmtpPuerto);
                     SmtpMail.Host = emailSmtpHost;
-                    SmtpMail.EnableSsl = false;
+                    SmtpMail.EnableSsl = true;
 
                     Error = "Error al enviar el correo. El correo NO fue enviado.";
 
@@ -752,7 +752,7 @@ namespace DrasaLor.clsSelvenix
                     SmtpMail.Credentials = new System.Net.NetworkCredential(emailSmtpUsername, UserPassword);
                     SmtpMail.Port = 587;
                     SmtpMail.Host = emailSmtpHost;
-                    SmtpMail.EnableSsl = false;
+                    SmtpMail.EnableSsl = true;
 
                     Error = "Error al enviar el correo. El correo NO fue enviado.";
 

@@ -497,7 +497,7 @@ namespace DrasaLor.clsSelvenix
                 SMTP.Credentials = new System.Net.NetworkCredential(Usuario2, Contrasena); // Correo que envía los correos
                 SMTP.Port = 587; // Puerto local que se utilizará para enviar los correos
                 SMTP.Host = Servidor; // Servidor SMTP que enviará los correos
-                SMTP.EnableSsl = false; //cifra la conexión
+                SMTP.EnableSsl = true; //cifra la conexión
 
                 try
                 {
