@@ -158,8 +158,8 @@ namespace DrasaLor.clsSelvenix
                             DrasaLor.smartwebcancelacion.wsCancelacionSoapClient svCancelacion = new DrasaLor.smartwebcancelacion.wsCancelacionSoapClient();
 
                             // Autenticarse y obtener token de autenticación
-                            string usuarioSW = "usuario@correo.example";
-                            string contraseñaSW = "<CONTRASENA_SW>";
+                            string usuarioSW = System.Configuration.ConfigurationManager.AppSettings["UsuarioSW"];
+                            string contraseñaSW = System.Configuration.ConfigurationManager.AppSettings["ContrasenaSW"];
                             string token = svAutenticacion.AutenticarBasico(usuarioSW, contraseñaSW);
 
 

@@ -278,10 +278,10 @@ namespace DrasaLor.clsSelvenix {
                 } else {
                     try {
                         //Seguridad
-                        SW.Services.Authentication.Authentication _servicio = new SW.Services.Authentication.Authentication("http://services.sw.com.mx", "<SW_USER>", "<SW_PASSWORD>");
+                        SW.Services.Authentication.Authentication _servicio = new SW.Services.Authentication.Authentication("http://services.sw.com.mx", System.Configuration.ConfigurationManager.AppSettings["UsuarioSW"], System.Configuration.ConfigurationManager.AppSettings["ContrasenaSW"]);
                         SW.Services.Authentication.AuthResponse _token = _servicio.GetToken();
                         //Timbrado
-                        SW.Services.Stamp.Stamp _Stamp = new SW.Services.Stamp.Stamp("http://services.sw.com.mx", "<SW_USER>", "<SW_PASSWORD>");
+                        SW.Services.Stamp.Stamp _Stamp = new SW.Services.Stamp.Stamp("http://services.sw.com.mx", System.Configuration.ConfigurationManager.AppSettings["UsuarioSW"], System.Configuration.ConfigurationManager.AppSettings["ContrasenaSW"]);
                         string _XmlOriginal = System.Text.Encoding.UTF8.GetString(XmlOriginal);
                         SW.Services.Stamp.StampResponseV4 _XmlTimbrado = _Stamp.TimbrarV4(_XmlOriginal, false);
                         if (_XmlTimbrado.status == "success") {

@@ -1466,10 +1466,10 @@ using System;
                     {
                         try
                         {
-                            SW.Services.Authentication.Authentication modo = new SW.Services.Authentication.Authentication("http://services.sw.com.mx", "usuario@proveedor.example", "SW_CONTRASENA");
+                            SW.Services.Authentication.Authentication modo = new SW.Services.Authentication.Authentication("http://services.sw.com.mx", System.Configuration.ConfigurationManager.AppSettings["UsuarioSW"], System.Configuration.ConfigurationManager.AppSettings["ContrasenaSW"]);
                             SW.Services.Authentication.AuthResponse response = modo.GetToken();
 
-                            SW.Services.Stamp.Stamp Timbrar = new SW.Services.Stamp.Stamp("http://services.sw.com.mx", "usuario@proveedor.example", "SW_CONTRASENA");
+                            SW.Services.Stamp.Stamp Timbrar = new SW.Services.Stamp.Stamp("http://services.sw.com.mx", System.Configuration.ConfigurationManager.AppSettings["UsuarioSW"], System.Configuration.ConfigurationManager.AppSettings["ContrasenaSW"]);
                             string xml = System.Text.Encoding.UTF8.GetString(XmlOriginal);
 
                             SW.Services.Stamp.StampResponseV4 ArchivoR = Timbrar.TimbrarV4(xml, false);
@@ -1634,7 +1634,7 @@ using System;
                         {
                             var ObjProducaautenticacion = new DrasaLor.smartwebautenticacion.wsAutenticacionSoapClient();
                             var ObjProducacancelacion = new DrasaLor.smartwebcancelacion.wsCancelacionSoapClient();
-                            string Token = ObjProducaautenticacion.AutenticarBasico("usuario@proveedor.example", "SW_CONTRASENA");
+                            string Token = ObjProducaautenticacion.AutenticarBasico(System.Configuration.ConfigurationManager.AppSettings["UsuarioSW"], System.Configuration.ConfigurationManager.AppSettings["ContrasenaSW"]);
 
                             string AcuseXmlString = ObjProducacancelacion.CancelarPEM(CerPEM, KeyPEM, RfcEmisor, Matriz, Token);
                             AcuseXml = System.Text.Encoding.UTF8.GetBytes(AcuseXmlString);

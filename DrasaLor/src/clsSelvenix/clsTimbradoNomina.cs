@@ -1044,10 +1044,10 @@ namespace DrasaLor.clsSelvenix
                     {
                         try
                         {
-                            SW.Services.Authentication.Authentication ServicioAutenticacion = new SW.Services.Authentication.Authentication("http://services.sw.com.mx", "usuario@correo.example", "CONTRASENA_SW");
+                            SW.Services.Authentication.Authentication ServicioAutenticacion = new SW.Services.Authentication.Authentication("http://services.sw.com.mx", System.Configuration.ConfigurationManager.AppSettings["UsuarioSW"], System.Configuration.ConfigurationManager.AppSettings["ContrasenaSW"]);
                             SW.Services.Authentication.AuthResponse result_autenticacion = ServicioAutenticacion.GetToken();
 
-                            SW.Services.Stamp.Stamp ServicioTimbrado = new SW.Services.Stamp.Stamp("http://services.sw.com.mx", "usuario@correo.example", "CONTRASENA_SW");
+                            SW.Services.Stamp.Stamp ServicioTimbrado = new SW.Services.Stamp.Stamp("http://services.sw.com.mx", System.Configuration.ConfigurationManager.AppSettings["UsuarioSW"], System.Configuration.ConfigurationManager.AppSettings["ContrasenaSW"]);
                             string XMLoriginal = Encoding.UTF8.GetString(XmlOriginal);
                             SW.Services.Stamp.StampResponseV4 result_timbrado = ServicioTimbrado.TimbrarV4(XMLoriginal, false);
                             if (result_timbrado.status == "success")
@@ -1200,7 +1200,7 @@ namespace DrasaLor.clsSelvenix
                             DrasaLor.smartwebautenticacion.wsAutenticacionSoapClient AwDemo = new DrasaLor.smartwebautenticacion.wsAutenticacionSoapClient();
                             DrasaLor.smartwebcancelacion.wsCancelacionSoapClient WcDemo = new DrasaLor.smartwebcancelacion.wsCancelacionSoapClient();
 
-                            string auth = AwDemo.AutenticarBasico("usuario@correo.example", "CONTRASENA_SW");
+                            string auth = AwDemo.AutenticarBasico(System.Configuration.ConfigurationManager.AppSettings["UsuarioSW"], System.Configuration.ConfigurationManager.AppSettings["ContrasenaSW"]);
 
                             string cancelarResponse = WcDemo.CancelarPEM(CerPEM, KeyPEM, RFCEmpresa, FolioFiscal, auth);
 
