@@ -236,12 +236,12 @@ namespace DrasaLor.clsSelvenix
 
         public DataRow Seleccionar(out string Error, string Id, string CodigoEmpresa)
         {
-            Instruccion = "SELECT * FROM [Tabla]clientes WHERE Codigo='" + Id + "'";
+            Instruccion = "SELECT * FROM [Tabla]clientes WHERE Codigo=@Codigo";
 
             try
             {
                 Error = "";
-                return Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa).Rows[0];
+                return Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa, clsConsultasParametros.Parametros("@Codigo", Id)).Rows[0];
             }
             catch (Exception ex)
             {
@@ -257,11 +257,11 @@ namespace DrasaLor.clsSelvenix
                 + ", D.FormaPago, D.UsoCFDI, P.Adicional1, P.Adicional2, P.Adicional3, P.Adicional4, P.Adicional5, P.PrecioPreferente, CodigoVendedor, CodigoRuta "
                 + "FROM [Tabla]Clientes P LEFT JOIN [Tabla]clientesdireccion D ON P.Codigo = D.CodigoCliente "
                 + "LEFT JOIN [Tabla]moneda M ON D.CodigoMoneda = M.Codigo "
-                + " WHERE P.Codigo='" + EscaparSql(Id) + "' and P.Estado='Activo'" + IdDir;
+                + " WHERE P.Codigo=@Codigo and P.Estado='Activo'" + IdDir;
             try
             {
                 Error = "";
-                return Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa).Rows[0];
+                return Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa, clsConsultasParametros.Parametros("@Codigo", Id)).Rows[0];
             }
             catch (Exception ex)
             {
