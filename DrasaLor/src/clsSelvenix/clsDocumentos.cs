@@ -458,9 +458,11 @@ namespace DrasaLor.clsSelvenix
             {
                 DataTable Datos = Funcion.RegistroConsultado(out Error, "SELECT * FROM [Tabla]" + NombreTabla + " WHERE " + CampoReferencia + " = @Folio AND NumeroArticulo = @NumeroArticulo AND CodigoArticulo =  @CodigoArticulo AND Estado != 'Eliminado'", CodigoEmpresa,
                     clsConsultasParametros.Parametros("@Folio", Folio, "@NumeroArticulo", NumeroArticulo, "@CodigoArticulo", CodigoArticulo));
+                //El concepto leído, como parámetros de cada instrucción que lo modifica
+                SqlParameter[] Llave() => clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]);
                 Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET SubImporte=" + PreDecimalRedondear + "Cantidad*ValorUnitario" + PostDecimalRedondear +
                     " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
-                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
+                Funcion.RegistroModificado(Instruccion, "", "", Llave());
                 //Calculos
                 if (TipoDescuento == "Porcentaje")
                     Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Descuentos=" + PreDecimalRedondear + "((SubImporte*Descuento)/100)" + PostDecimalRedondear +
@@ -468,14 +470,14 @@ namespace DrasaLor.clsSelvenix
                 else
                     Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Descuentos=Descuento" +
                     " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
-                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
-                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
+                Funcion.RegistroModificado(Instruccion, "", "", Llave());
+                Funcion.RegistroModificado(Instruccion, "", "", Llave());
                 Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Importe=SubImporte-Descuentos" +
                     " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
-                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
+                Funcion.RegistroModificado(Instruccion, "", "", Llave());
                 Instruccion = "UPDATE [Tabla]" + NombreTabla + " SET Total=Importe" +
                     " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
-                Funcion.RegistroModificado(Instruccion, "", "", clsConsultasParametros.Parametros("@Folio", Folio, "@CodigoArticulo", Datos.Rows[0]["CodigoArticulo"], "@NumeroArticulo", Datos.Rows[0]["NumeroArticulo"]));
+                Funcion.RegistroModificado(Instruccion, "", "", Llave());
             }
             catch { }
         }
