@@ -143,12 +143,15 @@ namespace DrasaLor.clsSelvenix
             string CampoCredito ="";
             string BanderaCredito = "";
             string ResultadoError = "";
+            string Motivos = "";
+            string[] Razones = { "Tiene notas pendientes de pago.\n", "Tiene notas vencidas.\n", "Excede su límite de crédito.\n", "Está suspendido.\n" };
             
             DataRow Restriccion = Funcion.RegistroConsultado(out Error, "SELECT NotaPendiente, NotaVencida, LimiteCredito,EstatusSuspendido FROM Usuarios WHERE CodigoEmpresa = '" + EscaparTexto(CodigoEmpresa) + "' AND Usuario = '" + EscaparTexto(UsuarioCreacion) + "' ", "").Rows[0];
 
             for (int i = 0; i < 4; i++)
             {
-
+                Error = "";
+                ResultadoError = Razones[i];
                 DataTable Tabla = null;
                 if (i == 0)
                 {
@@ -216,8 +219,9 @@ namespace DrasaLor.clsSelvenix
                     else
                         ResultadoError = "";
                 }
-                Error = Error + ResultadoError;
+                Motivos = Motivos + Error + ResultadoError;
             }
+            Error = Motivos;
 
 
             if (Error != "")
