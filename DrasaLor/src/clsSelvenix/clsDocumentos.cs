@@ -412,12 +412,12 @@ namespace DrasaLor.clsSelvenix
         public void CalculoRapidoImportes(out string Error, decimal Cantidad, decimal ValorUnitario, string CodigoArticulo, string TipoDescuento, decimal Descuento, string DesglosePrecios, string Documento, string FolioDocumento, string CodigoEmpresa, string UsuarioCreacion)
         {
             decimal SubImporte = Cantidad * ValorUnitario;
-            decimal Calculado = SubImporte;
             //Descuentos
             if (TipoDescuento == "Porcentaje")
                 SubImporte = SubImporte - ((SubImporte * Descuento) / 100);
             else
                 SubImporte = SubImporte - Descuento;
+            decimal Calculado = SubImporte;
             DataTable Impuestos = Funcion.RegistroConsultado(out Error, "SELECT *,0 AS Calculado FROM [Tabla]articulosimpuestos A INNER JOIN [Tabla]impuestos I ON A.CodigoImpuesto = I.Codigo WHERE CodigoArticulo =@CodigoArticulo ORDER BY OrdenCalculo ASC",CodigoEmpresa, clsConsultasParametros.Parametros("@CodigoArticulo", CodigoArticulo));
             if (Error != "") return;
             //Aumentar desglose
