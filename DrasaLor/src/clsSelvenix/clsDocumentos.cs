@@ -375,6 +375,7 @@ namespace DrasaLor.clsSelvenix
         {
             Error = "No puedes modificar un documento TIMBRADO O CANCELADO";
             if (EstadoDocumento == "Timbrado" || EstadoDocumento == "Cancelado") return;
+            Error = "";
             string Id = "";
             try
             {
@@ -388,7 +389,7 @@ namespace DrasaLor.clsSelvenix
                 {
                     string Simbolo = "-=";
                     if (Documento == "credito") Simbolo = "+=";
-                    Instruccion = "UPDATE a SET a.Existencias "+ Simbolo + " Cantidad FROM [Tabla]articulos a INNER JOIN [Tabla]desglose" + Documento + " d ON a.Codigo = d.CodigoArticulo WHERE d.Id IN (" + Id + ")";
+                    Instruccion = "UPDATE a SET a.Existencias "+ Simbolo + " Cantidad FROM [Tabla]articulos a INNER JOIN [Tabla]desglose" + Documento + " d ON a.Id = d.IdArticulo WHERE d.Id IN (" + Id + ")";
                     Funcion.RegistroModificado(Instruccion, "", "");
                 }
             }
