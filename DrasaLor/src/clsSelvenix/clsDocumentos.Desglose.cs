@@ -308,6 +308,7 @@ namespace DrasaLor.clsSelvenix
             string Codigo;
             string ConsecutivoFolioUnico;
             string ConsecutivoFolioSecundario = "";
+            Error = "";
 
             try
             {
@@ -327,31 +328,31 @@ namespace DrasaLor.clsSelvenix
                     }
 
                     DataTable Registros = new DataTable();
-                    Instruccion = "SELECT d.Estado, d.NombreValidacion,des.CodigoArticulo, a.Existencias, CASE WHEN VentaPorCaja = 0 THEN des.Cantidad ELSE des.Cantidad*PiezasPorCaja END AS m.Cantidad, CASE WHEN VentaPorCaja = 0 THEN a.Existencias" + Sig + "des.Cantidad ELSE a.Existencias" + Sig + "(des.Cantidad*PiezasPorCaja) END AS m.ExistenciasActuales, 'Activo' FROM [Tabla]documento" + Documento + " d INNER JOIN [Tabla]desglose" + Documento + " des ON d.Folio=des.FolioDocumento INNER JOIN [Tabla]articulos a ON des.CodigoArticulo=a.Codigo WHERE d.Folio=" + FolioDocumento + " GROUP BY des.CodigoArticulo";
+                    Instruccion = "SELECT d.Estado, d.NombreValidacion,des.CodigoArticulo, a.Existencias, SUM(CASE WHEN des.VentaPorCaja = 0 THEN des.Cantidad ELSE des.Cantidad*a.PiezasPorCaja END) AS Cantidad, a.Existencias" + Sig + "SUM(CASE WHEN des.VentaPorCaja = 0 THEN des.Cantidad ELSE des.Cantidad*a.PiezasPorCaja END) AS ExistenciasActuales, 'Activo' FROM [Tabla]documento" + Documento + " d INNER JOIN [Tabla]desglose" + Documento + " des ON d.Folio=des.FolioDocumento INNER JOIN [Tabla]articulos a ON des.CodigoArticulo=a.Codigo WHERE d.Folio=" + FolioDocumento + " GROUP BY d.Estado, d.NombreValidacion, des.CodigoArticulo, a.Existencias";
                     Registros = Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
 
                     foreach (DataRow Registro1 in Registros.Rows)
                     {
-                        ClsArticulos.GuardarInventarioMovimientos(out Error, "", FolioDocumento, "desglose" + Documento, Registro1["d.Estado"].ToString(), Registro1["d.NombreValidacion"].ToString(), Funcion.FechaActual(), DescripcionMovimiento, Registro1["des.CodigoArticulo"].ToString(), Registro1["a.Existencias"].ToString(), Registro1["m.Cantidad"].ToString(), Registro1["m.ExistenciasActuales"].ToString(), "Activo", Funcion.FechaActual(), UsuarioCreacion, Funcion.FechaActual(), UsuarioCreacion, "", "", "", false);
-                        ClsArticulos.VerificarInventarioInicial(Registro1["des.CodigoArticulo"].ToString(), "");
+                        ClsArticulos.GuardarInventarioMovimientos(out Error, "", FolioDocumento, "desglose" + Documento, Registro1["Estado"].ToString(), Registro1["NombreValidacion"].ToString(), Funcion.FechaActual(), DescripcionMovimiento, Registro1["CodigoArticulo"].ToString(), Registro1["Existencias"].ToString(), Registro1["Cantidad"].ToString(), Registro1["ExistenciasActuales"].ToString(), "Activo", Funcion.FechaActual(), UsuarioCreacion, Funcion.FechaActual(), UsuarioCreacion, "", "", "", false);
+                        ClsArticulos.VerificarInventarioInicial(Registro1["CodigoArticulo"].ToString(), "");
                     }
 
                     Instruccion = "UPDATE a SET a.Existencias " + Sig + "= Cantidad FROM [Tabla]articulos a INNER JOIN [Tabla]inventariomovimientos i ON a.Codigo = i.CodigoArticulo WHERE i.FolioDocumento IN (" + FolioDocumento + ")";
                     Funcion.RegistroModificado(Instruccion, "", "");
 
-                    Instruccion = "UPDATE des SET d.Actualizados = d.Cantidad FROM [Tabla]articulos a INNER JOIN [Tabla]desglose" + Documento + " des ON a.Codigo = d.CodigoArticulo WHERE des.FolioDocumento =" + FolioDocumento + "";
+                    Instruccion = "UPDATE des SET des.Actualizados = des.Cantidad FROM [Tabla]articulos a INNER JOIN [Tabla]desglose" + Documento + " des ON a.Codigo = des.CodigoArticulo WHERE des.FolioDocumento =" + FolioDocumento + "";
                     Funcion.RegistroModificado(Instruccion, "", "");
 
                     //SERIES
-                    Instruccion = "SELECT * FROM [Tabla]series" + Documento + " s INNER JOIN [Tabla]articulos a ON s.CodigoArticulo=a.Codigo INNER JOIN [Tabla]desglose" + Documento + " des ON s.FolioDocumento=des.FolioDocumento AND s.NumeroArticulo=des.NumeroArticulo AND s.CodigoSerie=des.CodigoSerie WHERE s.FolioDocumento=" + FolioDocumento + " ";
+                    Instruccion = "SELECT s.CodigoSerie, des.VentaPorCaja, des.UnidadMedida, s.CodigoArticulo, a.PiezasPorCaja FROM [Tabla]series" + Documento + " s INNER JOIN [Tabla]articulos a ON s.CodigoArticulo=a.Codigo INNER JOIN [Tabla]desglose" + Documento + " des ON s.FolioDocumento=des.FolioDocumento AND s.NumeroArticulo=des.NumeroArticulo AND s.CodigoSerie=des.CodigoSerie WHERE s.FolioDocumento=" + FolioDocumento + " ";
                     Registros = Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
                     foreach (DataRow Registro in Registros.Rows)
                     {
                         Existencias = "Pieza";
-                        if (Registro["des.VentaPorCaja"].ToString() == "1")
+                        if (Registro["VentaPorCaja"].ToString() == "1")
                             Existencias = "Caja";
 
-                        ClsArticulos.ActualizarInventariosSeries(out Error, Registro["s.CodigoSerie"].ToString(), "true", Registro["a.UnidadMedida"].ToString(), "series" + Documento, Registro["s.CodigoArticulo"].ToString(), null, null, null, null, Existencias, Registro["a.PiezasPorCaja"].ToString(), "", CodigoEmpresa);
+                        ClsArticulos.ActualizarInventariosSeries(out Error, Registro["CodigoSerie"].ToString(), "true", Registro["UnidadMedida"].ToString(), "series" + Documento, Registro["CodigoArticulo"].ToString(), null, null, null, null, Existencias, Registro["PiezasPorCaja"].ToString(), "", CodigoEmpresa);
                     }
                 }
 
@@ -374,7 +375,7 @@ namespace DrasaLor.clsSelvenix
                 Error = Ex.Message;
             }
 
-            return Error = "";
+            return Error;
         }
 
         public DataTable ListadoAutocompletar(string Campos, string Tabla = "", string Condicion = "", int Limite = 20, string CodigoEmpresa = "")
