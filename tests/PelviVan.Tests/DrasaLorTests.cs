@@ -1,5 +1,8 @@
 using DrasaLor.clsSelvenix;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Globalization;
+using System.IO;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Xml;
@@ -60,6 +63,22 @@ namespace PelviVan.Tests
             Timbrado.AgregaAtributo("S", "C", ref Xml, ref Concepto, "Descripcion", "Tornillo <M8> de O'Hara", "");
 
             Assert.Equal("Tornillo <M8> de O'Hara", Concepto.Attributes["Descripcion"].Value);
+        }
+
+        // El logotipo del registro se reduce a 100 de alto y guarda la proporcion.
+        [Fact]
+        public void LogotipoRedimensionadoGuardaLaProporcion()
+        {
+            byte[] Logotipo;
+            using (Bitmap Imagen = new Bitmap(300, 300))
+            using (MemoryStream Ms = new MemoryStream())
+            {
+                Imagen.Save(Ms, ImageFormat.Png);
+                Logotipo = Ms.ToArray();
+            }
+
+            using (Bitmap Resultado = new Bitmap(new MemoryStream(new clsAccesoDatosGeneral().RedimensionarImagen(Logotipo, 0, 100))))
+                Assert.Equal(new Size(100, 100), Resultado.Size);
         }
     }
 }

@@ -55,6 +55,12 @@ namespace DrasaLor.clsSelvenix
                     Error = "Registro Consultado: " + ex.Message;
                     return null;
                 }
+                finally
+                {
+                    Con.Close();
+                    Con.Dispose();
+                    Cmd.Dispose();
+                }
             }
             else
             {
@@ -133,6 +139,12 @@ namespace DrasaLor.clsSelvenix
                 {
                     Error = "Registro Modificado: " + ex.Message;
                     return "";
+                }
+                finally
+                {
+                    Con.Close();
+                    Con.Dispose();
+                    Cmd.Dispose();
                 }
             }
             else
@@ -646,13 +658,11 @@ namespace DrasaLor.clsSelvenix
                     }
                     else if (Ancho == 0)
                     {
-                        int Porciento = (Alto * 100) / Img.Height;
-                        Ancho = (Img.Width * Porciento) / 100 ;
+                        Ancho = (Img.Width * Alto) / Img.Height;
                     }
                     else if (Alto == 0)
                     {
-                        int Porciento = (Ancho * 100) / Img.Width;
-                        Alto = (Img.Height * Porciento) / 100;
+                        Alto = (Img.Height * Ancho) / Img.Width;
                     }
 
                     System.Drawing.Bitmap Destino = new System.Drawing.Bitmap(Ancho, Alto);
