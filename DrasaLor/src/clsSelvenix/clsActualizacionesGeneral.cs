@@ -68,34 +68,34 @@ namespace DrasaLor.clsSelvenix
                         {
                             case "1":
                                 // Each step writes its version bump last; the table changes come
-                                // first so the next version is only recorded after they have been
-                                // attempted.
+                                // first, each one only if the ones before it succeeded, so the
+                                // next version is only recorded after all of them have.
                                 DatosG.RegistroModificado(out Error, @"CREATE TABLE empresas (Codigo  nvarchar(15) DEFAULT '', CodigoEmpresaPadre  nvarchar(15) DEFAULT '', NombreComercial  nvarchar(100) DEFAULT '', NombreContacto  nvarchar(100) DEFAULT '', Telefono  nvarchar(100) DEFAULT '', Correo  nvarchar(100) DEFAULT '', Activo  int DEFAULT 0, NombreBD  nvarchar(100) DEFAULT '', ServicioContratado  nvarchar(100) DEFAULT '', FechaCorte   datetime DEFAULT '', FolioCorte  int DEFAULT 0, FolioCorteCreditos  int DEFAULT 0, FolioCorteNominas  int DEFAULT 0, PrecioPeriodo  money DEFAULT 0, IntervaloCorte  decimal(18, 4) DEFAULT 0, PrecioCFDI  money DEFAULT 0, ConceptoCobro  nvarchar(500) DEFAULT '', FechaRegistro   datetime DEFAULT '', FechaProximoCorte   datetime DEFAULT '', FechaMostrarCorte   datetime DEFAULT '', SeFactura  int DEFAULT 0, UsuariosContratados  int DEFAULT 0, UsuariosDisponibles  int DEFAULT 0, Estado  nvarchar(15) DEFAULT '', FechaCreacion   datetime DEFAULT '', UsuarioCreacion  nvarchar(15) DEFAULT '', FechaModificacion   datetime DEFAULT '', UsuarioModificacion  nvarchar(15) DEFAULT '', CONSTRAINT EMP1 PRIMARY KEY (Codigo))", "");
 
-                                DatosG.RegistroModificado(out Error, @"CREATE TABLE usuarios (Usuario  nvarchar(15) DEFAULT '', Contrasena  nvarchar(100) DEFAULT '', CodigoEmpresa  nvarchar(15) DEFAULT '', Estado  nvarchar(15) DEFAULT '', FechaCreacion   datetime DEFAULT '', UsuarioCreacion  nvarchar(15) DEFAULT '', FechaModificacion   datetime DEFAULT '', UsuarioModificacion  nvarchar(15) DEFAULT '', CONSTRAINT USU1 PRIMARY KEY (Usuario))", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"CREATE TABLE usuarios (Usuario  nvarchar(15) DEFAULT '', Contrasena  nvarchar(100) DEFAULT '', CodigoEmpresa  nvarchar(15) DEFAULT '', Estado  nvarchar(15) DEFAULT '', FechaCreacion   datetime DEFAULT '', UsuarioCreacion  nvarchar(15) DEFAULT '', FechaModificacion   datetime DEFAULT '', UsuarioModificacion  nvarchar(15) DEFAULT '', CONSTRAINT USU1 PRIMARY KEY (Usuario))", "");
 
                                 // If this update fails, the loop stops and its error is
                                 // returned.
-                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='2' WHERE Dato='Actualizacion'", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='2' WHERE Dato='Actualizacion'", "");
                                 break;
                             case "2":
                                 DatosG.RegistroModificado(out Error, @"CREATE TABLE CatalogosSAT (Id int IDENTITY(1,1) NOT NULL,NombreCatalogo  nvarchar(100) DEFAULT '', Codigo  nvarchar(15) DEFAULT '', Descripcion  nvarchar(500) DEFAULT '', CONSTRAINT CATSAT PRIMARY KEY (Id))", "");
-                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='3' WHERE Dato='Actualizacion'", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='3' WHERE Dato='Actualizacion'", "");
                                 break;
                             case "3":
                                 DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  Palabraclave nvarchar(500) DEFAULT ''", "");
-                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='4' WHERE Dato='Actualizacion'", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='4' WHERE Dato='Actualizacion'", "");
                                 break;
                             case "4":
                                 DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  ClavePais nvarchar(15) DEFAULT ''", "");
-                                DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  DescripcionPais nvarchar(100) DEFAULT ''", "");
-                                DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  ClaveEstado nvarchar(15) DEFAULT ''", "");
-                                DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  DescripcionEstado nvarchar(100) DEFAULT ''", "");
-                                DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  ClaveMunicipio nvarchar(15) DEFAULT ''", "");
-                                DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  DescripcionMunicipio nvarchar(100) DEFAULT ''", "");
-                                DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  ClaveLocalidad nvarchar(15) DEFAULT ''", "");
-                                DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  DescripcionLocalidad nvarchar(100) DEFAULT ''", "");
-                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='5' WHERE Dato='Actualizacion'", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  DescripcionPais nvarchar(100) DEFAULT ''", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  ClaveEstado nvarchar(15) DEFAULT ''", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  DescripcionEstado nvarchar(100) DEFAULT ''", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  ClaveMunicipio nvarchar(15) DEFAULT ''", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  DescripcionMunicipio nvarchar(100) DEFAULT ''", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  ClaveLocalidad nvarchar(15) DEFAULT ''", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ADD  DescripcionLocalidad nvarchar(100) DEFAULT ''", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='5' WHERE Dato='Actualizacion'", "");
                                 break;
                             // This step changes no schema and only advances the version number.
                             case "5":
@@ -106,23 +106,23 @@ namespace DrasaLor.clsSelvenix
                                 // The table name is written with a capital C here; this relies on
                                 // the database matching table names without regard to case.
                                 DatosG.RegistroModificado(out Error, @"INSERT INTO Configuraciones(Dato, Valor) VALUES('UsuarioReciente', '') ", "");
-                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='7' WHERE Dato='Actualizacion'", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='7' WHERE Dato='Actualizacion'", "");
                                 break;
                             case "7":
                                 // Widens the three key columns added in step 4 from 15 to 100
                                 // characters, so it must run after step 4.
                                 DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ALTER COLUMN ClaveEstado nvarchar(100)", "");
-                                DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ALTER COLUMN ClaveMunicipio nvarchar(100)", "");
-                                DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ALTER COLUMN ClaveLocalidad nvarchar(100)", "");
-                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='8' WHERE Dato='Actualizacion'", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ALTER COLUMN ClaveMunicipio nvarchar(100)", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"ALTER TABLE CatalogosSAT ALTER COLUMN ClaveLocalidad nvarchar(100)", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='8' WHERE Dato='Actualizacion'", "");
                                 break;
                             case "8":
                                 DatosG.RegistroModificado(out Error, @"CREATE TABLE usuarioshuellas (Id int DEFAULT 0, NombreUsuario  nvarchar(15) DEFAULT '', Mascara  int DEFAULT 0, Huella  nvarchar(max) DEFAULT '', Estado  nvarchar(15) DEFAULT '', FechaCreacion   datetime DEFAULT '', UsuarioCreacion  nvarchar(15) DEFAULT '', FechaModificacion   datetime DEFAULT '', UsuarioModificacion  nvarchar(15) DEFAULT '')", "");
-                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='9' WHERE Dato='Actualizacion'", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='9' WHERE Dato='Actualizacion'", "");
                                 break;
                             case "9":
                                 DatosG.RegistroModificado(out Error, @"INSERT INTO configuraciones (Dato,Valor) VALUES ('AbrirCajon','No'), ('ImpresoraCajon',''), ('ImpresoraDocumentos','Ticket'), ('ImpresoraEtiquetas','Etiquetas'), ('CopiasDocumentos','1'), ('FormatoImpresionCodigos','codigos0001'), ('ModoImpresionCodigos','EcLine'), ('CantidadEtiquetasCodigos','1')", "");
-                                DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='10' WHERE Dato='Actualizacion'", "");
+                                if (Error == "") DatosG.RegistroModificado(out Error, @"UPDATE configuraciones SET Valor='10' WHERE Dato='Actualizacion'", "");
                                 break;
                             default:
                                 // Any version with no case, including the current highest '10',
