@@ -842,7 +842,7 @@ namespace DrasaLor.clsSelvenix
 
                 if (Limite > 0)
                 {
-                    Instruccion = Instruccion + " LIMIT " + Limite;
+                    Instruccion = Instruccion + " OFFSET 0 ROWS FETCH NEXT " + Limite + " ROWS ONLY";
                 }
 
                 dtServicios = Funcion.RegistroConsultado(out Error, Instruccion, CodigoEmpresa);
@@ -948,7 +948,7 @@ namespace DrasaLor.clsSelvenix
             Instruccion = Instruccion + " ORDER BY " + OrdenarPor + " " + TipoOrden + " ";
             if (Limite > 0)
             {
-                Instruccion = Instruccion + " LIMIT " + Limite;
+                Instruccion = Instruccion + " OFFSET 0 ROWS FETCH NEXT " + Limite + " ROWS ONLY";
             }
             try
             {
@@ -1210,7 +1210,7 @@ namespace DrasaLor.clsSelvenix
             Instruccion = Instruccion + " ORDER BY " + OrdenarPor + " " + TipoOrden + " ";
             if (Limite > 0)
             {
-                Instruccion = Instruccion + " LIMIT " + Limite;
+                Instruccion = Instruccion + " OFFSET 0 ROWS FETCH NEXT " + Limite + " ROWS ONLY";
             }
             try
             {
