@@ -274,7 +274,7 @@ namespace DrasaLor.clsSelvenix
                 if (Documento == "CobroCfdi")
                     ValidacionPermisos = "1";
                 else
-                    Permiso = "1";
+                    ValidacionPermisos = "1";
             }
 
             if (ValidacionPermisos == "1")
