@@ -477,7 +477,7 @@ namespace DrasaLor.clsSelvenix
                 string Destinatario = Correo;
                 string Asunto = "Datos de Acceso Selvenix Facturacion Electrónica ";
                 string Mensaje = "Estimado(a): " + Datos05.Rows[0]["Nombre"].ToString() + "\r\n\r\nSus datos de acceso son:\r\n\r\nRFC: " + Datos05.Rows[0]["Rfc"].ToString()
-                    + "\r\nUsuario: " + Datos05.Rows[0]["Usuario"].ToString() + "\r\nContraseña: " + Datos05.Rows[0]["Contrasena"].ToString()
+                    + "\r\nUsuario: " + Datos05.Rows[0]["Usuario"].ToString() + "\r\nContraseña: " + Consulta.DesEncriptar(Datos05.Rows[0]["Contrasena"].ToString())
                     + "\r\n\r\n\r\nGracias por usar nuestro servicio.";
                 string Servidor = "localhost";
                 string Usuario2 = "cfdi@facturacion.example";
