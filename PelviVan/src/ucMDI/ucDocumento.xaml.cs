@@ -681,7 +681,7 @@ namespace PelviVan.ucMDI
                     Tabla = Documentos.SeleccionarDes(out Error, "Id, CodigoArticulo, Descripcion, DescripcionComplementaria, FORMAT(Cantidad,'N"+ decimalesCantidad + "') AS Cantidad,FORMAT(ValorUnitario, 'N" + decimalesCantidad + "') AS ValorUnitario , FORMAT(Descuento,'N" + decimalesCantidad + "') AS  Descuento, FORMAT(Total,'N" + decimalesCantidad + "') AS  Total", "DesgloseVenta", " FolioDocumento = '" + EscaparSql(Folio) + "'");
 
                     // A folio with no header row throws at Rows[0], and the catch then leaves
-                    // Tabla null.
+                    // Tabla null and reports the error.
                     DataTable Datos = Acceso.RegistroConsultado(out Error, "SELECT * FROM [Tabla]documentoventa WHERE Folio = '" + EscaparSql(Folio) + "'");
                     _SessionValoresDocumento[1] = Datos.Rows[0]["ReceptorFacturacion"].ToString();
                     _SessionValoresDocumento[2] = Datos.Rows[0]["SucursalFacturacion"].ToString();
@@ -709,9 +709,10 @@ namespace PelviVan.ucMDI
                         _SessionValoresDocumento[3]);
                 }
 
-                catch
+                catch (Exception Ex)
                 {
                     Tabla = null;
+                    Error = Ex.Message;
                 }
 
                 if (Error != "")
@@ -1025,6 +1026,7 @@ namespace PelviVan.ucMDI
             // This runs from the Enter key. The found code replaces the typed text, and the price
             // is the final price for the client's preferred level.
             result = await ClsArticulo.manualWay(txtBuscarArticuloManual.Text, "");
+            if (result.Columns.Count == 0) return;
             clsCliente Cliente = new clsCliente();
             txtBuscarArticuloManual.Text = result.Rows[0]["Codigo"].ToString();
             txtPrecio.Text = ArticuloModelo.obtenerPrecioFinal(result, Cliente.getPrecioPreferente(CodigoCliente), CodigoCliente).ToString();
