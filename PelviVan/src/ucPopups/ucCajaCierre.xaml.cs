@@ -108,14 +108,14 @@ namespace PelviVan.ucPopups
             // With no rows, the Registrado boxes keep whatever they showed before.
             if (drDatosMontos.Rows.Count > 0)
             {
-                // Only the first row's column "01" feeds the cash figure, which is then adjusted
-                // once for the whole shift. Example: 1500 in that column, Gastos 200, SaldoInicial
+                // The cash figure is adjusted once for the whole shift, and column "01" of every
+                // row is added to it below. Example: 1500 in that column, Gastos 200, SaldoInicial
                 // 500, CajaChica 100 gives 1500 - 200 + 500 + 100 = 1900.
-                efectivo = Convert.ToDouble(drDatosMontos.Rows[0]["01"].ToString()) - Gastos + saldoInicial + CajaChica;
-                // Unlike cash, the other methods add up the named column across every returned
-                // row.
+                efectivo = - Gastos + saldoInicial + CajaChica;
+                // Every method adds up the named column across every returned row.
                 for (int i = 0; i < drDatosMontos.Rows.Count; i++)
                 {
+                    efectivo += Convert.ToDouble(drDatosMontos.Rows[i]["01"].ToString());
                     // Each row must hold a number in every one of these columns, because these
                     // conversions sit outside any try.
                     targetaDebito += Convert.ToDouble(drDatosMontos.Rows[i]["28"]);
