@@ -433,7 +433,7 @@ namespace PelviVan.controllers
 					Datos.Tables["ClientesHuellas"].Rows[fila]["SucursalCliente"].ToString() + "', " + Datos.Tables["ClientesHuellas"].Rows[fila]["Mascara"].ToString() + ", '" +
 					Datos.Tables["ClientesHuellas"].Rows[fila]["Huella"].ToString() + "', '" + Datos.Tables["ClientesHuellas"].Rows[fila]["Estado"].ToString() + "', '" +
 					Datos.Tables["ClientesHuellas"].Rows[fila]["UsuarioCreacion"].ToString() + "', '" + Datos.Tables["ClientesHuellas"].Rows[fila]["FechaCreacion"].ToString() + "', '" +
-					Datos.Tables["ClientesHuellas"].Rows[fila]["ClienteModificacion"].ToString() + "', '" + Datos.Tables["ClientesHuellas"].Rows[fila]["FechaModificacion"].ToString() + "')";
+					Datos.Tables["ClientesHuellas"].Rows[fila]["UsuarioModificacion"].ToString() + "', '" + Datos.Tables["ClientesHuellas"].Rows[fila]["FechaModificacion"].ToString() + "')";
 				cad.RegistroModificado(insertar);
 			}
 			else if (Tabla == "usuarioshuellas")
