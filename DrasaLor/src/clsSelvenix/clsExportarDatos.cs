@@ -302,7 +302,7 @@ namespace DrasaLor.clsSelvenix
                 "UNION " +
                 "SELECT '' AS Id,'' AS FolioFactura,Serie+Folio AS FolioCredito,'' AS FolioNomina,ArchivoXml AS CfdiXml,AcuseCancelacion AS AcuseXml,Version,Serie,Folio,Fecha AS FechaTimbrado,MetodoDePago AS FormaDePago,UUID,MotivoDescuento,'PUE' AS MetodoDePago,'E' AS TipoDeComprobante,'' AS NoAutorizacion,Fecha AS FechaAutorizacion,'' AS Leyenda,FolioFiscalOrig AS FolioFiscalOriginal,SerieFolioFiscalOrig AS SerieFolioFiscalOriginal,FechaFolioFiscalOrig AS FechaFolioFiscalOriginal,MontoFolioFiscalOrig AS MontoFolioFiscalOriginal,Sello,NoCertificado,Certificado,CondicionesDePago,LEFT(LugarExpedicion,15) AS LugarExpedicion,'' AS Confirmacion,'' AS TipoDeRelacion,'' AS UUIDRelacionado,LEFT(RegimenFiscal,15) AS RegimenFiscal,'' AS ResidenciaFiscal,NumRegIdTribReceptor AS NumRegIdTrib,'I01' AS UsoCFDI,'' AS TipoFactor,'' AS TasaOCuota,'' AS NumeroPedimento,'' AS NumeroCuentaPredial,Complemento,'' AS SelloSAT,'' AS NoCertificadoSAT,TotalRetencionLocal,TotalTrasladoLocal FROM [Tabla]documentocredito " +
                 "UNION " +
-                "SELECT '' AS Id,'' AS FolioFactura,Serie+Folio AS FolioCredito,'' AS FolioNomina,CfdiXml,AcuseXml,Version,Serie,Folio,FechaTimbrado,MetodoDePago AS FormaDePago,UUID,MotivoDescuento,'PUE' AS MetodoDePago,'E' AS TipoDeComprobante,'' AS NoAutorizacion,FechaTimbrado AS FechaAutorizacion,'' AS Leyenda,FolioFiscalOrig AS FolioFiscalOriginal,SerieFolioFiscalOrig AS SerieFolioFiscalOriginal,FechaFolioFiscalOrig AS FechaFolioFiscalOriginal,MontoFolioFiscalOrig AS MontoFolioFiscalOriginal,Sello,NoCertificado,Certificado,CondicionesDePago,LEFT(LugarExpedicion,15) AS LugarExpedicion,'' AS Confirmacion,'' AS TipoDeRelacion,'' AS UUIDRelacionado,LEFT(RegimenFiscal,15) AS RegimenFiscal,'' AS ResidenciaFiscal,'' AS NumRegIdTrib,'I01' AS UsoCFDI,'' AS TipoFactor,'' AS TasaOCuota,'' AS NumeroPedimento,'' AS NumeroCuentaPredial,'' AS Complemento,SelloSAT,NoCertificadoSAT,0 AS TotalRetencionLocal,0 AS TotalTrasladoLocal FROM [Tabla]documentonomina";
+                "SELECT '' AS Id,'' AS FolioFactura,'' AS FolioCredito,Serie+Folio AS FolioNomina,CfdiXml,AcuseXml,Version,Serie,Folio,FechaTimbrado,MetodoDePago AS FormaDePago,UUID,MotivoDescuento,'PUE' AS MetodoDePago,'N' AS TipoDeComprobante,'' AS NoAutorizacion,FechaTimbrado AS FechaAutorizacion,'' AS Leyenda,FolioFiscalOrig AS FolioFiscalOriginal,SerieFolioFiscalOrig AS SerieFolioFiscalOriginal,FechaFolioFiscalOrig AS FechaFolioFiscalOriginal,MontoFolioFiscalOrig AS MontoFolioFiscalOriginal,Sello,NoCertificado,Certificado,CondicionesDePago,LEFT(LugarExpedicion,15) AS LugarExpedicion,'' AS Confirmacion,'' AS TipoDeRelacion,'' AS UUIDRelacionado,LEFT(RegimenFiscal,15) AS RegimenFiscal,'' AS ResidenciaFiscal,'' AS NumRegIdTrib,'I01' AS UsoCFDI,'' AS TipoFactor,'' AS TasaOCuota,'' AS NumeroPedimento,'' AS NumeroCuentaPredial,'' AS Complemento,SelloSAT,NoCertificadoSAT,0 AS TotalRetencionLocal,0 AS TotalTrasladoLocal FROM [Tabla]documentonomina";
             dttTabla = acceso.RegistroConsultado(out Error, sql, CodigoEmpresa);
             dttTabla.TableName = "cfdiemitidos";
             dtsExpo.Tables.Add(dttTabla);
@@ -752,7 +752,7 @@ namespace DrasaLor.clsSelvenix
 
                     foreach (string Ree in Reemplazo)
                     {
-                        if (Ree.Contains(c.ColumnName))
+                        if (Ree.Split(' ')[0] == c.ColumnName)
                         {
                             Column = Ree;
                             break;
