@@ -2,6 +2,7 @@ using PelviVan.models;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using PelviVan.clsSelvenix;
@@ -266,8 +267,7 @@ namespace PelviVan.controllers
 					"Porcentaje1,Porcentaje2,Porcentaje3,Porcentaje4,Porcentaje5, CodigoBarrasCaja ) " +
 					"VALUES " +
 					"('" + Datos.Tables["articulos"].Rows[fila]["Codigo"].ToString() + "','" + Datos.Tables["articulos"].Rows[fila]["CodigoBarras"].ToString() +
-					"','" + Datos.Tables["articulos"].Rows[fila]["Descripcion"].ToString() + "','" + Datos.Tables["articulos"].Rows[fila]["DescripcionExtensa"].ToString() +
-					"','" + Datos.Tables["articulos"].Rows[fila]["UnidadMedidaPieza"].ToString() + "','" + Datos.Tables["articulos"].Rows[fila]["UltimoCostoPieza"].ToString() +
+					"',@Descripcion,@DescripcionExtensa,'" + Datos.Tables["articulos"].Rows[fila]["UnidadMedidaPieza"].ToString() + "','" + Datos.Tables["articulos"].Rows[fila]["UltimoCostoPieza"].ToString() +
 					"','" + Datos.Tables["articulos"].Rows[fila]["CostoPromedioPieza"].ToString() + "','" + Datos.Tables["articulos"].Rows[fila]["PrecioVentaPieza"].ToString() +
 					"','" + Datos.Tables["articulos"].Rows[fila]["VentaPorCaja"].ToString() + "','" + Datos.Tables["articulos"].Rows[fila]["PiezasPorCaja"].ToString() +
 					"','" + Datos.Tables["articulos"].Rows[fila]["UnidadMedidaCaja"].ToString() + "','" + Datos.Tables["articulos"].Rows[fila]["UltimoCostoCaja"].ToString() +
@@ -295,7 +295,8 @@ namespace PelviVan.controllers
 					"','" + Datos.Tables["articulos"].Rows[fila]["Porcentaje4"].ToString() + "','" + Datos.Tables["articulos"].Rows[fila]["Porcentaje5"].ToString() +
 					"', '" + Datos.Tables["articulos"].Rows[fila]["CodigoBarrasCaja"].ToString() + "')";
 
-					cad.RegistroModificado(insertar);
+					cad.RegistroModificado(insertar, "", "", new SqlParameter("@Descripcion", Datos.Tables["articulos"].Rows[fila]["Descripcion"].ToString()),
+						new SqlParameter("@DescripcionExtensa", Datos.Tables["articulos"].Rows[fila]["DescripcionExtensa"].ToString()));
 				
 				if (Datos.Tables["articulos"].Rows[fila]["CodigoModificacion"].ToString() != "") cad.RegistroModificado("DELETE FROM [Tabla]" + Tabla + " WHERE codigo ='" + Datos.Tables[0].Rows[fila]["CodigoModificacion"].ToString() + "'");
 			}
