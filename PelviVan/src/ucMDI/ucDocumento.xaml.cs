@@ -1282,9 +1282,9 @@ namespace PelviVan.ucMDI
             clsDocumentoVenta DocumentoVenta = new clsDocumentoVenta();
 
             // The grid's bound table, with its formatted text columns, is sent together with the
-            // discount. The grid has to be loaded first, since after resetDesglose ItemsSource is
-            // null.
+            // discount. After resetDesglose ItemsSource is null and there is nothing to discount.
             var view = gridDesglose.ItemsSource as DataView;
+            if (view == null) return;
             var tableDocumento = view.Table;
             data = DocumentoVenta.actualizarDatosDeDesglose(tableDocumento, varFolioDocumento.Text, App.SessionCodigoCliente, descuentoGeneral);
             LlenarDesglose(out Error, varFolioDocumento.Text, "venta");
@@ -1723,19 +1723,17 @@ namespace PelviVan.ucMDI
                  
                     }
 
-                    // The screen is cleared only when everything above ran without throwing. An
-                    // exception leaves the lines and the folio on screen.
+                    // The screen and the counter client are reset only when everything above ran
+                    // without throwing. An exception is shown and leaves the lines, the folio and
+                    // the client on screen.
                     resetDesglose();
+                    DatosClienteSeleccionado("", "", "");
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex);
+                    MostrarSnackBar(ex.Message);
                 }
-
-
-                // The counter client is restored after every accepted charge, even after an
-                // exception.
-                DatosClienteSeleccionado("", "", "");
 
             }
             else txtBuscarArticulo.Focus();
