@@ -460,6 +460,7 @@ namespace DrasaLor.clsSelvenix
         public string ModificarSuperficie(out string Error, string id, string Superficie, string Tabla = "")
         {
             Instruccion = "UPDATE [Tabla]" + Tabla + " SET Cantidad='" + Superficie + "' WHERE Id = '" + id + "'";
+            Error = "";
             try
             {
                 Funcion.RegistroModificado(Instruccion, "", "");
@@ -469,7 +470,7 @@ namespace DrasaLor.clsSelvenix
                 Error = Ex.Message;
             }
 
-            return Error = "";
+            return Error;
         }
 
         //Metodo para eliminar series

@@ -24,6 +24,8 @@ namespace DrasaLor.clsSelvenix
         {
             Error = "";
             string formatoFecha = Funcion.DatoConfiguracion("formatoFecha", "", "", "");
+            if (FechaEntregado == null || FechaEntregado == "") FechaEntregado = "1900/01/01";
+            if (FechaNotificacion == null || FechaNotificacion == "") FechaNotificacion = "1900/01/01";
             if (VarFolio == "" || VarFolio == null)
                 Instruccion = "INSERT INTO [Tabla]documento" + Documento + " (Folio,FolioAleatorio,FolioRecurrente,FolioUnicoDocumentos,FolioCotizacion,FolioVentaCompra,FolioDevolucion,FolioFactura,FolioCredito,FolioSalidaEntrada,FolioNomina,NombreValidacion,FechaDocumento,FechaPrometido,FechaEntregado,FechaVencimiento,FechaNotificacion," +
                     "CondicionPago,DiasCredito,CodigoPromocion,CodigoMoneda,TipoCambio,DesglosarPrecio,ReceptorFacturacion,SucursalFacturacion,CodigoRemitente,SucursalRemitente,CodigoDestinatario,SucursalDestinatario,Observaciones,CorreoEnvio,CodigoEquipo,DescripcionFallo,SubImporte," +
@@ -51,7 +53,7 @@ namespace DrasaLor.clsSelvenix
 
             try
             {
-
+                Funcion.RegistroModificado(Instruccion, "", "");
             }
             catch (Exception ex)
             {
@@ -480,7 +482,10 @@ namespace DrasaLor.clsSelvenix
                     " WHERE " + CampoReferencia + " = @Folio AND CodigoArticulo = @CodigoArticulo AND NumeroArticulo = @NumeroArticulo ";
                 Funcion.RegistroModificado(Instruccion, "", "", Llave());
             }
-            catch { }
+            catch (Exception Ex)
+            {
+                Error = Ex.Message;
+            }
         }
         #endregion
         #endregion
