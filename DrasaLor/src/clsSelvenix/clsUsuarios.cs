@@ -304,7 +304,8 @@ namespace DrasaLor.clsSelvenix
             string Accion = "Modificar";
             string Error;
             string vContrasena = "";
-            string vContrasenaActual = "";
+            //Sin contraseña nueva se conserva la guardada
+            string vContrasenaActual = (NuevaContraseña == "" || NuevaContraseña == null) ? "" : new clsAccesoDatos().Encriptar(NuevaContraseña);
             clsAccesoDatosGeneral AccesoDatosGeneral = new clsAccesoDatosGeneral();
             if (vContrasena == "")
             {
@@ -312,7 +313,7 @@ namespace DrasaLor.clsSelvenix
                 "Usuario = '" + SqlTexto(Usuario) + "'," +
                 "Nombre = '" + SqlTexto(Nombre) + "'," +
                 "Correo = '" + SqlTexto(Correo) + "'," +
-                "Contrasena = '" + vContrasenaActual + "'," +
+                "Contrasena = " + (vContrasenaActual == "" ? "Contrasena" : "'" + vContrasenaActual + "'") + "," +
                 "Calle = '" + SqlTexto(Calle) + "'," +
                 "NoExterior = '" + SqlTexto(NoExterior) + "'," +
                 "NoInterior = '" + SqlTexto(NoInterior) + "'," +
@@ -426,7 +427,8 @@ namespace DrasaLor.clsSelvenix
             int SalidasCrear, int SalidasConsultar,
             int DescuentoVentasModificar, int PrecioVentasModificar, string UsuarioCreacion)
         {
-            string vContrasena = "";
+            //Sin contraseña nueva se conserva la guardada
+            string vContrasena = (ContraseñaNueva == "" || ContraseñaNueva == null) ? "" : new clsAccesoDatos().Encriptar(ContraseñaNueva);
             string Accion = "Modificar";
             if (Id == "0")
                 Accion = "Agregar";
@@ -493,7 +495,7 @@ namespace DrasaLor.clsSelvenix
                     "Usuario = '" + Usuario + "'," +
                     "Nombre = '" + Nombre + "'," +
                     "Correo = '" + Correo + "'," +
-                    "Contrasena = '" + vContrasena + "'," +
+                    "Contrasena = " + (vContrasena == "" ? "Contrasena" : "'" + vContrasena + "'") + "," +
                     "Calle = '" + Calle + "'," +
                     "NoExterior = '" + NoExterior + "'," +
                     "NoInterior = '" + NoInterior + "'," +
