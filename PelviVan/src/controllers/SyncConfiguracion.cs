@@ -2,7 +2,6 @@ using PelviVan.models;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using PelviVan.clsSelvenix;
@@ -295,8 +294,8 @@ namespace PelviVan.controllers
 					"','" + Datos.Tables["articulos"].Rows[fila]["Porcentaje4"].ToString() + "','" + Datos.Tables["articulos"].Rows[fila]["Porcentaje5"].ToString() +
 					"', '" + Datos.Tables["articulos"].Rows[fila]["CodigoBarrasCaja"].ToString() + "')";
 
-					cad.RegistroModificado(insertar, "", "", new SqlParameter("@Descripcion", Datos.Tables["articulos"].Rows[fila]["Descripcion"].ToString()),
-						new SqlParameter("@DescripcionExtensa", Datos.Tables["articulos"].Rows[fila]["DescripcionExtensa"].ToString()));
+					cad.RegistroModificado(insertar, "", "", clsConsultasParametros.Parametros("@Descripcion", Datos.Tables["articulos"].Rows[fila]["Descripcion"],
+						"@DescripcionExtensa", Datos.Tables["articulos"].Rows[fila]["DescripcionExtensa"]));
 				
 				if (Datos.Tables["articulos"].Rows[fila]["CodigoModificacion"].ToString() != "") cad.RegistroModificado("DELETE FROM [Tabla]" + Tabla + " WHERE codigo ='" + Datos.Tables[0].Rows[fila]["CodigoModificacion"].ToString() + "'");
 			}
